@@ -1,0 +1,9 @@
+namespace LanvoNo.SmartBudget.KSCore
+{
+    public class KSCore
+    {
+        public KSCore()
+        {
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows.Forms;
+
+using LanvoNo.SmartBudget.KSBase;
+using LanvoNo.SmartBudget.KSCommon;
+using LanvoNo.SmartBudget.KSTables;
+using LanvoNo.SmartBudget.WelraLor;
+
+
+namespace LanvoNo.SmartBudget.Forms
+{
+    public enum DeleteDocumentsAction
+    {
+        LocalOnly,
+        ServerOnly,
+        All,
+        None
+    }
+}

@@ -1,0 +1,36 @@
+namespace LanvoNo.SmartBudget.Plugins
+{
+    using System.Windows.Forms;
+    using LanvoNo.SmartBudget.DocumentClasses;
+    using LanvoNo.SmartBudget.Forms;
+    using LanvoNo.SmartBudget.KSBase;
+
+    /// <summary>
+    /// Загрузка документов из ЭДЕ
+    /// </summary>
+    [CallParameters("DOC_LIST, FORM")]
+    public class EDELoadDocument : IPluginInterface
+    {
+        public object Execute(object[] callParameters)
+        {
+            Plugins.PluginUtils.CheckCallParameters(callParameters, 2);
+            DocumentList doc_list = (DocumentList)callParameters[0];
+
+            OpenFileDialog dialog = new OpenFileDialog();
+            dialog.Multiselect = false;
+            DialogResult dr = dialog.ShowDialog();
+
+            if (dr == DialogResult.OK)
+            {
+                string fname = dialog.FileName;
+                FormEDE f = new FormEDE(fname, doc_list, true);
+                f.ShowDialog();
+                if (f.Success)
+                {
+                    doc_list.RefreshAsync(true);
+                }
+            }
+            return null;
+        }
+    }
+}

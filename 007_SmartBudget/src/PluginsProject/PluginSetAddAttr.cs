@@ -1,0 +1,27 @@
+namespace LanvoNo.SmartBudget.Plugins
+{
+    using System.Windows.Forms;
+    using LanvoNo.SmartBudget.DocumentClasses;
+    using LanvoNo.SmartBudget.KSBase;
+
+    [CallParameters("DOCUMENT, ARGS")]
+    public class SetAddAttr : IPluginInterface
+    {
+        public object Execute(object[] callParameters)
+        {
+            Plugins.PluginUtils.CheckCallParameters(callParameters, 2);
+            Document document = (Document)callParameters[0];
+            string[] arguments = callParameters[1] as string[];
+
+            if (arguments == null || arguments.Length != 2)
+            {
+                ClientLogger.Error("Неверное число аргументов вызова плагина SetAddAttr");
+                MessageBox.Show("Некорректные параметры вызова модуля.", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return null;
+            }
+
+            document.SetAddAttr(arguments[0], arguments[1]);
+            return null;
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System.Windows.Forms;
+using LanvoNo.SmartBudget.Interfaces;
+using LanvoNo.SmartBudget.KSBase;
+
+namespace LanvoNo.SmartBudget.Plugins
+{
+    /// <summary>
+    /// Удаление строки из многорядной таблицы
+    /// </summary>
+    [CallParameters("DOCUMENT, CUR_COORD")]
+    public class DelLine : IPluginInterface
+    {
+        public object Execute(object[] callParameters)
+        {
+            PluginUtils.CheckCallParameters(callParameters, 2);
+            IDataCoordinates coord = callParameters[1] as IDataCoordinates;
+            if (coord == null || coord.IsEmpty())
+            {
+                MessageBox.Show("Выберите таблицу для удаления ряда", "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return null;
+            }
+            ((IMultiRow)callParameters[0]).DeleteRow(coord);
+            return null;
+        }
+    }
+}

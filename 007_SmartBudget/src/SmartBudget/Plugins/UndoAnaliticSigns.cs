@@ -1,0 +1,29 @@
+using LanvoNo.SmartBudget.KSBase;
+using LanvoNo.SmartBudget.WelraLor;
+using System.Windows.Forms;
+using LanvoNo.SmartBudget.Forms;
+using LanvoNo.SmartBudget.DocumentClasses;
+
+namespace LanvoNo.SmartBudget.Plugins
+{
+    /// <summary>
+    /// Класс для снятия аналитических признаков
+    /// </summary>
+    [CallParameters("ACTIVE_LINKS, FORM, DOC_LIST")]
+    public class UndoAnaliticSigns: IPluginInterface
+    {
+        #region IPluginInterface Members
+
+        public object Execute(object[] callParameters)
+        {
+            PluginUtils.CheckCallParameters(callParameters, 3);
+
+            return PluginFunctions.UndoAnaliticSigns(
+                callParameters[0] as string,
+                (FormDocList)callParameters[1],
+                (DocumentList)callParameters[2]);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,27 @@
+using System.Windows.Forms;
+using LanvoNo.SmartBudget.DocumentClasses;
+using LanvoNo.SmartBudget.Forms;
+using LanvoNo.SmartBudget.KSBase;
+
+namespace LanvoNo.SmartBudget.Plugins
+{
+    /// <summary>
+    /// Плагин редактирования  документа.
+    /// </summary>
+    [CallParameters("ARGS, DOCUMENT, FORM")]
+    public class EditDocSave : IPluginInterface
+    {
+        /// <summary>
+        /// Логика плагина.
+        /// </summary>
+        /// <param name="callParameters">параметры вызова.</param>
+        public object Execute(object[] callParameters)
+        {
+            PluginUtils.CheckCallParameters(callParameters, 2);
+
+            var form = callParameters[2] as FormDocument;
+
+            return PluginFunctions.EditDocSave(form, (Document)callParameters[1], (object[])callParameters[0]);
+        }
+    }
+}
