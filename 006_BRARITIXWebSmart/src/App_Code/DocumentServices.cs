@@ -766,7 +766,7 @@ namespace LanvoNo.SmartBudget.Services
                 if (Misc.IsStringEmpty(path))
                 {
                     path = FileService.DefaultSaveDirectory;
-                    path = path.Trim(System.IO.Path.DirectorySeparatorChar);
+                    path = path.TrimEnd(System.IO.Path.DirectorySeparatorChar);
                     if (path.EndsWith("uploads", StringComparison.InvariantCultureIgnoreCase))
                     {
                         path = path.Substring(0, path.Length - 7);
@@ -839,7 +839,7 @@ namespace LanvoNo.SmartBudget.Services
                     return new ServerQueryResult(null, false, "Ошибка сохранения файла первичного документа", "Ошибка сохранения файла первичного документа. name == null");
                 }
 
-                name = string.Format("uploads\\{0}{1}{2}", sqlConnection.UserID, Path.DirectorySeparatorChar, name);
+                name = string.Format("uploads{1}{0}{1}{2}", sqlConnection.UserID, Path.DirectorySeparatorChar, name);
                 return new ServerQueryResult(name, true);
             }
             catch (Exception e)

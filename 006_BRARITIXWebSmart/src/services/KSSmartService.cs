@@ -1,0 +1,215 @@
+using System.Web.Services;
+using System.Xml.Serialization;
+using LanvoNo.SmartBudget.WelraLor;
+
+namespace LanvoNo.SmartBudget.Services
+{
+    /// <summary>
+    /// Веб-сервис комплекса: каждый метод передаёт вызов статическому классу сервиса.
+    /// Строка соединения с БД приходит от клиента в каждом вызове.
+    /// </summary>
+    [WebService(Namespace = KSSmartService.ServiceNamespace, Description = "СмартБюджет: сервер приложений")]
+    [WebServiceBinding(ConformsTo = WsiProfiles.None)]
+    [XmlInclude(typeof(ServerQueryResult))]
+    [XmlInclude(typeof(string[]))]
+    public class KSSmartService : WebService
+    {
+        public const string ServiceNamespace = "http://tempuri.org/";
+
+        #region Соединение
+        [WebMethod]
+        public string TestConnection(string connectionString, bool testDBConnection)
+        {
+#pragma warning disable 618
+            return AuthorizationService.TestConnection(connectionString, testDBConnection);
+#pragma warning restore 618
+        }
+
+        [WebMethod]
+        public SqCnTrOb TestSqlConnection(string connectionString)
+        { return AuthorizationService.TestSqlConnection(connectionString); }
+
+        [WebMethod]
+        public ServerQueryResult GetDateTime(string connectionString)
+        { return DateTimeService.GetDateTime(connectionString); }
+
+        [WebMethod]
+        public ServerQueryResult SetDateTime(string connectionString, string clientDateTimes)
+        { return DateTimeService.SetDateTime(connectionString, clientDateTimes); }
+
+        [WebMethod]
+        public ServerQueryResult GetBksVersion(string connectionString)
+        { return Utils.GetBksVersion(connectionString); }
+        #endregion
+
+        #region Общие запросы
+        [WebMethod]
+        public ServerQueryResult ExecNonQuery(string connectionString, byte[] cmd)
+        { return SqlCommon.ExecNonQuery(connectionString, cmd); }
+
+        [WebMethod]
+        public ServerQueryResult ExecutePackedDataSet(string connectionString, byte[] cmd)
+        { return SqlCommon.ExecutePackedDataSet(connectionString, cmd); }
+
+        [WebMethod]
+        public string GetUserObjectPropertyValue(string connectionString, string aObject, string objectField)
+        { return SqlCommon.GetUserObjectPropertyValue(connectionString, aObject, objectField); }
+
+        [WebMethod]
+        public bool SetObjectPropertyValue(string connectionString, string aObject, string objectField, string fieldValue)
+        { return SqlCommon.SetObjectPropertyValue(connectionString, aObject, objectField, fieldValue); }
+        #endregion
+
+        #region Навигатор, панели, справочники
+        [WebMethod]
+        public ServerQueryResult GetNavigatorTree(string connectionString)
+        { return NavigatorService.GetNavigatorTree(connectionString); }
+
+        [WebMethod]
+        public ServerQueryResult GetToolBar(string connectionString, string code, string visibility1, string visibility2, string nLink)
+        { return ToolbarService.GetToolBar(connectionString, code, visibility1, visibility2, nLink); }
+
+        [WebMethod]
+        public ServerQueryResult GetDictionaryView(string connectionString, string dictionaryCode, string sFields, string sFrom, string sWhere, string refDocCode)
+        { return DictionaryService.GetDictionaryView(connectionString, dictionaryCode, sFields, sFrom, sWhere, refDocCode); }
+        #endregion
+
+        #region Документы
+        [WebMethod]
+        public ServerQueryResult GetSchema(string connectionString, string objectCode)
+        { return DocumentService.GetSchema(connectionString, objectCode); }
+
+        [WebMethod]
+        public ServerQueryResult GetDocumentValues(string connectionString, string documentCode, string documentLink, bool initialMode, string[] links)
+        { return DocumentService.GetDocumentValues(connectionString, documentCode, documentLink, initialMode, links); }
+
+        [WebMethod]
+        public ServerQueryResult GetBKFields(string connectionString)
+        { return DocumentService.GetBKFields(connectionString); }
+
+        [WebMethod]
+        public ServerQueryResult GetDocumentsList(string connectionString, string gateLink)
+        { return DocumentService.GetDocumentsList(connectionString, gateLink); }
+
+        [WebMethod]
+        public SaveDocumentResult SaveDocument(string connectionString, string link, string objectCode, byte[] saveData, bool skipControl, bool newSave, string guidStr)
+        { return DocumentService.SaveDocument(connectionString, link, objectCode, saveData, skipControl, newSave, guidStr); }
+
+        [WebMethod]
+        public ServerQueryResult DeleteDocuments(string connectionString, string objLink, string[] links, string deleteMethod)
+        { return DocumentService.DeleteDocuments(connectionString, objLink, links, deleteMethod); }
+
+        [WebMethod]
+        public ServerQueryResult SetAddAttr(string connectionString, string corrLink)
+        { return DocumentService.SetAddAttr(connectionString, corrLink); }
+
+        [WebMethod]
+        public ServerQueryResult SaveExecDoc(string connectionString, string docCode, string query)
+        { return DocumentService.SaveExecDoc(connectionString, docCode, query); }
+
+        [WebMethod]
+        public ServerQueryResult GetObjectName(string connectionString, string code)
+        { return DocumentService.GetObjectName(connectionString, code); }
+
+        [WebMethod]
+        public ServerQueryResult GetObjectFlags(string connectionString, string code, string link)
+        { return DocumentService.GetObjectFlags(connectionString, code, link); }
+
+        [WebMethod]
+        public ServerQueryResult GetSearchSettings(string connectionString)
+        { return DocumentService.GetSearchSettings(connectionString); }
+        #endregion
+
+        #region Первичные документы
+        [WebMethod]
+        public ServerQueryResult GetPrimaryDocumentsList(string connectionString, string servicePath, string[] links)
+        { return DocumentService.GetPrimaryDocumentsList(connectionString, servicePath, links); }
+
+        [WebMethod]
+        public ServerQueryResult GetPrimaryDocument(string connectionString, string filename, bool useCompression)
+        { return DocumentService.GetPrimaryDocument(connectionString, filename, useCompression); }
+
+        [WebMethod]
+        public ServerQueryResult AddPrimaryDocument(string connectionString, byte[] bytes, string fileName, bool usedCompression)
+        { return DocumentService.AddPrimaryDocument(connectionString, bytes, fileName, usedCompression); }
+
+        [WebMethod]
+        public ServerQueryResult RemovePrimaryDocuments(string connectionString, string servicePath, string docLink, string linkAll)
+        { return DocumentService.RemovePrimaryDocuments(connectionString, servicePath, docLink, linkAll); }
+        #endregion
+
+        #region Аналитические признаки и подпись
+        [WebMethod]
+        public ServerQueryResult GetDocsSigns(string connectionString, string docCode, string[] links)
+        { return DocumentService.GetDocsSigns(connectionString, docCode, links); }
+
+        [WebMethod]
+        public ServerQueryResult SetDocsSigns(string connectionString, string docCode, string[] links, string[][] checks)
+        { return DocumentService.SetDocsSigns(connectionString, docCode, links, checks); }
+
+        [WebMethod]
+        public ServerQueryResult AutoSetDocsSigns(string connectionString, string[] docLinks, bool modeUndo)
+        { return DocumentService.AutoSetDocsSigns(connectionString, docLinks, modeUndo); }
+
+        [WebMethod]
+        public ServerQueryResult ResetDocsSigns(string connectionString, string[] docLinks)
+        { return DocumentService.ResetDocsSigns(connectionString, docLinks); }
+
+        [WebMethod]
+        public ServerQueryResult IsUseSigning(string connectionString)
+        { return DocumentService.IsUseSigning(connectionString); }
+        #endregion
+
+        #region ЭОД
+        [WebMethod]
+        public ServerQueryResult GEdeFileText(string connectionString, string docCode, string stringLinks)
+        { return EDEService.GetFile(connectionString, docCode, stringLinks); }
+
+        [WebMethod]
+        public ServerQueryResult GetEDEFormat(string connectionString)
+        { return EDEService.GetEDEFormat(connectionString); }
+
+        [WebMethod]
+        public ServerQueryResult EDEGetDocumentList(string connectionString, byte[] data, string objectCode)
+        { return EDEService.EDEGetDocumentList(connectionString, data, objectCode); }
+
+        [WebMethod]
+        public ServerQueryResult EDESaveDocuments(string connectionString, byte[] data, string objectCode)
+        { return EDEService.EDESaveDocuments(connectionString, data, objectCode); }
+
+        [WebMethod]
+        public ServerQueryResult GetReplaceSetting(string connectionString, string nastrCode)
+        { return EDEService.GetReplaceSetting(connectionString, nastrCode); }
+        #endregion
+
+        #region Лицевые счета и состояние
+        [WebMethod]
+        public ServerQueryResult GetDefaultAccount(string connectionString)
+        { return PersonalAccountService.GetDefaultAccount(connectionString); }
+
+        [WebMethod]
+        public ServerQueryResult SetDefaultAccount(string connectionString, string oldValue, string newValue)
+        { return PersonalAccountService.SetDefaultAccount(connectionString, oldValue, newValue); }
+
+        [WebMethod]
+        public ServerQueryResult GetState(string connectionString, string command)
+        { return StateService.GetState(connectionString, command); }
+
+        [WebMethod]
+        public ServerQueryResult GetRospis(string connectionString, string docLink, string account, string date, string[] bkValues)
+        { return StateService.GetRospis(connectionString, docLink, account, date, bkValues); }
+
+        [WebMethod]
+        public ServerQueryResult GetUserInfo(string connectionString)
+        { return StateService.GetUserInfo(connectionString); }
+
+        [WebMethod]
+        public ServerQueryResult GetPlan(string connectionString, string docLink, string docCode, string corr2, string account, string dateStr, string period)
+        { return StateService.GetPlan(connectionString, docLink, docCode, corr2, account, dateStr, period); }
+
+        [WebMethod]
+        public ServerQueryResult GetLimit(string connectionString, string docLink, string objCode, string account, string corr2, string baccount, string date, string[] bkValues)
+        { return StateService.GetLimit(connectionString, docLink, objCode, account, corr2, baccount, date, bkValues); }
+        #endregion
+    }
+}
