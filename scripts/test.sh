@@ -1,0 +1,10 @@
+#!/usr/bin/env bash
+# Сборка, запуск серверной части, тесты (xunit под Mono, формы под Xvfb), остановка запущенного.
+set -euo pipefail
+root=$(cd "$(dirname "$0")/.." && pwd)
+cd "$root"
+dotnet build -nologo -v q SmartBudget.sln
+trap 'scripts/server.sh stop' EXIT
+scripts/server.sh start
+runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
+xvfb-run -a mono "$runner" tests/SmartBudget.Tests/bin/SmartBudget.Tests.dll -noshadow -parallel none "$@"
