@@ -1,5 +1,6 @@
 using System.Web.Services;
 using System.Xml.Serialization;
+using Allabex.Reports;
 using LanvoNo.SmartBudget.WelraLor;
 
 namespace LanvoNo.SmartBudget.Services
@@ -210,6 +211,36 @@ namespace LanvoNo.SmartBudget.Services
         [WebMethod]
         public ServerQueryResult GetLimit(string connectionString, string docLink, string objCode, string account, string corr2, string baccount, string date, string[] bkValues)
         { return StateService.GetLimit(connectionString, docLink, objCode, account, corr2, baccount, date, bkValues); }
+        #endregion
+
+        #region Отчеты
+        /// <summary>Конструктор NewReportService задает журналу отчетов (Allabex.Loggers) путь к log.config сайта</summary>
+        private static void InitReports()
+        { if (Allabex.Loggers.Logger.configPath == null) new NewReportService(); }
+
+        [WebMethod]
+        public ServerQueryResult GetReportSettings(string connectionString, string gateLink, string variant1, string user1, string squeryCode)
+        { InitReports(); return NewReportService.GetReportSettings(connectionString, gateLink, variant1, user1, squeryCode); }
+
+        [WebMethod]
+        public ServerQueryResult GetReportVariant(string connectionString, string link, string variant, string user)
+        { InitReports(); return NewReportService.GetReportVariant(connectionString, link, variant, user); }
+
+        [WebMethod]
+        public void SaveReportSettings(string connectionString, string variant, string link, string user, ReportControls rc, string[] nastrValues)
+        { InitReports(); NewReportService.SaveReportSettings(connectionString, variant, link, user, rc, nastrValues); }
+
+        [WebMethod(MessageName = "SaveReportControls")]
+        public bool SaveReportSettings(byte[] rcCompr, string connectionString)
+        { InitReports(); return reportData.SaveReportSettings(rcCompr, connectionString); }
+
+        [WebMethod]
+        public ServerQueryResult GetGroup(object lnk, string repNum, string parent, string conString)
+        { InitReports(); return NewReportService.GetGroup(lnk, repNum, parent, conString); }
+
+        [WebMethod]
+        public ServerResult GetReportData(string userName, string connectionString, string repCode, string links, string pathTempl, string pathDbf, string nastr, string otbors, string repName, string tree, string currTree, string currGroup, string gateLink, string variant, byte[] rcCompr)
+        { InitReports(); return reportData.GetReportData(userName, connectionString, repCode, links, pathTempl, pathDbf, nastr, otbors, repName, tree, currTree, currGroup, gateLink, variant, rcCompr); }
         #endregion
     }
 }

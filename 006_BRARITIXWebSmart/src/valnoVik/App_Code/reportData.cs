@@ -98,7 +98,7 @@ namespace LanvoNo.SmartBudget.Services
             }
             string safeVal = val != null ? val.Replace("'", "''") : val;
 
-            string count = SqlCommon.GetScalar(sc.ConnectionString, string.Format("select count(*) from object_var_values where link_up={0} and users=(select user_id(suser_sname())) and property=(select link from s_objects where code='SQUERY_NASTR_VALUE')", link));
+            string count = Convert.ToString(SqlHelper.ExecuteScalar(sc, CommandType.Text, string.Format("select count(*) from object_var_values where link_up={0} and users=(select user_id(suser_sname())) and property=(select link from s_objects where code='SQUERY_NASTR_VALUE')", link), timeout));
             if (count=="0")
             {
                 SqlHelper.ExecuteNonQuery(sc, CommandType.Text, string.Format("insert into object_var_values(link_up,users,value, property) select {0}, user_id(suser_sname()),'{1}',(select link from s_objects where code='SQUERY_NASTR_VALUE')", link, safeVal),timeout);                
