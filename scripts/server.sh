@@ -11,7 +11,7 @@ http=${SB_HTTP_PORT:-8080}
 fcgi=${SB_FCGI_PORT:-9000}
 export SB_SQL_PORT=${SB_SQL_PORT:-14330} SB_PG_PORT=${SB_PG_PORT:-54330}
 
-stop_pid() { [ -f "$1" ] && kill "$(cat "$1")" 2>/dev/null; rm -f "$1"; }
+stop_pid() { if [ -f "$1" ]; then kill "$(cat "$1")" 2>/dev/null || true; rm -f "$1"; fi; }
 
 case "${1:-start}" in
 start)
