@@ -102,7 +102,8 @@ namespace SqlServerStub
         {
             var p = new Parser { T = Lex(sql) };
             var list = new List<Node>();
-            while (p.Pos < p.T.Count) { var st = p.Statement(list.Count == 0); if (st != null) list.Add(st); }
+            // голый вызов процедуры — первым оператором или после SET-опций (reportData.GetDS: "SET ANSI_NULLS ON ... P 1,2")
+            while (p.Pos < p.T.Count) { var st = p.Statement(list.All(x => x is StmtNode s && s.Toks[0].Is("SET") && !(s.Toks.Count > 1 && s.Toks[1].K == TK.Var))); if (st != null) list.Add(st); }
             return list;
         }
 
@@ -150,6 +151,8 @@ namespace SqlServerStub
                 while (Pos < T.Count)
                 {
                     var t = T[Pos];
+                    // SET-опция кончается на ON/OFF: дальше может идти голый вызов процедуры
+                    if (head == "SET" && r.Count > 2 && r[1].K != TK.Var && (r[r.Count - 1].Is("ON") || r[r.Count - 1].Is("OFF"))) break;
                     if (t.IsOp("(")) depth++;
                     else if (t.IsOp(")")) depth--;
                     else if (depth == 0 && t.IsOp(";")) break;

@@ -213,6 +213,36 @@ namespace LanvoNo.SmartBudget.Services
         { return StateService.GetLimit(connectionString, docLink, objCode, account, corr2, baccount, date, bkValues); }
         #endregion
 
+        #region Подпись
+        [WebMethod]
+        public ServerQueryResult GetCryptoSettings(string connectionString)
+        { return SignatureService.GetCryptoSettings(connectionString); }
+
+        [WebMethod]
+        public ServerQueryResult GetSignatures(string connectionString, string docCode, string[] links)
+        { return SignatureService.GetSignatures(connectionString, docCode, links); }
+
+        [WebMethod]
+        public SignDocumentResult SetSignatures(string connectionString, string docCode, string[] links, string[] signatures)
+        { return SignatureService.SetSignatures(connectionString, docCode, links, signatures); }
+
+        [WebMethod]
+        public ServerQueryResult GetSignLevel(string connectionString, string squeryObject)
+        { return SignatureService.GetSignLevel(connectionString, squeryObject); }
+
+        [WebMethod]
+        public ServerQueryResult CheckSignLevel(string connectionString, int level)
+        { return SignatureService.CheckSignLevel(connectionString, level); }
+
+        [WebMethod]
+        public ServerQueryResult SaveAuttonomSign(string connectionString, string signCount, string certIds, string link, string signedFile)
+        { return SignatureService.SaveAuttonomSign(connectionString, signCount, certIds, link, signedFile); }
+
+        [WebMethod]
+        public ServerQueryResult CheckRevocationList(string connectionString)
+        { return SignatureService.CheckRevocationList(connectionString); }
+        #endregion
+
         #region Отчеты
         /// <summary>Конструктор NewReportService задает журналу отчетов (Allabex.Loggers) путь к log.config сайта</summary>
         private static void InitReports()

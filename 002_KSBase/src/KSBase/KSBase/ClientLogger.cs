@@ -163,6 +163,7 @@ namespace LanvoNo.SmartBudget.KSBase
 			for (int i = 2; i < 4; i++)
 			{
 				StackFrame frame = new StackFrame(i, true);
+				if (frame.GetMethod() == null) break;
 				method = frame.GetMethod().ToString();
 				fileName = Path.GetFileName(frame.GetFileName());
 				if (!Misc.IsStringEmpty(fileName))

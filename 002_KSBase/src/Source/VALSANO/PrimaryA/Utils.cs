@@ -11,21 +11,11 @@ using LanvoNo.SmartBudget.WelraLor;
 using Infragistics.Win.UltraWinGrid;
 using Infragistics.Win.UltraWinToolbars;
 using Missing = System.Reflection.Missing;
-using Application = Microsoft.Office.Interop.Excel.Application;
 using Infragistics.Shared;
 
 
 namespace LanvoNo.SmartBudget.KSBase
 {
-    /// <summary>
-    /// Интерфейс, который должен реализовывать делегат для замены значений переменных на соответствующие значения
-    /// </summary>
-    /// <param name="argName">имя переменной</param>
-    /// <param name="pressedToolKey">имя кнопки, на которую пользователь нажал и которая вызвала плагин</param>
-    /// <param name="args">аргументы, указанные вызываемым методом</param>
-    /// <returns>значение по имени</returns>
-    public delegate object ArgumentResolverHandler(string argName, string pressedToolKey, params string[] args);
-
     /// <summary>
     /// Класс со вспомогательными методами
     /// </summary>

@@ -1,5 +1,4 @@
 using LanvoNo.SmartBudget.KSBase;
-using LanvoNo.SmartBudget.KSTables;
 using LanvoNo.SmartBudget.WelraLor;
 using System.Windows.Forms;
 

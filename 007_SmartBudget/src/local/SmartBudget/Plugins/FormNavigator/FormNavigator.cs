@@ -19,6 +19,7 @@ using Infragistics.Shared;
 using Infragistics.Win;
 using LanvoNo.SmartBudget.Interfaces;
 using KSCommon.Services;
+using Resources = LanvoNo.SmartBudget.Forms.Properties.Resources;
 
 namespace LanvoNo.SmartBudget.Forms
 {
@@ -180,7 +181,7 @@ namespace LanvoNo.SmartBudget.Forms
             {
                 // Получение настроек
                 var settingsDocument = new ShowDocumentSettings();
-                settingsDocument.Execute(objectType);
+                settingsDocument.Execute(new object[] { objectType });
             }
             else if (objectType.StartsWith("QUERY") || objectType.ToUpper().StartsWith("SQUERY"))
             {
@@ -272,13 +273,13 @@ namespace LanvoNo.SmartBudget.Forms
                 utm.Tools.Add(refreshButton);
                 utm.Toolbars[0].Tools.InsertTool(utm.Toolbars[0].Tools.Count - 1, "BUTTON_REFRESH");
 
-                utm.Toolbars[0].Tools["BUTTON_REFRESH"].Tag = "Smartbudget.GetServerDocumentsList";
+                utm.Toolbars[0].Tools["BUTTON_REFRESH"].Tag = "SmartBudget.GetServerDocumentsList";
                 refreshButton.SharedProps.ToolTipText = "Обновить";
                 refreshButton.SharedProps.Caption = "Обновить";
-                Image imgRefresh = AssemblyHandler.GetToolIcon("Smartbudget.GetServerDocumentsList", "refresh");
+                Image imgRefresh = AssemblyHandler.GetToolIcon("SmartBudget.GetServerDocumentsList", "refresh");
                 refreshButton.SharedProps.AppearancesSmall.Appearance.Image = imgRefresh;
                 refreshButton.SharedProps.AppearancesLarge.Appearance.Image = imgRefresh;
-                refreshButton.Tag = "Smartbudget.GetServerDocumentsList";
+                refreshButton.Tag = "SmartBudget.GetServerDocumentsList";
             }
         }
 
@@ -405,7 +406,7 @@ namespace LanvoNo.SmartBudget.Forms
 
                 // Получение настроек
                 var settingsDocument = new ShowDocumentSettings();
-                settingsDocument.Execute(objectType);
+                settingsDocument.Execute(new object[] { objectType });
             }
         }
 

@@ -151,19 +151,19 @@ namespace LanvoNo.SmartBudget.Forms
         public void BuildMainMenu(UltraToolbarsManager toolbarManager)
         {
             //Tool Bars
-            UltraToolbar tbMain = UToolbarsBuilder.CreateToolbarObject(toolbarManager, UToolbarType.Menu, "main_menu",
+            UltraToolbar tbMain = UToolbarsBuilder.CreateToolbarObject(toolbarManager, UToolbarType.MainMenu, "main_menu",
                                                                        "Главное меню программы");
 
 
             //Menu Popups
-            ToolBase tlMenuWindow = UToolbarsBuilder.CreateToolBase(UToolsType.Submenu, "window", "&Окно", null);
-            ToolBase tlMDIList = UToolbarsBuilder.CreateToolBase(UToolsType.Mdilist, "mdilist", "Окна", null);
-            ToolBase tlMenuShowAs = UToolbarsBuilder.CreateToolBase(UToolsType.Submenu, "mdv_style", "&Отображать",
+            ToolBase tlMenuWindow = UToolbarsBuilder.CreateToolBase(UToolsType.MenuPopup, "window", "&Окно", null);
+            ToolBase tlMDIList = UToolbarsBuilder.CreateToolBase(UToolsType.MDIWindowList, "mdilist", "Окна", null);
+            ToolBase tlMenuShowAs = UToolbarsBuilder.CreateToolBase(UToolsType.MenuPopup, "mdv_style", "&Отображать",
                                                                     null);
 
             //Tools
-            ToolBase tlShowAsMDIOldWindows = UToolbarsBuilder.CreateToolBase(UToolsType.Rb, "mds_default", "&Окна", null);
-            ToolBase tlShowAsMDITabbed = UToolbarsBuilder.CreateToolBase(UToolsType.Rb, "mds_tabbed", "&Вкладки", null);
+            ToolBase tlShowAsMDIOldWindows = UToolbarsBuilder.CreateToolBase(UToolsType.StateButton, "mds_default", "&Окна", null);
+            ToolBase tlShowAsMDITabbed = UToolbarsBuilder.CreateToolBase(UToolsType.StateButton, "mds_tabbed", "&Вкладки", null);
 
             if (SmartClientSettings.TabbedMdiView)
             {

@@ -1,0 +1,58 @@
+using System.Windows.Forms;
+using KSCommon.Services;
+using LanvoNo.SmartBudget.Interfaces;
+using LanvoNo.SmartBudget.KSBase;
+using LanvoNo.SmartBudget.WelraLor;
+
+namespace LanvoNo.SmartBudget.KSCommon
+{
+    /// <summary>
+    /// Общие действия клиента
+    /// </summary>
+    public static class CommonUtils
+    {
+        #region Сообщения об ошибках
+
+        /// <summary>
+        /// Показывает сообщение, если операция на сервере не удалась
+        /// </summary>
+        /// <param name="result">Результат операции</param>
+        /// <param name="prefix">Начало сообщения пользователю</param>
+        /// <returns>true — операция не удалась (сообщение показано)</returns>
+        public static bool ShowErrMsg(ServerResult result, string prefix)
+        {
+            if (result != null && result.S)
+                return false;
+
+            string message = prefix ?? "";
+            if (result == null)
+            {
+                message += "Сервер не вернул результат.";
+            }
+            else
+            {
+                if (!Misc.IsStringEmpty(result.U))
+                    message += result.U;
+                else if (!Misc.IsStringEmpty(result.L))
+                    message += result.L;
+                ClientLogger.Error(string.Format("{0} [{1}]", message, result.L));
+            }
+
+            MessageBox.Show(message.Trim(), "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            return true;
+        }
+
+        /// <summary>
+        /// Показывает сообщение, если загрузка объекта не удалась
+        /// </summary>
+        /// <param name="loadedObject">Загруженный объект</param>
+        /// <param name="prefix">Начало сообщения пользователю</param>
+        /// <returns>true — загрузка не удалась (сообщение показано)</returns>
+        public static bool ShowErrMsg(ILoadResult loadedObject, string prefix)
+        {
+            return ShowErrMsg(loadedObject != null ? loadedObject.LoadResult : null, prefix);
+        }
+
+        #endregion
+    }
+}

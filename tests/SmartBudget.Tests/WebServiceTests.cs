@@ -1,0 +1,29 @@
+using System.Data;
+using KSCommon.Services;
+using LanvoNo.SmartBudget.WelraLor;
+using Xunit;
+
+namespace SmartBudget.Tests
+{
+    /// <summary>Веб-сервис через клиентский прокси: соединение и формат передачи данных.</summary>
+    public class WebServiceTests
+    {
+        [Fact]
+        public void TestConnectionAnswersOk()
+        {
+            Assert.Equal("KSS::OK", Server.Service().TestConnection(Server.Budget, false));
+        }
+
+        [Fact]
+        public void PackedDataSetFromServerUnpacksOnClient()
+        {
+            // s_format.xml упаковывается на сервере Misc.SerializeAndCompress
+            ServerQueryResult result = Server.Service().GetEDEFormat(Server.Budget);
+            Assert.True(result.S, result.L);
+            DataSet ds = Misc.UnPackData<DataSet>((byte[])result.D);
+            DataTable formats = ds.Tables["format"];
+            Assert.Equal(new[] { "CODE", "NAME", "PROTOCOL" }, new[] { formats.Columns[0].ColumnName, formats.Columns[1].ColumnName, formats.Columns[2].ColumnName });
+            Assert.Equal("PROTOCOLS_EOD_0401002", formats.Select("CODE = 'ZS'")[0]["PROTOCOL"]);
+        }
+    }
+}
