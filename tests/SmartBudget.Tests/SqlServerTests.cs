@@ -25,8 +25,8 @@ namespace SmartBudget.Tests
         {
             KSSmartService service = Server.Service();
             string value = Guid.NewGuid().ToString("N");
-            Assert.True(service.SetObjectPropertyValue(Server.Budget, "NASTR_TEST", "CHAR_VALUE", value));
-            Assert.Equal(value, service.GetUserObjectPropertyValue(Server.Budget, "NASTR_TEST", "CHAR_VALUE"));
+            Assert.True(service.SetObjectPropertyValue(Server.Budget, "NASTR_REPORT_USER_PHONE", "CHAR_VALUE", value));
+            Assert.Equal(value, service.GetUserObjectPropertyValue(Server.Budget, "NASTR_REPORT_USER_PHONE", "CHAR_VALUE"));
         }
 
         [Fact]

@@ -406,6 +406,63 @@ namespace KSCommon.Services
             return (ServerQueryResult)results[0];
         }
         #endregion
+        #region Подпись
+        [SoapDocumentMethod(ActionPrefix + "GetCryptoSettings", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult GetCryptoSettings(string connectionString)
+        {
+            object[] results = Invoke("GetCryptoSettings", new object[] {connectionString});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "GetSignatures", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult GetSignatures(string connectionString, string docCode, string[] links)
+        {
+            object[] results = Invoke("GetSignatures", new object[] {connectionString, docCode, links});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "SetSignatures", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SnDR", IsNullable = true)]
+        public SignDocumentResult SetSignatures(string connectionString, string docCode, string[] links, string[] signatures)
+        {
+            object[] results = Invoke("SetSignatures", new object[] {connectionString, docCode, links, signatures});
+            return (SignDocumentResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "GetSignLevel", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult GetSignLevel(string connectionString, string squeryObject)
+        {
+            object[] results = Invoke("GetSignLevel", new object[] {connectionString, squeryObject});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "CheckSignLevel", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult CheckSignLevel(string connectionString, int level)
+        {
+            object[] results = Invoke("CheckSignLevel", new object[] {connectionString, level});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "SaveAuttonomSign", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult SaveAuttonomSign(string connectionString, string signCount, string certIds, string link, string signedFile)
+        {
+            object[] results = Invoke("SaveAuttonomSign", new object[] {connectionString, signCount, certIds, link, signedFile});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "CheckRevocationList", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult CheckRevocationList(string connectionString)
+        {
+            object[] results = Invoke("CheckRevocationList", new object[] {connectionString});
+            return (ServerQueryResult)results[0];
+        }
+        #endregion
         #region Отчеты
         [SoapDocumentMethod(ActionPrefix + "GetReportSettings", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         [return: XmlElement("SQR", IsNullable = true)]
