@@ -7,5 +7,5 @@ dotnet build -nologo -v q SmartBudget.sln
 trap 'scripts/server.sh stop' EXIT
 scripts/server.sh start
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
-export SMARTBUDGET_HOME=$(mktemp -d)
+export SMARTBUDGET_HOME=$(mktemp -d) MONO_IOMAP=all
 xvfb-run -a mono "$runner" tests/SmartBudget.Tests/bin/SmartBudget.Tests.dll -noshadow -parallel none "$@"

@@ -37,7 +37,8 @@ namespace LanvoNo.SmartBudget.Forms
 
         private void SetPrefixedTitle(string text)
         {
-            base.Text = String.Format("{0} : {1}", ComplexData.Title, text);
+            // Mono пишет заголовок окна из Text и дописывает к нему " - [окно MDI]": префикс уже может быть
+            base.Text = text.StartsWith(ComplexData.Title + " : ") ? text : String.Format("{0} : {1}", ComplexData.Title, text);
         }
 
         private void SetTitle(string text)
@@ -51,7 +52,7 @@ namespace LanvoNo.SmartBudget.Forms
 
         public override string Text
         {
-            get { return m_text; }
+            get { return base.Text; }
             set
             {
                 m_text = value;
