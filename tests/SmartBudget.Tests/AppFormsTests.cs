@@ -1,7 +1,9 @@
 using System;
+using System.Data;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
+using Infragistics.Win.UltraWinGrid;
 using KSCommon.Services;
 using LanvoNo.SmartBudget.Forms;
 using LanvoNo.SmartBudget.KSCommon;
@@ -62,6 +64,24 @@ namespace SmartBudget.Tests
                 Assert.Contains("Пользователь: budget", info);
                 Assert.Contains("Сервер приложений: " + Server.Url, info);
                 Assert.Contains("Режим работы: Соединенный", info);
+            }
+        }
+
+        [Fact]
+        public void ExecBoShowsPlanLimitsAndSpendingOfAccount()
+        {
+            MainWindowTests.LoggedIn();
+            using (var form = new FormState())
+            {
+                form.Show();
+                Assert.Equal("101", Find<ComboBox>(form, "account").Text);
+                Find<DateTimePicker>(form, "date").Value = new DateTime(2024, 12, 31);
+                Find<Button>(form, "showButton").PerformClick();
+                var plan = (DataTable)Find<UltraGrid>(form, "grid").DataSource;
+                DataRow row = plan.Select("kbk = '90101040100000000244'")[0];
+                Assert.Equal(150000m, row["rospis"]);
+                Assert.Equal(13490m, row["rashod"]);
+                Assert.Equal(106510m, row["ostatok"]);
             }
         }
     }

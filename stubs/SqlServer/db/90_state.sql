@@ -41,3 +41,48 @@ begin
         insert into dbo.object_var_records (link_up, record) select v, record from "#tmp_ins_links";
     end if;
 end $$;
+
+-- ---------- Исполнение БО: роспись, предельные объемы, черновики, балансовые счета ----------
+insert into dbo.s_objects (code, name, class) values
+    ('DOCUMENTS_7700248', 'Бюджетная роспись', dbo.obj_id('DOCUMENT_GZ_CLASS')),
+    ('DOCUMENTS_7703077', 'Лимиты бюджетных обязательств', dbo.obj_id('DOCUMENT_GZ_CLASS'));
+insert into dbo.acc_bacc (account, baccount) values (101, '40201'), (102, '40201');
+insert into dbo.doc_header (object, numdoc, date_doc, summa, account, kbk, nazn, state, users) values
+    (dbo.obj_id('DOCUMENTS_7700248'), 'Р-1', '2024-01-09', 150000.00, 101, 720, 'Роспись на 2024 год', 2, 1),
+    (dbo.obj_id('DOCUMENTS_7700248'), 'Р-2', '2024-01-09', 400000.00, 101, 721, 'Роспись на 2024 год', 2, 1),
+    (dbo.obj_id('DOCUMENTS_7703077'), 'Л-1', '2024-01-10', 120000.00, 101, 720, 'Лимиты на 2024 год', 2, 1),
+    (dbo.obj_id('DOCUMENTS_7703077'), 'Л-2', '2024-01-10', 300000.00, 101, 721, 'Лимиты на 2024 год', 2, 1);
+
+-- Проведенные документы с разрядами КБК (код КБК — account справочника DICTIONARY_KBK)
+create view dbo.v_docbr as
+    select h.link, h.object, h.date_doc as date, h.account as account2, null::int as corr2, b.baccount, h.summa,
+           k.account as kbk, substr(k.account, 1, 3) as dep, substr(k.account, 4, 4) as div, substr(k.account, 8, 7) as tgt,
+           substr(k.account, 15, 3) as exp, substr(k.account, 18, 3) as item, null::varchar as add_bk
+      from dbo.doc_header h left join dbo.s_account k on k.link = h.kbk left join dbo.acc_bacc b on b.account = h.account
+     where h.state >= 2;
+create view dbo.v_doclim as select * from dbo.v_docbr;
+-- Черновики (классы DOCUMENTS_T*): документы, еще не проведенные
+create view dbo.v_tdoc as
+    select h.link, h.object, h.date_doc as date, h.account as account2, null::int as corr2, null::varchar as baccount, h.summa
+      from dbo.doc_header h where h.state < 2;
+
+-- Исполнение по счетам из таблицы ccorracc (CORR2, ACCOUNT2, BACCOUNT) на дату: роспись, лимиты, кассовый расход
+create function dbo.docbr_getacc(cobjcode varchar, ccorracc varchar, cenddate varchar, nexcllink int default 0, nperiod int default 0)
+returns table(account2 int, baccount varchar, kbk varchar, rospis numeric, limits numeric, rashod numeric, ostatok numeric)
+language plpgsql as $$
+#variable_conflict use_column
+begin
+    create temp table if not exists "#acc" (account2 numeric);
+    delete from "#acc";
+    execute format('insert into "#acc" select account2 from %I', lower(ccorracc));
+    return query
+    select v.account2, max(v.baccount)::varchar, v.kbk::varchar,
+           sum(v.summa) filter (where v.object = dbo.obj_id('DOCUMENTS_7700248')),
+           sum(v.summa) filter (where v.object = dbo.obj_id('DOCUMENTS_7703077')),
+           coalesce(sum(v.summa) filter (where v.object = dbo.obj_id(cobjcode)), 0),
+           coalesce(sum(v.summa) filter (where v.object = dbo.obj_id('DOCUMENTS_7703077')), 0)
+             - coalesce(sum(v.summa) filter (where v.object = dbo.obj_id(cobjcode)), 0)
+      from dbo.v_docbr v
+     where v.account2 in (select a.account2 from "#acc" a) and v.date <= cenddate::date and v.link <> nexcllink
+     group by v.account2, v.kbk order by v.kbk;
+end $$;
