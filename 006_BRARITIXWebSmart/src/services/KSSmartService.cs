@@ -271,6 +271,14 @@ namespace LanvoNo.SmartBudget.Services
         [WebMethod]
         public ServerResult GetReportData(string userName, string connectionString, string repCode, string links, string pathTempl, string pathDbf, string nastr, string otbors, string repName, string tree, string currTree, string currGroup, string gateLink, string variant, byte[] rcCompr)
         { InitReports(); return reportData.GetReportData(userName, connectionString, repCode, links, pathTempl, pathDbf, nastr, otbors, repName, tree, currTree, currGroup, gateLink, variant, rcCompr); }
+
+        [WebMethod]
+        public ServerQueryResult GetUserSqueryAccess(string connectionString, string squeryKey, string userName)
+        { return ReportProject.ReportUsers.ReportService.GetUserSqueryAccess(connectionString, squeryKey, userName); }
+
+        [WebMethod]
+        public ServerResult GetDocType(string code, string connectionString)
+        { return ReportProject.ReportUsers.ReportService.GetDocType(code, connectionString); }
         #endregion
     }
 }

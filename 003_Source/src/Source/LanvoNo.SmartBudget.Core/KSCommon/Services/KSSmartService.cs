@@ -509,9 +509,6 @@ namespace KSCommon.Services
             object[] results = Invoke("GetReportData", new object[] {userName, connectionString, repCode, links, pathTempl, pathDbf, nastr, otbors, repName, tree, currTree, currGroup, gateLink, variant, rcCompr});
             return (ServerResult)results[0];
         }
-        #endregion
-        #region Методы клиента, которых пока нет на сервере
-        // Серверные методы придут с задачами отчетов; имена параметров — по вызовам клиента.
 
         [SoapDocumentMethod(ActionPrefix + "GetUserSqueryAccess", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         [return: XmlElement("SQR", IsNullable = true)]
@@ -519,6 +516,14 @@ namespace KSCommon.Services
         {
             object[] results = Invoke("GetUserSqueryAccess", new object[] {connectionString, squeryKey, userName});
             return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "GetDocType", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SR", IsNullable = true)]
+        public ServerResult GetDocType(string code, string connectionString)
+        {
+            object[] results = Invoke("GetDocType", new object[] {code, connectionString});
+            return (ServerResult)results[0];
         }
         #endregion
     }
