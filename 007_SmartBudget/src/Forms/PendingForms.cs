@@ -3,7 +3,7 @@
 // Каждый класс удаляется из этого файла, когда в SmartBudget.csproj включается его настоящий файл:
 //   FormDocList         -> 003_Source/src/SmartBudget/SmartBudget/Client/FormDocList.cs (+Designer)
 //   FormSelectTemporary -> 007_SmartBudget/src/Forms/FormSelectTemporary.cs
-//   FormNewReport, ReportClass, FormExport28n, Settings.FormDocumentSettings -> задачи отчетов, ЭОД и настроек
+//   FormExport28n, Settings.FormDocumentSettings -> задачи ЭОД и настроек
 using System;
 using System.Drawing;
 using System.IO;
@@ -74,47 +74,7 @@ namespace LanvoNo.SmartBudget.Forms
 
     #endregion
 
-    #region Отчеты и выгрузка
-
-    /// <summary>
-    /// Форма отчета (временная замена)
-    /// </summary>
-    public class FormNewReport : BaseMDIChildForm
-    {
-    }
-
-    /// <summary>
-    /// Построитель отчета (временная замена: сообщает, что модуль в разработке)
-    /// </summary>
-    public class ReportClass
-    {
-        private readonly FormNewReport m_form;
-        private readonly string m_reportCode;
-        private readonly string m_objectType;
-
-        public ReportClass(FormNewReport form, string variant, string reportCode, string objectType, string format)
-        {
-            m_form = form;
-            m_reportCode = reportCode;
-            m_objectType = objectType;
-        }
-
-        public void getToolBar()
-        {
-        }
-
-        public void getReportControls()
-        {
-        }
-
-        public void Draw()
-        {
-            ClientLogger.Debug(string.Format("Отчет [{0}, {1}]", m_objectType, m_reportCode));
-            MessageBox.Show(string.Format("Модуль отчетов ({0}) в разработке.", m_objectType), "Отчет",
-                            MessageBoxButtons.OK, MessageBoxIcon.Information);
-            m_form.Dispose();
-        }
-    }
+    #region Выгрузка
 
     /// <summary>
     /// Выгрузка документов 28н (временная замена)

@@ -1,0 +1,127 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Allabex.Reports;
+using Infragistics.Win.UltraWinTree;
+using KSCommon.Services;
+using LanvoNo.SmartBudget.Forms;
+using LanvoNo.SmartBudget.KSBase;
+using LanvoNo.SmartBudget.KSCommon;
+using LanvoNo.SmartBudget.Service;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
+using Xunit;
+
+namespace SmartBudget.Tests
+{
+    /// <summary>Отчеты из навигатора и печать через клиентский код.</summary>
+    public class ReportTests
+    {
+        private static void Connect()
+        {
+            SmartClientSettings.AppServer = Server.Url;
+            SmartClientSettings.ConnectionString = Server.Budget;
+            SmartClientSettings.UserName = "budget";
+            ObjectManager.State = ManagerState.Connected;
+        }
+
+        /// <summary>Двойной щелчок по узлу отчета в навигаторе: открытая форма отчета</summary>
+        private static FormNewReport OpenFromNavigator(string code)
+        {
+            var navigator = new FormNavigator();
+            var tree = (UltraTree)typeof(FormNavigator).GetField("utNavigator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(navigator);
+            TreeManager treeManager = TreeManager.GetTreeManager();
+            ObjectManager manager = ObjectManager.PrepareManager(treeManager);
+            manager.ForceDownload = true;
+            manager.Load();
+            treeManager.BuildTree(tree);
+            tree.ActiveNode = tree.Nodes.Cast<UltraTreeNode>().SelectMany(Flatten).First(n => n.Tag != null && n.Tag.ToString() == code);
+            typeof(FormNavigator).GetMethod("UtNavigator_DoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                                 .Invoke(navigator, new object[] { tree, EventArgs.Empty });
+            return Application.OpenForms.OfType<FormNewReport>().Last();
+        }
+
+        private static System.Collections.Generic.IEnumerable<UltraTreeNode> Flatten(UltraTreeNode node)
+        {
+            return new[] { node }.Concat(node.Nodes.Cast<UltraTreeNode>().SelectMany(Flatten));
+        }
+
+        private static string[] Column(string file, int column)
+        {
+            using (var stream = File.OpenRead(file))
+            {
+                ISheet sheet = new HSSFWorkbook(stream).GetSheetAt(0);
+                return Enumerable.Range(0, sheet.LastRowNum + 1).Select(i => sheet.GetRow(i))
+                                 .Select(r => r == null || r.GetCell(column) == null ? "" : r.GetCell(column).ToString()).ToArray();
+            }
+        }
+
+        [Fact]
+        public void NavigatorReportShowsParametersSavesVariantAndBuildsExcel()
+        {
+            Connect();
+            FormNewReport form = OpenFromNavigator("SQUERY_BUDGET_EXEC");
+            try
+            {
+                ReportClass report = form.Report;
+                Assert.True(form.Visible);
+                Assert.Equal(new[] { "date1", "date2" }, report.Controls.CommonControls().Select(c => c.Code).ToArray());
+                Assert.Equal("01.01.2024", report.Controls.CommonControls()[0].Value);
+                Assert.Single(report.Controls.Trees());
+                Assert.Equal("Разделы", report.Controls.Otbors().Single().Name);
+                Assert.Contains("Основной вариант", report.Variants.Rows.Cast<DataRow>().Select(r => r["VAR_NAME"].ToString()));
+                Assert.NotNull(form.Toolbars.Tools["BUTTON_PRINT_REPORT"]);
+
+                // Вариант выбран, параметр и отбор изменены, отчет построен плагином панели (PrintReport)
+                string variant = report.Variants.Rows.Cast<DataRow>().First(r => r["VAR_NAME"].ToString() == "Основной вариант")["LINK"].ToString();
+                report.ChangeVariant(variant);
+                var date2 = form.Controls.OfType<TableLayoutPanel>().Single().Controls.OfType<DateTimePicker>().Last();
+                date2.Value = new DateTime(2024, 3, 31);
+                var otbor = form.Controls.OfType<TableLayoutPanel>().Single().Controls.OfType<TextBox>().Last();
+                otbor.Text = RazdelLink("0100") + "," + RazdelLink("0500");
+                new LanvoNo.SmartBudget.Plugins.PrintReport().Execute(new object[] { form });
+
+                Assert.True(File.Exists(form.ReportFile), form.ReportFile);
+                // Группировка "По разделам": отбор 0100 и 0500, период по 31.03 (строка 0500 за апрель не входит)
+                string[] razdel = Column(form.ReportFile, 0), summa = Column(form.ReportFile, 1);
+                Assert.Equal("Исполнение бюджета", razdel[0]);
+                Assert.Equal("660", summa[Array.IndexOf(razdel, "0100")]);
+                Assert.Equal("500", summa[Array.IndexOf(razdel, "0500")]);
+                Assert.DoesNotContain("0700", razdel);
+                Assert.Contains("Руководитель ____________ Руководителев П. С.", razdel);
+            }
+            finally
+            {
+                form.Close();
+            }
+
+            // Вариант и параметр прочитаны обратно при новом открытии отчета
+            FormNewReport again = OpenFromNavigator("SQUERY_BUDGET_EXEC");
+            try
+            {
+                string saved = again.Report.Variants.Rows.Cast<DataRow>().First(r => r["LINK"].ToString() == again.Report.Variant)["VAR_NAME"].ToString();
+                Assert.Equal("Основной вариант", saved);
+                Assert.Equal("31.03.2024", again.Report.Controls.CommonControls()[1].Value);
+                Assert.Equal(2, again.Report.Controls.Otbors().Single().SelectedLinks.Split(',').Length);
+            }
+            finally
+            {
+                again.Close();
+            }
+        }
+
+        private static string RazdelLink(string code)
+        {
+            using (var connection = new System.Data.SqlClient.SqlConnection(Server.Budget))
+            {
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText = string.Format("select link from rep_razdel where code='{0}'", code);
+                return Convert.ToString(command.ExecuteScalar());
+            }
+        }
+    }
+}
