@@ -113,6 +113,28 @@ namespace SmartBudget.Tests
             }
         }
 
+        [Fact]
+        public void DocumentTypePrintGoesToReportOrToPrintForm()
+        {
+            Connect();
+            KSSmartService service = Server.Service();
+            // Вид с отчетом печати — узел навигатора отчета; без него — печатная форма по SQL_PRINT вида
+            var report = (ServerQueryResult)service.GetDocType("DOCUMENTS_GOS_NEED", Server.Budget);
+            Assert.Equal("SQUERY_BUDGET_EXEC", ((string[])report.D)[2]);
+            var none = (ServerQueryResult)service.GetDocType("DOCUMENTS_0401060", Server.Budget);
+            Assert.True(none.S);
+            Assert.Null(none.D);
+
+            using (var form = new FormReport("800,802", "", "DOCUMENTS_0401060"))
+            {
+                Assert.True(form.correct);
+                string[] numbers = Column(form.ReportFile, 1);
+                Assert.Contains("1", numbers);
+                Assert.Contains("3", numbers);
+                Assert.DoesNotContain("2", numbers);
+            }
+        }
+
         private static string RazdelLink(string code)
         {
             using (var connection = new System.Data.SqlClient.SqlConnection(Server.Budget))

@@ -54,8 +54,8 @@ namespace LanvoNo.SmartBudget.Forms
         /// </summary>
         public void AddParameter(string caption, Control editor)
         {
-            editor.Dock = DockStyle.Fill;
-            m_parameters.Controls.Add(new Label { Text = caption, AutoSize = true, Anchor = AnchorStyles.Left });
+            editor.Dock = DockStyle.Top;
+            m_parameters.Controls.Add(new Label { Text = caption, AutoSize = true, Anchor = AnchorStyles.Left | AnchorStyles.Top });
             m_parameters.Controls.Add(editor);
         }
 
