@@ -46,7 +46,7 @@ namespace LanvoNo.SmartBudget.Classes
 		private static extern IntPtr LoadLibrary(string lpLibFileName);
 		
 		[DllImport("kernel32", CharSet = CharSet.Ansi)]
-		private static extern Int32 GetProcAddress(IntPtr hModule, string lpProcName);
+		private static extern IntPtr GetProcAddress(IntPtr hModule, string lpProcName);
 
 		public static long LoadScannerLibrary(string path)
 		{
@@ -80,9 +80,9 @@ namespace LanvoNo.SmartBudget.Classes
 		
 		private static T GetDelegate<T>(IntPtr hLib, string functionName)
 		{
-			Int32 fnPtr = GetProcAddress(hLib, functionName);
+			IntPtr fnPtr = GetProcAddress(hLib, functionName);
 			object adrOfFunctionToCall = Marshal.GetDelegateForFunctionPointer(
-				new IntPtr(fnPtr),
+				fnPtr,
 				typeof(T));
 			return (T) adrOfFunctionToCall;
 		}
