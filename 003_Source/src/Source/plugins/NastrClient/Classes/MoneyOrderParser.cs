@@ -149,8 +149,6 @@ namespace LanvoNo.SmartBudget.Classes
                                 case (6):
                                 case (7):
                                 case (8):
-                                    break;
-
                                 case (12):
                                     builder.AppendFormat(
                                         "insert #PP (link," +
@@ -226,6 +224,7 @@ namespace LanvoNo.SmartBudget.Classes
 
                             switch (m_minFinVersion)
                             {
+                                case (1): case (2): case (6): case (8):
                                 case (12):
                                     builder.AppendFormat("insert #PPST (link,link_up,GLAVA,RAZDEL,STATIA,VID,E_KLASS,KKIVNF,KKIVF,ADD_KLASS,KOD_FIN,SUM_STR) " +
                                             "select {0}, {1}", lastPPST, lastPP);

@@ -1,0 +1,240 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using System.Text;
+using KSCommon.Services;
+using LanvoNo.SmartBudget.Classes;
+using LanvoNo.SmartBudget.Interfaces;
+using LanvoNo.SmartBudget.KSBase;
+using LanvoNo.SmartBudget.KSCommon;
+using LanvoNo.SmartBudget.WelraLor;
+using Xunit;
+
+namespace SmartBudget.Tests
+{
+    /// <summary>Электронный обмен (парсеры файлов ЭОД, прием и выгрузка на сервере), первичные документы, считыватель.</summary>
+    public class EdeTests
+    {
+        private static readonly Encoding Cp1251 = Encoding.GetEncoding(1251);
+
+        public EdeTests()
+        {
+            SmartClientSettings.AppServer = Server.Url;
+            SmartClientSettings.ConnectionString = Server.Budget;
+        }
+
+        #region Файлы и прием
+
+        private static string WriteFile(string ext, params string[] lines)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "ede_" + Guid.NewGuid().ToString("N").Substring(0, 8) + "." + ext);
+            File.WriteAllText(path, string.Join("\r\n", lines) + "\r\n", Cp1251);
+            return path;
+        }
+
+        private static string Line(string code, int count, params object[] pairs)
+        {
+            var values = Enumerable.Repeat("", count).ToArray();
+            for (int i = 0; i < pairs.Length; i += 2)
+                values[(int)pairs[i] - 1] = pairs[i + 1].ToString();
+            return code + "|" + string.Join("|", values) + "|";
+        }
+
+        private static string Protocol(string file)
+        {
+            switch (Path.GetExtension(file).Substring(1, 2).ToUpper())
+            {
+                case "ZS": return "PROTOCOLS_EOD_0401002";
+                case "BR": case "LB": return "PROTOCOLS_EOD_7700022";
+                default: return "PROTOCOLS_EOD_0510033_OUT";
+            }
+        }
+
+        /// <summary>Скрипт парсера и список документов файла, как их получает прием ЭОД</summary>
+        private static DataTable GetList(string file, out byte[] script)
+        {
+            IParser parser = ParserBuilder.GetParser(file);
+            string sql = parser.SqlScriptCreate + parser.SqlScriptInsert;
+            script = Misc.SerializeAndCompress(sql);
+            ServerQueryResult r = Server.Service().EDEGetDocumentList(Server.Budget, script, Protocol(file));
+            Assert.True(r.S, r.L);
+            return Misc.UnPackData<DataSet>((byte[])r.D).Tables[0];
+        }
+
+        private static ServerQueryResult Save(string file, DataTable list)
+        {
+            byte[] script;
+            GetList(file, out script);
+            string sql = Misc.UnPackData<string>(script) + " create table #smartedelinks (link int) "
+                         + string.Concat(list.Rows.Cast<DataRow>().Select(r => string.Format("insert #smartedelinks (link) values ({0}) ", r[0])));
+            return Server.Service().EDESaveDocuments(Server.Budget, Misc.SerializeAndCompress(sql), Protocol(file));
+        }
+
+        private static object Scalar(string sql)
+        {
+            using (var c = new SqlConnection(Server.Budget))
+            {
+                c.Open();
+                return new SqlCommand(sql, c).ExecuteScalar();
+            }
+        }
+
+        private static string Unique()
+        {
+            return DateTime.Now.Ticks.ToString().Substring(9);
+        }
+
+        [Fact]
+        public void PaymentOrderFileBecomesDocumentWithReplacedSymbols()
+        {
+            string num = Unique();
+            string file = WriteFile("PP1", "FK|2007.07|Банк|1.0||",
+                Line("PP", 42, 1, num, 2, "15.03.2024", 4, "1234550", 19, "7705000005", 20, "770501001", 21, "ООО Новый поставщик",
+                     32, "Оплата по счету \u2116 7\u0007"),
+                Line("PPST", 14, 1, "901", 2, "0104", 3, "0100000000", 4, "244", 13, "1234550"));
+            DataTable list = GetList(file, out _);
+            Assert.Equal("EDE_DOCUMENTS", list.TableName);
+            Assert.Equal(num, list.Rows[0]["Номер"]);
+            Assert.Equal(12345.50m, list.Rows[0]["Сумма"]);
+
+            ServerQueryResult saved = Save(file, list);
+            Assert.True(saved.S, saved.L);
+            Assert.Contains("создано 1", Misc.UnPackData<string>((byte[])saved.D));
+            Assert.Equal("Оплата по счету N 7", Scalar("select nazn from doc_header where numdoc = '" + num + "'"));
+            Assert.Equal("ООО Новый поставщик", Scalar("select c.name from doc_header h join s_corr c on c.link = h.corr where h.numdoc = '" + num + "'"));
+            Assert.Equal(720, Scalar("select kbk from doc_header where numdoc = '" + num + "'"));
+
+            ServerQueryResult again = Save(file, list);
+            Assert.False(again.S);
+            Assert.Contains("уже есть", Misc.UnPackData<string>((byte[])again.D));
+        }
+
+        [Theory]
+        [InlineData("PP", "2005.08", 41, 13, 12, true)]
+        [InlineData("RP", "MFRF|2005.01", 41, 10, 9, false)]
+        [InlineData("PF", "MFRF|2005.02", 41, 9, 8, false)]
+        [InlineData("PP", "2005.06", 41, 10, 9, false)]
+        [InlineData("ZS", "2005.12", 47, 10, 10, false)]
+        [InlineData("ZS", "2005.08", 47, 10, 10, false)]
+        [InlineData("ZS", "MFRF|2005.01", 47, 10, 10, false)]
+        [InlineData("ZS", "2005.06", 47, 10, 10, false)]
+        public void PaymentFilesOfEachFormatVersionAreListed(string ext, string version, int ppFields, int ppstFields, int sumField, bool kopecks)
+        {
+            string file = WriteFile(ext + "1", (version.StartsWith("MFRF") ? version : "FK|" + version) + "|Банк||",
+                Line("PP", ppFields, 1, "77", 2, "2024-03-20", 4, kopecks ? "50000" : "500.00", 21, "Получатель", 19, "7701000001"),
+                Line("PPST", ppstFields, 1, "901", sumField, kopecks ? "50000" : "500.00"));
+            DataRow row = GetList(file, out _).Rows[0];
+            Assert.Equal("77", row["Номер"]);
+            Assert.Equal(500m, row["Сумма"]);
+        }
+
+        [Theory]
+        [InlineData("BR1", "2006.02", 24, 3, "Бюджетная роспись")]
+        [InlineData("LB1", "2008.08", 25, 4, "Лимиты бюджетных обязательств")]
+        public void BudgetScheduleFilesBecomeDocumentsWithRows(string ext, string version, int rlstFields, int rloFields, string kind)
+        {
+            string num = Unique();
+            string file = WriteFile(ext, "FK|2007.07|Финорган|" + version + "|",
+                Line("RL", 17, 4, num, 5, "01.02.2024", 8, "Управление образования"),
+                Line("RLO", rloFields, 1, "5", 3, "Решение о бюджете"),
+                Line("RLST", rlstFields, 1, "901", 2, "0104", 3, "0100000000", 4, "244", rlstFields - 14, "100.50", rlstFields - 13, "200"),
+                Line("RLST", rlstFields, 1, "902", rlstFields - 14, "10"));
+            DataTable list = GetList(file, out _);
+            Assert.Equal(310.5m, list.Rows[0]["Сумма"]);
+            Assert.StartsWith(kind, list.Rows[0]["Назначение"].ToString());
+
+            ServerQueryResult saved = Save(file, list);
+            Assert.True(saved.S, saved.L);
+            Assert.Equal(2L, Convert.ToInt64(Scalar("select count(*) from doc_rows r join doc_header h on h.link = r.link_up where h.numdoc = '" + num
+                                                     + "' and h.object = obj_id('DOCUMENTS_7700022')")));
+        }
+
+        [Fact]
+        public void UnknownFormatIsRefused()
+        {
+            var ex = Assert.Throws<SmartException>(() => ParserBuilder.GetParser(WriteFile("PP1", "FK|2003.01|Банк||", "PP|1|")));
+            Assert.Equal("Формат не поддерживается.", ex.UserMessage);
+            Assert.Null(ParserBuilder.GetParser(WriteFile("TXT", "FK|2007.07|Банк||")));
+        }
+
+        #endregion
+
+        #region Выгрузка
+
+        [Fact]
+        public void ExportFileOfPaymentOrdersReadsBackByParser()
+        {
+            ServerQueryResult r = Server.Service().GEdeFileText(Server.Budget, "DOCUMENTS_0401060", "800,801");
+            Assert.True(r.S, r.L);
+            DataTable t = Misc.UnPackData<DataTable>((byte[])r.D);
+            string name = (string)t.Select("NAME = 'FILENAME'")[0]["DATA"];
+            byte[] bytes = (byte[])t.Select("NAME = 'BYTES'")[0]["DATA"];
+            Assert.Matches(@"^PP\d{4}\.PP1$", name);
+
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N").Substring(0, 6) + "_" + name);
+            File.WriteAllBytes(file, bytes);
+            DataTable list = GetList(file, out _);
+            Assert.Equal(new[] { 12500m, 84300.50m }, list.Rows.Cast<DataRow>().Select(x => (decimal)x["Сумма"]).ToArray());
+            Assert.Equal("АО «Теплосеть»", list.Rows[1]["Корреспондент"]);
+
+            t = Misc.UnPackData<DataTable>((byte[])Server.Service().GEdeFileText(Server.Budget, "DOCUMENTS_GOS_NEED", "810").D);
+            Assert.Contains("не предусмотрена", (string)t.Select("NAME = 'FILENAME'")[0]["DATA"]);
+            Assert.Equal(DBNull.Value, t.Select("NAME = 'BYTES'")[0]["DATA"]);
+        }
+
+        #endregion
+
+        #region Первичные документы и считыватель
+
+        [Fact]
+        public void PrimaryDocumentIsStoredListedAndRemoved()
+        {
+            KSSmartService service = Server.Service();
+            byte[] image = Encoding.ASCII.GetBytes("scan " + Guid.NewGuid());
+            ServerQueryResult added = service.AddPrimaryDocument(Server.Budget, ValmeNex.Compress(image), "scan.png", true);
+            Assert.True(added.S, added.L);
+            string path = (string)added.D;
+            Assert.StartsWith("uploads/budget/scan", path);
+
+            ServerQueryResult got = service.GetPrimaryDocument(Server.Budget, path, true);
+            Assert.Equal(image, ValmeNex.Decompress((byte[])got.D));
+
+            string link = Scalar(string.Format("insert into doc_header (object, numdoc, filename, path, link_doc) values "
+                                               + "(obj_id('DOCUMENT_MODE_PRIMARY_IMAGE'), '2', 'scan.png', '{0}', 801) returning link", path)).ToString();
+            DataTable list = Misc.UnPackData<DataTable>((byte[])service.GetPrimaryDocumentsList(Server.Budget, Server.Url, new[] { "801" }).D);
+            Assert.Equal(path, list.Select("LINK = " + link)[0]["PATH"]);
+
+            Assert.True(service.RemovePrimaryDocuments(Server.Budget, Server.Url, "0", link).S);
+            list = Misc.UnPackData<DataTable>((byte[])service.GetPrimaryDocumentsList(Server.Budget, Server.Url, new[] { "801" }).D);
+            Assert.Empty(list.Select("LINK = " + link));
+        }
+
+        [Fact]
+        public void ScannerReadsCardFromLibraryFolderOfSetting()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "aps_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string lib = Path.Combine(dir, "BPKnlApi.dll");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BPKnlApi.dll"), lib);
+            SmartClientSettings.ReaderDllPath = lib;
+            Assert.Equal(0L, PaymentScanner.LoadScannerLibrary(SmartClientSettings.ReaderDllPath));
+            try
+            {
+                string xml;
+                Assert.Equal(0, PaymentScanner.GetPaymentXMLData(out xml));
+                Assert.Equal("", xml);
+                File.WriteAllText(Path.Combine(dir, "BPKnlApi.xml"), "<Doc DocId=\"1\"><f1>5</f1><f9>ООО «Ромашка»</f9></Doc>");
+                Assert.Equal(0, PaymentScanner.GetPaymentXMLData(out xml));
+                Assert.Equal("<Doc DocId=\"1\"><f1>5</f1><f9>ООО «Ромашка»</f9></Doc>", xml);
+            }
+            finally
+            {
+                PaymentScanner.CloseLibrary();
+            }
+        }
+
+        #endregion
+    }
+}
