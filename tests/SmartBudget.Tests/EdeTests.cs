@@ -4,7 +4,9 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 using KSCommon.Services;
+using LanvoNo.SmartBudget.Forms;
 using LanvoNo.SmartBudget.Classes;
 using LanvoNo.SmartBudget.Interfaces;
 using LanvoNo.SmartBudget.KSBase;
@@ -109,6 +111,7 @@ namespace SmartBudget.Tests
             ServerQueryResult again = Save(file, list);
             Assert.False(again.S);
             Assert.Contains("уже есть", Misc.UnPackData<string>((byte[])again.D));
+            Scalar("delete from doc_header where numdoc = '" + num + "' and object = obj_id('DOCUMENTS_0401060')");
         }
 
         [Theory]
@@ -182,6 +185,43 @@ namespace SmartBudget.Tests
             t = Misc.UnPackData<DataTable>((byte[])Server.Service().GEdeFileText(Server.Budget, "DOCUMENTS_GOS_NEED", "810").D);
             Assert.Contains("не предусмотрена", (string)t.Select("NAME = 'FILENAME'")[0]["DATA"]);
             Assert.Equal(DBNull.Value, t.Select("NAME = 'BYTES'")[0]["DATA"]);
+        }
+
+        [Fact]
+        public void Export28nWritesFilePerTaxInspectionWithItsPayments()
+        {
+            Scalar("insert into doc_header (object, numdoc, date_doc, summa, corr, kbk, nazn) values "
+                   + "(obj_id('DOCUMENTS_0401060'), '28', '2023-05-10', 700.00, 705, 720, 'НДФЛ за апрель') returning link");
+            string dir = Path.Combine(Path.GetTempPath(), "tax_" + Guid.NewGuid().ToString("N"));
+            var form = new FormExport28n();
+            form.Show();
+            try
+            {
+                var all = Controls(form).ToArray();
+                var dates = all.OfType<DateTimePicker>().ToArray();
+                dates[0].Value = new DateTime(2023, 5, 1);
+                dates[1].Value = new DateTime(2023, 5, 31);
+                all.OfType<TextBox>().First(t => !t.Multiline).Text = dir;
+                all.OfType<Button>().First(b => b.Text == "Выгрузить").PerformClick();
+                string[] files = Directory.GetFiles(dir);
+                Assert.Equal(new[] { "TX7701_0531.PP1" }, files.Select(Path.GetFileName).ToArray());
+                DataRow row = GetList(files[0], out _).Rows[0];
+                Assert.Equal(700m, row["Сумма"]);
+
+                all.OfType<CheckBox>().First().Checked = false;
+                all.OfType<Button>().First(b => b.Text == "Выгрузить").PerformClick();
+                Assert.Equal(2, Directory.GetFiles(dir).Length);
+            }
+            finally
+            {
+                form.Close();
+                Scalar("delete from doc_header where numdoc = '28' and corr = 705");
+            }
+        }
+
+        private static System.Collections.Generic.IEnumerable<Control> Controls(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
         }
 
         #endregion

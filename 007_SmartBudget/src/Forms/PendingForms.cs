@@ -1,9 +1,9 @@
 // Временные замены форм, которые открывает навигатор, пока их файлы не собираются
-// (журнал, отчеты, выгрузка 28н, настройки документа, менеджер кэша приходят со своими задачами).
+// (журнал, отчеты, настройки документа, менеджер кэша приходят со своими задачами).
 // Каждый класс удаляется из этого файла, когда в SmartBudget.csproj включается его настоящий файл:
 //   FormDocList         -> 003_Source/src/SmartBudget/SmartBudget/Client/FormDocList.cs (+Designer)
 //   FormSelectTemporary -> 007_SmartBudget/src/Forms/FormSelectTemporary.cs
-//   FormNewReport, ReportClass, FormExport28n, Settings.FormDocumentSettings -> задачи отчетов, ЭОД и настроек
+//   FormNewReport, ReportClass, Settings.FormDocumentSettings -> задачи отчетов и настроек
 using System;
 using System.Drawing;
 using System.IO;
@@ -113,24 +113,6 @@ namespace LanvoNo.SmartBudget.Forms
             MessageBox.Show(string.Format("Модуль отчетов ({0}) в разработке.", m_objectType), "Отчет",
                             MessageBoxButtons.OK, MessageBoxIcon.Information);
             m_form.Dispose();
-        }
-    }
-
-    /// <summary>
-    /// Выгрузка документов 28н (временная замена)
-    /// </summary>
-    public class FormExport28n : Form
-    {
-        public FormExport28n()
-        {
-            Text = "Выгрузка документов 28н";
-            Size = new Size(400, 150);
-            StartPosition = FormStartPosition.CenterParent;
-            var label = new Label();
-            label.Dock = DockStyle.Fill;
-            label.TextAlign = ContentAlignment.MiddleCenter;
-            label.Text = "Модуль выгрузки документов 28н в разработке.";
-            Controls.Add(label);
         }
     }
 

@@ -9,6 +9,7 @@
 --   EDESaveDocuments       <скрипт парсера + #smartedelinks(link) — выбранные документы>,
 --                          exec SIMPLEEOD @ObjCode, @isShowList = 0, @TableLinks = '#smartedelinks'
 --                          -> набор (htmlcode, nresult): протокол; nresult 0 — все созданы, 1 — часть пропущена, 3 — ни одного
+--   ExecutePackedDataSet   exec EOD_TAX_OUT @dBegin, @dEnd, @nNotEmpty — файлы выгрузки 28н (FormExport28n)
 --   GEdeFileText           #eodlinks(link), exec web_eod_form_text @cDocCode, @cTable, @filename OUTPUT (RETURN 0 —
 --                          текст файла, иначе сообщение об ошибке)
 --   GetPrimaryDocumentsList / RemovePrimaryDocuments
@@ -177,8 +178,30 @@ begin
 end $$;
 
 -- ---------- ЭОД: выгрузка ----------
--- exec web_eod_form_text @cDocCode, @cTable = '#eodlinks', @filename OUTPUT: текст файла платежных поручений
--- в формате 2007.07 (строки PP и PPST, суммы в копейках), имя файла PPммдд.PP1; ошибка — RETURN 1 и текст сообщения.
+-- Строки PP и PPST платежных поручений links в формате 2007.07 (суммы в копейках), по дате; null — нет документов.
+create function dbo.eod_pp_lines(links int[]) returns text language sql stable as $$
+    select string_agg(
+               'PP|' || array_to_string(array[h.numdoc, to_char(h.date_doc, 'DD.MM.YYYY'), '', to_char(h.summa * 100, 'FM999999999990'),
+                   '', '', '', '', ua.name, ua.caccount, '', '', '', '', '', '', '', '',
+                   c.inn, c.kpp, c.name, '', '', '', '', '', '', '', '', '', '',
+                   h.nazn, '', '', k.account, '', '', '', '', '', '', ''], '|', '') || '|' || E'\r\n'
+               || 'PPST|' || array_to_string(array[substr(k.account, 1, 3), substr(k.account, 4, 4), substr(k.account, 8, 10),
+                   substr(k.account, 18, 3), substr(k.account, 21, 3), '', '', '', '', '', '', '',
+                   to_char(h.summa * 100, 'FM999999999990'), ''], '|', '') || '|',
+               E'\r\n' order by h.date_doc, h.link)
+    from dbo.doc_header h
+    left join dbo.s_corr c on c.link = h.corr
+    left join dbo.s_account k on k.link = h.kbk
+    left join lateral (select u.name, u.caccount from dbo.s_user_account u where u.account = h.account limit 1) ua on true
+    where h.link = any(links) and h.object = dbo.obj_id('DOCUMENTS_0401060')
+$$;
+
+-- Заголовок файла ЭОД
+create function dbo.eod_header() returns text language sql stable as
+$$ select 'FK|2007.07|Smart-Бюджет|' || coalesce(dbo.get_val('PROJECT', 'RELEASE_NUMBER', 0), '') || '||' || E'\r\n' $$;
+
+-- exec web_eod_form_text @cDocCode, @cTable = '#eodlinks', @filename OUTPUT: файл платежных поручений
+-- (имя PPммдд.PP1); ошибка — RETURN 1 и текст сообщения.
 create function dbo.web_eod_form_text(cdoccode varchar, ctable varchar, out filename varchar, out return_value int, out rs refcursor)
 language plpgsql as $$
 declare links int[]; body text;
@@ -189,29 +212,37 @@ begin
         open rs for select format('Выгрузка документов вида «%s» не предусмотрена', coalesce(dbo.obj_name(dbo.obj_id(cdoccode)), cdoccode));
         return;
     end if;
-    select string_agg(
-               'PP|' || array_to_string(array[h.numdoc, to_char(h.date_doc, 'DD.MM.YYYY'), '', to_char(h.summa * 100, 'FM999999999990'),
-                   '', '', '', '', coalesce(ua.name, ''), coalesce(ua.caccount, ''), '', '', '', '', '', '', '', '',
-                   coalesce(c.inn, ''), coalesce(c.kpp, ''), coalesce(c.name, ''), '', '', '', '', '', '', '', '', '', '',
-                   coalesce(h.nazn, ''), '', '', coalesce(k.account, ''), '', '', '', '', '', '', ''], '|', '') || '|' || E'\r\n'
-               || 'PPST|' || array_to_string(array[substr(k.account, 1, 3), substr(k.account, 4, 4), substr(k.account, 8, 10),
-                   substr(k.account, 18, 3), substr(k.account, 21, 3), '', '', '', '', '', '', '',
-                   to_char(h.summa * 100, 'FM999999999990'), ''], '|', '') || '|',
-               E'\r\n' order by h.date_doc, h.link)
-      into body
-    from dbo.doc_header h
-    left join dbo.s_corr c on c.link = h.corr
-    left join dbo.s_account k on k.link = h.kbk
-    left join lateral (select u.name, u.caccount from dbo.s_user_account u where u.account = h.account limit 1) ua on true
-    where h.link = any(links) and h.object = dbo.obj_id(cdoccode);
+    body := dbo.eod_pp_lines(links);
     if body is null then
         open rs for select 'Нет сохраненных платежных поручений для выгрузки'::text;
         return;
     end if;
     return_value := 0;
     filename := 'PP' || to_char(current_date, 'MMDD') || '.PP1';
-    open rs for select 'FK|2007.07|Smart-Бюджет|' || coalesce(dbo.get_val('PROJECT', 'RELEASE_NUMBER', 0), '') || '||' || E'\r\n' || body || E'\r\n';
+    open rs for select dbo.eod_header() || body || E'\r\n';
 end $$;
+
+-- exec EOD_TAX_OUT @dBegin, @dEnd (гггг-мм-дд), @nNotEmpty: выгрузка 28н — по файлу на налоговую инспекцию
+-- (корреспондент с кодом СОНО, COLUMN_DICT_IMNS_SONO) с платежными поручениями ей за период; @nNotEmpty = 1 — без пустых.
+create function dbo.eod_tax_out(dbegin date, dend date, nnotempty int default 0)
+returns table("FILENAME" varchar, "TEXT" text, "CNT" int) language sql stable as $$
+    select format('TX%s_%s.PP1', a.value, to_char(dend, 'MMDD'))::varchar,
+           dbo.eod_header() || coalesce(dbo.eod_pp_lines(d.links) || E'\r\n', ''), coalesce(array_length(d.links, 1), 0)
+    from dbo.s_corr c
+    join dbo.s_corr_app a on a.link_up = c.link and a.object = dbo.obj_id('COLUMN_DICT_IMNS_SONO')
+    cross join lateral (select array_agg(h.link) links from dbo.doc_header h where h.object = dbo.obj_id('DOCUMENTS_0401060')
+                        and h.corr = c.link and h.date_doc between dbegin and dend) d
+    where coalesce(nnotempty, 0) = 0 or d.links is not null
+    order by a.value
+$$;
+
+-- Налоговые инспекции (получатели налоговых платежей)
+insert into dbo.s_corr (link, name, inn, kpp) values
+    (705, 'ИФНС России № 1 по г. Москве',  '7701111111', '770101001'),
+    (706, 'ИФНС России № 2 по г. Москве',  '7702222222', '770201001');
+insert into dbo.s_corr_app (link_up, object, value) values
+    (705, dbo.obj_id('COLUMN_DICT_IMNS_SONO'), '7701'),
+    (706, dbo.obj_id('COLUMN_DICT_IMNS_SONO'), '7702');
 
 -- ---------- первичные документы ----------
 -- exec SET_GET_PRIMARY_IMAGE @cMode = 'list' | 'del', @cTable: список образов документов из таблицы (или самих образов);
