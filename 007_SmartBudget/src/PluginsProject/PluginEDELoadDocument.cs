@@ -25,7 +25,7 @@ namespace LanvoNo.SmartBudget.Plugins
                 string fname = dialog.FileName;
                 FormEDE f = new FormEDE(fname, doc_list, true);
                 f.ShowDialog();
-                if (f.Success)
+                if (f.Success && doc_list != null)
                 {
                     doc_list.RefreshAsync(true);
                 }
