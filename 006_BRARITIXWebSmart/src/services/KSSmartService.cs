@@ -243,6 +243,84 @@ namespace LanvoNo.SmartBudget.Services
         { return SignatureService.CheckRevocationList(connectionString); }
         #endregion
 
+        #region Настройки документов
+        [WebMethod]
+        public ServerQueryResult GetDocumentSettings(string connectionString, string documentCode)
+        { return DocumentSettingsService.GetDocumentSettings(connectionString, documentCode); }
+
+        [WebMethod]
+        public ServerQueryResult GetUserList(string connectionString, bool getSelects)
+        { return DocumentSettingsService.GetUserList(connectionString, getSelects); }
+
+        [WebMethod]
+        public ServerQueryResult SaveParamValue(string connectionString, string[] codes, string value)
+        { return DocumentSettingsService.SaveParamValue(connectionString, codes, value); }
+
+        [WebMethod]
+        public ServerQueryResult GetOperData(string connectionString, string settingCode, string propertyCode)
+        { return DocumentSettingsService.GetOperData(connectionString, settingCode, propertyCode); }
+
+        [WebMethod]
+        public ServerQueryResult GetConditionCheckedCodes(string connectionString, string settingCode, string automatLink, string elemLink)
+        { return DocumentSettingsService.GetConditionCheckedCodes(connectionString, settingCode, automatLink, elemLink); }
+
+        [WebMethod]
+        public ServerResult OperDelete(string connectionString, string automatLink, string settingCode, string[] vals)
+        { return DocumentSettingsService.OperDelete(connectionString, automatLink, settingCode, vals); }
+
+        [WebMethod]
+        public ServerQueryResult DeleteOperItem(string connectionString, string link)
+        { return DocumentSettingsService.DeleteOperItem(connectionString, link); }
+
+        [WebMethod]
+        public ServerQueryResult InsertOperation(string connectionString, string automatLink, string propertyCode, string[] ops)
+        { return DocumentSettingsService.InsertOperation(connectionString, automatLink, propertyCode, ops); }
+
+        [WebMethod]
+        public ServerQueryResult FuncInsert(string connectionString, string funcType, string parentLink, string[] childObjects)
+        { return DocumentSettingsService.FuncInsert(connectionString, funcType, parentLink, childObjects); }
+
+        [WebMethod]
+        public ServerQueryResult FuncUpdate(string connectionString, string parentLink, string oid, string funcType)
+        { return DocumentSettingsService.FuncUpdate(connectionString, parentLink, oid, funcType); }
+
+        [WebMethod]
+        public ServerQueryResult InsertCondition(string connectionString, string[] condParams, string[] checks, string parentLink)
+        { return DocumentSettingsService.InsertCondition(connectionString, condParams, checks, parentLink); }
+
+        [WebMethod]
+        public ServerQueryResult UpdateCondition(string connectionString, string oid, string[] condParams, string[] checks, string parentLink)
+        { return DocumentSettingsService.UpdateCondition(connectionString, oid, condParams, checks, parentLink); }
+
+        [WebMethod]
+        public ServerQueryResult ExportAutomat(string connectionString, string automatLink, string propertyCode, string[] operLinks, bool allExport)
+        { return DocumentSettingsService.ExportAutomat(connectionString, automatLink, propertyCode, operLinks, allExport); }
+
+        [WebMethod]
+        public ServerQueryResult ImportAutomat(string connectionString, string automatLink, string propertyCode, string importData, bool replace)
+        { return DocumentSettingsService.ImportAutomat(connectionString, automatLink, propertyCode, importData, replace); }
+
+        [WebMethod]
+        public ServerQueryResult GenerateAutomatSql(string connectionString, string automatLink, string propertyCode)
+        { return DocumentSettingsService.GenerateAutomatSql(connectionString, automatLink, propertyCode); }
+
+        [WebMethod]
+        public ServerQueryResult GetFmtData(string connectionString, string settingCode, string propertyCode, string uid)
+        { return DocumentSettingsService.GetFmtData(connectionString, settingCode, propertyCode, uid); }
+
+        [WebMethod]
+        public ServerQueryResult SaveFmtPrim(string connectionString, string settingCode, string propertyCode, string[] fmtData, string uid)
+        { return DocumentSettingsService.SaveFmtPrim(connectionString, settingCode, propertyCode, fmtData, uid); }
+
+        [WebMethod]
+        public ServerQueryResult SetFmtQueryId(string connectionString, string settingCode, string queryId, string uid)
+        { return DocumentSettingsService.SetFmtQueryId(connectionString, settingCode, queryId, uid); }
+
+        [WebMethod]
+        public ServerQueryResult ExportFmtPrim(string connectionString, string[] exportParams)
+        { return DocumentSettingsService.ExportFmtPrim(connectionString, exportParams); }
+        #endregion
+
         #region Отчеты
         /// <summary>Конструктор NewReportService задает журналу отчетов (Allabex.Loggers) путь к log.config сайта</summary>
         private static void InitReports()

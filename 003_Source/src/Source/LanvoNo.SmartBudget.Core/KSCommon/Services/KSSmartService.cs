@@ -463,6 +463,159 @@ namespace KSCommon.Services
             return (ServerQueryResult)results[0];
         }
         #endregion
+        #region Настройки документов
+        [SoapDocumentMethod(ActionPrefix + "GetDocumentSettings", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult GetDocumentSettings(string connectionString, string documentCode)
+        {
+            object[] results = Invoke("GetDocumentSettings", new object[] {connectionString, documentCode});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "GetUserList", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult GetUserList(string connectionString, bool getSelects)
+        {
+            object[] results = Invoke("GetUserList", new object[] {connectionString, getSelects});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "SaveParamValue", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult SaveParamValue(string connectionString, string[] codes, string value)
+        {
+            object[] results = Invoke("SaveParamValue", new object[] {connectionString, codes, value});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "GetOperData", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult GetOperData(string connectionString, string settingCode, string propertyCode)
+        {
+            object[] results = Invoke("GetOperData", new object[] {connectionString, settingCode, propertyCode});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "GetConditionCheckedCodes", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult GetConditionCheckedCodes(string connectionString, string settingCode, string automatLink, string elemLink)
+        {
+            object[] results = Invoke("GetConditionCheckedCodes", new object[] {connectionString, settingCode, automatLink, elemLink});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "OperDelete", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SR", IsNullable = true)]
+        public ServerResult OperDelete(string connectionString, string automatLink, string settingCode, string[] vals)
+        {
+            object[] results = Invoke("OperDelete", new object[] {connectionString, automatLink, settingCode, vals});
+            return (ServerResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "DeleteOperItem", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult DeleteOperItem(string connectionString, string link)
+        {
+            object[] results = Invoke("DeleteOperItem", new object[] {connectionString, link});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "InsertOperation", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult InsertOperation(string connectionString, string automatLink, string propertyCode, string[] ops)
+        {
+            object[] results = Invoke("InsertOperation", new object[] {connectionString, automatLink, propertyCode, ops});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "FuncInsert", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult FuncInsert(string connectionString, string funcType, string parentLink, string[] childObjects)
+        {
+            object[] results = Invoke("FuncInsert", new object[] {connectionString, funcType, parentLink, childObjects});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "FuncUpdate", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult FuncUpdate(string connectionString, string parentLink, string oid, string funcType)
+        {
+            object[] results = Invoke("FuncUpdate", new object[] {connectionString, parentLink, oid, funcType});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "InsertCondition", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult InsertCondition(string connectionString, string[] condParams, string[] checks, string parentLink)
+        {
+            object[] results = Invoke("InsertCondition", new object[] {connectionString, condParams, checks, parentLink});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "UpdateCondition", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult UpdateCondition(string connectionString, string oid, string[] condParams, string[] checks, string parentLink)
+        {
+            object[] results = Invoke("UpdateCondition", new object[] {connectionString, oid, condParams, checks, parentLink});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "ExportAutomat", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult ExportAutomat(string connectionString, string automatLink, string propertyCode, string[] operLinks, bool allExport)
+        {
+            object[] results = Invoke("ExportAutomat", new object[] {connectionString, automatLink, propertyCode, operLinks, allExport});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "ImportAutomat", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult ImportAutomat(string connectionString, string automatLink, string propertyCode, string importData, bool replace)
+        {
+            object[] results = Invoke("ImportAutomat", new object[] {connectionString, automatLink, propertyCode, importData, replace});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "GenerateAutomatSql", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult GenerateAutomatSql(string connectionString, string automatLink, string propertyCode)
+        {
+            object[] results = Invoke("GenerateAutomatSql", new object[] {connectionString, automatLink, propertyCode});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "GetFmtData", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult GetFmtData(string connectionString, string settingCode, string propertyCode, string uid)
+        {
+            object[] results = Invoke("GetFmtData", new object[] {connectionString, settingCode, propertyCode, uid});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "SaveFmtPrim", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult SaveFmtPrim(string connectionString, string settingCode, string propertyCode, string[] fmtData, string uid)
+        {
+            object[] results = Invoke("SaveFmtPrim", new object[] {connectionString, settingCode, propertyCode, fmtData, uid});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "SetFmtQueryId", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult SetFmtQueryId(string connectionString, string settingCode, string queryId, string uid)
+        {
+            object[] results = Invoke("SetFmtQueryId", new object[] {connectionString, settingCode, queryId, uid});
+            return (ServerQueryResult)results[0];
+        }
+
+        [SoapDocumentMethod(ActionPrefix + "ExportFmtPrim", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: XmlElement("SQR", IsNullable = true)]
+        public ServerQueryResult ExportFmtPrim(string connectionString, string[] exportParams)
+        {
+            object[] results = Invoke("ExportFmtPrim", new object[] {connectionString, exportParams});
+            return (ServerQueryResult)results[0];
+        }
+        #endregion
         #region Отчеты
         [SoapDocumentMethod(ActionPrefix + "GetReportSettings", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         [return: XmlElement("SQR", IsNullable = true)]
