@@ -104,6 +104,16 @@ namespace LanvoNo.SmartBudget.Settings
             m_propValue = PropertyDescription[m_baseLength];
         }
 
+        public override ServerResult ResetUserProperty()
+        {
+            return DocSetting.ResetProperty(m_settingCode, PropertyCode, m_users.CurrentUid, false);
+        }
+
+        public override ServerResult ResetAll()
+        {
+            return DocSetting.ResetProperty(m_settingCode, PropertyCode, m_users.CurrentUid, true);
+        }
+
         #endregion
 
         #region Работа с деревом операций

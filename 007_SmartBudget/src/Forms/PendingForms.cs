@@ -3,7 +3,9 @@
 // Каждый класс удаляется из этого файла, когда в SmartBudget.csproj включается его настоящий файл:
 //   FormDocList         -> 003_Source/src/SmartBudget/SmartBudget/Client/FormDocList.cs (+Designer)
 //   FormSelectTemporary -> 007_SmartBudget/src/Forms/FormSelectTemporary.cs
-//   FormNewReport, ReportClass, FormExport28n, Settings.FormDocumentSettings -> задачи отчетов, ЭОД и настроек
+//   FormNewReport, ReportClass, FormExport28n -> задачи отчетов и ЭОД
+//   DocumentClasses.DocumentSchema, Dictionary, DictionaryCallParametres (то, что зовут настройки документа)
+//     -> задачи журнала (DocumentSchema) и редактора документа (Dictionary)
 using System;
 using System.Drawing;
 using System.IO;
@@ -137,23 +139,134 @@ namespace LanvoNo.SmartBudget.Forms
     #endregion
 }
 
-namespace LanvoNo.SmartBudget.Settings
+namespace LanvoNo.SmartBudget.DocumentClasses
 {
+    using System.Data;
+    using System.Linq;
+    using global::KSCommon.Services;
+    using LanvoNo.SmartBudget.Interfaces;
+    using LanvoNo.SmartBudget.KSCommon;
+    using LanvoNo.SmartBudget.WelraLor;
+
     /// <summary>
-    /// Настройки документа (временная замена)
+    /// Схема документа (временная замена для настроек документа: код объекта и CLOSE_CODE из GetSchema)
     /// </summary>
-    public class FormDocumentSettings : Form
+    public class DocumentSchema : ILoadResult, IGetable
     {
-        public FormDocumentSettings(string documentCode)
+        private readonly string m_code;
+
+        public DocumentSchema(string objectCode) { m_code = objectCode; }
+
+        public string CloseCode { get; private set; }
+
+        public ServerResult LoadResult { get; set; }
+
+        public ServerResult GetFromWebService(KSSmartService service)
         {
-            Text = string.Format("Настройки документа [{0}]", documentCode);
-            Size = new Size(400, 150);
-            StartPosition = FormStartPosition.CenterParent;
-            var label = new Label();
-            label.Dock = DockStyle.Fill;
-            label.TextAlign = ContentAlignment.MiddleCenter;
-            label.Text = string.Format("Модуль настроек документа {0} в разработке.", documentCode);
-            Controls.Add(label);
+            ServerQueryResult res = service.GetSchema(SmartClientSettings.ConnectionString, m_code);
+            if (res.S)
+                CloseCode = Misc.UnPackData<ObjectSchema>(res.D as byte[]).ObjectProperties.Tables[0].Rows[0]["CLOSE_CODE"].ToString();
+            return res;
+        }
+    }
+
+    /// <summary>Параметры вызова справочника (временная замена)</summary>
+    public class DictionaryCallParametres
+    {
+        public string DictionaryCode { get; set; }
+        public string Value { get; set; }
+    }
+
+    /// <summary>
+    /// Справочник (временная замена для настроек документа): строки GetDictionaryView в окне выбора,
+    /// с отметками (MarkerEnabled) или выбором одной строки
+    /// </summary>
+    public class Dictionary : ILoadResult
+    {
+        private string[] m_fields = { "LINK" };
+        private string[] m_checked = new string[0];
+        private DataTable m_table;
+
+        public DictionaryCallParametres CallParams { get; private set; }
+        public ServerResult LoadResult { get; set; }
+        public bool IsCacheable { get; set; }
+        public bool MarkerEnabled { get; set; }
+        public bool Filtered { get; set; }
+        public string CustomFilter { get; set; }
+        public string PreselectedValue { get; set; }
+        public string DisplayString { get; private set; }
+        public string[] Values { get; private set; }
+        public string[] SelectedLinks { get; private set; }
+
+        private Dictionary(string code)
+        {
+            CallParams = new DictionaryCallParametres { DictionaryCode = code };
+            MarkerEnabled = true;
+        }
+
+        public static Dictionary PrepareDictionary(string code, string[] fields)
+        {
+            return new Dictionary(code) { m_fields = fields };
+        }
+
+        public static Dictionary PrepareDictionary(string code, string checkedLinks)
+        {
+            return new Dictionary(code) { m_checked = (checkedLinks ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries) };
+        }
+
+        public bool GetDictionaryWithProgress()
+        {
+            ServerGetResult srv = ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
+            LoadResult = srv.S ? srv.Service.GetDictionaryView(SmartClientSettings.ConnectionString, CallParams.DictionaryCode, "", "", "", "") : (ServerResult)srv;
+            if (LoadResult.S)
+                m_table = Misc.UnPackData<DataSet>(((ServerQueryResult)LoadResult).D as byte[]).Tables[0];
+            return LoadResult.S;
+        }
+
+        /// <summary>Строки справочника для окна выбора (с учетом фильтра)</summary>
+        public DataRow[] Rows
+        {
+            get { return Filtered && !string.IsNullOrEmpty(CustomFilter) ? m_table.Select(CustomFilter) : m_table.Select(); }
+        }
+
+        /// <summary>Выбор: строка row (без отметок) или отмеченные строки</summary>
+        public void Choose(DataRow row, DataRow[] marked)
+        {
+            string name = m_table.Columns.Contains("NAME") ? "NAME" : m_table.Columns[m_table.Columns.Count - 1].ColumnName;
+            if (MarkerEnabled)
+            {
+                SelectedLinks = marked.Select(r => r["LINK"].ToString()).ToArray();
+                DisplayString = string.Join(", ", marked.Select(r => r[name].ToString()).ToArray());
+            }
+            else
+            {
+                Values = m_fields.Select(f => row[f].ToString()).ToArray();
+                DisplayString = row[name].ToString();
+            }
+        }
+
+        public bool Show()
+        {
+            var form = new Form { Text = "Справочник", Size = new Size(500, 400), StartPosition = FormStartPosition.CenterParent };
+            var list = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, CheckBoxes = MarkerEnabled, MultiSelect = false };
+            foreach (DataColumn c in m_table.Columns) list.Columns.Add(c.ColumnName, 150);
+            foreach (DataRow r in Rows)
+            {
+                var item = new ListViewItem(r.ItemArray.Select(v => v.ToString()).ToArray()) { Tag = r };
+                item.Checked = m_table.Columns.Contains("LINK") && m_checked.Contains(r["LINK"].ToString());
+                item.Selected = PreselectedValue != null && r.ItemArray.Any(v => v.ToString() == PreselectedValue);
+                list.Items.Add(item);
+            }
+            var ok = new Button { Text = "Выбрать", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
+            form.Controls.Add(list);
+            form.Controls.Add(ok);
+            form.AcceptButton = ok;
+            list.DoubleClick += (s, e) => form.DialogResult = DialogResult.OK;
+            if (form.ShowDialog() != DialogResult.OK || (!MarkerEnabled && list.SelectedItems.Count == 0))
+                return false;
+            Choose(MarkerEnabled ? null : (DataRow)list.SelectedItems[0].Tag,
+                   list.CheckedItems.Cast<ListViewItem>().Select(i => (DataRow)i.Tag).ToArray());
+            return true;
         }
     }
 }

@@ -105,12 +105,6 @@ begin
     end if;
 end $$;
 
--- Сброс пользовательского значения (nAll = 1 — у всех пользователей) на общее.
-create function dbo.settings_reset(csettcode varchar, cpropcode varchar, nuser int default null, nall int default 0)
-returns void language sql as $$
-    delete from dbo.settings_values v where v.sett_code = csettcode and v.prop_code = cpropcode and v.users is not null
-       and (nall = 1 or v.users = nuser)
-$$;
 
 -- ---------- автомат операций (свойство OPERATION) ----------
 create table dbo.automat (
@@ -315,6 +309,17 @@ begin
         update dbo.fmt_prim set query_id = cqueryid where link = dbo.fmt_own(csettcode, x.prop_code, nuser);
     end loop;
 end $$;
+
+-- Сброс пользовательского значения (и формата FMT_PRIM) на общее; nAll = 1 — у всех пользователей.
+create function dbo.settings_reset(csettcode varchar, cpropcode varchar, nuser int default null, nall int default 0)
+returns void language sql as $$
+    delete from dbo.settings_values v where v.sett_code = csettcode and v.prop_code = cpropcode and v.users is not null
+       and (nall = 1 or v.users = nuser);
+    delete from dbo.fmt_prim_items i using dbo.fmt_prim f where i.fmt = f.link and f.sett_code = csettcode
+       and f.prop_code = cpropcode and f.users is not null and (nall = 1 or f.users = nuser);
+    delete from dbo.fmt_prim f where f.sett_code = csettcode and f.prop_code = cpropcode and f.users is not null
+       and (nall = 1 or f.users = nuser);
+$$;
 
 -- ---------- начальные данные ----------
 insert into dbo.automat_oper_kinds values (1, 'Оплата поставщику'), (2, 'Перечисление налога'), (3, 'Возврат средств');

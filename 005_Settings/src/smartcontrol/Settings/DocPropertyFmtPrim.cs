@@ -47,6 +47,16 @@ namespace LanvoNo.SmartBudget.Settings{
             m_fieldsData = null;
         }
 
+        public override ServerResult ResetUserProperty()
+        {
+            return DocSetting.ResetProperty(m_settingCode, PropertyCode, m_users.CurrentUid, false);
+        }
+
+        public override ServerResult ResetAll()
+        {
+            return DocSetting.ResetProperty(m_settingCode, PropertyCode, m_users.CurrentUid, true);
+        }
+
         #region Формочка
         public string GetFieldText(string fieldKey)
         {

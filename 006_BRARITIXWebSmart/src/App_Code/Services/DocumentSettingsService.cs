@@ -431,6 +431,7 @@ namespace LanvoNo.SmartBudget.Services
                 for (int i = 0; i < rows.Count; i++)
                     Exec(connectionString, string.Format("exec FMT_ITEM_ADD @nFmt = {0}, @nIdx = {1}, @nParent = {2}, @cType = {3}, @cText = {4}, @cInfo = {5}",
                         fmt, i, rows[i][0] ?? "NULL", Q(rows[i][1]), Q(rows[i][2]), Q(rows[i][3])));
+                SaveParamValue(connectionString, new[] { settingCode, propertyCode, uid }, fmtData[0]);
                 return new ServerQueryResult(null, true);
             }
             catch (Exception e)
