@@ -13,7 +13,8 @@
 -- Свойство (string[] PropertyDescription): 0 NAME, 1 CODE, 2 TYPE (VARCHAR, NUMERIC, INT, SMALLINT, DATETIME,
 --   DIRPATH, BIT, CASE, MCASE, REFER*, LIMIT, OPERATION, FMT_PRIM), 3 USERS (uid, если значение пользовательское,
 --   иначе пусто), 4 RESET_ALL ('1' — разрешен сброс у всех), 5 VALUE, 6 HINT, 7 EXTRA (CASE/MCASE: 'код#имя@код#имя',
---   REFER: код справочника), 8 LINKS (REFER: линки выбранных через запятую).
+--   REFER: код справочника), 8 LINKS (REFER: линки выбранных через запятую); клиент добавляет 9 — код настройки,
+--   10 — uid пользователя, для которого прочитаны свойства.
 -- Пользователь nUser: NULL — общее значение, N — uid; чтение берет значение пользователя, а если его нет — общее.
 -- ================================================================================
 set search_path = dbo, public;
@@ -187,7 +188,8 @@ $$;
 create function dbo.automat_oper_delete(nautomat int, nlink int, nopnum int) returns void language plpgsql as $$
 begin
     perform dbo.automat_item_delete(nlink);
-    update dbo.automat_items set opnum = opnum - 1 where automat = nautomat and parent is null and opnum > nopnum;
+    update dbo.automat_items i set opnum = r.n from (select link, row_number() over (order by opnum, link) as n
+        from dbo.automat_items where automat = nautomat and parent is null) r where i.link = r.link;
 end $$;
 
 create function dbo.automat_oper_insert(nautomat int, nopnum int, copcode varchar) returns int language sql as $$

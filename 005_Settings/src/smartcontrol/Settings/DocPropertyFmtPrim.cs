@@ -769,7 +769,7 @@ namespace LanvoNo.SmartBudget.Settings{
         public string BuildLeafFormat(UltraTreeNode node)
         {
             const string leafFormat = "#\x007F{0}\x007F{1}#";
-            const string condFormat = "";
+            const string condFormat = "#{0}\x007F{1}\x007F{2}#";
             string[] data = (string[])node.Tag;
             if (data[0] == "CONDITION")
             {

@@ -417,7 +417,7 @@ namespace LanvoNo.SmartBudget.Services
             try
             {
                 string fmt = Scalar(connectionString, string.Format("exec FMT_CLEAR @cSettCode = {0}, @cPropCode = {1}, @nUser = {2}", Q(settingCode), Q(propertyCode), Uid(uid)));
-                string[] headers = fmtData[0].Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] headers = fmtData[0].Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries); // XML передает \r\n как \n
                 string[] infos = fmtData[1].Split('$');
                 string[] formats = fmtData[2].Substring(1).Split(new[] { "#$" }, StringSplitOptions.None);
                 var rows = new List<string[]>();

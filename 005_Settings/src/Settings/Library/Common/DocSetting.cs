@@ -55,9 +55,10 @@ namespace LanvoNo.SmartBudget.Settings
                     return null;
                 foreach (DataRow row in Misc.UnPackData<DataSet>(res.D as byte[]).Tables[0].Rows)
                 {
-                    var prop = new string[row.ItemArray.Length + 1];
+                    var prop = new string[row.ItemArray.Length + 2];
                     for (int i = 0; i < row.ItemArray.Length; i++) prop[i] = row[i].ToString();
-                    prop[prop.Length - 1] = m_settingCode;
+                    prop[prop.Length - 2] = m_settingCode;
+                    prop[prop.Length - 1] = users.CurrentUid;
                     IDocumentProperty dp = DocPropertyFactory.CreateProperty(m_settingCode, users, prop);
                     if (dp != null) result.Add(dp);
                 }

@@ -18,7 +18,7 @@ namespace LanvoNo.SmartBudget.Settings
         private readonly DocumentSettings m_settings;
         private readonly DocumentSettingsUsers m_users = new DocumentSettingsUsers();
         private readonly UltraTree m_tree = new UltraTree { Dock = DockStyle.Left, Width = 260 };
-        private readonly ComboBox m_usersCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 250 };
+        private readonly ComboBox m_usersCombo = new ComboBox { Name = "usersCombo", DropDownStyle = ComboBoxStyle.DropDownList, Width = 250 };
         private readonly ListView m_propList = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, MultiSelect = false, HideSelection = false };
         private readonly Label m_hint = new Label { Dock = DockStyle.Bottom, Height = 40 };
         private readonly Button m_editButton = new Button { Text = "Изменить...", Width = 100 };

@@ -17,10 +17,10 @@ namespace LanvoNo.SmartBudget.Settings
     {
         private readonly DocPropertyFmtPrim m_property;
         private readonly UltraTree m_tree = new UltraTree { Dock = DockStyle.Fill };
-        private readonly TextBox m_fieldName = new TextBox { Width = 200 };
-        private readonly ComboBox m_fieldsCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 160 };
-        private readonly ComboBox m_funcCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 60 };
-        private readonly TextBox m_condValue = new TextBox { Width = 150 };
+        private readonly TextBox m_fieldName = new TextBox { Name = "fieldName", Width = 200 };
+        private readonly ComboBox m_fieldsCombo = new ComboBox { Name = "fieldsCombo", DropDownStyle = ComboBoxStyle.DropDownList, Width = 160 };
+        private readonly ComboBox m_funcCombo = new ComboBox { Name = "funcCombo", DropDownStyle = ComboBoxStyle.DropDownList, Width = 60 };
+        private readonly TextBox m_condValue = new TextBox { Name = "condValue", Width = 150 };
         private readonly RadioButton m_notRadio = new RadioButton { Text = "НЕ", AutoSize = true };
         private readonly RadioButton m_andRadio = new RadioButton { Text = "И", AutoSize = true };
         private readonly RadioButton m_orRadio = new RadioButton { Text = "ИЛИ", AutoSize = true };
@@ -178,7 +178,7 @@ namespace LanvoNo.SmartBudget.Settings
         {
             string[] desc = m_property.PropertyDescription;
             string data;
-            if (CommonUtils.ShowErrMsg(m_property.ExportData(new[] { desc[9], desc[1], desc[3] }, out data), "Ошибка экспорта формата. "))
+            if (CommonUtils.ShowErrMsg(m_property.ExportData(new[] { desc[9], desc[1], desc[10] }, out data), "Ошибка экспорта формата. "))
                 return false;
             File.WriteAllText(m_file.Text, data, Encoding.UTF8);
             return true;

@@ -19,9 +19,9 @@ namespace LanvoNo.SmartBudget.Settings
     {
         private readonly DocPropertyOper m_property;
         private readonly UltraTree m_tree = new UltraTree { Dock = DockStyle.Fill, CheckBoxes = true };
-        private readonly ComboBox m_fieldBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 200 };
-        private readonly ComboBox m_funcBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 100 };
-        private readonly ComboBox m_valueBox = new ComboBox { Width = 200 };
+        private readonly ComboBox m_fieldBox = new ComboBox { Name = "fieldBox", DropDownStyle = ComboBoxStyle.DropDownList, Width = 200 };
+        private readonly ComboBox m_funcBox = new ComboBox { Name = "funcBox", DropDownStyle = ComboBoxStyle.DropDownList, Width = 100 };
+        private readonly ComboBox m_valueBox = new ComboBox { Name = "valueBox", Width = 200 };
         private readonly UltraButton m_dictButton = new UltraButton { Text = "...", Width = 30 };
         private readonly Button m_sqlButton;
         private bool m_binding;

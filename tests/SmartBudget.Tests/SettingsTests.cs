@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinGrid;
+using Infragistics.Win.UltraWinTree;
+using KSCommon.Services;
+using LanvoNo.SmartBudget.KSCommon;
+using LanvoNo.SmartBudget.Plugins;
+using LanvoNo.SmartBudget.Service;
+using LanvoNo.SmartBudget.Settings;
+using LanvoNo.SmartBudget.WelraLor;
+using Xunit;
+
+namespace SmartBudget.Tests
+{
+    /// <summary>Настройки документов: форма настроек, автомат операций, формат первичного документа, итоги журнала.</summary>
+    public class SettingsTests
+    {
+        public SettingsTests()
+        {
+            SmartClientSettings.AppServer = Server.Url;
+            SmartClientSettings.ConnectionString = Server.Budget;
+            SmartClientSettings.UserName = "budget";
+            ObjectManager.State = ManagerState.Connected;
+        }
+
+        /// <summary>
+        /// Запускает show (модальное окно) и, когда откроется окно T, выполняет act и закрывает окно.
+        /// </summary>
+        private static void WhenShown<T>(Action show, Action<T> act) where T : Form
+        {
+            Exception error = null;
+            int ticks = 0;
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible);
+                if (form == null && ++ticks < 100) return;
+                timer.Stop();
+                try { if (form == null) throw new TimeoutException(typeof(T).Name + " не открылась"); act(form); }
+                catch (Exception ex) { error = ex; }
+                finally { if (form != null) form.Close(); }
+            };
+            timer.Start();
+            show();
+            timer.Stop();
+            if (error != null) throw new Exception("Ошибка в окне " + typeof(T).Name, error);
+        }
+
+        private static void OpenSettings(string code, Action<FormDocumentSettings> act)
+        {
+            WhenShown(() => new ShowDocumentSettings().Execute(new object[] { code }), act);
+        }
+
+        private static T Prop<T>(FormDocumentSettings form, string code) where T : class
+        {
+            return form.Properties.Single(p => p.PropertyCode == code) as T;
+        }
+
+        private static T Find<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true)[0];
+        }
+
+        [Fact]
+        public void SimpleReferenceAndUserValuesAreKeptAndReset()
+        {
+            OpenSettings("DOCUMENTS_0401060", form =>
+            {
+                Assert.Equal("budget", Find<ComboBox>(form, "usersCombo").Text);
+                Assert.Equal("ПП-", Prop<IDocumentProperty>(form, "DOC_NUM_PREFIX").DisplayValue);
+                Assert.True(Prop<DocPropertySimple>(form, "DOC_NUM_PREFIX").SaveValue("БЮ-", null).S);
+                Assert.True(Prop<DocPropertyRefer>(form, "DOC_DEFAULT_CORR").SaveValue("АО «Теплосеть»", "701").S);
+                Find<ComboBox>(form, "usersCombo").SelectedIndex = 0; // общие настройки
+                Assert.True(Prop<DocPropertySimple>(form, "DOC_PAY_KIND").SaveValue("PO", null).S);
+            });
+            OpenSettings("DOCUMENTS_0401060", form =>
+            {
+                IDocumentProperty prefix = Prop<IDocumentProperty>(form, "DOC_NUM_PREFIX");
+                Assert.Equal("БЮ-", prefix.DisplayValue);
+                Assert.True(prefix.IsUserProperty);
+                Assert.Equal("701", Prop<IDocumentProperty>(form, "DOC_DEFAULT_CORR").PropertyDescription[8]);
+                Assert.Equal("Почтой", Prop<IDocumentProperty>(form, "DOC_PAY_KIND").DisplayValue);
+                Assert.False(Prop<IDocumentProperty>(form, "DOC_PAY_KIND").IsUserProperty);
+                Assert.True(prefix.ResetUserProperty().S);
+                Assert.True(Prop<IDocumentProperty>(form, "DOC_DEFAULT_CORR").ResetAll().S);
+                form.LoadProperties();
+                Assert.Equal("ПП-", Prop<IDocumentProperty>(form, "DOC_NUM_PREFIX").DisplayValue);
+                Assert.Equal("ООО «Канцторг»", Prop<IDocumentProperty>(form, "DOC_DEFAULT_CORR").DisplayValue);
+            });
+            OpenSettings("NASTR_RASH_DATE", form => Assert.Equal("2024-01-01", Prop<IDocumentProperty>(form, "DATE_VALUE").DisplayValue));
+        }
+
+        [Fact]
+        public void OperationAutomatEditedSavedExportedImportedAndGenerated()
+        {
+            DocPropertyOper oper = null;
+            OpenSettings("DOCUMENTS_GOS_NEED", settings =>
+            {
+                oper = Prop<DocPropertyOper>(settings, "OPER_AUTOMAT");
+                WhenShown<FormDocumentSettingsOper>(oper.ShowEditForm, form =>
+                {
+                    UltraTree tree = form.OperTree;
+                    Assert.True(oper.InsertOperation("Оплата поставщику", "1").S);
+                    Assert.True(oper.InsertOperation("Возврат средств", "3").S);
+                    UltraTreeNode cond = oper.ShowNewConditionForm(tree.Nodes[0]);
+                    tree.ActiveNode = cond;
+                    Find<ComboBox>(form, "fieldBox").SelectedIndex = 0;
+                    Find<ComboBox>(form, "funcBox").SelectedItem = ">";
+                    Find<ComboBox>(form, "valueBox").Text = "500";
+                    UltraTreeNode not = oper.ShowNewConditionForm(cond);           // функция НЕ над условием
+                    Assert.Equal("AUTO_OPERATOR_NOT", ((string[])not.Tag)[2]);
+                    tree.ActiveNode = oper.ShowNewConditionForm(tree.Nodes[1]);
+                    Find<ComboBox>(form, "fieldBox").SelectedIndex = 0;
+                    Find<ComboBox>(form, "funcBox").SelectedItem = "= Пусто";
+                    Assert.True(form.Save());
+                    // изменение: условие второй операции и порядок операций, удаление первой
+                    tree.ActiveNode = tree.Nodes[1].Nodes[0];
+                    Find<ComboBox>(form, "funcBox").SelectedItem = "<";
+                    Find<ComboBox>(form, "valueBox").Text = "10";
+                    Assert.True(oper.MoveOperationOneStep(1, false));
+                    Assert.True(oper.DeleteElem(tree.Nodes[1]));
+                    Assert.True(form.Save());
+                    Assert.Single(tree.Nodes);
+                    Assert.Equal("1 - 3 Возврат средств", tree.Nodes[0].Text);
+                    Assert.Equal("Сумма < 10", tree.Nodes[0].Nodes[0].Text);
+                });
+            });
+
+            ServerResult export = oper.ExportAutomat(null, true);
+            string text = (string)((ServerQueryResult)export).D;
+            Assert.Equal(new[] { "0|OPERATION|1|3||||", "1|AUTO_EXPR|||Сумма|<|10|" }, text.Trim().Split(new[] { Environment.NewLine }, StringSplitOptions.None));
+            Assert.True(oper.ImportAutomat(text, false).S);
+            ServerQueryResult sql = (ServerQueryResult)oper.ReBuildAutomat();
+            Assert.Equal("case\n  when SUMMA < 10 then '3'\n  when SUMMA < 10 then '3'\nend", sql.D);
+        }
+
+        [Fact]
+        public void PrimaryFormatEditedSavedQueryChosenAndExported()
+        {
+            OpenSettings("DOCUMENTS_0401060", settings =>
+            {
+                var fmt = Prop<DocPropertyFmtPrim>(settings, "FMT_PRIM_0401060");
+                WhenShown<FormDocumentSettingsFmtPrim>(fmt.ShowEditForm, form =>
+                {
+                    UltraTree tree = form.FormatTree;
+                    Assert.Equal("Сумма > 0", tree.Nodes[1].Nodes[0].Nodes[0].Text);
+                    tree.ActiveNode = tree.Nodes[0];
+                    Find<TextBox>(form, "fieldName").Text = "Номер ПП";
+                    tree.ActiveNode = fmt.AddItem(tree.Nodes[0]);
+                    Find<ComboBox>(form, "fieldsCombo").SelectedIndex = 2;
+                    Find<ComboBox>(form, "funcCombo").SelectedIndex = 0;
+                    Find<TextBox>(form, "condValue").Text = "700";
+                    Assert.True(form.Save());
+                    var export = new FormDocumentSettingsFmtPrimExport(fmt);
+                    export.FileBox.Text = Path.GetTempFileName();
+                    Assert.True(export.Export());
+                    string[] lines = File.ReadAllLines(export.FileBox.Text);
+                    Assert.Equal("QUERY|SYS_FMT_0401060", lines[0]);
+                    Assert.True(lines.Contains("CONDITION|0|CORR > 700|"), string.Join("\n", lines));
+                });
+            });
+
+            KSSmartService service = Server.Service();
+            Assert.True(service.SetFmtQueryId(Server.Budget, "DOCUMENTS_0401060", "SYS_FMT_GOS_NEED", "1").S);
+            var data = Misc.UnPackData<string[][][]>((byte[])service.GetFmtData(Server.Budget, "DOCUMENTS_0401060", "FMT_PRIM_0401060", "1").D);
+            Assert.Equal("Номер ПП", data[0][0][1]);
+            Assert.Equal("SYS_FMT_GOS_NEED", data[2][0][0]);
+            Assert.Equal(2, data[1].Length);
+            var common = Misc.UnPackData<string[][][]>((byte[])service.GetFmtData(Server.Budget, "DOCUMENTS_0401060", "FMT_PRIM_0401060", "NULL").D);
+            Assert.Equal("Номер документа", common[0][0][1]);
+        }
+
+        [Fact]
+        public void CountTotalSumsNumericColumnsOfTheGrid()
+        {
+            var table = new DataTable("doclist");
+            table.Columns.Add("NUMDOC");
+            table.Columns.Add("SUMMA");
+            table.Rows.Add("15", "1 500,50");
+            table.Rows.Add("16", "99,50");
+            table.Rows.Add("17", "");
+            var grid = new UltraGrid();
+            grid.DataSource = table;
+            List<string[]> totals = null;
+            WhenShown<FormDocumentSettingsReferUtils>(() => new CountTotal().Execute(new object[] { grid }), f => totals = f.Totals);
+            Assert.Equal(new[] { "NUMDOC", "48,00", "3" }, totals[0]);
+            Assert.Equal(new[] { "SUMMA", "1 600,00", "2" }, totals[1].Select(s => s.Replace('\u00A0', ' ')).ToArray());
+        }
+    }
+}
