@@ -48,6 +48,9 @@ namespace SmartBudget.Tests
             FormNavigator nav = null;
             Assert.True(Pump(() => (nav = main.MdiChildren.OfType<FormNavigator>().FirstOrDefault()) != null));
             navigator = nav;
+            // загрузки навигатора и данных комплекса асинхронны: окно закрывается только после них
+            var tree = (UltraTree)typeof(FormNavigator).GetField("utNavigator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(nav);
+            Assert.True(Pump(() => tree.Nodes.Count > 0 && !StatusBusy(nav) && main.Text.StartsWith(ComplexData.Title + " : ")));
             return main;
         }
 
