@@ -46,6 +46,8 @@ namespace LanvoNo.SmartBudget.KSBase
 		/// <summary>
 		/// Операция выполнилась
 		/// </summary>
-		Success
+		Success,
+		Complete = Success,
+		Cancel = Canceled
 	}
 }

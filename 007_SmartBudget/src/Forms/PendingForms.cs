@@ -1,45 +1,68 @@
 // Временные замены форм, которые открывает навигатор, пока их файлы не собираются
 // (журнал, отчеты, выгрузка 28н, настройки документа, менеджер кэша приходят со своими задачами).
 // Каждый класс удаляется из этого файла, когда в SmartBudget.csproj включается его настоящий файл:
-//   FormDocList         -> 003_Source/src/SmartBudget/SmartBudget/Client/FormDocList.cs (+Designer)
+//   FormDocument        -> задача редактора документов
+//   FormPrint, FormDeleteDocumentsDialog, PluginFunctions -> 003_Source/src/frmw/source/KSCore/SmartBudget/Plugins.cs
+//                          и формы задачи действий журнала
+//   ExcelWrapper        -> 002_KSBase/src/KSPlugins/Base.cs (с заменой Microsoft.Office.Interop.Excel)
 //   FormSelectTemporary -> 007_SmartBudget/src/Forms/FormSelectTemporary.cs
 //   FormNewReport, ReportClass, FormExport28n, Settings.FormDocumentSettings -> задачи отчетов, ЭОД и настроек
 using System;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using LanvoNo.SmartBudget.DocumentClasses;
+using LanvoNo.SmartBudget.Interfaces;
 using LanvoNo.SmartBudget.KSBase;
 
 namespace LanvoNo.SmartBudget.Forms
 {
-    #region Журнал документов
+    #region Документ, печать, удаление
 
     /// <summary>
-    /// Журнал документов узла навигатора (временная замена: окно с кодом объекта и link узла)
+    /// Форма документа (временная замена: окно с кодом вида и линком документа)
     /// </summary>
-    public class FormDocList : BaseMDIChildForm
+    public class FormDocument : BaseMDIChildForm
     {
-        private readonly string m_objectCode;
-        private readonly string m_link;
-
-        public FormDocList(string objectCode, string link)
+        public FormDocument(IDocumentSchema schema, string link, IDocumentList list)
         {
-            m_objectCode = objectCode;
-            m_link = link;
-            Name = "FormDocList";
-            Text = string.Format("Журнал документов [{0}]", objectCode);
-            Size = new Size(600, 400);
+            Text = string.Format("Документ [{0}, {1}]", schema.ObjectCode, link);
+            Size = new Size(500, 200);
             var label = new Label();
             label.Dock = DockStyle.Fill;
             label.TextAlign = ContentAlignment.MiddleCenter;
-            label.Text = string.Format("Журнал документов {0} (узел навигатора {1}) в разработке.", objectCode, link);
+            label.Text = string.Format("Редактор документа {0} (линк {1}) в разработке.", schema.ObjectName, link);
             Controls.Add(label);
-            ClientLogger.Debug(string.Format("Открыт журнал [{0}, {1}]", objectCode, link));
         }
 
-        public void LoadDocumentListFromServer()
+        public FormDocument(Document document, bool modal) : this(document.Schema, document.Link, null)
         {
-            ClientLogger.Debug(string.Format("Обновление журнала [{0}, {1}]", m_objectCode, m_link));
+        }
+    }
+
+    /// <summary>
+    /// Просмотр HTML (временная замена)
+    /// </summary>
+    public class FormPrint : Form
+    {
+        public FormPrint(string html)
+        {
+            Size = new Size(600, 400);
+            var browser = new WebBrowser();
+            browser.Dock = DockStyle.Fill;
+            browser.DocumentText = html;
+            Controls.Add(browser);
+        }
+    }
+
+    /// <summary>
+    /// Выбор удаляемых документов (временная замена: удалять все)
+    /// </summary>
+    public class FormDeleteDocumentsDialog : Form
+    {
+        public DeleteDocumentsAction DeleteAction
+        {
+            get { return DeleteDocumentsAction.All; }
         }
     }
 
@@ -154,6 +177,57 @@ namespace LanvoNo.SmartBudget.Settings
             label.TextAlign = ContentAlignment.MiddleCenter;
             label.Text = string.Format("Модуль настроек документа {0} в разработке.", documentCode);
             Controls.Add(label);
+        }
+    }
+}
+
+namespace LanvoNo.SmartBudget.KSBase
+{
+    /// <summary>
+    /// Открытие файла в Excel (временная замена: файл открывает программа по умолчанию)
+    /// </summary>
+    public class ExcelWrapper
+    {
+        public static object OpenFile(string fileName)
+        {
+            Utils.ShowDocument("Ошибка открытия файла.", fileName);
+            return null;
+        }
+    }
+}
+
+namespace LanvoNo.SmartBudget.Plugins
+{
+    using Infragistics.Win.UltraWinGrid;
+    using Infragistics.Win.UltraWinGrid.ExcelExport;
+    using LanvoNo.SmartBudget.DocumentClasses;
+    using LanvoNo.SmartBudget.KSBase;
+
+    /// <summary>
+    /// Функции плагинов (временная замена: только выгрузка списка в Excel, как в Plugins.cs)
+    /// </summary>
+    public static class PluginFunctions
+    {
+        public static object ExportListToExcell(UltraGrid ultraGrid, DocumentSchema schema)
+        {
+            FolderBrowserDialog dlg = new FolderBrowserDialog();
+            if (dlg.ShowDialog() != DialogResult.OK)
+                return null;
+
+            string file = String.Format("{0}{1}{2}.xls", dlg.SelectedPath, Path.DirectorySeparatorChar, schema.ObjectName);
+
+            UltraGridExcelExporter exporter = new UltraGridExcelExporter();
+            try
+            {
+                exporter.Export(ultraGrid, file);
+            }
+            catch (Exception exception)
+            {
+                ClientLogger.Error("Ошибка при экспорте списка документов в Excel", exception);
+                MessageBox.Show("Не удалось выгрузить список документов в Excel", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+
+            return null;
         }
     }
 }

@@ -10,7 +10,6 @@ using LanvoNo.SmartBudget.Interfaces;
 using LanvoNo.SmartBudget.KSBase;
 using LanvoNo.SmartBudget.KSCommon;
 using LanvoNo.SmartBudget.WelraLor;
-using LanvoNo.SmartBudget.WelraLor.TransporterObject;
 
 namespace LanvoNo.SmartBudget.DocumentClasses
 {

@@ -195,6 +195,11 @@ namespace LanvoNo.SmartBudget.Interfaces
 		/// <param name="newAlias">Новый псевдоним</param>
 		/// <param name="newField">Новое имя поля</param>
 		IDataCoordinates SmartCopy(string newAlias, string newField);
+
+		/// <summary>
+		/// Номер строки таблицы (у одиночной таблицы — 0)
+		/// </summary>
+		int GetRowNum();
 	}
 
 	/// <summary>

@@ -2,7 +2,6 @@ using System.Windows.Forms;
 
 using LanvoNo.SmartBudget.KSBase;
 using LanvoNo.SmartBudget.KSCommon;
-using LanvoNo.SmartBudget.KSTables;
 using LanvoNo.SmartBudget.WelraLor;
 
 

@@ -11,6 +11,7 @@ using LanvoNo.SmartBudget.KSCommon;
 using LanvoNo.SmartBudget.WelraLor;
 using LanvoNo.SmartBudget.Classes;
 using Infragistics.Win.UltraWinGrid;
+using ColumnStyle = Infragistics.Win.UltraWinGrid.ColumnStyle;
 using Infragistics.Win.UltraWinStatusBar;
 using LanvoNo.SmartBudget.Interfaces;
 using Infragistics.Win.UltraWinToolbars;

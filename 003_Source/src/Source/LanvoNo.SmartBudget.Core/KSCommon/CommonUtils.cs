@@ -1,5 +1,9 @@
+using System.Collections.Generic;
+using System.Data;
 using System.Windows.Forms;
 using KSCommon.Services;
+using LanvoNo.SmartBudget.Classes;
+using LanvoNo.SmartBudget.DocumentClasses;
 using LanvoNo.SmartBudget.Interfaces;
 using LanvoNo.SmartBudget.KSBase;
 using LanvoNo.SmartBudget.WelraLor;
@@ -51,6 +55,42 @@ namespace LanvoNo.SmartBudget.KSCommon
         public static bool ShowErrMsg(ILoadResult loadedObject, string prefix)
         {
             return ShowErrMsg(loadedObject != null ? loadedObject.LoadResult : null, prefix);
+        }
+
+        #endregion
+
+        #region Документы и списки
+
+        /// <summary>
+        /// Номер строки таблицы документа по координатам
+        /// </summary>
+        public static int GetRowNum(IDataCoordinates coord)
+        {
+            return coord == null ? -1 : coord.GetRowNum();
+        }
+
+        /// <summary>
+        /// Упорядочивает колонки таблицы списка в порядке колонок журнала
+        /// </summary>
+        public static void OrderColumns(DataTable table, IEnumerable<ColumnDescription> columns)
+        {
+            int i = 0;
+            foreach (ColumnDescription column in columns)
+            {
+                if (!Misc.IsStringEmpty(column.FieldData) && table.Columns.Contains(column.FieldData))
+                    table.Columns[column.FieldData].SetOrdinal(i++);
+            }
+        }
+
+        /// <summary>
+        /// Есть ли среди документов локальные (сохраненные в кэше пользователя)
+        /// </summary>
+        public static bool HasLocalDocuments(IDocumentSchema schema, string[] links)
+        {
+            foreach (string link in links)
+                if (new Document(schema, link, null).IsCached)
+                    return true;
+            return false;
         }
 
         #endregion

@@ -363,7 +363,7 @@ namespace LanvoNo.SmartBudget.Service
             }
         }
 
-        private static void SaveCached(IManagableObject managedObject, object data)
+        public static void SaveCached(IManagableObject managedObject, object data)
         {
             string path = GetCachePath(managedObject);
             try
