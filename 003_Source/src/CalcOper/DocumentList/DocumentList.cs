@@ -351,7 +351,8 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             if (rowNum >= m_docList.GetRowCount(TABLE_ALIAS))
                 throw new ArgumentException("Указан неверный номер ряда");
             var coord = new MultiRowCoord(TABLE_ALIAS, CHECKED_COLUMN, rowNum);
-            return m_docList.GetText(coord) == "1";
+            string check = m_docList.GetText(coord);
+            return check == "1" || check.Equals("true", StringComparison.InvariantCultureIgnoreCase);
         }
 
         /// <summary>

@@ -204,6 +204,7 @@ namespace LanvoNo.SmartBudget.Forms
             m_statusManager.ShowProgress = false;
             SetStatusIcon(m_docList.IsFromService);
             m_docList.AfterAddRow += docList_AfterAddRow;
+            BeginInvoke(new MethodInvoker(UpdateDocumentsString));
         }
 
 

@@ -34,6 +34,7 @@ namespace LanvoNo.SmartBudget.KSCommon
         private readonly checkDelegate m_isBusy;
         private readonly Timer m_timer = new Timer();
         private bool m_showProgress;
+        private bool m_keepStatus;
         private int m_value;
 
         #endregion
@@ -93,6 +94,7 @@ namespace LanvoNo.SmartBudget.KSCommon
         public void StartProgress(string text, bool stepped, bool keepStatus)
         {
             m_showProgress = true;
+            m_keepStatus = keepStatus;
             m_value = 0;
             try
             {
@@ -125,7 +127,8 @@ namespace LanvoNo.SmartBudget.KSCommon
                     panel.ProgressBarInfo.Value = 0;
                     panel.ProgressBarInfo.Label = "";
                 }
-                SetText(StatusPanel, "Готово");
+                if (!m_keepStatus)
+                    SetText(StatusPanel, "Готово");
             }
             catch (Exception ex)
             {
