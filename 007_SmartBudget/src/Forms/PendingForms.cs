@@ -1,46 +1,67 @@
 // Временные замены форм, которые открывает навигатор, пока их файлы не собираются
 // (журнал, отчеты, настройки документа, менеджер кэша приходят со своими задачами).
 // Каждый класс удаляется из этого файла, когда в SmartBudget.csproj включается его настоящий файл:
-//   FormDocList         -> 003_Source/src/SmartBudget/SmartBudget/Client/FormDocList.cs (+Designer)
+//   FormDocument        -> задача редактора документов
+//   FormPrint, FormDeleteDocumentsDialog, PluginFunctions -> 003_Source/src/frmw/source/KSCore/SmartBudget/Plugins.cs
+//                          и формы задачи действий журнала
 //   FormSelectTemporary -> 007_SmartBudget/src/Forms/FormSelectTemporary.cs
-//   DocumentClasses.DocumentSchema, Dictionary, DictionaryCallParametres (то, что зовут настройки документа)
-//     -> задачи журнала (DocumentSchema) и редактора документа (Dictionary)
+//   DocumentClasses.Dictionary, DictionaryCallParametres -> задача редактора документа
 using System;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using LanvoNo.SmartBudget.DocumentClasses;
+using LanvoNo.SmartBudget.Interfaces;
 using LanvoNo.SmartBudget.KSBase;
 
 namespace LanvoNo.SmartBudget.Forms
 {
-    #region Журнал документов
+    #region Документ, печать, удаление
 
     /// <summary>
-    /// Журнал документов узла навигатора (временная замена: окно с кодом объекта и link узла)
+    /// Форма документа (временная замена: окно с кодом вида и линком документа)
     /// </summary>
-    public class FormDocList : BaseMDIChildForm
+    public class FormDocument : BaseMDIChildForm
     {
-        private readonly string m_objectCode;
-        private readonly string m_link;
-
-        public FormDocList(string objectCode, string link)
+        public FormDocument(IDocumentSchema schema, string link, IDocumentList list)
         {
-            m_objectCode = objectCode;
-            m_link = link;
-            Name = "FormDocList";
-            Text = string.Format("Журнал документов [{0}]", objectCode);
-            Size = new Size(600, 400);
+            Text = string.Format("Документ [{0}, {1}]", schema.ObjectCode, link);
+            Size = new Size(500, 200);
             var label = new Label();
             label.Dock = DockStyle.Fill;
             label.TextAlign = ContentAlignment.MiddleCenter;
-            label.Text = string.Format("Журнал документов {0} (узел навигатора {1}) в разработке.", objectCode, link);
+            label.Text = string.Format("Редактор документа {0} (линк {1}) в разработке.", schema.ObjectName, link);
             Controls.Add(label);
-            ClientLogger.Debug(string.Format("Открыт журнал [{0}, {1}]", objectCode, link));
         }
 
-        public void LoadDocumentListFromServer()
+        public FormDocument(Document document, bool modal) : this(document.Schema, document.Link, null)
         {
-            ClientLogger.Debug(string.Format("Обновление журнала [{0}, {1}]", m_objectCode, m_link));
+        }
+    }
+
+    /// <summary>
+    /// Просмотр HTML (временная замена)
+    /// </summary>
+    public class FormPrint : Form
+    {
+        public FormPrint(string html)
+        {
+            Size = new Size(600, 400);
+            var browser = new WebBrowser();
+            browser.Dock = DockStyle.Fill;
+            browser.DocumentText = html;
+            Controls.Add(browser);
+        }
+    }
+
+    /// <summary>
+    /// Выбор удаляемых документов (временная замена: удалять все)
+    /// </summary>
+    public class FormDeleteDocumentsDialog : Form
+    {
+        public DeleteDocumentsAction DeleteAction
+        {
+            get { return DeleteDocumentsAction.All; }
         }
     }
 
@@ -88,28 +109,6 @@ namespace LanvoNo.SmartBudget.DocumentClasses
     using LanvoNo.SmartBudget.Interfaces;
     using LanvoNo.SmartBudget.KSCommon;
     using LanvoNo.SmartBudget.WelraLor;
-
-    /// <summary>
-    /// Схема документа (временная замена для настроек документа: код объекта и CLOSE_CODE из GetSchema)
-    /// </summary>
-    public class DocumentSchema : ILoadResult, IGetable
-    {
-        private readonly string m_code;
-
-        public DocumentSchema(string objectCode) { m_code = objectCode; }
-
-        public string CloseCode { get; private set; }
-
-        public ServerResult LoadResult { get; set; }
-
-        public ServerResult GetFromWebService(KSSmartService service)
-        {
-            ServerQueryResult res = service.GetSchema(SmartClientSettings.ConnectionString, m_code);
-            if (res.S)
-                CloseCode = Misc.UnPackData<ObjectSchema>(res.D as byte[]).ObjectProperties.Tables[0].Rows[0]["CLOSE_CODE"].ToString();
-            return res;
-        }
-    }
 
     /// <summary>Параметры вызова справочника (временная замена)</summary>
     public class DictionaryCallParametres
@@ -208,6 +207,42 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             Choose(MarkerEnabled ? null : (DataRow)list.SelectedItems[0].Tag,
                    list.CheckedItems.Cast<ListViewItem>().Select(i => (DataRow)i.Tag).ToArray());
             return true;
+        }
+    }
+}
+
+namespace LanvoNo.SmartBudget.Plugins
+{
+    using Infragistics.Win.UltraWinGrid;
+    using Infragistics.Win.UltraWinGrid.ExcelExport;
+    using LanvoNo.SmartBudget.DocumentClasses;
+    using LanvoNo.SmartBudget.KSBase;
+
+    /// <summary>
+    /// Функции плагинов (временная замена: только выгрузка списка в Excel, как в Plugins.cs)
+    /// </summary>
+    public static class PluginFunctions
+    {
+        public static object ExportListToExcell(UltraGrid ultraGrid, DocumentSchema schema)
+        {
+            FolderBrowserDialog dlg = new FolderBrowserDialog();
+            if (dlg.ShowDialog() != DialogResult.OK)
+                return null;
+
+            string file = String.Format("{0}{1}{2}.xls", dlg.SelectedPath, Path.DirectorySeparatorChar, schema.ObjectName);
+
+            UltraGridExcelExporter exporter = new UltraGridExcelExporter();
+            try
+            {
+                exporter.Export(ultraGrid, file);
+            }
+            catch (Exception exception)
+            {
+                ClientLogger.Error("Ошибка при экспорте списка документов в Excel", exception);
+                MessageBox.Show("Не удалось выгрузить список документов в Excel", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+
+            return null;
         }
     }
 }

@@ -10,7 +10,6 @@ using LanvoNo.SmartBudget.Interfaces;
 using LanvoNo.SmartBudget.KSBase;
 using LanvoNo.SmartBudget.KSCommon;
 using LanvoNo.SmartBudget.WelraLor;
-using LanvoNo.SmartBudget.WelraLor.TransporterObject;
 
 namespace LanvoNo.SmartBudget.DocumentClasses
 {
@@ -352,7 +351,8 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             if (rowNum >= m_docList.GetRowCount(TABLE_ALIAS))
                 throw new ArgumentException("Указан неверный номер ряда");
             var coord = new MultiRowCoord(TABLE_ALIAS, CHECKED_COLUMN, rowNum);
-            return m_docList.GetText(coord) == "1";
+            string check = m_docList.GetText(coord);
+            return check == "1" || check.Equals("true", StringComparison.InvariantCultureIgnoreCase);
         }
 
         /// <summary>

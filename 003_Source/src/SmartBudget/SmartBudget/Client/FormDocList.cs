@@ -11,6 +11,7 @@ using LanvoNo.SmartBudget.KSCommon;
 using LanvoNo.SmartBudget.WelraLor;
 using LanvoNo.SmartBudget.Classes;
 using Infragistics.Win.UltraWinGrid;
+using ColumnStyle = Infragistics.Win.UltraWinGrid.ColumnStyle;
 using Infragistics.Win.UltraWinStatusBar;
 using LanvoNo.SmartBudget.Interfaces;
 using Infragistics.Win.UltraWinToolbars;
@@ -203,6 +204,7 @@ namespace LanvoNo.SmartBudget.Forms
             m_statusManager.ShowProgress = false;
             SetStatusIcon(m_docList.IsFromService);
             m_docList.AfterAddRow += docList_AfterAddRow;
+            BeginInvoke(new MethodInvoker(UpdateDocumentsString));
         }
 
 
