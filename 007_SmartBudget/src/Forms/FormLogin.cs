@@ -167,6 +167,10 @@ namespace LanvoNo.SmartBudget.Forms
             m_cancelButton.DialogResult = DialogResult.Cancel;
             Controls.Add(m_cancelButton);
 
+            var cacheButton = new Button { Name = "cacheButton", Text = "Кэш...", Location = new Point(12, 170), Size = new Size(80, 25), TabIndex = 7 };
+            cacheButton.Click += (s, e) => new FormSelectTemporary(false, true).ShowDialog(this);
+            Controls.Add(cacheButton);
+
             AcceptButton = m_okButton;
             CancelButton = m_cancelButton;
             AutoScaleMode = AutoScaleMode.Font;

@@ -15,12 +15,13 @@ using LanvoNo.SmartBudget.KSBase;
 using LanvoNo.SmartBudget.KSCommon;
 using LanvoNo.SmartBudget.WelraLor;
 using LanvoNo.SmartBudget.Service;
+using Resources = LanvoNo.SmartBudget.Forms.Properties.Resources;
 
 namespace LanvoNo.SmartBudget.Forms
 {
     public class FormSelectTemporary : BoundsStorableForm
     {
-        public sealed  class TreeItemDescription
+        internal sealed class TreeItemDescription
         {
             public bool RemoveNoUniquePart;
             public bool SearchSubDirs;
@@ -655,7 +656,7 @@ namespace LanvoNo.SmartBudget.Forms
         public static void CopyDirectory(string srcDir, string destDir, bool skipExisting)
         {
             if (!Directory.Exists(srcDir)) return;
-            destDir = destDir.Trim(Path.DirectorySeparatorChar);
+            destDir = destDir.TrimEnd(Path.DirectorySeparatorChar);
             if (!Directory.Exists(destDir))
             {
                 Directory.CreateDirectory(destDir);

@@ -141,7 +141,9 @@ namespace LanvoNo.SmartBudget.Forms
             m_okButton = new Button { Name = "okButton", Text = "OK", Location = new Point(249, 325), Size = new Size(80, 25) };
             m_okButton.Click += OkButton_Click;
             var cancelButton = new Button { Name = "cancelButton", Text = "Отмена", Location = new Point(335, 325), Size = new Size(80, 25), DialogResult = DialogResult.Cancel };
-            Controls.AddRange(new Control[] { m_defaultAccount, m_readerDll, m_logLevel, m_okButton, cancelButton });
+            var cacheButton = new Button { Name = "cacheButton", Text = "Менеджер кэша...", Location = new Point(12, 325), Size = new Size(120, 25) };
+            cacheButton.Click += (s, e) => new FormSelectTemporary(true, false).ShowDialog(this);
+            Controls.AddRange(new Control[] { m_defaultAccount, m_readerDll, m_logLevel, m_okButton, cancelButton, cacheButton });
             AcceptButton = m_okButton;
             CancelButton = cancelButton;
             ClientSize = new Size(430, 362);

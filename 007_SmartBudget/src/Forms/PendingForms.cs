@@ -1,10 +1,9 @@
 // Временные замены форм, которые открывает навигатор, пока их файлы не собираются
-// (журнал, отчеты, настройки документа, менеджер кэша приходят со своими задачами).
+// (журнал, отчеты, настройки документа приходят со своими задачами).
 // Каждый класс удаляется из этого файла, когда в SmartBudget.csproj включается его настоящий файл:
 //   FormDocument        -> задача редактора документов
 //   FormPrint, FormDeleteDocumentsDialog, PluginFunctions -> 003_Source/src/frmw/source/KSCore/SmartBudget/Plugins.cs
 //                          и формы задачи действий журнала
-//   FormSelectTemporary -> 007_SmartBudget/src/Forms/FormSelectTemporary.cs
 //   DocumentClasses.Dictionary, DictionaryCallParametres -> задача редактора документа
 using System;
 using System.Drawing;
@@ -37,6 +36,13 @@ namespace LanvoNo.SmartBudget.Forms
         public FormDocument(Document document, bool modal) : this(document.Schema, document.Link, null)
         {
         }
+
+        public static void ShowDocument(string code, string link)
+        {
+            var schema = new DocumentSchema(code);
+            LanvoNo.SmartBudget.Service.ObjectManager.PrepareManager(schema).Load();
+            new FormDocument(schema, link, null).Show();
+        }
     }
 
     /// <summary>
@@ -62,35 +68,6 @@ namespace LanvoNo.SmartBudget.Forms
         public DeleteDocumentsAction DeleteAction
         {
             get { return DeleteDocumentsAction.All; }
-        }
-    }
-
-    #endregion
-
-    #region Менеджер кэша
-
-    /// <summary>
-    /// Менеджер кэша (временная замена: только копирование каталога для резервной копии навигатора)
-    /// </summary>
-    public class FormSelectTemporary : Form
-    {
-        /// <summary>
-        /// Копирование каталога с подкаталогами
-        /// </summary>
-        public static void CopyDirectory(string srcDir, string destDir, bool skipExisting)
-        {
-            if (!Directory.Exists(srcDir)) return;
-            destDir = destDir.TrimEnd(Path.DirectorySeparatorChar);
-            if (!Directory.Exists(destDir))
-                Directory.CreateDirectory(destDir);
-            foreach (string path in Directory.GetDirectories(srcDir))
-                CopyDirectory(path, Path.Combine(destDir, Path.GetFileName(path)), skipExisting);
-            foreach (string path in Directory.GetFiles(srcDir))
-            {
-                string destPath = Path.Combine(destDir, Path.GetFileName(path));
-                if (skipExisting && File.Exists(destPath)) continue;
-                File.Copy(path, destPath, true);
-            }
         }
     }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
@@ -91,6 +92,23 @@ namespace LanvoNo.SmartBudget.KSCommon
                 if (new Document(schema, link, null).IsCached)
                     return true;
             return false;
+        }
+
+        #endregion
+
+        #region Сервер
+
+        /// <summary>
+        /// Версия ФинКомплекса (БКС) на сервере; пустая строка, если ее не получить
+        /// </summary>
+        public static string GetBksVersion()
+        {
+            ServerGetResult srv = ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
+            ServerQueryResult result = srv.S ? srv.Service.GetBksVersion(SmartClientSettings.ConnectionString) : null;
+            if (result != null && result.S)
+                return Convert.ToString(result.D);
+            ClientLogger.Error(string.Format("Ошибка получения версии БКС [{0}]", result != null ? result.L : srv.L));
+            return "";
         }
 
         #endregion

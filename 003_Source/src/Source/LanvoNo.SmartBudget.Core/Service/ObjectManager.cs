@@ -409,7 +409,8 @@ namespace LanvoNo.SmartBudget.Service
                 if (id.StartsWith("schema_"))
                     folder = Mapper.SchemesPath;
                 else if (id.StartsWith("toolbar_"))
-                    folder = Path.Combine(folder, "Toolbars");
+                    folder = Path.Combine(Path.Combine(folder, "Toolbars"),
+                                          "toolbar_" + id.Substring(id.StartsWith("toolbar_edit_") ? 13 : 8).Split('#')[0]);
                 else if (id.EndsWith("_primlist"))
                     folder = Path.Combine(folder, "PrimDoclists");
                 else if (id.EndsWith("_list"))

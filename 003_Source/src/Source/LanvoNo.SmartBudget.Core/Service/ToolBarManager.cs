@@ -90,7 +90,8 @@ namespace LanvoNo.SmartBudget.Service
 
         public string GetSaveId()
         {
-            return string.Format("toolbar_{0}{1}#{2}", m_edit ? "edit_" : "", m_menuCode, m_link);
+            // панель объекта — по коду объекта, панель меню — по месту показа (navigator): так ее разбирает менеджер кэша
+            return string.Format("toolbar_{0}{1}#{2}", m_edit ? "edit_" : "", m_code == "list" || m_code == "edit" ? m_menuCode : m_code, m_link);
         }
 
         public object LoadCached(object data)
