@@ -211,6 +211,11 @@ namespace LanvoNo.SmartBudget.Forms
             openMenuItem.Visible = false;
             openMenuItem.Enabled = SmartClientSettings.Authorized;
             toolbarsManager.Tools["refreshTool"].SharedProps.Enabled = SmartClientSettings.Authorized;
+            var dictionaryTool = new ButtonTool("dictionaryUpdate");
+            dictionaryTool.SharedProps.Caption = "Обновление справочников...";
+            dictionaryTool.SharedProps.Enabled = SmartClientSettings.Authorized;
+            toolbarsManager.Tools.Add(dictionaryTool);
+            toolbarsManager.Toolbars[0].Tools.AddTool("dictionaryUpdate");
         }
 
         private void InitCacheManager() 
@@ -1321,6 +1326,9 @@ namespace LanvoNo.SmartBudget.Forms
                 }
                 case "loaddata":
                     LoadData();
+                    break;
+                case "dictionaryupdate":
+                    new FormDictionaryUpdateNew().ShowDialog(this);
                     break;
                 case "exectool":
                 {

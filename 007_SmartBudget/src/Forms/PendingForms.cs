@@ -94,11 +94,21 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         public string Value { get; set; }
     }
 
+    /// <summary>Справочники полей схемы документа (временная замена: справочники поля DICTIONARY элементов формы)</summary>
+    public static class MacroProcessor
+    {
+        public static DictionaryCallParametres[] GetCallParams(DocumentSchema schema)
+        {
+            return schema.ControlsList.Where(c => !string.IsNullOrEmpty(c.Dictionary))
+                .Select(c => new DictionaryCallParametres { DictionaryCode = c.Dictionary }).ToArray();
+        }
+    }
+
     /// <summary>
     /// Справочник (временная замена для настроек документа): строки GetDictionaryView в окне выбора,
-    /// с отметками (MarkerEnabled) или выбором одной строки
+    /// с отметками (MarkerEnabled) или выбором одной строки; кэшируется в DICTIONARIES\&lt;код&gt;
     /// </summary>
-    public class Dictionary : ILoadResult
+    public class Dictionary : IManagableObject, IGetable, ICacheable
     {
         private string[] m_fields = { "LINK" };
         private string[] m_checked = new string[0];
@@ -119,6 +129,33 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         {
             CallParams = new DictionaryCallParametres { DictionaryCode = code };
             MarkerEnabled = true;
+        }
+
+        public Dictionary(IDataCoordinates coord, DictionaryCallParametres callParams)
+        {
+            CallParams = callParams;
+            IsCacheable = true;
+        }
+
+        public string SaveCode { get { return CallParams.DictionaryCode; } }
+
+        /// <summary>Схема справочника (вид объекта с его наименованием)</summary>
+        public DocumentSchema Schema { get { return m_schema ?? (m_schema = new DocumentSchema(CallParams.DictionaryCode)); } }
+        private DocumentSchema m_schema;
+
+        public Type[] GetSerializeTypes() { return new[] { typeof(byte[]) }; }
+
+        public string GetSaveId() { return string.Format("DICTIONARIES/{0}/{0}", SaveCode); }
+
+        public object LoadCached(object data)
+        {
+            m_table = Misc.UnPackData<DataSet>(data as byte[]).Tables[0];
+            return data;
+        }
+
+        public ServerResult GetFromWebService(KSSmartService service)
+        {
+            return service.GetDictionaryView(SmartClientSettings.ConnectionString, CallParams.DictionaryCode, "", "", "", "");
         }
 
         public static Dictionary PrepareDictionary(string code, string[] fields)

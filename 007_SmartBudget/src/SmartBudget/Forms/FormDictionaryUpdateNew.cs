@@ -18,6 +18,7 @@ using LanvoNo.SmartBudget.KSBase;
 using LanvoNo.SmartBudget.KSCommon;
 using LanvoNo.SmartBudget.WelraLor;
 using LanvoNo.SmartBudget.Service;
+using ColumnStyle = Infragistics.Win.UltraWinGrid.ColumnStyle;
 
 #endregion
 

@@ -111,6 +111,16 @@ namespace LanvoNo.SmartBudget.KSCommon
             return "";
         }
 
+        /// <summary>
+        /// Наименование объекта по коду; пустая строка, если его не получить
+        /// </summary>
+        public static string GetObjectName(string code)
+        {
+            ServerGetResult srv = ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
+            ServerQueryResult result = srv.S ? srv.Service.GetObjectName(SmartClientSettings.ConnectionString, code) : null;
+            return result != null && result.S ? Misc.UnPackData<string>(result.D as byte[]) : "";
+        }
+
         #endregion
     }
 }
