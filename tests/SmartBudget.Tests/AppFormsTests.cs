@@ -1,12 +1,18 @@
 using System;
 using System.Data;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinGrid;
+using Infragistics.Win.UltraWinToolbars;
+using Infragistics.Win.UltraWinTree;
 using KSCommon.Services;
+using LanvoNo.SmartBudget.DocumentClasses;
 using LanvoNo.SmartBudget.Forms;
 using LanvoNo.SmartBudget.KSCommon;
+using LanvoNo.SmartBudget.Service;
 using LanvoNo.SmartBudget.WelraLor;
 using Xunit;
 
@@ -83,6 +89,103 @@ namespace SmartBudget.Tests
                 Assert.Equal(13490m, row["rashod"]);
                 Assert.Equal(106510m, row["ostatok"]);
             }
+        }
+
+        private static T Field<T>(Form form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+        }
+
+        /// <summary>Нажатие инструмента панели формы: ее собственный обработчик ToolClick</summary>
+        private static void Click(Form form, string key)
+        {
+            var tool = Field<UltraToolbarsManager>(form, "toolbarsManager").Tools[key];
+            form.GetType().GetMethod("toolbarsManager_ToolClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(form, new object[] { null, new ToolClickEventArgs(tool) });
+        }
+
+        private static UltraTreeNode Node(TreeNodesCollection nodes, string key)
+        {
+            foreach (UltraTreeNode node in nodes)
+            {
+                if (node.Key == key) return node;
+                var found = Node(node.Nodes, key);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        /// <summary>Ответ «Да» на вопрос MessageBox, пока он открыт</summary>
+        private static Timer AnswerYes()
+        {
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+                    if (f.GetType().Name == "MessageBoxForm") f.DialogResult = DialogResult.Yes;
+            };
+            timer.Start();
+            return timer;
+        }
+
+        [Fact]
+        public void CacheManagerRefreshesMarkedObjectsAndDeletesMarkedFiles()
+        {
+            MainWindowTests.LoggedIn();
+            Assert.NotNull(ObjectManager.PrepareManager(DateManager.GetDateManager()).Load());
+            string dates = Path.Combine(Mapper.UserCachePath, "dates.xml");
+            string protocol = Path.Combine(Mapper.ProtocolsPath, "test.txt");
+            Directory.CreateDirectory(Mapper.ProtocolsPath);
+            File.WriteAllText(protocol, "протокол");
+            File.WriteAllText(dates, "испорчен");
+            using (var form = new FormSelectTemporary(true, false))
+            {
+                form.Show();
+                var tree = Field<UltraTree>(form, "cacheTree");
+                Assert.Equal("Кэш текущего пользователя", tree.Nodes["main"].Text);
+                Assert.Equal("Расчетный период", Node(tree.Nodes, dates).Text);
+
+                // обновление с сервера: отметка узла, «Выполнить»
+                Node(tree.Nodes, dates).CheckedState = CheckState.Checked;
+                Click(form, "refreshTool");
+                Node(tree.Nodes, dates).CheckedState = CheckState.Unchecked;
+                Click(form, "execTool");
+                Assert.Contains("current_", File.ReadAllText(dates));
+
+                // удаление отмеченного каталога протоколов (вопрос — «Да»)
+                Node(tree.Nodes, Mapper.ProtocolsPath).Selected = true;
+                Click(form, "markDelete");
+                using (AnswerYes())
+                    Click(form, "execTool");
+                Assert.False(Directory.Exists(Mapper.ProtocolsPath));
+                Assert.Null(Node(tree.Nodes, Mapper.ProtocolsPath));
+            }
+        }
+
+        [Fact]
+        public void DictionaryUpdateListsDictionariesOfCachedSchemasAndReloadsChecked()
+        {
+            MainWindowTests.LoggedIn();
+            Assert.NotNull(ObjectManager.PrepareManager(new DocumentSchema("DOCUMENTS_0401060")).Load());
+            string corr = Path.Combine(Mapper.UserCachePath, "DICTIONARIES", "DICTIONARY_CORR", "DICTIONARY_CORR.xml");
+            if (File.Exists(corr)) File.Delete(corr);
+            using (var form = new FormDictionaryUpdateNew())
+            {
+                form.Show();
+                var grid = Field<UltraGrid>(form, "cacheGrid");
+                Assert.True(MainWindowTests.Pump(() => grid.DataSource != null));
+                var data = (DataSet)grid.DataSource;
+                DataRow schema = data.Tables[0].Select("obj_code = 'DOCUMENTS_0401060'")[0];
+                Assert.Equal(new[] { "DICTIONARY_CORR", "DICTIONARY_KBK", "DICTIONARY_PERSONAL_ACCOUNT" },
+                             schema.GetChildRows("rel").Select(r => (string)r["obj_code"]).OrderBy(c => c).ToArray());
+
+                Click(form, "selectAllTool");
+                Click(form, "refreshTool");
+                Assert.True(MainWindowTests.Pump(() => schema["status"] is string));
+                Assert.Equal("Загружено 3 из 3", schema["status"]);
+                Assert.Equal("Корреспонденты", schema.GetChildRows("rel").First(r => (string)r["obj_code"] == "DICTIONARY_CORR")["obj_name"]);
+            }
+            Assert.True(File.Exists(corr));
         }
     }
 }
