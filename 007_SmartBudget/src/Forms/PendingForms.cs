@@ -216,10 +216,12 @@ namespace LanvoNo.SmartBudget.Plugins
     using Infragistics.Win.UltraWinGrid;
     using Infragistics.Win.UltraWinGrid.ExcelExport;
     using LanvoNo.SmartBudget.DocumentClasses;
+    using LanvoNo.SmartBudget.Forms;
+    using LanvoNo.SmartBudget.Interfaces;
     using LanvoNo.SmartBudget.KSBase;
 
     /// <summary>
-    /// Функции плагинов (временная замена: только выгрузка списка в Excel, как в Plugins.cs)
+    /// Функции плагинов (временная замена: только выгрузка списка в Excel и БК, как в Plugins.cs)
     /// </summary>
     public static class PluginFunctions
     {
@@ -242,6 +244,41 @@ namespace LanvoNo.SmartBudget.Plugins
                 MessageBox.Show("Не удалось выгрузить список документов в Excel", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
+            return null;
+        }
+
+        public static object ShowBK(IDocument doc, string[] arguments, IDataCoordinates coords)
+        {
+            int visibleTabs = 7;            
+            bool allowAdd = true;
+
+            //обработка аргументов
+            if (arguments != null && arguments.Length ==2)
+            {
+                bool success = false; 
+                int arg;
+
+                success = int.TryParse(arguments[0], out visibleTabs);
+                if(!success)
+                    ClientLogger.Error(String.Format("Ошибочное значение аргумента _видимость закладок_ [{0}]",arguments[0]));
+                
+                success = int.TryParse(arguments[1],out arg);
+                if(success)
+                    allowAdd = (arg == 1 ? true : false);
+                else
+                    ClientLogger.Error(String.Format("Ошибочное значение аргумента _возможность добавления строк БК_ [{0}]", arguments[1]));                    
+            }
+
+            if (visibleTabs < 1 || visibleTabs > 7)
+            {
+                ClientLogger.Debug(String.Format("Некорректное значение аругмента _видимость закладок_ [{0}]", visibleTabs));
+                MessageBox.Show("Некорректные аргумент вызова модуля.", "Ошибка вызова модуля", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return null;
+
+            }
+
+            FormBC bc = new FormBC(doc, coords, visibleTabs,allowAdd);
+            bc.ShowDialog();
             return null;
         }
     }

@@ -237,7 +237,7 @@ namespace LanvoNo.SmartBudget.Forms
             exitAppearance.Image = "exit.ico";
             exitTool.SharedProps.AppearancesSmall.Appearance = exitAppearance;
             exitTool.SharedProps.Caption = "Выход";
-            saveAppearance.Image = Resources.Save;
+            saveAppearance.Image = Properties.Resources.Save;
             saveTool.SharedProps.AppearancesSmall.Appearance = saveAppearance;
             saveTool.SharedProps.Caption = "Сохранить";
             utm.Tools.AddRange(new ToolBase[] { addLineTool, delLineTool, exitTool, saveTool });

@@ -8,6 +8,10 @@ using LanvoNo.SmartBudget.Interfaces;
 using LanvoNo.SmartBudget.KSBase;
 using LanvoNo.SmartBudget.WelraLor;
 
+namespace KSCommon.Interfaces
+{
+}
+
 namespace LanvoNo.SmartBudget.KSCommon
 {
     /// <summary>
@@ -55,6 +59,24 @@ namespace LanvoNo.SmartBudget.KSCommon
         public static bool ShowErrMsg(ILoadResult loadedObject, string prefix)
         {
             return ShowErrMsg(loadedObject != null ? loadedObject.LoadResult : null, prefix);
+        }
+
+        #endregion
+
+        #region Запросы
+
+        /// <summary>
+        /// Выборка по SQL через сервис (ExecutePackedDataSet); при успехе D — DataSet
+        /// </summary>
+        public static ServerResult GetDataSet(string connectionString, string sql)
+        {
+            ServerGetResult srv = ServiceWrapper.GetService(connectionString);
+            if (!srv.S)
+                return srv;
+            ServerQueryResult result = srv.Service.ExecutePackedDataSet(connectionString, Misc.SerializeAndCompress(sql));
+            if (result.S)
+                result.D = Misc.UnPackData<DataSet>(result.D as byte[]);
+            return result;
         }
 
         #endregion

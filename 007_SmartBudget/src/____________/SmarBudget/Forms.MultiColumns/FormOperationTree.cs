@@ -47,7 +47,7 @@ namespace LanvoNo.SmartBudget.Forms
 			InitToolbar();
 
 			bwGetTree.RunWorkerAsync();
-			m_statusmanager.StartProgress(Resources.ProgressOperationTree, false);
+			m_statusmanager.StartProgress(Properties.Resources.ProgressOperationTree, false);
 		}
 		#endregion
 
@@ -151,14 +151,14 @@ namespace LanvoNo.SmartBudget.Forms
 				return; /// выход
 			}
 
-			ShowOperTree(((global::KSCommon.Services.ServerQueryResult)result).D.Tables[0]);
+			ShowOperTree(((DataSet)((global::KSCommon.Services.ServerQueryResult)result).D).Tables[0]);
 		}
 		#endregion
 
 		#region Toolbar ...
 		private void InitToolbar()
 		{
-			utm.Tools["newlistButton"].SharedProps.Enabled = false;
+			utm.Tools["newListButton"].SharedProps.Enabled = false;
 			utm.Tools["editButton"].SharedProps.Enabled = false;
 			utm.Tools["deleteButton"].SharedProps.Enabled = false;
 			utm.Tools["linkButton"].SharedProps.Enabled = false;

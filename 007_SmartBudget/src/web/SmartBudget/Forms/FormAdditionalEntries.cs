@@ -142,7 +142,7 @@ namespace LanvoNo.SmartBudget.Forms
             {
                 if (row.Cells["CELL_DATA_TYPE"].Value.ToString() == "DATE")
                 {
-                    row.Cells[1].Style = ColumnStyle.Date;
+                    row.Cells[1].Style = Infragistics.Win.UltraWinGrid.ColumnStyle.Date;
                 }
                     
             }

@@ -208,6 +208,24 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             return table == null ? null : table.Copy();
         }
 
+        /// <summary>
+        /// Копия таблицы по номеру алиаса ("1" — шапка); null — нет такой таблицы
+        /// </summary>
+        public DataTable GetDataTableCopy(int aliasNo)
+        {
+            string alias = Schema.ResolveAlias(aliasNo.ToString());
+            return alias == aliasNo.ToString() ? null : GetDataTableCopy(alias);
+        }
+
+        /// <summary>
+        /// Тип колонки значения (нет колонки — string)
+        /// </summary>
+        public Type GetColumnType(IDataCoordinates coord)
+        {
+            DataTable table = GetTable(coord.Alias);
+            return table != null && table.Columns.Contains(coord.Field) ? table.Columns[coord.Field].DataType : typeof(string);
+        }
+
         #endregion
     }
 }

@@ -27,6 +27,11 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         private bool m_isCacheable;
 
         /// <summary>
+        /// Значения, которыми FillDocument заполняет документ
+        /// </summary>
+        protected DataSet m_loadedValues;
+
+        /// <summary>
         /// Окончание копирования в черновики
         /// </summary>
         public event AsyncCompletedHandler Copied;
@@ -82,6 +87,12 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         #endregion
 
         #region Таблицы
+
+        public override void FillDocument()
+        {
+            if (m_loadedValues != null)
+                ReplaceValues(m_loadedValues);
+        }
 
         public bool ClearRows(string alias)
         {
