@@ -84,11 +84,11 @@ namespace LanvoNo.SmartBudget.Service
         }
 
         /// <summary>
-        /// Данные дополнительных реквизитов (в локальных данных пользователя)
+        /// Данные дополнительных реквизитов (в локальных данных пользователя; каталог создается)
         /// </summary>
         public static string AdditionalEntriesPath
         {
-            get { return Path.Combine(Path.Combine(BasePath, "local"), "AdditionalEntries"); }
+            get { return Directory.CreateDirectory(Path.Combine(Path.Combine(BasePath, "local"), "AdditionalEntries")).FullName; }
         }
 
         #endregion
