@@ -32,12 +32,17 @@ namespace SmartBudget.Tests
         /// </summary>
         private static void WhenShown<T>(Action show, Action<T> act) where T : Form
         {
+            WhenShown(show, act, f => true);
+        }
+
+        private static void WhenShown<T>(Action show, Action<T> act, Func<T, bool> match) where T : Form
+        {
             Exception error = null;
             int ticks = 0;
             var timer = new Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
-                T form = Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible);
+                T form = Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible && match(f));
                 if (form == null && ++ticks < 100) return;
                 timer.Stop();
                 try { if (form == null) throw new TimeoutException(typeof(T).Name + " не открылась"); act(form); }
@@ -172,6 +177,54 @@ namespace SmartBudget.Tests
             Assert.Equal(2, data[1].Length);
             var common = Misc.UnPackData<string[][][]>((byte[])service.GetFmtData(Server.Budget, "DOCUMENTS_0401060", "FMT_PRIM_0401060", "NULL").D);
             Assert.Equal("Номер документа", common[0][0][1]);
+        }
+
+        /// <summary>
+        /// Инструмент панели журнала (вид DOCUMENTS_0401060) по строке вызова: плагин с параметрами от ArgResolver
+        /// журнала; тег SmartBudget.Settings журнал заменяет на ShowDocumentSettings (как toolbarsManager_ToolClick)
+        /// </summary>
+        private static void JournalTool(string tag, Action<Form> act, Func<Form, bool> isDialog)
+        {
+            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            TreeManager treeManager = TreeManager.GetTreeManager();
+            ObjectManager.PrepareManager(treeManager).Load();
+            var tree = new UltraTree();
+            treeManager.BuildTree(tree);
+            Func<UltraTreeNode, UltraTreeNode> find = null;
+            find = n => n.Tag != null && n.Tag.ToString() == "DOCUMENTS_0401060" ? n : n.Nodes.Cast<UltraTreeNode>().Select(find).FirstOrDefault(x => x != null);
+            var form = new LanvoNo.SmartBudget.Forms.FormDocList("DOCUMENTS_0401060", tree.Nodes.Cast<UltraTreeNode>().Select(find).First(x => x != null).Key);
+            form.Show();
+            var grid = (UltraGrid)typeof(LanvoNo.SmartBudget.Forms.FormDocList).GetField("documentListGrid", flags).GetValue(form);
+            var manager = (Infragistics.Win.UltraWinToolbars.UltraToolbarsManager)typeof(LanvoNo.SmartBudget.Forms.FormDocList).GetField("toolbarsManager", flags).GetValue(form);
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while ((grid.Rows.Count == 0 || manager.Tools.Cast<Infragistics.Win.UltraWinToolbars.ToolBase>().All(t => (string)t.Tag != tag)) && watch.Elapsed.TotalSeconds < 30)
+            { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+            var tool = manager.Tools.Cast<Infragistics.Win.UltraWinToolbars.ToolBase>().First(t => (string)t.Tag == tag);
+            string call = (string)tool.Tag == "SmartBudget.Settings" ? "SmartBudget.ShowDocumentSettings" : (string)tool.Tag;
+            string plugin;
+            string[] args = LanvoNo.SmartBudget.KSBase.Utils.ExtractPluginArguments(call, out plugin);
+            Type type = typeof(CountTotal).Assembly.GetType("LanvoNo.SmartBudget.Plugins." + plugin.Split('.')[1], true);
+            var names = ((LanvoNo.SmartBudget.KSBase.CallParametersAttribute)type.GetCustomAttributes(typeof(LanvoNo.SmartBudget.KSBase.CallParametersAttribute), false)[0]).methodParams;
+            var resolver = typeof(LanvoNo.SmartBudget.Forms.FormDocList).GetMethod("ArgResolver", flags);
+            object[] parameters = names.Split(',').Select(n => resolver.Invoke(form, new object[] { n.Trim(), tool.Key, args })).ToArray();
+            try { WhenShown<Form>(() => ((LanvoNo.SmartBudget.KSBase.IPluginInterface)Activator.CreateInstance(type)).Execute(parameters), act, isDialog); }
+            finally { form.Close(); }
+        }
+
+        [Fact]
+        public void JournalSettingsToolOpensDocumentSettingsOfJournalType()
+        {
+            FormDocumentSettings settings = null;
+            JournalTool("SmartBudget.Settings", f => settings = (FormDocumentSettings)f, f => f is FormDocumentSettings);
+            Assert.Contains(settings.Properties, p => p.PropertyCode == "FMT_PRIM_0401060");
+        }
+
+        [Fact]
+        public void JournalCountTotalToolSumsJournalColumns()
+        {
+            List<string[]> totals = null;
+            JournalTool("SmartBudget.CountTotal", f => totals = ((FormDocumentSettingsReferUtils)f).Totals, f => f is FormDocumentSettingsReferUtils);
+            Assert.Contains(totals, t => t[1].Replace('\u00A0', ' ') == "100 990,50" && t[2] == "4");
         }
 
         [Fact]
