@@ -1,11 +1,9 @@
 // Временные замены форм, которые открывает навигатор, пока их файлы не собираются
 // (журнал, отчеты, настройки документа, менеджер кэша приходят со своими задачами).
 // Каждый класс удаляется из этого файла, когда в SmartBudget.csproj включается его настоящий файл:
-//   FormDocument        -> задача редактора документов
 //   FormPrint, FormDeleteDocumentsDialog, PluginFunctions -> 003_Source/src/frmw/source/KSCore/SmartBudget/Plugins.cs
 //                          и формы задачи действий журнала
 //   FormSelectTemporary -> 007_SmartBudget/src/Forms/FormSelectTemporary.cs
-//   DocumentClasses.Dictionary, DictionaryCallParametres -> задача редактора документа
 using System;
 using System.Drawing;
 using System.IO;
@@ -16,28 +14,7 @@ using LanvoNo.SmartBudget.KSBase;
 
 namespace LanvoNo.SmartBudget.Forms
 {
-    #region Документ, печать, удаление
-
-    /// <summary>
-    /// Форма документа (временная замена: окно с кодом вида и линком документа)
-    /// </summary>
-    public class FormDocument : BaseMDIChildForm
-    {
-        public FormDocument(IDocumentSchema schema, string link, IDocumentList list)
-        {
-            Text = string.Format("Документ [{0}, {1}]", schema.ObjectCode, link);
-            Size = new Size(500, 200);
-            var label = new Label();
-            label.Dock = DockStyle.Fill;
-            label.TextAlign = ContentAlignment.MiddleCenter;
-            label.Text = string.Format("Редактор документа {0} (линк {1}) в разработке.", schema.ObjectName, link);
-            Controls.Add(label);
-        }
-
-        public FormDocument(Document document, bool modal) : this(document.Schema, document.Link, null)
-        {
-        }
-    }
+    #region Печать, удаление
 
     /// <summary>
     /// Просмотр HTML (временная замена)
@@ -101,125 +78,20 @@ namespace LanvoNo.SmartBudget.Forms
     #endregion
 }
 
-namespace LanvoNo.SmartBudget.DocumentClasses
-{
-    using System.Data;
-    using System.Linq;
-    using global::KSCommon.Services;
-    using LanvoNo.SmartBudget.Interfaces;
-    using LanvoNo.SmartBudget.KSCommon;
-    using LanvoNo.SmartBudget.WelraLor;
-
-    /// <summary>Параметры вызова справочника (временная замена)</summary>
-    public class DictionaryCallParametres
-    {
-        public string DictionaryCode { get; set; }
-        public string Value { get; set; }
-    }
-
-    /// <summary>
-    /// Справочник (временная замена для настроек документа): строки GetDictionaryView в окне выбора,
-    /// с отметками (MarkerEnabled) или выбором одной строки
-    /// </summary>
-    public class Dictionary : ILoadResult
-    {
-        private string[] m_fields = { "LINK" };
-        private string[] m_checked = new string[0];
-        private DataTable m_table;
-
-        public DictionaryCallParametres CallParams { get; private set; }
-        public ServerResult LoadResult { get; set; }
-        public bool IsCacheable { get; set; }
-        public bool MarkerEnabled { get; set; }
-        public bool Filtered { get; set; }
-        public string CustomFilter { get; set; }
-        public string PreselectedValue { get; set; }
-        public string DisplayString { get; private set; }
-        public string[] Values { get; private set; }
-        public string[] SelectedLinks { get; private set; }
-
-        private Dictionary(string code)
-        {
-            CallParams = new DictionaryCallParametres { DictionaryCode = code };
-            MarkerEnabled = true;
-        }
-
-        public static Dictionary PrepareDictionary(string code, string[] fields)
-        {
-            return new Dictionary(code) { m_fields = fields };
-        }
-
-        public static Dictionary PrepareDictionary(string code, string checkedLinks)
-        {
-            return new Dictionary(code) { m_checked = (checkedLinks ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries) };
-        }
-
-        public bool GetDictionaryWithProgress()
-        {
-            ServerGetResult srv = ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
-            LoadResult = srv.S ? srv.Service.GetDictionaryView(SmartClientSettings.ConnectionString, CallParams.DictionaryCode, "", "", "", "") : (ServerResult)srv;
-            if (LoadResult.S)
-                m_table = Misc.UnPackData<DataSet>(((ServerQueryResult)LoadResult).D as byte[]).Tables[0];
-            return LoadResult.S;
-        }
-
-        /// <summary>Строки справочника для окна выбора (с учетом фильтра)</summary>
-        public DataRow[] Rows
-        {
-            get { return Filtered && !string.IsNullOrEmpty(CustomFilter) ? m_table.Select(CustomFilter) : m_table.Select(); }
-        }
-
-        /// <summary>Выбор: строка row (без отметок) или отмеченные строки</summary>
-        public void Choose(DataRow row, DataRow[] marked)
-        {
-            string name = m_table.Columns.Contains("NAME") ? "NAME" : m_table.Columns[m_table.Columns.Count - 1].ColumnName;
-            if (MarkerEnabled)
-            {
-                SelectedLinks = marked.Select(r => r["LINK"].ToString()).ToArray();
-                DisplayString = string.Join(", ", marked.Select(r => r[name].ToString()).ToArray());
-            }
-            else
-            {
-                Values = m_fields.Select(f => row[f].ToString()).ToArray();
-                DisplayString = row[name].ToString();
-            }
-        }
-
-        public bool Show()
-        {
-            var form = new Form { Text = "Справочник", Size = new Size(500, 400), StartPosition = FormStartPosition.CenterParent };
-            var list = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, CheckBoxes = MarkerEnabled, MultiSelect = false };
-            foreach (DataColumn c in m_table.Columns) list.Columns.Add(c.ColumnName, 150);
-            foreach (DataRow r in Rows)
-            {
-                var item = new ListViewItem(r.ItemArray.Select(v => v.ToString()).ToArray()) { Tag = r };
-                item.Checked = m_table.Columns.Contains("LINK") && m_checked.Contains(r["LINK"].ToString());
-                item.Selected = PreselectedValue != null && r.ItemArray.Any(v => v.ToString() == PreselectedValue);
-                list.Items.Add(item);
-            }
-            var ok = new Button { Text = "Выбрать", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
-            form.Controls.Add(list);
-            form.Controls.Add(ok);
-            form.AcceptButton = ok;
-            list.DoubleClick += (s, e) => form.DialogResult = DialogResult.OK;
-            if (form.ShowDialog() != DialogResult.OK || (!MarkerEnabled && list.SelectedItems.Count == 0))
-                return false;
-            Choose(MarkerEnabled ? null : (DataRow)list.SelectedItems[0].Tag,
-                   list.CheckedItems.Cast<ListViewItem>().Select(i => (DataRow)i.Tag).ToArray());
-            return true;
-        }
-    }
-}
-
 namespace LanvoNo.SmartBudget.Plugins
 {
     using Infragistics.Win.UltraWinGrid;
     using Infragistics.Win.UltraWinGrid.ExcelExport;
     using LanvoNo.SmartBudget.DocumentClasses;
     using LanvoNo.SmartBudget.KSBase;
+    using LanvoNo.SmartBudget.Forms;
+    using LanvoNo.SmartBudget.Interfaces;
+    using LanvoNo.SmartBudget.Service;
+    using LanvoNo.SmartBudget.WelraLor;
+    using global::KSCommon.Services;
 
     /// <summary>
-    /// Функции плагинов (временная замена: только выгрузка списка в Excel, как в Plugins.cs)
+    /// Функции плагинов (временная замена: выгрузка списка в Excel и функции формы документа — копии методов Plugins.cs)
     /// </summary>
     public static class PluginFunctions
     {
@@ -243,6 +115,66 @@ namespace LanvoNo.SmartBudget.Plugins
             }
 
             return null;
+        }
+        public static object EditInitialForm(string links, DocumentList docList)
+        {
+
+            string[] linksArray = null;
+            if (!Misc.IsStringEmpty(links))
+                linksArray = links.Split(new char[] { ',' });
+
+            if (linksArray == null)
+            {
+                MessageBox.Show("Выберите документы для редактирования", "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return null;
+            }
+
+            DocumentSchema schemaInit = new DocumentSchema("DOCUMENTS_X401002_SHOW");
+            ObjectManager initManager = ObjectManager.PrepareManager(schemaInit);
+            initManager.LoadWithProgress();
+            InitialDocument doc = new InitialDocument(schemaInit, docList, linksArray);
+
+            FormDocument fInitial = new FormDocument(doc, true);
+            fInitial.ShowDialog();
+            docList.SetAllChecks(false);
+            return null;
+        }
+
+        public static object EditDocument(string links, IDocumentSchema schema, IDocumentList list)
+        {
+
+            if (Misc.IsStringEmpty(links))
+            {
+                MessageBox.Show("Выберите документ  для редактирования", "Сообщение", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return null;
+            }
+            
+            string[] arrayLinks = links.TrimEnd(new char[] { ',' }).Split(new char[] { ',' });
+            foreach (string link in arrayLinks)
+            {
+                FormDocument fdoc = new FormDocument(schema, link, list);
+                fdoc.Show();
+
+            }
+            return null;
+        }
+
+        public static object AddDocSave(FormDocument form, Document doc, object[] args)
+        {
+            return doc.AddDocSave(form, args);
+        }
+
+        public static object EditDocSave(FormDocument form, Document doc, object[] args)
+        {
+            return doc.EditDocSave(form, "-1", args);
+        }
+
+        public static object SaveOtherOrganisation(Document doc)
+        {
+            doc.UpdateData();
+            SaveDocumentResult res = doc.SaveToServer();
+            return !Misc.IsStringEmpty(res.Ln);
+
         }
     }
 }

@@ -17,7 +17,7 @@ namespace LanvoNo.SmartBudget.Plugins
         /// <param name="callParameters">параметры вызова.</param>
         public object Execute(object[] callParameters)
         {
-            PluginUtils.CheckCallParameters(callParameters, 2);
+            PluginUtils.CheckCallParameters(callParameters, 3);
 
             var form = callParameters[2] as FormDocument;
 

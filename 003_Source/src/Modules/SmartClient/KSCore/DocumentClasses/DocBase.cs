@@ -122,7 +122,7 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             m_documentValues = values;
         }
 
-        protected DataTable GetTable(string alias)
+        protected internal DataTable GetTable(string alias)
         {
             if (m_documentValues == null || alias == null || !m_documentValues.Tables.Contains(alias))
                 return null;

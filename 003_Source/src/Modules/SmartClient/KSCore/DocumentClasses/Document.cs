@@ -1,6 +1,12 @@
 using System;
 using System.ComponentModel;
 using System.Data;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using LanvoNo.SmartBudget.Classes;
+using LanvoNo.SmartBudget.Forms;
 using KSCommon.Services;
 using LanvoNo.SmartBudget.Interfaces;
 using LanvoNo.SmartBudget.KSBase;
@@ -115,6 +121,293 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         {
             if (m_owner != null)
                 m_owner.AddLocalDocument(this);
+        }
+
+        #endregion
+
+        #region Свойства документа
+
+        /// <summary>
+        /// Список, в котором показывается документ (может быть null)
+        /// </summary>
+        public IDocumentList Owner
+        {
+            get { return m_owner; }
+        }
+
+        /// <summary>
+        /// Новый документ (не сохранен на сервере): линк "0" или отрицательный (локальный)
+        /// </summary>
+        public bool IsNewDocument
+        {
+            get { return !IsServerDocument; }
+        }
+
+        /// <summary>
+        /// Документ сохранен на сервере (положительный линк)
+        /// </summary>
+        public bool IsServerDocument
+        {
+            get { int link; return int.TryParse(m_link, out link) && link > 0; }
+        }
+
+        /// <summary>
+        /// Номер документа (поле NUMDOC шапки)
+        /// </summary>
+        public string Number
+        {
+            get { return GetText(new DataCoordinates(Schema.ResolveAlias("1"), "NUMDOC")); }
+        }
+
+        public Type GetColumnType(DataCoordinates coord)
+        {
+            DataTable table = GetTable(coord.Alias);
+            return table != null && table.Columns.Contains(coord.Field) ? table.Columns[coord.Field].DataType : typeof(string);
+        }
+
+        /// <summary>
+        /// Копия таблицы по номеру (null — за последней)
+        /// </summary>
+        public DataTable GetDataTableCopy(int tableNo)
+        {
+            return m_documentValues == null || tableNo >= m_documentValues.Tables.Count ? null : m_documentValues.Tables[tableNo].Copy();
+        }
+
+        #endregion
+
+        #region Сохранение на сервере
+
+        private string m_saveGuid;
+
+        /// <summary>
+        /// Перенос правок из отображения в модель
+        /// </summary>
+        public void UpdateData()
+        {
+            var view = m_docViewBase as DocumentView;
+            if (view != null)
+                view.EndEdit();
+        }
+
+        /// <summary>
+        /// Скрипт сохранения: значения всех таблиц строками в SYS_TABLE (по строке на ячейку), затем SQL сохранения схемы
+        /// </summary>
+        protected string GetSQLSaveScript()
+        {
+            var script = new StringBuilder();
+            foreach (DataTable table in m_documentValues.Tables)
+                for (int row = 0; row < table.Rows.Count; row++)
+                    foreach (DataColumn column in table.Columns)
+                    {
+                        if (column.ColumnName == "LINK_UP" || column.ColumnName == "NROW")
+                            continue;
+                        object value = table.Rows[row][column];
+                        string text = value == DBNull.Value ? "null" : "'" + (value is DateTime ? ((DateTime)value).ToString("yyyy-MM-dd")
+                                      : Convert.ToString(value, CultureInfo.InvariantCulture)).Replace("'", "''") + "'";
+                        script.AppendFormat("insert into SYS_TABLE (RID, OBJ_CODE, CALIAS, NROW, FIELD, VALUE) values ('{0}', '{1}', '{2}', {3}, '{4}', {5})\r\n",
+                                            m_saveGuid, Schema.ObjectCode, table.TableName, row, column.ColumnName, text);
+                    }
+            var schema = Schema as DocumentSchema;
+            if (schema != null && !Misc.IsStringEmpty(schema.SaveObjectMethodSQL))
+                script.AppendLine(schema.SaveObjectMethodSQL);
+            return script.ToString();
+        }
+
+        /// <summary>
+        /// Сохранение на сервере (веб-метод SaveDocument: скрипт, контроль CHECK, SAVE или SAVE_DOC).
+        /// Протокол контроля или сохранения показывается; после сохранения документ получает линк сервера.
+        /// </summary>
+        public SaveDocumentResult SaveToServer()
+        {
+            m_saveGuid = Guid.NewGuid().ToString();
+            ServerGetResult srv = ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
+            if (!srv.S)
+            {
+                CommonUtils.ShowErrMsg(srv, "Нет соединения с сервером");
+                return new SaveDocumentResult { Er = srv.U };
+            }
+            bool newSave = !IsServerDocument;
+            string script = GetSQLSaveScript();
+            ClientLogger.Debug(string.Format("Сохранение документа [{0}] на сервере", GetSaveId()));
+            SaveDocumentResult result = srv.Service.SaveDocument(SmartClientSettings.ConnectionString, m_link, Schema.ObjectCode,
+                                                                 Misc.SerializeAndCompress(new[] { script, script }), false, newSave, m_saveGuid);
+            byte[] html = Misc.IsStringEmpty(result.Ln) && result.CDR != null ? result.CDR.Ht : result.Ht;
+            if (Misc.IsStringEmpty(result.Ln))
+                ClientLogger.Error(string.Format("Документ [{0}] не сохранен: {1}", GetSaveId(), result.Er));
+            else
+            {
+                string oldLink = m_link;
+                if (IsCached)
+                    ObjectManager.DeleteFromCache(this);
+                m_link = result.Ln;
+                m_isCacheable = false;
+                SetValue(new DataCoordinates(Schema.ResolveAlias("1"), "LINK"), int.Parse(m_link));
+                if (m_owner != null && oldLink.StartsWith("-"))
+                    m_owner.UpdateSavedLinks(new[] { new[] { oldLink, m_link } });
+                AddToList();
+            }
+            if (html != null)
+                new FormPrint(Misc.UnPackData<string>(html)).Show();
+            else if (!Misc.IsStringEmpty(result.Er))
+                MessageBox.Show(result.Er, "Ошибка сохранения документа", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            return result;
+        }
+
+        /// <summary>
+        /// Сохранение созданного документа на сервере из формы; после сохранения форма закрывается
+        /// </summary>
+        public object AddDocSave(FormDocument form, object[] args)
+        {
+            return SaveAndClose(form);
+        }
+
+        /// <summary>
+        /// Сохранение отредактированного документа (link "-1" — текущий линк документа)
+        /// </summary>
+        public object EditDocSave(FormDocument form, string link, object[] args)
+        {
+            if (link != "-1")
+                m_link = link;
+            return SaveAndClose(form);
+        }
+
+        private object SaveAndClose(Form form)
+        {
+            UpdateData();
+            SaveDocumentResult result = SaveToServer();
+            if (Misc.IsStringEmpty(result.Ln))
+                return null;
+            if (form != null)
+            {
+                form.DialogResult = DialogResult.OK;
+                form.Close();
+            }
+            return result.Ln;
+        }
+
+        #endregion
+
+        #region Реестр наложений и перенос строк
+
+        /// <summary>
+        /// Добавление записи в реестр наложений.
+        /// args: номер таблицы реестра, поле ключа, поле шапки с ключом, поле значения, поле шапки со значением, поле номера строки
+        /// </summary>
+        public void AddDocAlias(string[] args)
+        {
+            DataTable table = GetTable(Schema.ResolveAlias(args[0]));
+            if (table == null)
+                return;
+            DataRow row = table.NewRow();
+            table.Rows.Add(row);
+            FillAliasRow(row, args);
+            RefreshView();
+        }
+
+        /// <summary>
+        /// Изменение записи реестра с ключом из шапки (нет такой — добавление); args как у AddDocAlias
+        /// </summary>
+        public void EditDocAlias(string[] args)
+        {
+            DataRow row = FindAliasRows(args).FirstOrDefault();
+            if (row == null)
+                AddDocAlias(args);
+            else
+            {
+                FillAliasRow(row, args);
+                RefreshView();
+            }
+        }
+
+        /// <summary>
+        /// Удаление записей реестра с ключом из шапки. args: номер таблицы реестра, поле ключа, поле шапки с ключом
+        /// </summary>
+        public void DelDocAlias(string[] args)
+        {
+            foreach (DataRow row in FindAliasRows(args))
+                row.Table.Rows.Remove(row);
+            RefreshView();
+        }
+
+        private object HeaderValue(string field)
+        {
+            return GetValue(new DataCoordinates(Schema.ResolveAlias("1"), field)) ?? DBNull.Value;
+        }
+
+        private DataRow[] FindAliasRows(string[] args)
+        {
+            DataTable table = GetTable(Schema.ResolveAlias(args[0]));
+            if (table == null || args.Length < 3)
+                return new DataRow[0];
+            string key = Convert.ToString(HeaderValue(args[2]));
+            return table.Rows.Cast<DataRow>().Where(r => Convert.ToString(r[args[1]]) == key).ToArray();
+        }
+
+        private void FillAliasRow(DataRow row, string[] args)
+        {
+            row[args[1]] = HeaderValue(args[2]);
+            row[args[3]] = HeaderValue(args[4]);
+            if (row.Table.Columns.Contains(args[5]))
+                row[args[5]] = row.Table.Rows.IndexOf(row);
+        }
+
+        /// <summary>
+        /// Строка в набор данных: значение args[2] в поле args[1] всех строк таблицы с номером args[0]
+        /// </summary>
+        public void bStringfDS(string[] args)
+        {
+            DataTable table = args == null || args.Length < 3 ? null : GetTable(Schema.ResolveAlias(args[0]));
+            if (table == null)
+                return;
+            for (int i = 0; i < table.Rows.Count; i++)
+                SetValue(new MultiRowCoord(table.TableName, args[1], i), args[2]);
+            RefreshView();
+        }
+
+        /// <summary>
+        /// Дополнительные реквизиты корреспондента (руководитель, бухгалтер) и исполнителя (веб-метод SetAddAttr)
+        /// </summary>
+        /// <param name="corrField">Поле шапки со ссылкой на корреспондента</param>
+        /// <param name="aliasNo">Номер таблицы, в одноименные поля которой пишутся реквизиты</param>
+        public void SetAddAttr(string corrField, string aliasNo)
+        {
+            ServerGetResult srv = ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
+            ServerResult result = srv.S ? srv.Service.SetAddAttr(SmartClientSettings.ConnectionString, Convert.ToString(HeaderValue(corrField))) : (ServerResult)srv;
+            if (CommonUtils.ShowErrMsg(result, "Ошибка получения реквизитов") || ((ServerQueryResult)result).D == null)
+                return;
+            DataTable attrs = Misc.UnPackData<DataTable>(((ServerQueryResult)result).D as byte[]);
+            string alias = Schema.ResolveAlias(aliasNo);
+            foreach (DataColumn column in attrs.Columns)
+                SetValue(new DataCoordinates(alias, column.ColumnName), attrs.Rows[0][column]);
+            RefreshView();
+        }
+
+        /// <summary>
+        /// Перенос строк (кандидатов) из таблицы fromAlias в таблицу toAlias (одноименные поля)
+        /// </summary>
+        public void MoveCandidates(string fromAlias, string toAlias)
+        {
+            DataTable from = GetTable(Schema.ResolveAlias(fromAlias));
+            DataTable to = GetTable(Schema.ResolveAlias(toAlias));
+            if (from == null || to == null)
+                return;
+            foreach (DataRow row in from.Rows)
+            {
+                DataRow copy = to.NewRow();
+                foreach (DataColumn column in from.Columns)
+                    if (to.Columns.Contains(column.ColumnName) && column.ColumnName != "LINK")
+                        copy[column.ColumnName] = row[column];
+                to.Rows.Add(copy);
+            }
+            from.Rows.Clear();
+            RefreshView();
+        }
+
+        private void RefreshView()
+        {
+            var view = m_docViewBase as DocumentView;
+            if (view != null)
+                view.Refresh();
         }
 
         #endregion
