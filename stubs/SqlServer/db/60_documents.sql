@@ -411,7 +411,7 @@ begin
     end if;
     -- новый документ на основании документов из #TMP_LOOK_PLAT (GetDocumentValues с initialMode)
     if doc is null and to_regclass('pg_temp."#tmp_look_plat"') is not null then
-        execute 'select min(t.ref2) from "#tmp_look_plat" t join dbo.doc_header h on h.link = t.ref2 and h.object = $1' into src using o;
+        execute 'select min(t.ref2) from "#tmp_look_plat" t join dbo.doc_header h on h.link = t.ref2' into src;   -- образец может быть другого вида (первоисточник)
     end if;
     for a in select * from dbo.doc_aliases x where x.object = o order by x.orders loop
         n := n + 1;

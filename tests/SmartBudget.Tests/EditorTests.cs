@@ -1,0 +1,296 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinTree;
+using LanvoNo.SmartBudget.Classes;
+using LanvoNo.SmartBudget.DocumentClasses;
+using LanvoNo.SmartBudget.Forms;
+using LanvoNo.SmartBudget.KSBase;
+using LanvoNo.SmartBudget.KSCommon;
+using LanvoNo.SmartBudget.Plugins;
+using LanvoNo.SmartBudget.Service;
+using Xunit;
+
+namespace SmartBudget.Tests
+{
+    /// <summary>Форма документа (FormDocument) и плагины ее панели — с аргументами от ArgResolver формы.</summary>
+    public class EditorTests
+    {
+        private const string Payments = "DOCUMENTS_0401060";
+        private const string Needs = "DOCUMENTS_GOS_NEED";
+
+        #region Помощники
+
+        private static DocumentSchema Schema(string code)
+        {
+            SmartClientSettings.AppServer = Server.Url;
+            SmartClientSettings.ConnectionString = Server.Budget;
+            ObjectManager.State = ManagerState.Connected;
+            var schema = new DocumentSchema(code) { IsCacheable = false };
+            Assert.NotNull(ObjectManager.PrepareManager(schema).Load());
+            return schema;
+        }
+
+        /// <summary>Последняя открытая форма документа (ее загрузка синхронна)</summary>
+        private static FormDocument Opened()
+        {
+            Application.DoEvents();
+            return Application.OpenForms.OfType<FormDocument>().Last();
+        }
+
+        /// <summary>Плагин с параметрами от ArgResolver формы, как Utils.ExecutePlugin</summary>
+        private static object Run<T>(FormDocument form, params string[] args) where T : IPluginInterface, new()
+        {
+            var names = ((CallParametersAttribute)typeof(T).GetCustomAttributes(typeof(CallParametersAttribute), false)[0]).methodParams;
+            object[] parameters = names.Split(',').Select(n => form.ArgResolver(n.Trim(), "", args)).ToArray();
+            object result = new T().Execute(parameters);
+            Application.DoEvents();
+            return result;
+        }
+
+        private static TextBox Field(FormDocument form, string objCode)
+        {
+            return All(form).OfType<TextBox>().Single(t => t.Name == objCode);
+        }
+
+        private static System.Collections.Generic.IEnumerable<Control> All(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        }
+
+        private static object Scalar(string sql)
+        {
+            using (var connection = new SqlConnection(Server.Budget))
+            {
+                connection.Open();
+                return new SqlCommand(sql, connection).ExecuteScalar();
+            }
+        }
+
+        /// <summary>Закрывает окна протоколов и возвращает их число</summary>
+        private static int Protocol()
+        {
+            Application.DoEvents();
+            Form[] prints = Application.OpenForms.OfType<FormPrint>().Cast<Form>().ToArray();
+            foreach (Form p in prints) p.Close();
+            return prints.Length;
+        }
+
+        /// <summary>Действие в модальном окне T, которое откроет вызов</summary>
+        private static void WhenShown<T>(Action show, Action<T> act) where T : Form
+        {
+            Exception error = null;
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible && f.Modal);
+                if (form == null) return;
+                timer.Stop();
+                try { act(form); }
+                catch (Exception ex) { error = ex; form.Close(); }
+            };
+            timer.Start();
+            show();
+            timer.Stop();
+            if (error != null) throw new Exception("Ошибка в окне " + typeof(T).Name, error);
+        }
+
+        #endregion
+
+        [Fact]
+        public void NewDocumentFilledRowSavedLocallyThenToServer_ControlRejectionShowsProtocol()
+        {
+            DocumentSchema schema = Schema(Needs);
+            new NewDocument().Execute(new object[] { schema, null });
+            FormDocument form = Opened();
+            Document doc = form.Document;
+            Assert.Equal("Заявка на закупку (новый)", form.Text);
+
+            // пустая спецификация: контроль отклоняет, протокол показан, документ не сохранен
+            Assert.Equal(false, Run<SaveOtherOrganisation>(form));
+            Assert.Equal(1, Protocol());
+            Assert.Equal("0", doc.Link);
+
+            Field(form, "EDIT_DOC_NOTE").Text = "Тестовая заявка редактора";
+            doc.UpdateData();
+            var grid = All(form).OfType<DataGridView>().Single();
+            grid.Focus();
+            Application.DoEvents();
+            Run<AddLine>(form);
+            Assert.Equal(1, grid.Rows.Count);
+            doc.SetValue(new MultiRowCoord("spec", "NAME", 0), "Скрепки");
+            doc.SetValue(new MultiRowCoord("spec", "KBK", 0), 720);
+            doc.SetValue(new MultiRowCoord("spec", "KOL", 0), 10m);
+            doc.SetValue(new MultiRowCoord("spec", "PRICE", 0), 2.5m);
+
+            Assert.Equal(true, Run<SaveDocument>(form));
+            Assert.StartsWith("-", doc.Link);
+            Assert.True(doc.IsCached);
+            string local = doc.Link;
+
+            Assert.Equal(true, Run<SaveOtherOrganisation>(form));
+            Assert.Equal(1, Protocol());
+            Assert.True(doc.IsServerDocument);
+            Assert.False(ObjectManager.IsCached(new Document(schema, local, null)));
+            Assert.Equal(25m, Convert.ToDecimal(Scalar("select summa from doc_header where link = " + doc.Link)));
+            Assert.Equal("Скрепки", Scalar("select name from doc_rows where link_up = " + doc.Link));
+            Assert.Equal(true, Run<ExecuteDocument>(form));
+            Assert.True(form.IsDisposed);
+            Scalar("delete from doc_rows where link_up = " + doc.Link + "; delete from doc_header where link = " + doc.Link);
+        }
+
+        [Fact]
+        public void EditDocumentLoadsValuesChangesSavesThroughSaveDocAndCloses()
+        {
+            DocumentSchema schema = Schema(Payments);
+            new EditDocument().Execute(new object[] { "802,", schema, null });
+            FormDocument form = Opened();
+            Assert.Equal("Платежное поручение № 3", form.Text);
+            TextBox nazn = Field(form, "EDIT_DOC_NAZN");
+            Assert.Equal("Оплата ремонта оргтехники", nazn.Text);
+            Assert.Equal("ИП Петров Сергей Николаевич", Field(form, "EDIT_DOC_CORR").Text);
+            nazn.Text = "Оплата ремонта принтера";
+            try
+            {
+                Assert.Equal(true, Run<SaveOtherOrganisation>(form));
+                Assert.Equal(1, Protocol());
+                Assert.Equal("802", form.Document.Link);
+                Assert.Equal("Оплата ремонта принтера", Scalar("select nazn from doc_header where link = 802"));
+            }
+            finally
+            {
+                Scalar("update doc_header set nazn = 'Оплата ремонта оргтехники' where link = 802");
+            }
+            Run<CloseDocument>(form);
+            Assert.True(form.IsDisposed);
+        }
+
+        [Fact]
+        public void RowsAddAndDeleteAtCurrentCellAndTreeControlEdits()
+        {
+            new EditDocument().Execute(new object[] { "810", Schema(Needs), null });
+            FormDocument form = Opened();
+            var grid = All(form).OfType<DataGridView>().Single();
+            Assert.Equal(2, grid.Rows.Count);
+            grid.Focus();
+            grid.CurrentCell = grid.Rows[1].Cells[0];
+            Application.DoEvents();
+            Run<DelLine>(form);
+            Assert.Equal(new[] { "Бумага А4, пачка" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value.ToString()));
+            Run<AddLine>(form);
+            Assert.Equal(2, form.Document.GetRowCount("spec"));
+            form.Close();
+
+            var tree = new UltraTree();
+            tree.Nodes.Add("a", "А").Nodes.Add("b", "Б");
+            tree.Nodes["a"].Selected = true;
+            new EditControl().Execute(new object[] { tree, new[] { "delete" } });
+            Assert.Equal(0, tree.Nodes.Count);
+        }
+
+        [Fact]
+        public void RegisterOfOverlaysStringToRowsAddAttrAndCandidates()
+        {
+            DocumentSchema schema = Schema(Needs);
+            schema.DocumentValues.Tables["doc"].Columns.Add("BOSS");
+            DataTable candidates = schema.DocumentValues.Tables["spec"].Clone();
+            candidates.TableName = "cand";
+            DataRow candidate = candidates.NewRow();
+            candidate["NAME"] = "Кандидат";
+            candidates.Rows.Add(candidate);
+            schema.DocumentValues.Tables.Add(candidates);
+            var doc = new Document(schema, "0", null);
+            var head = new DataCoordinates("doc", "NOTE");
+            doc.SetValue(head, "Ключ");
+            doc.SetValue(new DataCoordinates("doc", "SUMMA"), 15m);
+            string[] args = { "2", "NAME", "NOTE", "PRICE", "SUMMA", "NROW" };
+
+            new AddDocAlias().Execute(new object[] { args, doc });
+            Assert.Equal(15m, doc.GetValue(new MultiRowCoord("spec", "PRICE", 0)));
+            doc.SetValue(new DataCoordinates("doc", "SUMMA"), 20m);
+            new EditDocAlias().Execute(new object[] { args, doc });
+            Assert.Equal(1, doc.GetRowCount("spec"));
+            Assert.Equal(20m, doc.GetValue(new MultiRowCoord("spec", "PRICE", 0)));
+            new bStringfDS().Execute(new object[] { new[] { "2", "KOL", "3" }, doc });
+            Assert.Equal(3m, doc.GetValue(new MultiRowCoord("spec", "KOL", 0)));
+            new DelDocAlias().Execute(new object[] { new[] { "2", "NAME", "NOTE" }, doc });
+            Assert.Equal(0, doc.GetRowCount("spec"));
+
+            new MoveCandidates().Execute(new object[] { doc, new[] { "cand", "2" } });
+            Assert.Equal(0, doc.GetRowCount("cand"));
+            Assert.Equal("Кандидат", doc.GetText(new MultiRowCoord("spec", "NAME", 0)));
+
+            doc.SetValue(new DataCoordinates("doc", "CORR"), 700);
+            new SetAddAttr().Execute(new object[] { doc, new[] { "CORR", "1" } });
+            Assert.Equal("Сидоров А. В.", doc.GetText(new DataCoordinates("doc", "BOSS")));
+        }
+
+        [Fact]
+        public void AddDocSaveAndEditDocSaveSaveFromFormAndCloseIt()
+        {
+            DocumentSchema schema = Schema(Payments);
+            var doc = new Document(schema, "0", null);
+            doc.SetValue(new DataCoordinates("doc", "CORR"), 701);
+            doc.SetValue(new DataCoordinates("doc", "KBK"), 721);
+            doc.SetValue(new DataCoordinates("doc", "SUMMA"), 100m);
+            doc.SetValue(new DataCoordinates("doc", "NAZN"), "Проверка AddDocSave");
+            var form = new FormDocument(doc, false);
+            form.Show();
+            object link = Run<AddDocSave>(form);
+            Protocol();
+            Assert.True(form.IsDisposed);
+            Assert.Equal(link, doc.Link);
+
+            var edit = new FormDocument(schema, doc.Link, null);
+            edit.Show();
+            Field(edit, "EDIT_DOC_NAZN").Text = "Проверка EditDocSave";
+            Assert.Equal(doc.Link, Run<EditDocSave>(edit));
+            Protocol();
+            Assert.True(edit.IsDisposed);
+            Assert.Equal("Проверка EditDocSave", Scalar("select nazn from doc_header where link = " + doc.Link));
+            Scalar("delete from doc_header where link = " + doc.Link);
+        }
+
+        [Fact]
+        public void ChildNodeFormDocDialogAndInitialFormFromCheckedDocuments()
+        {
+            DocumentSchema schema = Schema(Payments);
+            new NewChildNodeDocument().Execute(new object[] { schema, null, "801" });
+            FormDocument child = Opened();
+            Assert.Equal("Оплата теплоснабжения за январь 2024", Field(child, "EDIT_DOC_NAZN").Text);
+            child.Close();
+
+            WhenShown<FormDocument>(() => new Form_doc().Execute(new object[] { new[] { Payments } }),
+                                    f => { Assert.Equal(320, f.Width); Assert.Equal("Платежное поручение (новый)", f.Text); f.Close(); });
+
+            var list = new DocumentList(Schema(Payments), "0");
+            WhenShown<FormDocument>(() => new EditInitialForm().Execute(new object[] { "800", list }),
+                                    f =>
+                                        {
+                                            Assert.Equal("Оплата канцтоваров по счету 15 от 10.01.2024", Field(f, "EDIT_DOC_NAZN").Text);
+                                            Assert.Equal("DOCUMENTS_X401002_SHOW", f.Document.Schema.ObjectCode);
+                                            f.Close();
+                                        });
+        }
+
+        [Fact]
+        public void DictionaryFieldTakesValueChosenInDictionaryWindow()
+        {
+            new NewDocument().Execute(new object[] { Schema(Payments), null });
+            FormDocument form = Opened();
+            TextBox corr = Field(form, "EDIT_DOC_CORR");
+            WhenShown<Form>(() => corr.Controls.OfType<Button>().Single().PerformClick(),
+                            dict =>
+                                {
+                                    var list = All(dict).OfType<ListView>().Single();
+                                    list.Items.Cast<ListViewItem>().Single(i => i.SubItems[1].Text == "АО «Теплосеть»").Selected = true;
+                                    dict.DialogResult = DialogResult.OK;
+                                });
+            Assert.Equal("АО «Теплосеть»", corr.Text);
+            Assert.Equal("701", form.Document.GetText(new DataCoordinates("doc", "CORR")));
+            form.Close();
+        }
+    }
+}
