@@ -216,10 +216,13 @@ namespace LanvoNo.SmartBudget.Plugins
     using Infragistics.Win.UltraWinGrid;
     using Infragistics.Win.UltraWinGrid.ExcelExport;
     using LanvoNo.SmartBudget.DocumentClasses;
+    using LanvoNo.SmartBudget.Forms;
+    using LanvoNo.SmartBudget.Interfaces;
     using LanvoNo.SmartBudget.KSBase;
+    using LanvoNo.SmartBudget.WelraLor;
 
     /// <summary>
-    /// Функции плагинов (временная замена: только выгрузка списка в Excel, как в Plugins.cs)
+    /// Функции плагинов (временная замена: выгрузка списка в Excel и просмотр первичного документа, как в Plugins.cs)
     /// </summary>
     public static class PluginFunctions
     {
@@ -242,6 +245,53 @@ namespace LanvoNo.SmartBudget.Plugins
                 MessageBox.Show("Не удалось выгрузить список документов в Excel", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
+            return null;
+        }
+
+        /// <summary>
+        /// Просмотр первичного документа
+        /// </summary>
+        public static object ViewPrimaryDocument(IDocumentSchema documentSchema, string linksStr, FormDocList formDocList)
+        {
+            string[] links = null;
+            if (!Misc.IsStringEmpty(linksStr))
+                links = linksStr.Split(new char[] { ',' });
+
+            if (links == null)
+            {
+                MessageBox.Show("Выберите документы для просмотра", "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return null;
+            }
+
+            if (documentSchema is PrimaryDocumentSchema)
+            {
+                formDocList.ShowPrimaryDocument(links[0]);
+                return null;
+            }
+            bool hasLocalDocuments = false;
+            foreach (string link in links)
+            {
+                Document doc = new Document(documentSchema, link, null);
+
+                if (doc.IsCached || doc.IsNewDocument)
+                {
+                    hasLocalDocuments = true;
+                    break;
+                }
+            }
+
+            if (hasLocalDocuments)
+            {
+                MessageBox.Show("Для работы с первичными документами необходимо сохранить документ(ы) на сервер", "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return null;
+            }
+
+
+            FormDocList fAsp;
+            //Первичный документ
+            fAsp = new FormDocList(new PrimaryDocumentSchema(), links);
+
+            fAsp.Show();
             return null;
         }
     }

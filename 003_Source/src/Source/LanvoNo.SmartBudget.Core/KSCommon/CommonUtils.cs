@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
@@ -91,6 +92,23 @@ namespace LanvoNo.SmartBudget.KSCommon
                 if (new Document(schema, link, null).IsCached)
                     return true;
             return false;
+        }
+
+        #endregion
+
+        #region Версии
+
+        /// <summary>
+        /// Версия базы ФинКомплекс (БКС) с сервера; пустая строка, если получить не удалось
+        /// </summary>
+        public static string GetBksVersion()
+        {
+            ServerGetResult srv = ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
+            ServerQueryResult result = srv.S ? srv.Service.GetBksVersion(SmartClientSettings.ConnectionString) : null;
+            if (result != null && result.S)
+                return Convert.ToString(result.D);
+            ClientLogger.Error(string.Format("Ошибка получения версии БКС. {0}", result == null ? srv.L : result.L));
+            return "";
         }
 
         #endregion

@@ -67,6 +67,14 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             get { return ObjectManager.IsCached(this); }
         }
 
+        /// <summary>
+        /// Новый документ (еще не сохранен ни локально, ни на сервер)
+        /// </summary>
+        public bool IsNewDocument
+        {
+            get { return Misc.IsStringEmpty(m_link) || m_link == "0"; }
+        }
+
         public bool IsCacheable
         {
             get { return m_isCacheable; }
