@@ -376,7 +376,7 @@ namespace LanvoNo.SmartBudget.Forms
                 string fileName = Path.GetTempFileName();
                 fileName = Path.ChangeExtension(fileName, "PPA");
                 Stream fs = File.OpenWrite(fileName);
-                byte[] edeBytes = Encoding.Default.GetBytes(docFile);
+                byte[] edeBytes = Encoding.GetEncoding("windows-1251").GetBytes(docFile);
                 fs.Write(edeBytes, 0, edeBytes.Length);
                 fs.Close();
                 var fe = new FormEDE(fileName, m_docList, true);
