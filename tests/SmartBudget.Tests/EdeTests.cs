@@ -3,9 +3,16 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
+using Infragistics.Win.UltraWinGrid;
+using Infragistics.Win.UltraWinStatusBar;
+using Infragistics.Win.UltraWinToolbars;
 using KSCommon.Services;
+using LanvoNo.SmartBudget.DocumentClasses;
+using LanvoNo.SmartBudget.Plugins;
+using LanvoNo.SmartBudget.Service;
 using LanvoNo.SmartBudget.Forms;
 using LanvoNo.SmartBudget.Classes;
 using LanvoNo.SmartBudget.Interfaces;
@@ -222,6 +229,213 @@ namespace SmartBudget.Tests
         private static System.Collections.Generic.IEnumerable<Control> Controls(Control parent)
         {
             return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
+        }
+
+        #endregion
+
+        #region Задания из журнала и навигатора
+
+        internal static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        /// <summary>Журнал вида, открытый как из навигатора; ждет панель, схему и список</summary>
+        internal static FormDocList OpenJournal(string code)
+        {
+            MainWindowTests.LoggedIn();
+            string link = Scalar("select link from gate where object = obj_id('" + code + "') limit 1").ToString();
+            var form = new FormDocList(code, link);
+            form.Show();
+            Assert.True(MainWindowTests.Pump(() => Status(form).StartsWith("Всего документов")));
+            return form;
+        }
+
+        internal static string Status(FormDocList form)
+        {
+            return Field<UltraStatusBar>(form, "statusBar").Panels["status"].Text ?? "";
+        }
+
+        internal static UltraGrid Grid(FormDocList form)
+        {
+            return Field<UltraGrid>(form, "documentListGrid");
+        }
+
+        /// <summary>Инструмент панели журнала: плагин строки вызова с параметрами от ArgResolver формы (как Utils.ExecutePlugin)</summary>
+        internal static void Click(FormDocList form, string key)
+        {
+            string plugin;
+            string[] args = Utils.ExtractPluginArguments((string)Field<UltraToolbarsManager>(form, "toolbarsManager").Tools[key].Tag, out plugin);
+            Type type = typeof(FormDocList).Assembly.GetType("LanvoNo.SmartBudget.Plugins." + plugin.Split('.')[1], true, true);
+            string names = ((CallParametersAttribute)type.GetCustomAttributes(typeof(CallParametersAttribute), false)[0]).methodParams;
+            MethodInfo resolver = typeof(FormDocList).GetMethod("ArgResolver", BindingFlags.Instance | BindingFlags.NonPublic);
+            ((IPluginInterface)Activator.CreateInstance(type)).Execute(
+                names.Split(',').Select(n => resolver.Invoke(form, new object[] { n.Trim(), key, args })).ToArray());
+        }
+
+        /// <summary>Вызов, открывающий модальные окна одно за другим: шаг повторяется, пока не вернет true</summary>
+        internal static void Dialogs(Action call, params Func<Form, bool>[] steps)
+        {
+            int step = 0;
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += delegate
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
+                if (dialog != null && step < steps.Length && steps[step](dialog)) step++;
+            };
+            timer.Start();
+            try { call(); }
+            finally { timer.Stop(); }
+            Assert.Equal(steps.Length, step);
+        }
+
+        /// <summary>Файловый диалог Mono: имя файла и кнопка Open/Save</summary>
+        internal static Func<Form, bool> ChooseFile(string path)
+        {
+            return dialog =>
+            {
+                Button button = Controls(dialog).OfType<Button>().FirstOrDefault(b => b.Text == "Open" || b.Text == "Save");
+                if (button == null) return false;
+                Controls(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                button.PerformClick();
+                return true;
+            };
+        }
+
+        /// <summary>Окно приема ЭОД: дождаться списка, принять (если можно), закрыть; протокол — в log</summary>
+        private static Func<Form, bool> AcceptEde(Action<string> log)
+        {
+            return dialog =>
+            {
+                if (!(dialog is FormEDE)) return false;
+                TextBox text = Controls(dialog).OfType<TextBox>().First(t => t.Multiline);
+                Button accept = Controls(dialog).OfType<Button>().First(b => b.Text == "Принять");
+                if (text.Text.Length == 0) return false;
+                if (accept.Enabled) { accept.PerformClick(); return false; }
+                log(text.Text);
+                dialog.Close();
+                return true;
+            };
+        }
+
+        [Fact]
+        public void EdeFilesAreLoadedFromNavigatorAndJournalAndUnknownFormatIsRefused()
+        {
+            string num = Unique();
+            string file = WriteFile("PP1", "FK|2007.07|Банк|1.0||",
+                Line("PP", 42, 1, num, 2, "16.03.2024", 4, "70000", 19, "7706000006", 21, "ООО Из навигатора", 32, "Оплата"),
+                Line("PPST", 14, 1, "901", 13, "70000"));
+            string log = null;
+            MainWindowTests.LoggedIn();
+            // из навигатора DOC_LIST = null
+            Dialogs(() => new EDELoadDocument().Execute(new object[] { null, null }), ChooseFile(file), AcceptEde(t => log = t));
+            Assert.Contains("создано 1", log);
+            Assert.Equal(700m, Scalar("select summa from doc_header where numdoc = '" + num + "'"));
+
+            Dialogs(() => new EDELoadDocument().Execute(new object[] { null, null }),
+                    ChooseFile(WriteFile("PP1", "FK|2003.01|Банк||", "PP|1|")), AcceptEde(t => log = t));
+            Assert.Contains("Формат не поддерживается.", log);
+
+            // из журнала: принятый документ появляется в обновленном списке
+            FormDocList form = OpenJournal("DOCUMENTS_0401060");
+            try
+            {
+                string zs = WriteFile("ZS1", "FK|2005.12|Банк||",
+                    Line("PP", 47, 1, num + "1", 2, "2024-03-20", 4, "300.00", 21, "Заявитель", 19, "7701000001"),
+                    Line("PPST", 10, 1, "901", 10, "300.00"));
+                Dialogs(() => Click(form, "BUTTON_EDE_LOAD"), ChooseFile(zs), AcceptEde(t => log = t));
+                Assert.True(MainWindowTests.Pump(() => Grid(form).Rows.Cast<UltraGridRow>().Any(r => r.Cells["numdoc"].Text == num + "1")));
+            }
+            finally
+            {
+                MainWindowTests.Pump(() => Status(form).StartsWith("Всего документов"));
+                form.Close();
+                Scalar("delete from doc_header where numdoc in ('" + num + "', '" + num + "1')");
+            }
+        }
+
+        [Fact]
+        public void ScannedCardBecomesEdeTextAndIsImported()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "aps_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BPKnlApi.dll"), Path.Combine(dir, "BPKnlApi.dll"));
+            string num = Unique();
+            File.WriteAllText(Path.Combine(dir, "BPKnlApi.xml"), "<Doc DocId=\"1\"><f1>" + num + "</f1><f2>20.03.2024</f2><f5>1520,5</f5>"
+                              + "<f14>7709000009</f14><f16>ООО Сканер-Сервис</f16><f27>Оплата по договору 12</f27></Doc>");
+            MainWindowTests.LoggedIn();
+            SmartClientSettings.ReaderDllPath = Path.Combine(dir, "BPKnlApi.dll");
+            string log = null;
+            var form = new FormScannerInput(null);
+            form.Show();
+            try
+            {
+                Assert.True(MainWindowTests.Pump(() => Field<Control>(form, "inputButton").Enabled));
+                Field<Infragistics.Win.Misc.UltraButton>(form, "inputButton").PerformClick();
+                Assert.True(Field<Control>(form, "applyButton").Enabled);
+                Dialogs(() => Field<Infragistics.Win.Misc.UltraButton>(form, "applyButton").PerformClick(), AcceptEde(t => log = t));
+                Assert.Contains("создано 1", log);
+                Assert.Equal("ООО Сканер-Сервис", Scalar("select c.name from doc_header h join s_corr c on c.link = h.corr where h.numdoc = '" + num + "'"));
+                Assert.Equal(1520.50m, Scalar("select summa from doc_header where numdoc = '" + num + "'"));
+            }
+            finally
+            {
+                form.Close();
+                Scalar("delete from doc_header where numdoc = '" + num + "'");
+            }
+        }
+
+        [Fact]
+        public void PrimaryFilesOfCheckedDocumentAreAddedToItsPrimaryJournal()
+        {
+            FormDocList journal = OpenJournal("DOCUMENTS_0401060");
+            FormDocList primary = null;
+            try
+            {
+                UltraGrid grid = Grid(journal);
+                grid.ActiveRow = grid.Rows.Cast<UltraGridRow>().First(r => r.Cells["link"].Text == "800");
+                Click(journal, "BUTTON_PRIMARY");
+                primary = Application.OpenForms.OfType<FormDocList>().Last();
+                Assert.True(MainWindowTests.Pump(() => Status(primary).StartsWith("Всего документов")));
+                Assert.Equal(new[] { "schet15.png" }, Grid(primary).Rows.Cast<UltraGridRow>().Select(r => r.Cells["filename"].Text).ToArray());
+
+                string[] files = { WriteFile("png", "scan 1"), WriteFile("png", "scan 2") };
+                Dialogs(() => Click(primary, "BUTTON_ADD_PRIMARY"), dialog =>
+                {
+                    dialog.GetType().GetMethod("AddFiles", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { files });
+                    Field<TextBox>(dialog, "m_comment").Text = "Счет и акт № 21";
+                    Field<Button>(dialog, "m_okButton").PerformClick();
+                    return true;
+                });
+                UltraGridRow[] rows = Grid(primary).Rows.Cast<UltraGridRow>().Where(r => r.Cells["link"].Text.StartsWith("-")).ToArray();
+                Assert.Equal(files, rows.Select(r => r.Cells["filename"].Text).OrderBy(f => Array.IndexOf(files, f)).ToArray());
+                Assert.All(rows, r => Assert.Equal("Счет и акт № 21", r.Cells["note"].Text));
+                Assert.All(rows, r => Assert.True(new Document(new PrimaryDocumentSchema(), r.Cells["link"].Text, null).IsCached));
+            }
+            finally
+            {
+                if (primary != null) primary.Close();
+                journal.Close();
+            }
+        }
+
+        [Fact]
+        public void EodFileOfCheckedDocumentsIsWrittenWhereChosen()
+        {
+            FormDocList form = OpenJournal("DOCUMENTS_0401060");
+            string file = Path.Combine(Path.GetTempPath(), "eod_" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".PP1");
+            try
+            {
+                UltraGrid grid = Grid(form);
+                grid.ActiveRow = grid.Rows.Cast<UltraGridRow>().First(r => r.Cells["link"].Text == "801");
+                Dialogs(() => Click(form, "BUTTON_EOD_TXT"), ChooseFile(file));
+                DataTable list = GetList(file, out _);
+                Assert.Equal(new[] { 84300.50m }, list.Rows.Cast<DataRow>().Select(x => (decimal)x["Сумма"]).ToArray());
+            }
+            finally
+            {
+                form.Close();
+            }
         }
 
         #endregion

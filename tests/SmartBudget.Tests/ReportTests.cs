@@ -5,11 +5,13 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Allabex.Reports;
+using Infragistics.Win.UltraWinGrid;
 using Infragistics.Win.UltraWinTree;
 using KSCommon.Services;
 using LanvoNo.SmartBudget.Forms;
 using LanvoNo.SmartBudget.KSBase;
 using LanvoNo.SmartBudget.KSCommon;
+using LanvoNo.SmartBudget.Plugins;
 using LanvoNo.SmartBudget.Service;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
@@ -143,6 +145,40 @@ namespace SmartBudget.Tests
                 var command = connection.CreateCommand();
                 command.CommandText = string.Format("select link from rep_razdel where code='{0}'", code);
                 return Convert.ToString(command.ExecuteScalar());
+            }
+        }
+
+        [Fact]
+        public void PrintDocumentFromJournalGivesPrintFormOrDictionaryLinesInExcel()
+        {
+            FormDocList form = EdeTests.OpenJournal("DOCUMENTS_0401060");
+            try
+            {
+                UltraGrid grid = EdeTests.Grid(form);
+                grid.ActiveRow = grid.Rows.Cast<UltraGridRow>().First(r => r.Cells["link"].Text == "800");
+                string report = null;
+                EdeTests.Dialogs(() => EdeTests.Click(form, "BUTTON_PRINT_DOC"), dialog =>
+                {
+                    if (!(dialog is FormReport)) return false;
+                    report = ((FormReport)dialog).ReportFile;
+                    dialog.Close();
+                    return true;
+                });
+                Assert.Contains("1", Column(report, 1));
+                Assert.DoesNotContain("2", Column(report, 1));
+
+                // код справочника: строки грида в книгу Excel во временном каталоге (переменная temp)
+                string temp = Path.Combine(Path.GetTempPath(), "dict_" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(temp);
+                Environment.SetEnvironmentVariable("temp", temp);
+                new PrintDocument().Execute(new object[] { "dictionary_corr", "801", grid, form });
+                string[] lines = Column(Directory.GetFiles(temp).Single(), 0);
+                Assert.Equal("Платежное поручение", lines[0]);
+                Assert.Equal(new[] { "Номер", "2" }, lines.Skip(3).ToArray());
+            }
+            finally
+            {
+                form.Close();
             }
         }
     }
