@@ -181,5 +181,51 @@ namespace LanvoNo.SmartBudget.Plugins
             return !Misc.IsStringEmpty(res.Ln);
 
         }
+        /// <summary>
+        /// Просмотр первичного документа
+        /// </summary>
+        public static object ViewPrimaryDocument(IDocumentSchema documentSchema, string linksStr, FormDocList formDocList)
+        {
+            string[] links = null;
+            if (!Misc.IsStringEmpty(linksStr))
+                links = linksStr.Split(new char[] { ',' });
+
+            if (links == null)
+            {
+                MessageBox.Show("Выберите документы для просмотра", "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return null;
+            }
+
+            if (documentSchema is PrimaryDocumentSchema)
+            {
+                formDocList.ShowPrimaryDocument(links[0]);
+                return null;
+            }
+            bool hasLocalDocuments = false;
+            foreach (string link in links)
+            {
+                Document doc = new Document(documentSchema, link, null);
+
+                if (doc.IsCached || doc.IsNewDocument)
+                {
+                    hasLocalDocuments = true;
+                    break;
+                }
+            }
+
+            if (hasLocalDocuments)
+            {
+                MessageBox.Show("Для работы с первичными документами необходимо сохранить документ(ы) на сервер", "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return null;
+            }
+
+
+            FormDocList fAsp;
+            //Первичный документ
+            fAsp = new FormDocList(new PrimaryDocumentSchema(), links);
+
+            fAsp.Show();
+            return null;
+        }
     }
 }
