@@ -176,14 +176,6 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             return table != null && table.Columns.Contains(coord.Field) ? table.Columns[coord.Field].DataType : typeof(string);
         }
 
-        /// <summary>
-        /// Копия таблицы по номеру (null — за последней)
-        /// </summary>
-        public DataTable GetDataTableCopy(int tableNo)
-        {
-            return m_documentValues == null || tableNo >= m_documentValues.Tables.Count ? null : m_documentValues.Tables[tableNo].Copy();
-        }
-
         #endregion
 
         #region Сохранение на сервере
