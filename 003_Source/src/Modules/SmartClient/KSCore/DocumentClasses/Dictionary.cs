@@ -36,7 +36,7 @@ namespace LanvoNo.SmartBudget.DocumentClasses
 
     /// <summary>
     /// Справочник: строки GetDictionaryView (для справочников документов — GET_DOC_LIST: LINK, NAME) в окне выбора,
-    /// с отметками (MarkerEnabled) или выбором одной строки; в кэше — dictionary_&lt;КОД&gt;
+    /// с отметками (MarkerEnabled) или выбором одной строки; в кэше — DICTIONARIES\&lt;КОД&gt;\&lt;код сохранения&gt;
     /// </summary>
     public class Dictionary : ILoadResult, IManagableObject, IGetable, ICacheable
     {
@@ -64,6 +64,7 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             Coord = coord;
             CallParams = callParams;
             MarkerEnabled = true;
+            IsCacheable = true;
         }
 
         public static Dictionary PrepareDictionary(string code, string[] fields)
@@ -111,7 +112,7 @@ namespace LanvoNo.SmartBudget.DocumentClasses
 
         public string GetSaveId()
         {
-            return "dictionary_" + SaveCode;
+            return string.Format("DICTIONARIES/{0}/{1}", CallParams.DictionaryCode, SaveCode);
         }
 
         public object LoadCached(object data)
