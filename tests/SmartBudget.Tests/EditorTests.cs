@@ -115,7 +115,7 @@ namespace SmartBudget.Tests
 
             Field(form, "EDIT_DOC_NOTE").Text = "Тестовая заявка редактора";
             doc.UpdateData();
-            var grid = All(form).OfType<DataGridView>().Single();
+            var grid = All(form).OfType<DataGridView>().Single(g => g.Name == "GRID_SPEC");
             grid.Focus();
             Application.DoEvents();
             Run<AddLine>(form);
@@ -172,7 +172,7 @@ namespace SmartBudget.Tests
         {
             new EditDocument().Execute(new object[] { "810", Schema(Needs), null });
             FormDocument form = Opened();
-            var grid = All(form).OfType<DataGridView>().Single();
+            var grid = All(form).OfType<DataGridView>().Single(g => g.Name == "GRID_SPEC");
             Assert.Equal(2, grid.Rows.Count);
             grid.Focus();
             grid.CurrentCell = grid.Rows[1].Cells[0];
