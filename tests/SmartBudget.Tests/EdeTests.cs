@@ -349,8 +349,14 @@ namespace SmartBudget.Tests
             finally
             {
                 MainWindowTests.Pump(() => Status(form).StartsWith("Всего документов"));
-                form.Close();
                 Scalar("delete from doc_header where numdoc in ('" + num + "', '" + num + "1')");
+                // список журнала в кэше тоже без удаленных документов: следующие журналы открываются из кэша
+                bool refreshed = false;
+                Field<DocumentList>(form, "m_docList").AfterRefresh += delegate { refreshed = true; };
+                form.LoadDocumentListFromServer();
+                MainWindowTests.Pump(() => refreshed);
+                Application.DoEvents();
+                form.Close();
             }
         }
 

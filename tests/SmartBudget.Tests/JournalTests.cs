@@ -182,6 +182,9 @@ namespace SmartBudget.Tests
         [Fact]
         public void RefreshLoadsNewDocumentFromServerAndCountsIt()
         {
+            // журнал открывается со списком из кэша (с сервера его читает обновление): без кэша число документов — серверное
+            NavigatorLink(Payments);
+            File.Delete(Path.Combine(Path.Combine(Mapper.UserCachePath, "Doclists"), Payments + "_list.xml"));
             FormDocList form = Open(Payments, ManagerState.Connected);
             int count = Grid(form).Rows.Count;
             Exec("insert into doc_header (link, object, numdoc, date_doc, summa, nazn, state, users) " +
@@ -196,8 +199,8 @@ namespace SmartBudget.Tests
             finally
             {
                 Exec("delete from doc_header where link = 899");
+                Click(form, "BUTTON_REFRESH");
             }
-            Click(form, "BUTTON_REFRESH");
             WaitFor(() => Grid(form).Rows.Count == count);
             form.Close();
         }
