@@ -148,7 +148,7 @@ namespace SmartBudget.Tests
             Assert.Equal("720", Text(doc, "spec", "KBK", 0));
         }
 
-        [Fact(Skip = "FormBasis: нет ресурса imageList.ImageStream (resx формы нет в первом коммите), SetKeyName под Mono бросает исключение")]
+        [Fact]
         public void ViewBasisAddsDeletesAndSavesBasisRowsIntoDocument()
         {
             Document doc = Load("DOCUMENTS_GOS_NEED", "810");
@@ -160,12 +160,18 @@ namespace SmartBudget.Tests
                     Assert.Equal(2, basis.GetRowCount("basis"));
                     Tool(f, "utm", "utm_ToolClick", "ADD_LINE");
                     Assert.True(basis.SetValue(new MultiRowCoord("basis", "NAME", 2), "Акт сверки"));
+                    var grid = Find<DataGridView>(f, "GRID_BASIS");
+                    Assert.Equal(3, grid.Rows.Count);
+                    grid.Focus();
+                    grid.CurrentCell = grid.Rows[1].Cells[0];
+                    Application.DoEvents();
                     Tool(f, "utm", "utm_ToolClick", "DEL_LINE");
+                    Assert.Equal(new[] { "Договор поставки канцтоваров", "Акт сверки" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["NAME"].Value.ToString()));
                     Tool(f, "utm", "utm_ToolClick", "SAVE");
                 });
             Assert.Equal(2, doc.GetRowCount("basis"));
-            Assert.Equal("Счет на оплату", Text(doc, "basis", "NAME", 0));
-            Assert.Equal("112", Text(doc, "basis", "BNUM", 0));
+            Assert.Equal("Договор поставки канцтоваров", Text(doc, "basis", "NAME", 0));
+            Assert.Equal("15-К", Text(doc, "basis", "BNUM", 0));
             Assert.Equal("Акт сверки", Text(doc, "basis", "NAME", 1));
         }
 
@@ -197,7 +203,7 @@ namespace SmartBudget.Tests
             Assert.Equal("Картриджи для принтеров", Text(other, "doc", "NOTE"));
         }
 
-        [Fact(Skip = "FormOperationTree: нет ресурса buttonList.ImageStream (resx формы нет в первом коммите), SetKeyName под Mono бросает исключение")]
+        [Fact]
         public void ViewOperationTreeShowsRelatedOperationsSearchesAndNodeJournal()
         {
             Document doc = Load("DOCUMENTS_GOS_NEED", "810");

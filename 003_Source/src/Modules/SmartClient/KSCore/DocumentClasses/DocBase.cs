@@ -195,6 +195,9 @@ namespace LanvoNo.SmartBudget.DocumentClasses
 
         public virtual bool DeleteRow(IDataCoordinates coord)
         {
+            // координаты таблицы без строки (форма оснований) — активная строка этой таблицы в отображении
+            if (!(coord is Classes.MultiRowCoord) && GetActiveCoord().Alias == coord.Alias)
+                coord = GetActiveCoord();
             DataRow row = GetRow(coord);
             if (row == null)
                 return false;

@@ -96,8 +96,10 @@ namespace LanvoNo.SmartBudget.DocumentClasses
 
         public override void FillDocument()
         {
-            if (m_loadedValues != null)
-                ReplaceValues(m_loadedValues);
+            if (m_loadedValues == null)
+                return;
+            ReplaceValues(m_loadedValues);
+            RefreshView();
         }
 
         public bool ClearRows(string alias)
