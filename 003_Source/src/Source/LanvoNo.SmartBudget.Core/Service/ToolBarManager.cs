@@ -202,6 +202,10 @@ namespace LanvoNo.SmartBudget.Service
                 else
                 {
                     UToolbarsBuilder.FillPopup(toolbarsManager, parent, new[] { key });
+                    // пункт подменю — свой экземпляр инструмента: строка вызова и ему
+                    var menu = toolbarsManager.Tools.IndexOf(parent) >= 0 ? toolbarsManager.Tools[parent] as PopupMenuTool : null;
+                    if (menu != null && menu.Tools.IndexOf(key) >= 0)
+                        menu.Tools[key].Tag = Convert.ToString(row["plugin"]);
                 }
             }
         }
