@@ -356,7 +356,7 @@ namespace LanvoNo.SmartBudget.Forms
                     for (i = 0; i < count; i++)
                     {
                         links[i] = m_signInfoDataSet.Tables[1].Rows[i]["link"].ToString();
-                        var r1 = PrimaryManager.LoadPrimaryDocument(m_primaryPaths[i]);
+                        var r1 = DocumentList.LoadPrimaryDocument(m_primaryPaths[i]);
                         if (!r1.S)
                         {
                             r.E = r1.U;

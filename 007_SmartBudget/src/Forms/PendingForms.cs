@@ -2,8 +2,8 @@
 // (журнал, отчеты, настройки документа, менеджер кэша приходят со своими задачами).
 // Каждый класс удаляется из этого файла, когда в SmartBudget.csproj включается его настоящий файл:
 //   FormDocument        -> задача редактора документов
-//   FormPrint, FormDeleteDocumentsDialog, PluginFunctions -> 003_Source/src/frmw/source/KSCore/SmartBudget/Plugins.cs
-//                          и формы задачи действий журнала
+//   FormBC              -> задача форм документа
+//   InitialDocument, Document.AddDocSave/EditDocSave/UpdateData -> задача редактора документа
 //   FormSelectTemporary -> 007_SmartBudget/src/Forms/FormSelectTemporary.cs
 //   DocumentClasses.Dictionary, DictionaryCallParametres -> задача редактора документа
 using System;
@@ -37,31 +37,20 @@ namespace LanvoNo.SmartBudget.Forms
         public FormDocument(Document document, bool modal) : this(document.Schema, document.Link, null)
         {
         }
-    }
 
-    /// <summary>
-    /// Просмотр HTML (временная замена)
-    /// </summary>
-    public class FormPrint : Form
-    {
-        public FormPrint(string html)
+        public FormDocument(InitialDocument document, bool modal) : this(document.Schema, "0", null)
         {
-            Size = new Size(600, 400);
-            var browser = new WebBrowser();
-            browser.Dock = DockStyle.Fill;
-            browser.DocumentText = html;
-            Controls.Add(browser);
         }
     }
 
     /// <summary>
-    /// Выбор удаляемых документов (временная замена: удалять все)
+    /// Бюджетная классификация документа (временная замена: задача форм документа)
     /// </summary>
-    public class FormDeleteDocumentsDialog : Form
+    public class FormBC : Form
     {
-        public DeleteDocumentsAction DeleteAction
+        public FormBC(IDocument doc, IDataCoordinates coords, int visibleTabs, bool allowAdd)
         {
-            get { return DeleteDocumentsAction.All; }
+            Text = "Бюджетная классификация (в разработке)";
         }
     }
 
@@ -109,6 +98,22 @@ namespace LanvoNo.SmartBudget.DocumentClasses
     using LanvoNo.SmartBudget.Interfaces;
     using LanvoNo.SmartBudget.KSCommon;
     using LanvoNo.SmartBudget.WelraLor;
+
+    /// <summary>Документ-первоисточник (временная замена)</summary>
+    public class InitialDocument : Document
+    {
+        public InitialDocument(DocumentSchema schema, DocumentList list, string[] links) : base(schema, "0", list)
+        {
+        }
+    }
+
+    /// <summary>Члены документа редактора (временная замена: методы-расширения, уступают настоящим методам)</summary>
+    public static class PendingDocumentMembers
+    {
+        public static object AddDocSave(this Document doc, Forms.FormDocument form, object[] args) { return null; }
+        public static object EditDocSave(this Document doc, Forms.FormDocument form, string link, object[] args) { return null; }
+        public static void UpdateData(this Document doc) { }
+    }
 
     /// <summary>Параметры вызова справочника (временная замена)</summary>
     public class DictionaryCallParametres
@@ -207,42 +212,6 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             Choose(MarkerEnabled ? null : (DataRow)list.SelectedItems[0].Tag,
                    list.CheckedItems.Cast<ListViewItem>().Select(i => (DataRow)i.Tag).ToArray());
             return true;
-        }
-    }
-}
-
-namespace LanvoNo.SmartBudget.Plugins
-{
-    using Infragistics.Win.UltraWinGrid;
-    using Infragistics.Win.UltraWinGrid.ExcelExport;
-    using LanvoNo.SmartBudget.DocumentClasses;
-    using LanvoNo.SmartBudget.KSBase;
-
-    /// <summary>
-    /// Функции плагинов (временная замена: только выгрузка списка в Excel, как в Plugins.cs)
-    /// </summary>
-    public static class PluginFunctions
-    {
-        public static object ExportListToExcell(UltraGrid ultraGrid, DocumentSchema schema)
-        {
-            FolderBrowserDialog dlg = new FolderBrowserDialog();
-            if (dlg.ShowDialog() != DialogResult.OK)
-                return null;
-
-            string file = String.Format("{0}{1}{2}.xls", dlg.SelectedPath, Path.DirectorySeparatorChar, schema.ObjectName);
-
-            UltraGridExcelExporter exporter = new UltraGridExcelExporter();
-            try
-            {
-                exporter.Export(ultraGrid, file);
-            }
-            catch (Exception exception)
-            {
-                ClientLogger.Error("Ошибка при экспорте списка документов в Excel", exception);
-                MessageBox.Show("Не удалось выгрузить список документов в Excel", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
-            }
-
-            return null;
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
@@ -91,6 +92,102 @@ namespace LanvoNo.SmartBudget.KSCommon
                 if (new Document(schema, link, null).IsCached)
                     return true;
             return false;
+        }
+
+        #endregion
+
+        #region Сервер: выборки, права, служебные модули
+
+        /// <summary>
+        /// Выборка с сервера по тексту запроса; D результата — DataSet
+        /// </summary>
+        public static ServerResult GetDataSet(string connectionString, string query)
+        {
+            try
+            {
+                ServerGetResult srv = ServiceWrapper.GetService(connectionString);
+                if (!srv.S)
+                    return srv;
+                ServerQueryResult result = srv.Service.ExecutePackedDataSet(connectionString, Misc.SerializeAndCompress(query));
+                if (result.S)
+                    result.D = Misc.UnPackData<DataSet>(result.D as byte[]);
+                else
+                    ClientLogger.Error("Ошибка выборки на сервисе. " + result.L);
+                return result;
+            }
+            catch (Exception e)
+            {
+                ClientLogger.Error("Ошибка получения выборки с сервера", e);
+                return ServiceWrapper.GetResultObject(null, e);
+            }
+        }
+
+        /// <summary>
+        /// Вид документа — черновики (код вида оканчивается на _DRAFT): копировать в черновики из него нельзя
+        /// </summary>
+        public static bool IsDraftSchema(IDocumentSchema schema)
+        {
+            return schema != null && schema.ObjectCode.EndsWith("_DRAFT", StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Разрешено ли сохранять документ на сервере (флаги редактирования DOC_EDIT_FLAGS: 2 — изменение)
+        /// </summary>
+        public static bool IsAllowServerSave(string objectCode, string link)
+        {
+            try
+            {
+                ServerGetResult srv = ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
+                if (!srv.S)
+                    return false;
+                ServerQueryResult result = srv.Service.GetObjectFlags(SmartClientSettings.ConnectionString, objectCode, link);
+                int flags;
+                if (!result.S || !int.TryParse(result.D as string, out flags))
+                {
+                    ClientLogger.Error(string.Format("Не получены флаги редактирования документа [{0}, {1}]. {2}", objectCode, link, result.L));
+                    return false;
+                }
+                return (flags & 2) != 0;
+            }
+            catch (Exception e)
+            {
+                ClientLogger.Error("Ошибка получения флагов редактирования документа", e);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Служебный модуль кнопки toolCode над документами: линки во временной таблице #service_links(link, obj_code),
+        /// затем SQL модуля (EXECUTE_SQL_OBJECTS кнопки) через SaveExecDoc; протокол (htmlcode) показывается
+        /// </summary>
+        public static void ExecServiceModule(string objectCode, string toolCode, string[] links)
+        {
+            string query = "create table #service_links(link int, obj_code varchar(100)) ";
+            foreach (string link in links)
+            {
+                int value;
+                if (int.TryParse(link.Trim(), out value))
+                    query += string.Format("insert into #service_links values ({0}, '{1}') ", value, objectCode.Replace("'", "''"));
+            }
+            ServerResult result;
+            try
+            {
+                ServerGetResult srv = ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
+                result = srv.S ? srv.Service.SaveExecDoc(SmartClientSettings.ConnectionString, toolCode, query) : (ServerResult)srv;
+            }
+            catch (Exception e)
+            {
+                ClientLogger.Error("Ошибка выполнения служебного модуля " + toolCode, e);
+                result = ServiceWrapper.GetResultObject(null, e);
+            }
+            if (ShowErrMsg(result, "Ошибка выполнения модуля. "))
+                return;
+
+            DataSet ds = Misc.UnPackData<DataSet>(((ServerQueryResult)result).D as byte[]);
+            if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Columns.Contains("htmlcode") && ds.Tables[0].Rows.Count > 0)
+                new Forms.FormPrint(ds.Tables[0].Rows[0]["htmlcode"].ToString(), true).ShowDialog();
+            else
+                MessageBox.Show("Обработка выполнена.", "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
         #endregion

@@ -199,5 +199,99 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         }
 
         #endregion
+
+        #region Действия журнала: передача на сервер и проверка локальных документов (задача 8)
+
+        /// <summary>
+        /// Новый документ (нет на сервере: линк "0" или отрицательный)
+        /// </summary>
+        public bool IsNewDocument
+        {
+            get { return Misc.IsStringEmpty(m_link) || m_link == "0" || m_link.StartsWith("-"); }
+        }
+
+        /// <summary>
+        /// Документ сохранен на сервере (изменения могут лежать в кэше)
+        /// </summary>
+        public bool IsServerDocument
+        {
+            get { return !IsNewDocument; }
+        }
+
+        /// <summary>
+        /// Номер документа (поле NUMDOC шапки)
+        /// </summary>
+        public string Number
+        {
+            get { return GetText(new Classes.DataCoordinates(Schema.ResolveAlias("1"), "NUMDOC")); }
+        }
+
+        /// <summary>
+        /// Сохранение на сервере (SaveDocument): значения всех таблиц строками в SYS_TABLE, контроль и сохранение.
+        /// Линк сохраненного документа — в Ln, протоколы контроля и сохранения — в CDR.Ht и Ht.
+        /// </summary>
+        public SaveDocumentResult SaveToServer()
+        {
+            try
+            {
+                ServerGetResult srv = ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
+                if (!srv.S)
+                    return new SaveDocumentResult { Er = srv.U };
+                string guid = Guid.NewGuid().ToString().ToUpper();
+                var script = new System.Text.StringBuilder();
+                foreach (DataTable table in m_documentValues.Tables)
+                    for (int i = 0; i < table.Rows.Count; i++)
+                        foreach (DataColumn column in table.Columns)
+                        {
+                            object value = table.Rows[i][column];
+                            if (value == DBNull.Value || column.ColumnName == "LINK_UP" || column.ColumnName == "NROW")
+                                continue;
+                            string text = value is DateTime ? ((DateTime)value).ToString("yyyy-MM-dd")
+                                        : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+                            script.AppendFormat("insert into SYS_TABLE (RID, OBJ_CODE, CALIAS, NROW, FIELD, VALUE) values ('{0}', '{1}', '{2}', {3}, '{4}', '{5}')\r\n",
+                                                guid, Schema.ObjectCode, table.TableName, i, column.ColumnName, text.Replace("'", "''"));
+                        }
+                byte[] data = Misc.SerializeAndCompress(new[] { script.ToString(), script.ToString() });
+                return srv.Service.SaveDocument(SmartClientSettings.ConnectionString, IsNewDocument ? "-1" : m_link,
+                                                Schema.ObjectCode, data, false, IsNewDocument, guid);
+            }
+            catch (Exception e)
+            {
+                ClientLogger.Error("Ошибка сохранения документа на сервере", e);
+                return new SaveDocumentResult { Er = "Ошибка сохранения документа. " + e.Message };
+            }
+        }
+
+        /// <summary>
+        /// Проверка локальных документов перед передачей: незаполненные обязательные поля (REQUIRED схемы).
+        /// Результат — по документу с замечаниями массив замечаний {линк, поле, сообщение}.
+        /// </summary>
+        public static string[][][] CheckLocalDocs(string objectCode, string[] links)
+        {
+            var errors = new System.Collections.Generic.List<string[][]>();
+            var schema = new DocumentSchema(objectCode);
+            ObjectManager manager = ObjectManager.PrepareManager(schema);
+            if (manager == null || manager.Load() == null)
+                return errors.ToArray();
+            foreach (string link in links)
+            {
+                var doc = new Document(schema, link, null);
+                if (!ObjectManager.IsCached(doc) || ObjectManager.LoadCached(doc) == null)
+                    continue;
+                var docErrors = new System.Collections.Generic.List<string[]>();
+                foreach (Classes.ColumnDescription column in schema.ControlsList)
+                {
+                    var coord = new Classes.DataCoordinates(column.Alias, column.FieldData);
+                    if (column.Row.Table.Columns.Contains("REQUIRED") && Convert.ToString(column.Row["REQUIRED"]) == "1"
+                        && doc.GetRowCount(column.Alias) == 1 && doc.HasColumn(coord) && Misc.IsStringEmpty(doc.GetText(coord)))
+                        docErrors.Add(new[] { link, column.FieldData, string.Format("Не заполнено поле «{0}»", column.Title) });
+                }
+                if (docErrors.Count > 0)
+                    errors.Add(docErrors.ToArray());
+            }
+            return errors.ToArray();
+        }
+
+        #endregion
     }
 }
