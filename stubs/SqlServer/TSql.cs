@@ -444,6 +444,7 @@ namespace SqlServerStub
                 a.Sql = LooseLit(v.Value); a.OutVar = val[0].T;
             }
             else if (val.Count == 1 && val[0].K == TK.Word) a.Sql = Quote(val[0].T);   // exec P abc — строка без кавычек
+            else if (val.Count == 1 && val[0].K == TK.Temp) a.Sql = Quote(val[0].T);   // exec P #tab — имя временной таблицы строкой
             else a.Sql = "(" + Translate(val, vars) + ")";
             return a;
         }

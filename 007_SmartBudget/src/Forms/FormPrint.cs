@@ -45,7 +45,8 @@ namespace LanvoNo.SmartBudget.Forms
         public FormPrint(string[] links) : this("", false)
         {
             Text = "Реестр документов";
-            string query = "create table #iia_temp_link_table (LINK int) ";
+            string query = "IF object_id('tempdb..#iia_temp_link_table') is not null DROP TABLE #iia_temp_link_table " +
+                           "create table #iia_temp_link_table (LINK int) ";
             foreach (string link in links)
             {
                 int value;

@@ -162,7 +162,8 @@ namespace LanvoNo.SmartBudget.KSCommon
         /// </summary>
         public static void ExecServiceModule(string objectCode, string toolCode, string[] links)
         {
-            string query = "create table #service_links(link int, obj_code varchar(100)) ";
+            string query = "IF object_id('tempdb..#service_links') is not null DROP TABLE #service_links " +
+                           "create table #service_links(link int, obj_code varchar(100)) ";
             foreach (string link in links)
             {
                 int value;

@@ -80,7 +80,7 @@ namespace LanvoNo.SmartBudget.Service
         /// </summary>
         public static string ProtocolsPath
         {
-            get { return Path.Combine(UserCachePath, "PROTOCOLS"); }
+            get { return Directory.CreateDirectory(Path.Combine(UserCachePath, "PROTOCOLS")).FullName; }
         }
 
         /// <summary>

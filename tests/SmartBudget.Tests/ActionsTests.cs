@@ -1,0 +1,359 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinGrid;
+using Infragistics.Win.UltraWinStatusBar;
+using Infragistics.Win.UltraWinToolbars;
+using Infragistics.Win.UltraWinTree;
+using LanvoNo.SmartBudget.Classes;
+using LanvoNo.SmartBudget.DocumentClasses;
+using LanvoNo.SmartBudget.Forms;
+using LanvoNo.SmartBudget.KSBase;
+using LanvoNo.SmartBudget.KSCommon;
+using LanvoNo.SmartBudget.Plugins;
+using LanvoNo.SmartBudget.Service;
+using Xunit;
+
+namespace SmartBudget.Tests
+{
+    /// <summary>Действия журнала над отмеченными документами: плагины панели FormDocList с параметрами от ее ArgResolver.</summary>
+    public class ActionsTests
+    {
+        private const string Payments = "DOCUMENTS_0401060";
+        private const string Requests = "DOCUMENTS_GOS_NEED";
+
+        #region Помощники
+
+        internal static FormDocList Open(string code)
+        {
+            SmartClientSettings.AppServer = Server.Url;
+            SmartClientSettings.ConnectionString = Server.Budget;
+            ObjectManager.State = ManagerState.Connected;
+            TreeManager treeManager = TreeManager.GetTreeManager();
+            ObjectManager.PrepareManager(treeManager).Load();
+            var tree = new UltraTree();
+            treeManager.BuildTree(tree);
+            Func<UltraTreeNode, UltraTreeNode> find = null;
+            find = n => n.Tag != null && n.Tag.ToString() == code ? n : n.Nodes.Cast<UltraTreeNode>().Select(find).FirstOrDefault(x => x != null);
+            var form = new FormDocList(code, tree.Nodes.Cast<UltraTreeNode>().Select(find).First(x => x != null).Key);
+            form.Show();
+            WaitFor(() => Status(form).StartsWith("Всего документов"));
+            return form;
+        }
+
+        internal static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed.TotalSeconds < 30)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            Application.DoEvents();
+            Assert.True(condition());
+        }
+
+        internal static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        internal static UltraGrid Grid(FormDocList form)
+        {
+            return Field<UltraGrid>(form, "documentListGrid");
+        }
+
+        internal static string Status(FormDocList form)
+        {
+            return Field<UltraStatusBar>(form, "statusBar").Panels["status"].Text ?? "";
+        }
+
+        internal static string[] Links(FormDocList form)
+        {
+            return Grid(form).Rows.Cast<UltraGridRow>().Select(r => r.Cells["link"].Text).ToArray();
+        }
+
+        /// <summary>Отметки на документах с линками links (остальные снимаются); активная строка — первая из них.</summary>
+        internal static void Check(FormDocList form, params string[] links)
+        {
+            var list = Field<DocumentList>(form, "m_docList");
+            list.SetAllChecks(false);
+            string[] all = Links(form);
+            foreach (string link in links)
+                list.SetValue(new MultiRowCoord(DocumentList.TABLE_ALIAS, "checked", Array.IndexOf(all, link)), "1");
+            if (links.Length > 0)
+                Grid(form).ActiveRow = Grid(form).Rows[Array.IndexOf(all, links[0])];
+        }
+
+        /// <summary>Нажатие инструмента панели журнала: плагин из Tag с параметрами ArgResolver формы.</summary>
+        internal static void Click(FormDocList form, string key)
+        {
+            var manager = Field<UltraToolbarsManager>(form, "toolbarsManager");
+            string plugin;
+            string[] args = Utils.ExtractPluginArguments((string)manager.Tools[key].Tag, out plugin);
+            Type type = typeof(FormDocList).Assembly.GetType("LanvoNo.SmartBudget.Plugins." + plugin.Split('.')[1], true, true);
+            var names = ((CallParametersAttribute)type.GetCustomAttributes(typeof(CallParametersAttribute), false)[0]).methodParams;
+            MethodInfo resolver = typeof(FormDocList).GetMethod("ArgResolver", BindingFlags.Instance | BindingFlags.NonPublic);
+            object[] parameters = names.Split(',').Select(n => resolver.Invoke(form, new object[] { n.Trim(), key, args })).ToArray();
+            ((IPluginInterface)Activator.CreateInstance(type)).Execute(parameters);
+            Application.DoEvents();
+        }
+
+        /// <summary>Текст окна сообщения Mono (MessageBoxForm) или заголовок окна.</summary>
+        internal static string Message(Form form)
+        {
+            FieldInfo field = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+            return field != null ? (string)field.GetValue(form) : form.Text;
+        }
+
+        /// <summary>Нажатие кнопки окна по тексту (без «&amp;»): Yes, No, OK...</summary>
+        internal static void Press(Form form, string text)
+        {
+            Button button = All(form).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == text);
+            if (button == null)
+                throw new InvalidOperationException(string.Format("Нет кнопки {0} в окне «{1}»: {2}", text, Message(form),
+                                                                  string.Join(", ", All(form).OfType<Button>().Select(b => b.Text))));
+            button.PerformClick();
+        }
+
+        /// <summary>
+        /// Вызов call, во время которого модальные окна обрабатываются по очереди обработчиками handlers
+        /// (обработчик получает окно и должен его закрыть); возвращает тексты обработанных окон.
+        /// </summary>
+        internal static List<string> Dialogs(Action call, params Action<Form>[] handlers)
+        {
+            var seen = new List<string>();
+            var queue = new Queue<Action<Form>>(handlers);
+            Form last = null;
+            Exception error = null;
+            var timer = new Timer { Interval = 250 };
+            timer.Tick += delegate
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (dialog == null || dialog == last || queue.Count == 0) return;
+                last = dialog;
+                seen.Add(Message(dialog));
+                try { queue.Dequeue()(dialog); }
+                catch (Exception e) { error = e; dialog.Close(); }
+            };
+            timer.Start();
+            try
+            {
+                call();
+                var watch = Stopwatch.StartNew();   // окна фоновых операций появляются после возврата из call
+                while (queue.Count > 0 && error == null && watch.Elapsed.TotalSeconds < 30)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(20);
+                }
+            }
+            finally { timer.Stop(); }
+            if (error != null) throw new Exception("Ошибка в окне", error);
+            Assert.Empty(queue);
+            return seen;
+        }
+
+        internal static IEnumerable<Control> All(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        }
+
+        internal static object Scalar(string sql)
+        {
+            using (var connection = new SqlConnection(Server.Budget))
+            {
+                connection.Open();
+                return new SqlCommand(sql, connection).ExecuteScalar();
+            }
+        }
+
+        private static Action<Form> Answer(string button)
+        {
+            return f => Press(f, button);
+        }
+
+        /// <summary>Действие, после которого журнал перезагружается с сервера: ждет нового числа документов в строке состояния.</summary>
+        internal static void Reloading(FormDocList form, Action action)
+        {
+            Field<UltraStatusBar>(form, "statusBar").Panels["status"].Text = "";
+            action();
+            WaitFor(() => Status(form).StartsWith("Всего документов"));
+        }
+
+        private static int Local(FormDocList form)
+        {
+            return Links(form).Count(l => l.StartsWith("-"));
+        }
+
+        #endregion
+
+        [Fact]
+        public void CopyToDraftMakesLocalCopiesAndDeleteLocalDocumentsRemovesThem()
+        {
+            FormDocList form = Open(Requests);
+            int count = Grid(form).Rows.Count;
+            Check(form, "810", "811");
+            Click(form, "BUTTON_COPY_TO_DRAFT");
+            WaitFor(() => Local(form) == 2 && Grid(form).Rows.Count == count + 2);
+
+            Check(form, Links(form).Where(l => l.StartsWith("-")).ToArray());
+            Click(form, "BUTTON_DELETE_LOCAL");
+            WaitFor(() => Local(form) == 0 && Grid(form).Rows.Count == count);
+            form.Close();
+        }
+
+        [Fact]
+        public void CopiesAreRefusedForRequestWithSuccessorAndForDraftSchema()
+        {
+            FormDocList form = Open(Requests);
+            Check(form, "811");
+            Click(form, "BUTTON_COPY");
+            WaitFor(() => Application.OpenForms.OfType<FormDocument>().Any());
+            Application.OpenForms.OfType<FormDocument>().ToList().ForEach(f => f.Close());
+
+            Check(form, "810");
+            List<string> seen = Dialogs(() => Click(form, "BUTTON_COPY_LINKED"), Answer("OK"));
+            Assert.Contains("уже имеет последующий документ", seen[0]);
+            seen = Dialogs(() => Click(form, "BUTTON_DRAFT_LINKED"), Answer("OK"));
+            Assert.Contains("уже имеет последующий документ", seen[0]);
+            seen = Dialogs(() => PluginFunctions.CopyDocumentLinkedToDraft(form, "811", new DocumentSchema("DOCUMENTS_GOS_NEED_DRAFT")), Answer("OK"));
+            Assert.Equal("Некорректные параметры вызова модуля.", seen[0]);
+            Application.DoEvents();
+            Assert.Equal(0, Local(form));
+
+            // копия в черновики со ссылкой на основание
+            Check(form, "811");
+            Click(form, "BUTTON_DRAFT_LINKED");
+            WaitFor(() => Local(form) == 1);
+            string local = Links(form).Single(l => l.StartsWith("-"));
+            var copy = new Document(Field<DocumentList>(form, "m_docList").Schema, local, null);
+            ObjectManager.LoadCached(copy);
+            Assert.Equal("811", copy.GetText(new DataCoordinates("doc", "LINK_CLASS")));
+            Check(form, local);
+            Click(form, "BUTTON_DELETE_LOCAL");
+            WaitFor(() => Local(form) == 0);
+            form.Close();
+        }
+
+        [Fact]
+        public void DeleteDocumentsRemovesLocalAndServerDocumentsAndShowsServerReport()
+        {
+            FormDocList form = Open(Payments);
+            Check(form, "830");
+            Click(form, "BUTTON_COPY_TO_DRAFT");
+            WaitFor(() => Local(form) == 1);
+            string local = Links(form).Single(l => l.StartsWith("-"));
+            string html = null;
+            Check(form, local, "830");
+            List<string> seen = Dialogs(() => Click(form, "BUTTON_DELETE"),
+                                        Answer("Yes"),
+                                        d => { All(d).OfType<RadioButton>().Single(r => r.Text.StartsWith("Все")).Checked = true; Press(d, "Удалить"); },
+                                        d => { html = ((FormPrint)d).Html; d.Close(); });
+            Assert.Equal("Выбрано 2 документа для удаления. Продолжить?", seen[0]);
+            Assert.Contains("удалено 1 из 1", html);
+            WaitFor(() => Local(form) == 0 && !Links(form).Contains("830"));
+            Assert.Equal(0L, Convert.ToInt64(Scalar("select count(*) from doc_header where link = 830")));
+            form.Close();
+        }
+
+        [Fact]
+        public void TransferToServerSavesLocalDocumentShowsProtocolsAndReloadsList()
+        {
+            FormDocList form = Open(Payments);
+            int count = Grid(form).Rows.Count;
+            Check(form, "831");
+            Click(form, "BUTTON_COPY_TO_DRAFT");
+            WaitFor(() => Local(form) == 1);
+            string local = Links(form).Single(l => l.StartsWith("-"));
+            Check(form, local);
+            string control = null, save = null;
+            Dialogs(() => Click(form, "BUTTON_TRANSFER"), d =>
+            {
+                WaitFor(() => Field<UltraGrid>(d, "ultraGrid").Rows.Count == 1 && Field<UltraGrid>(d, "ultraGrid").Rows[0].Cells["STATUS"].Text == "Сохранен");
+                control = File.ReadAllText(Path.Combine(Mapper.ProtocolsPath, "control_protocol#" + local + ".html"), System.Text.Encoding.GetEncoding(1251));
+                save = File.ReadAllText(Path.Combine(Mapper.ProtocolsPath, "save_protocol#" + local + ".html"), System.Text.Encoding.GetEncoding(1251));
+                d.Close();
+            });
+            Assert.Contains("Контроль документа", control);
+            Assert.Contains("создан", save);
+            WaitFor(() => Local(form) == 0 && Grid(form).Rows.Count == count + 1);
+            string saved = Links(form).Except(new[] { "831" }).Max(l => int.Parse(l)).ToString();
+            Assert.Equal("Оплата водоснабжения", Scalar("select nazn from doc_header where link = " + saved));
+            Scalar("delete from doc_header where link = " + saved);
+            form.Close();
+        }
+
+        [Fact]
+        public void AnaliticSignsAreSetByHandRunUndoneAndResetAndLocalDocumentIsRefused()
+        {
+            FormDocList form = Open(Payments);
+            Func<string> signs = () => (string)Scalar("select coalesce(string_agg(v.doc_link || ':' || s.code || ':' || coalesce(v.auto_batch::text, 'h'), ',' " +
+                                                      "order by v.doc_link, s.code), '') from doc_analitic_values v join doc_analitic_signs s on s.link = v.sign where v.doc_link in (800, 801)");
+            Check(form, "800", "801");
+            Reloading(form, () => Dialogs(() => Click(form, "BUTTON_AN_SET"), d =>
+            {
+                var list = All(d).OfType<CheckedListBox>().Single();
+                WaitFor(() => list.Items.Count == 3);
+                list.SetItemChecked(list.Items.IndexOf("На контроле"), true);
+                All(d).OfType<Button>().Single().PerformClick();
+            }));
+            Assert.Equal("800:AN_CONTROL:h,801:AN_CONTROL:h", signs());
+
+            Check(form, "800", "801");
+            Reloading(form, () => Dialogs(() => Click(form, "BUTTON_AN_RUN"), Answer("Yes"), Answer("OK")));
+            Assert.Matches("^800:AN_CONTROL:h,800:AN_LARGE:\\d+,801:AN_CONTROL:h,801:AN_LARGE:\\d+,801:AN_UTILITY:\\d+$", signs());
+            Check(form, "800", "801");
+            Reloading(form, () => Dialogs(() => Click(form, "BUTTON_AN_UNDO"), Answer("Yes"), Answer("OK")));
+            Assert.Equal("800:AN_CONTROL:h,801:AN_CONTROL:h", signs());
+
+            Check(form);   // без отметок — документ активной строки
+            Grid(form).ActiveRow = Grid(form).Rows[Array.IndexOf(Links(form), "801")];
+            List<string> seen = Dialogs(() => Click(form, "BUTTON_AN_RESET"), Answer("Yes"), Answer("OK"));
+            Assert.Equal("Сбросить аналитические признаки для выбранных документов?", seen[0]);
+            Assert.Equal("800:AN_CONTROL:h", signs());
+            Scalar("delete from doc_analitic_values where doc_link = 800");
+
+            seen = Dialogs(() => PluginFunctions.SetAnaliticSigns("800,-5", form, Payments), Answer("OK"));
+            Assert.Equal("Предварительно сохраните локальные документы на сервер", seen[0]);
+            form.Close();
+        }
+
+        [Fact]
+        public void ServiceModuleAsksItsConfirmationAndAcceptsDocuments()
+        {
+            FormDocList form = Open(Payments);
+            Check(form, "831", "801");
+            string html = null;
+            List<string> seen = Dialogs(() => Click(form, "SERVICE_ACCEPT_DOCS"), Answer("Yes"), d => { html = ((FormPrint)d).Html; d.Close(); });
+            Assert.Equal("Принять выбранные документы?", seen[0]);
+            Assert.Contains("принято 1", html);
+            Assert.Contains("в состоянии «Принят»", html);
+            Assert.Equal(1, Convert.ToInt32(Scalar("select state from doc_header where link = 831")));
+            Scalar("update doc_header set state = 0 where link = 831");
+            form.Close();
+        }
+
+        [Fact]
+        public void BreakReasonsAndRegisterOfCheckedDocumentsAreShown()
+        {
+            FormDocList form = Open(Payments);
+            Check(form, "803", "800");
+            string html = null;
+            Dialogs(() => Click(form, "BUTTON_BREAK_REASON"), d => { html = ((FormPrint)d).Html; d.Close(); });
+            Assert.Contains("Неверно указан КБК получателя", html);
+            Assert.Contains("Сумма превышает остаток лимита", html);
+
+            Click(form, "BUTTON_REESTR");
+            FormPrint register = Application.OpenForms.OfType<FormPrint>().Single();
+            Assert.Contains("ООО «Канцторг»", register.Html);
+            Assert.Contains("Забракован", register.Html);
+            register.Close();
+            form.Close();
+        }
+    }
+}
