@@ -497,5 +497,39 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         }
 
         #endregion
+
+        #region Действия журнала: проверка локальных документов (задача 8)
+
+        /// <summary>
+        /// Проверка локальных документов перед передачей: незаполненные обязательные поля (REQUIRED схемы).
+        /// Результат — по документу с замечаниями массив замечаний {линк, поле, сообщение}.
+        /// </summary>
+        public static string[][][] CheckLocalDocs(string objectCode, string[] links)
+        {
+            var errors = new System.Collections.Generic.List<string[][]>();
+            var schema = new DocumentSchema(objectCode);
+            ObjectManager manager = ObjectManager.PrepareManager(schema);
+            if (manager == null || manager.Load() == null)
+                return errors.ToArray();
+            foreach (string link in links)
+            {
+                var doc = new Document(schema, link, null);
+                if (!ObjectManager.IsCached(doc) || ObjectManager.LoadCached(doc) == null)
+                    continue;
+                var docErrors = new System.Collections.Generic.List<string[]>();
+                foreach (Classes.ColumnDescription column in schema.ControlsList)
+                {
+                    var coord = new Classes.DataCoordinates(column.Alias, column.FieldData);
+                    if (column.Row.Table.Columns.Contains("REQUIRED") && Convert.ToString(column.Row["REQUIRED"]) == "1"
+                        && doc.GetRowCount(column.Alias) == 1 && doc.HasColumn(coord) && Misc.IsStringEmpty(doc.GetText(coord)))
+                        docErrors.Add(new[] { link, column.FieldData, string.Format("Не заполнено поле «{0}»", column.Title) });
+                }
+                if (docErrors.Count > 0)
+                    errors.Add(docErrors.ToArray());
+            }
+            return errors.ToArray();
+        }
+
+        #endregion
     }
 }
