@@ -91,6 +91,36 @@ namespace SmartBudget.Tests
             }
         }
 
+        [Fact]
+        public void ExecLsEvaluatesAccountStateAndExportsItToExcel()
+        {
+            MainWindowTests.LoggedIn();
+            using (var form = new FormLsState())
+            {
+                form.Show();
+                LsDocument doc = form.Document;
+                string alias = doc.Schema.ResolveAlias("0");
+                Assert.Equal("101", doc.GetText(new LanvoNo.SmartBudget.Classes.DataCoordinates(alias, "CACCOUNT")));
+                doc.SetValue(new LanvoNo.SmartBudget.Classes.DataCoordinates(alias, "DDATE"), new DateTime(2024, 12, 31));
+                var grid = Find<UltraGrid>(form, "grid");
+                // кнопка вычисления — из схемы (BUTTON_CLASS), ее находит LsDocumentView
+                form.Controls.Find("panel", true)[0].Controls.OfType<Button>().Single(b => b.Text == "Вычислить").PerformClick();
+                Assert.True(MainWindowTests.Pump(() => grid.DataSource != null));
+                DataRow row = ((DataTable)grid.DataSource).Select("KBK = '90101040100000000244'")[0];
+                Assert.Equal(150000m, row["ROSPIS"]);
+                Assert.Equal(13490m, row["RASHOD"]);
+                Assert.Equal("LS_STATE_GRID", doc.GetGridCode());
+
+                var plugin = new LanvoNo.SmartBudget.Plugins.ExportAccStateExcel();
+                DateTime started = DateTime.Now.AddSeconds(-1);
+                plugin.Execute(new[] { "GRID", "CODE", "EXPORT_DATA" }.Select(a => form.ArgResolver(a, null, null)).ToArray());
+                string xls = new DirectoryInfo(Mapper.ProtocolsPath).GetFiles("LS_STATE_GRID*.xls")
+                    .Where(f => f.LastWriteTime >= started).Select(f => f.FullName).Single();
+                Assert.True(new FileInfo(xls).Length > 0);
+                Assert.False(grid.DisplayLayout.Bands[0].Columns[LsDocument.CHECKED_KEY].Hidden);
+            }
+        }
+
         private static T Field<T>(Form form, string name)
         {
             return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);

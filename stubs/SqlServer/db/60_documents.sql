@@ -325,7 +325,7 @@ language sql stable as $$
     select (case when f.multirow = 1 then 'COL_' else 'EDIT_' end || upper(f.calias) || '_' || upper(f.field))::varchar,
            (case when f.multirow = 1 then 'GRID_COLUMN_CLASS'
                  else case upper(f.ftype) when 'NUMBER' then 'NUMBER_CLASS' when 'DATE' then 'DATE_CLASS'
-                                          when 'DICT' then 'DICT_CLASS' else 'TEXT_CLASS' end end)::varchar,
+                                          when 'DICT' then 'DICT_CLASS' when 'BUTTON' then 'BUTTON_CLASS' else 'TEXT_CLASS' end end)::varchar,
            (case when f.multirow = 1 then 'GRID_' || upper(f.calias) else '' end)::varchar,
            f.calias::varchar,
            (case when upper(f.ftype) = 'DICT' then upper(f.field) else '' end)::varchar,

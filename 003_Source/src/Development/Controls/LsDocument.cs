@@ -18,6 +18,7 @@ using Infragistics.Excel;
 using Infragistics.Win.UltraWinGrid.ExcelExport;
 using System.ComponentModel;
 using Misc = LanvoNo.SmartBudget.WelraLor.Misc;
+using ColumnStyle = Infragistics.Win.UltraWinGrid.ColumnStyle;
 
 
 namespace LanvoNo.SmartBudget.DocumentClasses
@@ -354,6 +355,7 @@ namespace LanvoNo.SmartBudget.DocumentClasses
 
             try
             {
+                Directory.CreateDirectory(Mapper.ProtocolsPath);
                 //создаем книгу ексель
                 Workbook book = new Workbook();
                 //добавляем лист

@@ -193,7 +193,8 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         }
 
         /// <summary>
-        /// Скрипт сохранения: значения всех таблиц строками в SYS_TABLE (по строке на ячейку), затем SQL сохранения схемы
+        /// Скрипт сохранения: значения всех таблиц строками в SYS_TABLE (по строке на ячейку); SQL сохранения схемы
+        /// (SaveObjectMethodSQL) добавляет вызывающий (LsDocument)
         /// </summary>
         protected string GetSQLSaveScript()
         {
@@ -210,10 +211,18 @@ namespace LanvoNo.SmartBudget.DocumentClasses
                         script.AppendFormat("insert into SYS_TABLE (RID, OBJ_CODE, CALIAS, NROW, FIELD, VALUE) values ('{0}', '{1}', '{2}', {3}, '{4}', {5})\r\n",
                                             m_saveGuid, Schema.ObjectCode, table.TableName, row, column.ColumnName, text);
                     }
-            var schema = Schema as DocumentSchema;
-            if (schema != null && !Misc.IsStringEmpty(schema.SaveObjectMethodSQL))
-                script.AppendLine(schema.SaveObjectMethodSQL);
             return script.ToString();
+        }
+
+        /// <summary>
+        /// Проверка значения поля, записанного в модель: отображение показывает значения модели
+        /// </summary>
+        public virtual bool OnValidate(IDataCoordinates coord, object value)
+        {
+            var view = m_docViewBase as DocumentView;
+            if (view != null)
+                view.Refresh();
+            return true;
         }
 
         /// <summary>

@@ -90,6 +90,11 @@ namespace LanvoNo.SmartBudget.DocumentClasses
                 Control control;
                 if (d.ClassName == "GRID_COLUMN_CLASS")
                     continue;
+                if (d.ClassName == "BUTTON_CLASS")
+                {
+                    m_controls.Add(new Controls.ControlButton(d, container));
+                    continue;
+                }
                 if (d.ClassName == "GRID_CLASS")
                     control = CreateGrid(doc, d, list.Where(c => c.ParentCode == d.ObjCode).ToList());
                 else
