@@ -220,15 +220,19 @@ namespace LanvoNo.SmartBudget.DocumentClasses
 
         /// <summary>
         /// Сохранение на сервере (веб-метод SaveDocument: скрипт, контроль CHECK, SAVE или SAVE_DOC).
-        /// Протокол контроля или сохранения показывается; после сохранения документ получает линк сервера.
+        /// Документ, открытый в форме, показывает протокол контроля или сохранения и получает линк сервера;
+        /// без формы (передача из журнала, в фоне) результат обрабатывает вызывающий.
         /// </summary>
         public SaveDocumentResult SaveToServer()
         {
+            var view = m_docViewBase as DocumentView;
+            bool inForm = view != null && view.IsDrawn;
             m_saveGuid = Guid.NewGuid().ToString();
             ServerGetResult srv = ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
             if (!srv.S)
             {
-                CommonUtils.ShowErrMsg(srv, "Нет соединения с сервером");
+                if (inForm)
+                    CommonUtils.ShowErrMsg(srv, "Нет соединения с сервером");
                 return new SaveDocumentResult { Er = srv.U };
             }
             bool newSave = !IsServerDocument;
@@ -236,6 +240,8 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             ClientLogger.Debug(string.Format("Сохранение документа [{0}] на сервере", GetSaveId()));
             SaveDocumentResult result = srv.Service.SaveDocument(SmartClientSettings.ConnectionString, m_link, Schema.ObjectCode,
                                                                  Misc.SerializeAndCompress(new[] { script, script }), false, newSave, m_saveGuid);
+            if (!inForm)
+                return result;
             byte[] html = Misc.IsStringEmpty(result.Ln) && result.CDR != null ? result.CDR.Ht : result.Ht;
             if (Misc.IsStringEmpty(result.Ln))
                 ClientLogger.Error(string.Format("Документ [{0}] не сохранен: {1}", GetSaveId(), result.Er));

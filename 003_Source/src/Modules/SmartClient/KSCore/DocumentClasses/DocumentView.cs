@@ -59,6 +59,14 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         }
 
         /// <summary>
+        /// Документ отрисован в форме
+        /// </summary>
+        public bool IsDrawn
+        {
+            get { return m_controls.Count > 0; }
+        }
+
+        /// <summary>
         /// Элемент формы по коду (OBJ_CODE)
         /// </summary>
         public Control GetControl(string objCode)
