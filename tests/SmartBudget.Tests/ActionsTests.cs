@@ -40,6 +40,8 @@ namespace SmartBudget.Tests
             treeManager.BuildTree(tree);
             Func<UltraTreeNode, UltraTreeNode> find = null;
             find = n => n.Tag != null && n.Tag.ToString() == code ? n : n.Nodes.Cast<UltraTreeNode>().Select(find).FirstOrDefault(x => x != null);
+            // журнал открывается со списком из кэша, оставленным другими тестами: без кэша список — серверный
+            File.Delete(Path.Combine(Path.Combine(Mapper.UserCachePath, "Doclists"), code + "_list.xml"));
             var form = new FormDocList(code, tree.Nodes.Cast<UltraTreeNode>().Select(find).First(x => x != null).Key);
             form.Show();
             WaitFor(() => Status(form).StartsWith("Всего документов"));
@@ -244,6 +246,7 @@ namespace SmartBudget.Tests
         public void DeleteDocumentsRemovesLocalAndServerDocumentsAndShowsServerReport()
         {
             FormDocList form = Open(Payments);
+            string seed = (string)Scalar("select row_to_json(h)::text from doc_header h where link = 830");
             Check(form, "830");
             Click(form, "BUTTON_COPY_TO_DRAFT");
             WaitFor(() => Local(form) == 1);
@@ -258,6 +261,7 @@ namespace SmartBudget.Tests
             Assert.Contains("удалено 1 из 1", html);
             WaitFor(() => Local(form) == 0 && !Links(form).Contains("830"));
             Assert.Equal(0L, Convert.ToInt64(Scalar("select count(*) from doc_header where link = 830")));
+            Scalar("insert into doc_header select * from json_populate_record(null::doc_header, '" + seed.Replace("'", "''") + "')");   // документ базы — на место
             form.Close();
         }
 

@@ -134,8 +134,8 @@ namespace SmartBudget.Tests
             MainWindowTests.LoggedIn();
             Assert.NotNull(ObjectManager.PrepareManager(DateManager.GetDateManager()).Load());
             string dates = Path.Combine(Mapper.UserCachePath, "dates.xml");
-            string protocol = Path.Combine(Mapper.ProtocolsPath, "test.txt");
-            Directory.CreateDirectory(Mapper.ProtocolsPath);
+            string protocols = Mapper.ProtocolsPath;   // свойство создает каталог: проверка удаления — по пути
+            string protocol = Path.Combine(protocols, "test.txt");
             File.WriteAllText(protocol, "протокол");
             File.WriteAllText(dates, "испорчен");
             using (var form = new FormSelectTemporary(true, false))
@@ -153,12 +153,12 @@ namespace SmartBudget.Tests
                 Assert.Contains("current_", File.ReadAllText(dates));
 
                 // удаление отмеченного каталога протоколов (вопрос — «Да»)
-                Node(tree.Nodes, Mapper.ProtocolsPath).Selected = true;
+                Node(tree.Nodes, protocols).Selected = true;
                 Click(form, "markDelete");
                 using (AnswerYes())
                     Click(form, "execTool");
-                Assert.False(Directory.Exists(Mapper.ProtocolsPath));
-                Assert.Null(Node(tree.Nodes, Mapper.ProtocolsPath));
+                Assert.False(Directory.Exists(protocols));
+                Assert.Null(Node(tree.Nodes, protocols));
             }
         }
 

@@ -139,6 +139,7 @@ namespace SmartBudget.Tests
             Assert.Equal(true, Run<ExecuteDocument>(form));
             Assert.True(form.IsDisposed);
             Scalar("delete from doc_rows where link_up = " + doc.Link + "; delete from doc_header where link = " + doc.Link);
+            ObjectManager.DeleteFromCache(doc);   // ExecuteDocument сохранил документ и в кэше
         }
 
         [Fact]

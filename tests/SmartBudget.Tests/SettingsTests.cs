@@ -192,6 +192,7 @@ namespace SmartBudget.Tests
             treeManager.BuildTree(tree);
             Func<UltraTreeNode, UltraTreeNode> find = null;
             find = n => n.Tag != null && n.Tag.ToString() == "DOCUMENTS_0401060" ? n : n.Nodes.Cast<UltraTreeNode>().Select(find).FirstOrDefault(x => x != null);
+            File.Delete(Path.Combine(Path.Combine(Mapper.UserCachePath, "Doclists"), "DOCUMENTS_0401060_list.xml"));   // список — серверный, не кэш других тестов
             var form = new LanvoNo.SmartBudget.Forms.FormDocList("DOCUMENTS_0401060", tree.Nodes.Cast<UltraTreeNode>().Select(find).First(x => x != null).Key);
             form.Show();
             var grid = (UltraGrid)typeof(LanvoNo.SmartBudget.Forms.FormDocList).GetField("documentListGrid", flags).GetValue(form);
@@ -224,7 +225,17 @@ namespace SmartBudget.Tests
         {
             List<string[]> totals = null;
             JournalTool("SmartBudget.CountTotal", f => totals = ((FormDocumentSettingsReferUtils)f).Totals, f => f is FormDocumentSettingsReferUtils);
-            Assert.Contains(totals, t => t[1].Replace('\u00A0', ' ') == "100 990,50" && t[2] == "4");
+            // ожидание — по платежным поручениям базы (их набор дополняют данные других задач)
+            string sum, count;
+            using (var connection = new System.Data.SqlClient.SqlConnection(Server.Budget))
+            {
+                connection.Open();
+                var reader = new System.Data.SqlClient.SqlCommand("select sum(summa), count(*) from doc_header where object = obj_id('DOCUMENTS_0401060')", connection).ExecuteReader();
+                reader.Read();
+                sum = reader.GetDecimal(0).ToString("#,0.00", System.Globalization.CultureInfo.GetCultureInfo("ru-RU")).Replace('\u00A0', ' ');
+                count = Convert.ToString(reader.GetValue(1));
+            }
+            Assert.Contains(totals, t => t[1].Replace('\u00A0', ' ') == sum && t[2] == count);
         }
 
         [Fact]
