@@ -213,15 +213,15 @@ namespace LanvoNo.SmartBudget.WelraLor
                         if (zipEntry.Name.EndsWith(Path.DirectorySeparatorChar.ToString()))
                         {
                         //создаем директорию
-                        path = string.Format("{0}{1}{2}", dirPath.Trim(Path.DirectorySeparatorChar), Path.DirectorySeparatorChar, zipEntry.Name.Trim(Path.DirectorySeparatorChar));
-                        if (!IsInsideDirectory(dirPath.Trim(Path.DirectorySeparatorChar), path))
+                        path = string.Format("{0}{1}{2}", dirPath.TrimEnd(Path.DirectorySeparatorChar), Path.DirectorySeparatorChar, zipEntry.Name.Trim(Path.DirectorySeparatorChar));
+                        if (!IsInsideDirectory(dirPath.TrimEnd(Path.DirectorySeparatorChar), path))
                             throw new InvalidDataException(string.Format("Элемент архива {0} указывает за пределы каталога распаковки", zipEntry.Name));
                         if (!Directory.Exists(path)) Directory.CreateDirectory(path);
                     }
                         else
                         {
-                        filePath = string.Format("{0}{1}{2}", dirPath.Trim(Path.DirectorySeparatorChar), Path.DirectorySeparatorChar, zipEntry.Name);
-                        if (!IsInsideDirectory(dirPath.Trim(Path.DirectorySeparatorChar), filePath))
+                        filePath = string.Format("{0}{1}{2}", dirPath.TrimEnd(Path.DirectorySeparatorChar), Path.DirectorySeparatorChar, zipEntry.Name);
+                        if (!IsInsideDirectory(dirPath.TrimEnd(Path.DirectorySeparatorChar), filePath))
                             throw new InvalidDataException(string.Format("Элемент архива {0} указывает за пределы каталога распаковки", zipEntry.Name));
 
                         //на всякий случай создаем директорию, в которую будем распаковывать
