@@ -1139,12 +1139,12 @@ namespace LanvoNo.SmartBudget.Forms
                     string configSrc = string.Format(@"{0}\smartbudget.config", srcCommon);
                     if(File.Exists(configSrc))
                     {
-                        File.Copy(configSrc, string.Format(@"{0}\smartbudget.config", Mapper.BasePath), !m_replaceFiels);
+                        File.Copy(configSrc, string.Format(@"{0}\smartbudget.config", Mapper.BasePath), m_replaceFiels);
                     }
                 }
                 if (currentSize > 0)
                 {
-                    CopyDirectory(srcCurrent, Mapper.UserCachePath, m_replaceFiels);
+                    CopyDirectory(srcCurrent, Mapper.UserCachePath, !m_replaceFiels);
                 }
                 Directory.Delete(m_tempPath, true);
             }
