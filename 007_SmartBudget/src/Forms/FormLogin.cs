@@ -168,7 +168,7 @@ namespace LanvoNo.SmartBudget.Forms
             Controls.Add(m_cancelButton);
 
             var cacheButton = new Button { Name = "cacheButton", Text = "Кэш...", Location = new Point(12, 170), Size = new Size(80, 25), TabIndex = 7 };
-            cacheButton.Click += (s, e) => new FormSelectTemporary(false, true).ShowDialog(this);
+            cacheButton.Click += (s, e) => new FormSelectTemporary(true, true).ShowDialog(this);
             Controls.Add(cacheButton);
 
             AcceptButton = m_okButton;

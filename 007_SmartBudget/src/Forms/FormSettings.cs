@@ -142,7 +142,7 @@ namespace LanvoNo.SmartBudget.Forms
             m_okButton.Click += OkButton_Click;
             var cancelButton = new Button { Name = "cancelButton", Text = "Отмена", Location = new Point(335, 325), Size = new Size(80, 25), DialogResult = DialogResult.Cancel };
             var cacheButton = new Button { Name = "cacheButton", Text = "Менеджер кэша...", Location = new Point(12, 325), Size = new Size(120, 25) };
-            cacheButton.Click += (s, e) => new FormSelectTemporary(true, false).ShowDialog(this);
+            cacheButton.Click += (s, e) => new FormSelectTemporary(false, false).ShowDialog(this);
             Controls.AddRange(new Control[] { m_defaultAccount, m_readerDll, m_logLevel, m_okButton, cancelButton, cacheButton });
             AcceptButton = m_okButton;
             CancelButton = cancelButton;
