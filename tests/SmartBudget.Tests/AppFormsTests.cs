@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -189,6 +190,82 @@ namespace SmartBudget.Tests
                     Click(form, "execTool");
                 Assert.False(Directory.Exists(protocols));
                 Assert.Null(Node(tree.Nodes, protocols));
+            }
+        }
+
+        /// <summary>Модальные окна выгрузки и загрузки: файловый диалог получает путь, сравнение — «Да», сообщения закрываются (их текст — в messages)</summary>
+        private static Timer DriveDialogs(Form form, string file, List<string> messages)
+        {
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (var name in new[] { "saveFileDialog", "openFileDialog" })
+                {
+                    var dialog = Field<FileDialog>(form, name);
+                    var dialogForm = (Form)typeof(FileDialog).GetField("form", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+                    if (dialogForm == null || !dialogForm.Visible) continue;
+                    ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).Text = file;
+                    ((Button)typeof(FileDialog).GetField("openSaveButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).PerformClick();
+                    return;
+                }
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    if (f is FormLoadCompare) { messages.Add(f.Controls.OfType<Label>().First().Text); f.DialogResult = DialogResult.Yes; }
+                    if (f.GetType().Name == "MessageBoxForm") { messages.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f)); f.DialogResult = DialogResult.OK; }
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        [Fact]
+        public void CacheManagerExportsUserDataToSmdzAndImportsItMergingLocalDictionaries()
+        {
+            MainWindowTests.LoggedIn();
+            Assert.NotNull(ObjectManager.PrepareManager(DateManager.GetDateManager()).Load());
+            string dates = Path.Combine(Mapper.UserCachePath, "dates.xml");
+            string datesText = File.ReadAllText(dates);
+            string dictDir = Path.Combine(Path.Combine(Mapper.BasePath, "local"), "DICTIONARIES");
+            string dict = Path.Combine(dictDir, "TEST_SMDZ_local.xml");
+            string file = Path.Combine(Path.GetTempPath(), "smdz_test_" + Guid.NewGuid().ToString("N") + ".smdz");
+            Directory.CreateDirectory(dictDir);
+            File.WriteAllText(dict, "<dictionary><record code=\"1\" name=\"Первая\" /></dictionary>");
+            var messages = new List<string>();
+            try
+            {
+                using (var form = new FormSelectTemporary(false, false))
+                {
+                    form.Show();
+                    var tree = Field<UltraTree>(form, "cacheTree");
+                    // выгрузка: локальные данные и расчетный период
+                    Node(tree.Nodes, "local").CheckedState = CheckState.Checked;
+                    Node(tree.Nodes, dates).CheckedState = CheckState.Checked;
+                    Click(form, "markUnload");
+                    using (DriveDialogs(form, file, messages))
+                        Click(form, "execTool");
+                    Assert.Empty(messages);
+                    Assert.True(File.Exists(file));
+
+                    // после выгрузки: справочник изменен, период испорчен; загрузка возвращает период и объединяет справочник
+                    File.WriteAllText(dict, "<dictionary><record code=\"2\" name=\"Вторая\" /></dictionary>");
+                    File.WriteAllText(dates, "испорчен");
+                    using (DriveDialogs(form, file, messages))
+                    {
+                        Click(form, "loadData");
+                        Assert.True(MainWindowTests.Pump(() => messages.Count == 2), string.Join(" | ", messages));
+                    }
+                    Assert.Equal("Пакет выгружен с теми же настройками. Загрузить данные?", messages[0]);
+                    Assert.Contains("рекомендуется перезапустить", messages[1]);
+                }
+                Assert.Equal(datesText, File.ReadAllText(dates));
+                Assert.Equal(new[] { "2 Вторая", "1 Первая" },
+                             LocalDictionary.LoadLocalDictionary(dict).Records.Select(r => r.Code + " " + r.Name).ToArray());
+                Assert.False(Directory.Exists(Path.Combine(Path.Combine(Mapper.UserCachePath, "Temporary"), "Load")));
+            }
+            finally
+            {
+                File.Delete(dict);
+                File.Delete(file);
             }
         }
 
