@@ -34,6 +34,10 @@ namespace LanvoNo.SmartBudget.Interfaces
     /// </summary>
     public interface IPrimaryDocumentList
     {
+        /// <summary>
+        /// Линк документа, к которому относятся первичные документы списка
+        /// </summary>
+        string Link { get; }
     }
 
     #endregion

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Data;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
@@ -220,7 +221,8 @@ namespace LanvoNo.SmartBudget.DocumentClasses
 
         /// <summary>
         /// Сохранение на сервере (веб-метод SaveDocument: скрипт, контроль CHECK, SAVE или SAVE_DOC).
-        /// Протокол контроля или сохранения показывается; после сохранения документ получает линк сервера.
+        /// Протокол контроля или сохранения показывается; после сохранения документ получает линк сервера
+        /// (кроме сохранения в фоновом потоке).
         /// </summary>
         public SaveDocumentResult SaveToServer()
         {
@@ -232,14 +234,19 @@ namespace LanvoNo.SmartBudget.DocumentClasses
                 return new SaveDocumentResult { Er = srv.U };
             }
             bool newSave = !IsServerDocument;
+            string primaryError = newSave && Schema is PrimaryDocumentSchema ? AddPrimaryFile(srv.Service) : null;
+            if (primaryError != null)
+                return new SaveDocumentResult { Er = primaryError };
             string script = GetSQLSaveScript();
             ClientLogger.Debug(string.Format("Сохранение документа [{0}] на сервере", GetSaveId()));
             SaveDocumentResult result = srv.Service.SaveDocument(SmartClientSettings.ConnectionString, m_link, Schema.ObjectCode,
                                                                  Misc.SerializeAndCompress(new[] { script, script }), false, newSave, m_saveGuid);
             byte[] html = Misc.IsStringEmpty(result.Ln) && result.CDR != null ? result.CDR.Ht : result.Ht;
+            // передача из FormTransferDocumets (фоновый поток): протоколы показывает она, документ ищет по локальному линку
+            bool background = System.Threading.Thread.CurrentThread.IsThreadPoolThread;
             if (Misc.IsStringEmpty(result.Ln))
                 ClientLogger.Error(string.Format("Документ [{0}] не сохранен: {1}", GetSaveId(), result.Er));
-            else
+            else if (!background)
             {
                 string oldLink = m_link;
                 if (IsCached)
@@ -251,11 +258,42 @@ namespace LanvoNo.SmartBudget.DocumentClasses
                     m_owner.UpdateSavedLinks(new[] { new[] { oldLink, m_link } });
                 AddToList();
             }
+            if (background)
+                return result;
             if (html != null)
                 new FormPrint(Misc.UnPackData<string>(html)).Show();
             else if (!Misc.IsStringEmpty(result.Er))
                 MessageBox.Show(result.Er, "Ошибка сохранения документа", MessageBoxButtons.OK, MessageBoxIcon.Error);
             return result;
+        }
+
+        /// <summary>
+        /// Первичный документ: файл FILENAME передается на сервер (AddPrimaryDocument), его путь на сервере пишется в PATH,
+        /// линк документа списка первичных — в LINK_DOC. Возвращает сообщение об ошибке или null.
+        /// </summary>
+        private string AddPrimaryFile(KSSmartService service)
+        {
+            string alias = Schema.ResolveAlias("1");
+            string file = GetText(new DataCoordinates(alias, "FILENAME"));
+            try
+            {
+                byte[] bytes = File.ReadAllBytes(file);
+                bool compress = SmartClientSettings.CompressPrimary;
+                ServerQueryResult added = service.AddPrimaryDocument(SmartClientSettings.ConnectionString,
+                                                                     compress ? ValmeNex.Compress(bytes) : bytes, Path.GetFileName(file), compress);
+                if (!added.S)
+                    return added.L;
+                SetValue(new DataCoordinates(alias, "PATH"), added.D);
+                var list = m_owner as IPrimaryDocumentList;
+                if (list != null)
+                    SetValue(new DataCoordinates(alias, "LINK_DOC"), list.Link);
+                return null;
+            }
+            catch (Exception e)
+            {
+                ClientLogger.Error(string.Format("Ошибка передачи файла первичного документа {0}", file), e);
+                return e.Message;
+            }
         }
 
         /// <summary>
