@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
@@ -88,6 +88,14 @@ namespace SmartBudget.Tests
                 c.Open();
                 return new SqlCommand(sql, c).ExecuteScalar();
             }
+        }
+
+        private static DataTable Table(string sql)
+        {
+            var table = new DataTable();
+            using (var adapter = new SqlDataAdapter(sql, Server.Budget))
+                adapter.Fill(table);
+            return table;
         }
 
         private static string Unique()
@@ -422,6 +430,77 @@ namespace SmartBudget.Tests
             {
                 if (primary != null) primary.Close();
                 journal.Close();
+            }
+        }
+
+        [Fact]
+        public void LocalPrimaryDocumentsAreTransferredViewedAndRemovedFromTheirJournal()
+        {
+            FormDocList journal = OpenJournal("DOCUMENTS_0401060");
+            FormDocList primary = null;
+            string[] files = { WriteFile("png", "scan 3"), WriteFile("png", "scan 4") };
+            string names = "'" + string.Join("','", files) + "'", site = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../006_BRARITIXWebSmart/site");
+            string browserLog = Path.Combine(Path.GetTempPath(), "browser_" + Guid.NewGuid().ToString("N") + ".log");
+            Environment.SetEnvironmentVariable("SB_BROWSER_LOG", browserLog);
+            string page = Path.Combine(Application.StartupPath, "primary.html");   // шаблон страницы — в каталоге программы (здесь — исполнителя тестов)
+            bool copied = !File.Exists(page);
+            if (copied) File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "primary.html"), page);
+            try
+            {
+                Grid(journal).ActiveRow = Grid(journal).Rows.Cast<UltraGridRow>().First(r => r.Cells["link"].Text == "800");
+                Click(journal, "BUTTON_PRIMARY");
+                primary = Application.OpenForms.OfType<FormDocList>().Last();
+                Assert.True(MainWindowTests.Pump(() => Status(primary).StartsWith("Всего документов")));
+                int count = Grid(primary).Rows.Count;
+                Dialogs(() => Click(primary, "BUTTON_ADD_PRIMARY"), dialog =>
+                {
+                    dialog.GetType().GetMethod("AddFiles", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { files });
+                    Field<TextBox>(dialog, "m_comment").Text = "Акт сверки";
+                    Field<Button>(dialog, "m_okButton").PerformClick();
+                    return true;
+                });
+
+                // передача: файлы — в uploads/<логин>/ сайта, записи — первичные документы платежного поручения 800
+                ActionsTests.Check(primary, ActionsTests.Links(primary).Where(l => l.StartsWith("-")).ToArray());
+                ActionsTests.Dialogs(() => Click(primary, "BUTTON_TRANSFER"), d =>
+                {
+                    UltraGrid transfer = Field<UltraGrid>(d, "ultraGrid");
+                    ActionsTests.WaitFor(() => transfer.Rows.Count == 2 && transfer.Rows.Cast<UltraGridRow>().All(r => r.Cells["STATUS"].Text == "Сохранен"));
+                    d.Close();
+                });
+                ActionsTests.WaitFor(() => Grid(primary).Rows.Count == count + 2 && !ActionsTests.Links(primary).Any(l => l.StartsWith("-")));
+                DataTable saved = Table("select link, path, filename from doc_header where link_doc = 800 and note = 'Акт сверки' and filename in (" + names + ") order by filename");
+                Assert.Equal(files.OrderBy(f => f), saved.Rows.Cast<DataRow>().Select(r => (string)r["filename"]));
+                foreach (DataRow row in saved.Rows)
+                {
+                    Assert.Equal("uploads/budget/" + Path.GetFileName((string)row["filename"]), row["path"]);
+                    Assert.Equal(File.ReadAllBytes((string)row["filename"]), new System.Net.WebClient().DownloadData(Server.Url.Replace("KSSmartService.asmx", (string)row["path"])));
+                }
+                string[] links = saved.Rows.Cast<DataRow>().Select(r => r["link"].ToString()).ToArray();
+
+                // просмотр: файл с сервера во временном файле, страница primary.html с ним — браузеру
+                ActionsTests.Check(primary, links[0]);
+                Click(primary, "BUTTON_VIEW_PRIMARY");
+                ActionsTests.WaitFor(() => File.Exists(browserLog));
+                string html = File.ReadAllText(File.ReadAllText(browserLog).Trim().Split(' ').Last(), Encoding.Default);
+                string image = System.Text.RegularExpressions.Regex.Match(html, "src=\"file:///([^\"]+)\"").Groups[1].Value;
+                Assert.Equal(File.ReadAllBytes(files.OrderBy(f => f).First()), File.ReadAllBytes(image));
+
+                // удаление: записи первичных документов уходят с сервера и из журнала
+                ActionsTests.Check(primary, links);
+                ActionsTests.Dialogs(() => Click(primary, "BUTTON_DELETE"), d => ActionsTests.Press(d, "Yes"));
+                ActionsTests.WaitFor(() => Grid(primary).Rows.Count == count);
+                Assert.Equal(0L, Convert.ToInt64(Scalar("select count(*) from doc_header where link in (" + string.Join(",", links) + ")")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SB_BROWSER_LOG", null);
+                if (copied) File.Delete(page);
+                if (primary != null) primary.Close();
+                journal.Close();
+                Scalar("delete from doc_header where filename in (" + names + ")");
+                foreach (string file in files)
+                    File.Delete(Path.Combine(site, "uploads/budget", Path.GetFileName(file)));
             }
         }
 
