@@ -452,6 +452,7 @@ namespace SmartBudget.Tests
                 primary = Application.OpenForms.OfType<FormDocList>().Last();
                 Assert.True(MainWindowTests.Pump(() => Status(primary).StartsWith("Всего документов")));
                 int count = Grid(primary).Rows.Count;
+                string[] before = ActionsTests.Links(primary);
                 Dialogs(() => Click(primary, "BUTTON_ADD_PRIMARY"), dialog =>
                 {
                     dialog.GetType().GetMethod("AddFiles", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { files });
@@ -461,14 +462,15 @@ namespace SmartBudget.Tests
                 });
 
                 // передача: файлы — в uploads/<логин>/ сайта, записи — первичные документы платежного поручения 800
-                ActionsTests.Check(primary, ActionsTests.Links(primary).Where(l => l.StartsWith("-")).ToArray());
+                string[] local = ActionsTests.Links(primary).Except(before).ToArray();
+                ActionsTests.Check(primary, local);
                 ActionsTests.Dialogs(() => Click(primary, "BUTTON_TRANSFER"), d =>
                 {
                     UltraGrid transfer = Field<UltraGrid>(d, "ultraGrid");
                     ActionsTests.WaitFor(() => transfer.Rows.Count == 2 && transfer.Rows.Cast<UltraGridRow>().All(r => r.Cells["STATUS"].Text == "Сохранен"));
                     d.Close();
                 });
-                ActionsTests.WaitFor(() => Grid(primary).Rows.Count == count + 2 && !ActionsTests.Links(primary).Any(l => l.StartsWith("-")));
+                ActionsTests.WaitFor(() => Grid(primary).Rows.Count == count + 2 && !ActionsTests.Links(primary).Intersect(local).Any());
                 DataTable saved = Table("select link, path, filename from doc_header where link_doc = 800 and note = 'Акт сверки' and filename in (" + names + ") order by filename");
                 Assert.Equal(files.OrderBy(f => f), saved.Rows.Cast<DataRow>().Select(r => (string)r["filename"]));
                 foreach (DataRow row in saved.Rows)
