@@ -1139,13 +1139,21 @@ namespace LanvoNo.SmartBudget.Plugins
                         throw new Exception("Ошибка на сервисе. " + res.L);
                     }
 
+                    if (!unsignMode)
+                    {
+                        //промежуточные .p7s подписывание удалило: уровни проверяются снятием подписей с копии файла
+                        string copy = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+                        Directory.CreateDirectory(copy);
+                        File.Copy(path, path = Path.Combine(copy, Path.GetFileName(path)));
+                    }
+
                     int i;
                     for (i = signCount; i > 0; i--)
                     {
                         string errMess = unsignMode ? string.Format("При снятии подписи уровня {0} произошла ошибка. ", i)
                          : string.Format("При проверке подписи уровня {0} произошла ошибка. ", i);
                         //Проверка подписи
-                        string errVer = VerifyFile(errMess, res.Service, path, unsignMode);
+                        string errVer = VerifyFile(errMess, res.Service, path, true);
                         if (!Misc.IsStringEmpty(errVer))
                         {
                             row[4] = errVer;
