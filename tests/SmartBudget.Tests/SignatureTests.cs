@@ -1,8 +1,16 @@
 using System;
+using System.ComponentModel;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
-using Infragistics.Win.Misc;
 using Infragistics.Win.UltraWinGrid;
+using KSCommon.Services;
+using LanvoNo.SmartBudget.DocumentClasses;
+using LanvoNo.SmartBudget.KSCommon;
+using LanvoNo.SmartBudget.WelraLor;
+using Infragistics.Win.Misc;
 using LanvoNo.SmartBudget.Forms;
 using Xunit;
 using static SmartBudget.Tests.ActionsTests;
@@ -12,6 +20,130 @@ namespace SmartBudget.Tests
     /// <summary>ЭЦП из журнала: FormCrypto через плагин SignDocumentList и заглушку XCrypt10.ocx.</summary>
     public class SignatureTests
     {
+        private const string Primary = "DOCUMENT_MODE_PRIMARY_IMAGE";
+
+        /// <summary>Вызов call, во время которого протокол (FormPrint) закрывается; окна ожидания пропускаются. Возвращает HTML.</summary>
+        private static string Protocol(Action call)
+        {
+            string html = null;
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += delegate
+            {
+                FormPrint print = Application.OpenForms.OfType<FormPrint>().FirstOrDefault(f => f.Visible);
+                if (print == null || html != null) return;
+                html = print.Html;
+                print.Close();
+            };
+            timer.Start();
+            try
+            {
+                call();
+                WaitFor(() => html != null);
+            }
+            finally { timer.Stop(); }
+            return html;
+        }
+
+        [Fact]
+        public void PrimaryImageIsSignedFromItsJournalAndAfterTransferWhenSignPrimarySaveIsOn()
+        {
+            Environment.SetEnvironmentVariable("SB_CRYPTO_DIR", Path.Combine(Path.GetTempPath(), "sb-crypto-actions"));
+            KSSmartService service = Server.Service();
+            ServerQueryResult added = service.AddPrimaryDocument(Server.Budget, ValmeNex.Compress(Encoding.ASCII.GetBytes("scan " + Guid.NewGuid())), "act.png", true);
+            Assert.True(added.S, added.L);
+            string link = Scalar(string.Format("insert into doc_header (object, numdoc, filename, path, link_doc) values "
+                                               + "(obj_id('{0}'), '3', 'act.png', '{1}', 800) returning link", Primary, added.D)).ToString();
+            string file = Path.Combine(Path.GetTempPath(), "primary_" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".png");
+            File.WriteAllText(file, "scan of act 22");
+            FormDocList journal = Open("DOCUMENTS_0401060");
+            Check(journal, "800");
+            Click(journal, "BUTTON_PRIMARY");
+            FormDocList form = Application.OpenForms.OfType<FormDocList>().Last();
+            try
+            {
+                WaitFor(() => Status(form).StartsWith("Всего документов"));
+                Check(form, link);
+                string html = null;
+                Reloading(form, () => Dialogs(() => Click(form, "BUTTON_SIGN"),
+                    d =>
+                    {
+                        WaitFor(() => Field<UltraButton>(d, "ubSign").Enabled);
+                        Field<UltraButton>(d, "ubSign").PerformClick();
+                    },
+                    d => { html = ((FormPrint)d).Html; d.Close(); },
+                    d => { WaitFor(() => Field<UltraGrid>(d, "ultraGrid").Rows.Count == 1); d.Close(); }));
+                Assert.Contains("ЭЦП уровня 1 установлена", html);
+                Assert.Equal(1L, Convert.ToInt64(Scalar(string.Format("select count(*) from sign_signatures where doc_code = '{0}' and doc_link = {1}", Primary, link))));
+
+                SmartClientSettings.SignPrimarySave = true;
+                Dialogs(() => Click(form, "BUTTON_ADD_PRIMARY"), d =>
+                {
+                    d.GetType().GetMethod("AddFiles", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(d, new object[] { new[] { file } });
+                    Field<Button>(d, "m_okButton").PerformClick();
+                });
+                Check(form, Links(form).First(l => l.StartsWith("-")));
+                SignDocumentResult signed = null;
+                Reloading(form, () => Dialogs(() => Click(form, "BUTTON_TRANSFER"), d =>
+                {
+                    WaitFor(() => Field<SignDocumentResult>(d, "m_signDocumentsResult") != null && !Field<BackgroundWorker>(d, "bwSaveDocument").IsBusy);
+                    signed = Field<SignDocumentResult>(d, "m_signDocumentsResult");
+                    d.Close();
+                }));
+                Assert.True(signed.S, signed.E);
+                Assert.Equal("SmartBudget", Scalar(string.Format("select s.signer from sign_signatures s join doc_header h on h.link = s.doc_link "
+                                                                 + "where s.doc_code = '{0}' and h.filename = '{1}'", Primary, file)));
+            }
+            finally
+            {
+                SmartClientSettings.SignPrimarySave = false;
+                form.Close();
+                journal.Close();
+                Scalar(string.Format("delete from sign_signatures where doc_code = '{0}' and doc_link in (select link from doc_header where link = {1} or filename = '{2}')", Primary, link, file));
+                service.RemovePrimaryDocuments(Server.Budget, Server.Url, "0", link);
+                Scalar(string.Format("delete from doc_header where filename = '{0}'", file));
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void OfflineFileIsSignedTwiceCheckedAndUnsigned()
+        {
+            Environment.SetEnvironmentVariable("SB_CRYPTO_DIR", Path.Combine(Path.GetTempPath(), "sb-crypto-actions"));
+            string dir = Path.Combine(Path.GetTempPath(), "offline_" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(dir);
+            string file = Path.Combine(dir, "zayavka.xml");
+            File.WriteAllText(file, "<zayavka num=\"12\" summa=\"1500.00\"/>");
+            string link = Scalar("insert into sign_autonom (doc_link, squery_object, doc_name, name_bp, date_exec, file_name) values "
+                                 + "(nextval('link_seq'), 'AUTONOM_0401002', 'Заявка № 12', 'Школа № 5', current_date, '" + file + "') returning doc_link").ToString();
+            FormDocList form = Open("DOCUMENTS_AUTONOM_SIGN");
+            try
+            {
+                Reloading(form, () => Click(form, "BUTTON_REFRESH"));   // список из кэша — без новой строки
+                Check(form, link);
+                foreach (string level in new[] { "", ".p7s" })
+                {
+                    Assert.Contains("Наложена ЭЦП, сертификат 'SmartBudget'", Protocol(() => Click(form, "BUTTON_SIGN_OFFLINE")));
+                    Assert.False(File.Exists(file + level));
+                    Reloading(form, () => Click(form, "BUTTON_REFRESH"));
+                    Check(form, link);
+                }
+                Assert.Equal("2", Scalar("select sig_count from sign_autonom where doc_link = " + link).ToString());
+                Assert.Contains("уже подписан необходимым количеством подписей", Protocol(() => Click(form, "BUTTON_SIGN_OFFLINE")));
+
+                Assert.Contains("Все наложенные подписи верны.", Protocol(() => Click(form, "BUTTON_CHECK_OFFLINE")));
+                Assert.Contains("Все наложенные подписи верны.", Protocol(() => Click(form, "BUTTON_LAST_OFFLINE")));
+                Assert.Contains("ЭЦП  уровня 2 снята.", Protocol(() => Click(form, "BUTTON_UNSIGN_OFFLINE")));
+                Assert.True(File.Exists(file + ".p7s"));
+                Assert.False(File.Exists(file + ".p7s.p7s"));
+            }
+            finally
+            {
+                Scalar("delete from sign_autonom where doc_link = " + link);
+                Directory.Delete(dir, true);
+                form.Close();
+            }
+        }
+
         [Fact]
         public void SignDocumentListSignsSavedDocumentShowsProtocolAndIsRefusedWhenSigningIsOff()
         {
