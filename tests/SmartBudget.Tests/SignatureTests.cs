@@ -29,7 +29,7 @@ namespace SmartBudget.Tests
             var timer = new Timer { Interval = 200 };
             timer.Tick += delegate
             {
-                FormPrint print = Application.OpenForms.OfType<FormPrint>().FirstOrDefault(f => f.Visible);
+                FormPrint print = Application.OpenForms.OfType<FormPrint>().LastOrDefault(f => f.Visible && f.Modal);
                 if (print == null || html != null) return;
                 html = print.Html;
                 print.Close();
@@ -62,6 +62,7 @@ namespace SmartBudget.Tests
             try
             {
                 WaitFor(() => Status(form).StartsWith("Всего документов"));
+                Reloading(form, () => Click(form, "BUTTON_REFRESH"));   // список из кэша — без нового образа
                 Check(form, link);
                 string html = null;
                 Reloading(form, () => Dialogs(() => Click(form, "BUTTON_SIGN"),
