@@ -77,12 +77,13 @@ namespace SmartBudget.Tests
                 Assert.Equal(1L, Convert.ToInt64(Scalar(string.Format("select count(*) from sign_signatures where doc_code = '{0}' and doc_link = {1}", Primary, link))));
 
                 SmartClientSettings.SignPrimarySave = true;
+                string[] before = Links(form);   // локальные первичные других тестов остаются в кэше
                 Dialogs(() => Click(form, "BUTTON_ADD_PRIMARY"), d =>
                 {
                     d.GetType().GetMethod("AddFiles", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(d, new object[] { new[] { file } });
                     Field<Button>(d, "m_okButton").PerformClick();
                 });
-                Check(form, Links(form).First(l => l.StartsWith("-")));
+                Check(form, Links(form).Except(before).Single());
                 SignDocumentResult signed = null;
                 Reloading(form, () => Dialogs(() => Click(form, "BUTTON_TRANSFER"), d =>
                 {
