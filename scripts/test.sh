@@ -8,4 +8,6 @@ trap 'scripts/server.sh stop' EXIT
 scripts/server.sh start
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
 export SMARTBUDGET_HOME=$(mktemp -d) MONO_IOMAP=all
+# диалоги файлов Mono открываются в ~/Desktop и без него показывают модальную ошибку
+mkdir -p "$HOME/Desktop"
 xvfb-run -a mono "$runner" tests/SmartBudget.Tests/bin/SmartBudget.Tests.dll -noshadow -parallel none "$@"
