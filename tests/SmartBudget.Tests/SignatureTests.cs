@@ -108,7 +108,7 @@ namespace SmartBudget.Tests
         }
 
         [Fact]
-        public void OfflineFileIsSignedTwiceCheckedAndUnsigned()
+        public void OfflineFileIsViewedSignedTwiceCheckedAndUnsigned()
         {
             Environment.SetEnvironmentVariable("SB_CRYPTO_DIR", Path.Combine(Path.GetTempPath(), "sb-crypto-actions"));
             string dir = Path.Combine(Path.GetTempPath(), "offline_" + Guid.NewGuid().ToString("N").Substring(0, 8));
@@ -122,6 +122,16 @@ namespace SmartBudget.Tests
             {
                 Reloading(form, () => Click(form, "BUTTON_REFRESH"));   // список из кэша — без новой строки
                 Check(form, link);
+                // Просмотр: Process.Start(файл) -> xdg-open -> приложение для XML, связанное здесь с записью открытого файла
+                Directory.CreateDirectory(Path.Combine(dir, "applications"));
+                File.WriteAllText(Path.Combine(dir, "applications", "sbview.desktop"), "[Desktop Entry]\nType=Application\nName=sbview\nExec=sh " + dir + "/view.sh %f\n");
+                File.WriteAllText(Path.Combine(dir, "applications", "mimeapps.list"), "[Default Applications]\napplication/xml=sbview.desktop\ntext/xml=sbview.desktop\n");
+                File.WriteAllText(Path.Combine(dir, "view.sh"), "echo \"$1\" > " + dir + "/opened.log\n");
+                string dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
+                try { Click(form, "BUTTON_VIEW_OFFLINE"); }
+                finally { Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome); }
+                WaitFor(() => File.Exists(Path.Combine(dir, "opened.log")) && File.ReadAllText(Path.Combine(dir, "opened.log")).Trim() == file);
                 foreach (string level in new[] { "", ".p7s" })
                 {
                     Assert.Contains("Наложена ЭЦП, сертификат 'SmartBudget'", Protocol(() => Click(form, "BUTTON_SIGN_OFFLINE")));

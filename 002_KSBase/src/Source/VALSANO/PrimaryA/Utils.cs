@@ -197,6 +197,10 @@ namespace LanvoNo.SmartBudget.KSBase
         {
             try
             {
+                // Mono в Linux не передает документ обработчику xdg-open (ShellExecuteEx отказывает с «Access denied»)
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    Process.Start("xdg-open", "\"" + path + "\"");
+                else
                 Process.Start(path);
             }
             catch (System.Exception ex)
