@@ -29,20 +29,25 @@ namespace SmartBudget.Tests
 
         #region Помощники
 
-        internal static FormDocList Open(string code)
+        /// <summary>Ключ узла навигатора, из которого открывается журнал вида code.</summary>
+        internal static string NavigatorLink(string code)
         {
-            SmartClientSettings.AppServer = Server.Url;
-            SmartClientSettings.ConnectionString = Server.Budget;
-            ObjectManager.State = ManagerState.Connected;
+            Server.Connect();
             TreeManager treeManager = TreeManager.GetTreeManager();
             ObjectManager.PrepareManager(treeManager).Load();
             var tree = new UltraTree();
             treeManager.BuildTree(tree);
             Func<UltraTreeNode, UltraTreeNode> find = null;
             find = n => n.Tag != null && n.Tag.ToString() == code ? n : n.Nodes.Cast<UltraTreeNode>().Select(find).FirstOrDefault(x => x != null);
+            return tree.Nodes.Cast<UltraTreeNode>().Select(find).First(x => x != null).Key;
+        }
+
+        internal static FormDocList Open(string code)
+        {
+            string link = NavigatorLink(code);
             // журнал открывается со списком из кэша, оставленным другими тестами: без кэша список — серверный
             File.Delete(Path.Combine(Path.Combine(Mapper.UserCachePath, "Doclists"), code + "_list.xml"));
-            var form = new FormDocList(code, tree.Nodes.Cast<UltraTreeNode>().Select(find).First(x => x != null).Key);
+            var form = new FormDocList(code, link);
             form.Show();
             WaitFor(() => Status(form).StartsWith("Всего документов"));
             return form;
@@ -50,14 +55,7 @@ namespace SmartBudget.Tests
 
         internal static void WaitFor(Func<bool> condition)
         {
-            var watch = Stopwatch.StartNew();
-            while (!condition() && watch.Elapsed.TotalSeconds < 30)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(20);
-            }
-            Application.DoEvents();
-            Assert.True(condition());
+            Assert.True(MainWindowTests.Pump(condition, 30000));
         }
 
         internal static T Field<T>(object target, string name)
@@ -92,12 +90,12 @@ namespace SmartBudget.Tests
                 Grid(form).ActiveRow = Grid(form).Rows[Array.IndexOf(all, links[0])];
         }
 
-        /// <summary>Нажатие инструмента панели журнала: плагин из Tag с параметрами ArgResolver формы.</summary>
-        internal static void Click(FormDocList form, string key)
+        /// <summary>Нажатие инструмента панели журнала: плагин из Tag (или из call, которым журнал его заменяет) с параметрами ArgResolver формы.</summary>
+        internal static void Click(FormDocList form, string key, string call = null)
         {
             var manager = Field<UltraToolbarsManager>(form, "toolbarsManager");
             string plugin;
-            string[] args = Utils.ExtractPluginArguments((string)manager.Tools[key].Tag, out plugin);
+            string[] args = Utils.ExtractPluginArguments(call ?? (string)manager.Tools[key].Tag, out plugin);
             Type type = typeof(FormDocList).Assembly.GetType("LanvoNo.SmartBudget.Plugins." + plugin.Split('.')[1], true, true);
             var names = ((CallParametersAttribute)type.GetCustomAttributes(typeof(CallParametersAttribute), false)[0]).methodParams;
             MethodInfo resolver = typeof(FormDocList).GetMethod("ArgResolver", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -158,6 +156,27 @@ namespace SmartBudget.Tests
             if (error != null) throw new Exception("Ошибка в окне", error);
             Assert.Empty(queue);
             return seen;
+        }
+
+        /// <summary>Вызов show (модальное окно): когда откроется окно T (для которого выполнено match), выполняется act, затем окно закрывается.</summary>
+        internal static void WhenShown<T>(Action show, Action<T> act, Func<T, bool> match = null) where T : Form
+        {
+            Exception error = null;
+            var watch = Stopwatch.StartNew();
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible && (match == null || match(f)));
+                if (form == null && watch.Elapsed.TotalSeconds < 30) return;
+                timer.Stop();
+                try { if (form == null) throw new TimeoutException(typeof(T).Name + " не открылась"); act(form); }
+                catch (Exception ex) { error = ex; }
+                finally { if (form != null && !form.IsDisposed) form.Close(); }
+            };
+            timer.Start();
+            show();
+            timer.Stop();
+            if (error != null) throw new Exception("Ошибка в окне " + typeof(T).Name, error);
         }
 
         internal static IEnumerable<Control> All(Control parent)

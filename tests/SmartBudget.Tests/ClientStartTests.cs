@@ -34,9 +34,7 @@ namespace SmartBudget.Tests
         [Fact]
         public void NavigatorTreeComesFromServer()
         {
-            SmartClientSettings.AppServer = Server.Url;
-            SmartClientSettings.ConnectionString = Server.Budget;
-            ObjectManager.State = ManagerState.Connected;
+            Server.Connect();
             TreeManager treeManager = TreeManager.GetTreeManager();
             ObjectManager manager = ObjectManager.PrepareManager(treeManager);
             manager.ForceDownload = true;

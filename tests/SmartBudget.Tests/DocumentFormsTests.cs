@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -27,10 +26,8 @@ namespace SmartBudget.Tests
     {
         public DocumentFormsTests()
         {
-            SmartClientSettings.AppServer = Server.Url;
-            SmartClientSettings.ConnectionString = Server.Budget;
+            Server.Connect();
             SmartClientSettings.UserName = "budget";
-            ObjectManager.State = ManagerState.Connected;
         }
 
         #region Помощники
@@ -52,23 +49,7 @@ namespace SmartBudget.Tests
         /// <summary>Вызов show (модальное окно T): когда окно готово (ready), выполняется act, затем окно закрывается.</summary>
         private static void Dialog<T>(Action show, Func<T, bool> ready, Action<T> act) where T : Form
         {
-            Exception error = null;
-            var watch = Stopwatch.StartNew();
-            var timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                T form = Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible);
-                bool timeout = watch.Elapsed.TotalSeconds > 30;
-                if ((form == null || !ready(form)) && !timeout) return;
-                timer.Stop();
-                try { if (form == null) throw new TimeoutException(typeof(T).Name + " не открылась"); act(form); }
-                catch (Exception ex) { error = ex; }
-                finally { if (form != null && !form.IsDisposed) form.Close(); }
-            };
-            timer.Start();
-            show();
-            timer.Stop();
-            if (error != null) throw new Exception("Ошибка в окне " + typeof(T).Name, error);
+            ActionsTests.WhenShown(show, act, ready);
         }
 
         private static T Field<T>(object form, string name)
@@ -228,8 +209,7 @@ namespace SmartBudget.Tests
             var journal = new FormOperationJournal("901", "DICTIONARY_OPER_PROV");
             journal.Show();
             var grid = Field<UltraGrid>(journal, "journalGrid");
-            var watch = Stopwatch.StartNew();
-            while (grid.DataSource == null && watch.Elapsed.TotalSeconds < 30) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+            ActionsTests.WaitFor(() => grid.DataSource != null);
             Assert.Equal(new[] { "Операция добавлена", "Изменены счета дебета и кредита" },
                          grid.Rows.Cast<UltraGridRow>().Select(r => r.Cells["Событие"].Text));
             journal.Close();

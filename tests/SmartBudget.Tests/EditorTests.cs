@@ -25,9 +25,7 @@ namespace SmartBudget.Tests
 
         private static DocumentSchema Schema(string code)
         {
-            SmartClientSettings.AppServer = Server.Url;
-            SmartClientSettings.ConnectionString = Server.Budget;
-            ObjectManager.State = ManagerState.Connected;
+            Server.Connect();
             var schema = new DocumentSchema(code) { IsCacheable = false };
             Assert.NotNull(ObjectManager.PrepareManager(schema).Load());
             return schema;

@@ -1,14 +1,11 @@
 using System;
 using System.Data.SqlClient;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinGrid;
-using Infragistics.Win.UltraWinStatusBar;
 using Infragistics.Win.UltraWinToolbars;
-using Infragistics.Win.UltraWinTree;
 using LanvoNo.SmartBudget.Classes;
 using LanvoNo.SmartBudget.DocumentClasses;
 using LanvoNo.SmartBudget.Forms;
@@ -17,6 +14,7 @@ using LanvoNo.SmartBudget.KSCommon;
 using LanvoNo.SmartBudget.Plugins;
 using LanvoNo.SmartBudget.Service;
 using Xunit;
+using static SmartBudget.Tests.ActionsTests;
 
 namespace SmartBudget.Tests
 {
@@ -27,20 +25,6 @@ namespace SmartBudget.Tests
 
         #region Помощники
 
-        private static string NavigatorLink(string code)
-        {
-            SmartClientSettings.AppServer = Server.Url;
-            SmartClientSettings.ConnectionString = Server.Budget;
-            ObjectManager.State = ManagerState.Connected;
-            TreeManager treeManager = TreeManager.GetTreeManager();
-            ObjectManager.PrepareManager(treeManager).Load();
-            var tree = new UltraTree();
-            treeManager.BuildTree(tree);
-            Func<UltraTreeNode, UltraTreeNode> find = null;
-            find = n => n.Tag != null && n.Tag.ToString() == code ? n : n.Nodes.Cast<UltraTreeNode>().Select(find).FirstOrDefault(x => x != null);
-            return tree.Nodes.Cast<UltraTreeNode>().Select(find).First(x => x != null).Key;
-        }
-
         /// <summary>Открывает журнал, как навигатор, и ждет загрузки панели, схемы и списка.</summary>
         private static FormDocList Open(string code, ManagerState state)
         {
@@ -50,33 +34,6 @@ namespace SmartBudget.Tests
             form.Show();
             WaitFor(() => Status(form).StartsWith("Всего документов"));
             return form;
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition() && watch.Elapsed.TotalSeconds < 30)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(20);
-            }
-            Application.DoEvents();
-            Assert.True(condition());
-        }
-
-        private static T Field<T>(FormDocList form, string name)
-        {
-            return (T)typeof(FormDocList).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-        }
-
-        private static UltraGrid Grid(FormDocList form)
-        {
-            return Field<UltraGrid>(form, "documentListGrid");
-        }
-
-        private static string Status(FormDocList form)
-        {
-            return Field<UltraStatusBar>(form, "statusBar").Panels["status"].Text ?? "";
         }
 
         /// <summary>

@@ -23,10 +23,8 @@ namespace SmartBudget.Tests
             SmartClientSettings.UserName = "budget";
             SmartClientSettings.SqlServer = "127.0.0.1," + Server.SqlPort;
             SmartClientSettings.DataBase = "smartbudget";
-            SmartClientSettings.AppServer = Server.Url;
-            SmartClientSettings.ConnectionString = Server.Budget;
             SmartClientSettings.Authorized = true;
-            ObjectManager.State = ManagerState.Connected;
+            Server.Connect();
         }
 
         /// <summary>Обработка сообщений окон, пока не выполнится условие.</summary>

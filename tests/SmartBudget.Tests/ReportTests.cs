@@ -24,10 +24,8 @@ namespace SmartBudget.Tests
     {
         private static void Connect()
         {
-            SmartClientSettings.AppServer = Server.Url;
-            SmartClientSettings.ConnectionString = Server.Budget;
+            Server.Connect();
             SmartClientSettings.UserName = "budget";
-            ObjectManager.State = ManagerState.Connected;
         }
 
         /// <summary>Двойной щелчок по узлу отчета в навигаторе: открытая форма отчета</summary>

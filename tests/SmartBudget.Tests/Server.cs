@@ -1,5 +1,7 @@
 using System;
 using KSCommon.Services;
+using LanvoNo.SmartBudget.KSCommon;
+using LanvoNo.SmartBudget.Service;
 
 namespace SmartBudget.Tests
 {
@@ -25,6 +27,14 @@ namespace SmartBudget.Tests
         public static string Budget
         {
             get { return ConnectionString("budget", "budget"); }
+        }
+
+        /// <summary>Подключенное состояние клиента, как после входа: сервер приложений и база.</summary>
+        public static void Connect()
+        {
+            SmartClientSettings.AppServer = Url;
+            SmartClientSettings.ConnectionString = Budget;
+            ObjectManager.State = ManagerState.Connected;
         }
 
         public static KSSmartService Service()

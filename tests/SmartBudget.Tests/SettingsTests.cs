@@ -5,8 +5,10 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinGrid;
+using Infragistics.Win.UltraWinToolbars;
 using Infragistics.Win.UltraWinTree;
 using KSCommon.Services;
+using LanvoNo.SmartBudget.Forms;
 using LanvoNo.SmartBudget.KSCommon;
 using LanvoNo.SmartBudget.Plugins;
 using LanvoNo.SmartBudget.Service;
@@ -21,43 +23,13 @@ namespace SmartBudget.Tests
     {
         public SettingsTests()
         {
-            SmartClientSettings.AppServer = Server.Url;
-            SmartClientSettings.ConnectionString = Server.Budget;
+            Server.Connect();
             SmartClientSettings.UserName = "budget";
-            ObjectManager.State = ManagerState.Connected;
-        }
-
-        /// <summary>
-        /// Запускает show (модальное окно) и, когда откроется окно T, выполняет act и закрывает окно.
-        /// </summary>
-        private static void WhenShown<T>(Action show, Action<T> act) where T : Form
-        {
-            WhenShown(show, act, f => true);
-        }
-
-        private static void WhenShown<T>(Action show, Action<T> act, Func<T, bool> match) where T : Form
-        {
-            Exception error = null;
-            int ticks = 0;
-            var timer = new Timer { Interval = 200 };
-            timer.Tick += (s, e) =>
-            {
-                T form = Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible && match(f));
-                if (form == null && ++ticks < 100) return;
-                timer.Stop();
-                try { if (form == null) throw new TimeoutException(typeof(T).Name + " не открылась"); act(form); }
-                catch (Exception ex) { error = ex; }
-                finally { if (form != null) form.Close(); }
-            };
-            timer.Start();
-            show();
-            timer.Stop();
-            if (error != null) throw new Exception("Ошибка в окне " + typeof(T).Name, error);
         }
 
         private static void OpenSettings(string code, Action<FormDocumentSettings> act)
         {
-            WhenShown(() => new ShowDocumentSettings().Execute(new object[] { code }), act);
+            ActionsTests.WhenShown(() => new ShowDocumentSettings().Execute(new object[] { code }), act);
         }
 
         private static T Prop<T>(FormDocumentSettings form, string code) where T : class
@@ -106,7 +78,7 @@ namespace SmartBudget.Tests
             OpenSettings("DOCUMENTS_GOS_NEED", settings =>
             {
                 oper = Prop<DocPropertyOper>(settings, "OPER_AUTOMAT");
-                WhenShown<FormDocumentSettingsOper>(oper.ShowEditForm, form =>
+                ActionsTests.WhenShown<FormDocumentSettingsOper>(oper.ShowEditForm, form =>
                 {
                     UltraTree tree = form.OperTree;
                     Assert.True(oper.InsertOperation("Оплата поставщику", "1").S);
@@ -149,7 +121,7 @@ namespace SmartBudget.Tests
             OpenSettings("DOCUMENTS_0401060", settings =>
             {
                 var fmt = Prop<DocPropertyFmtPrim>(settings, "FMT_PRIM_0401060");
-                WhenShown<FormDocumentSettingsFmtPrim>(fmt.ShowEditForm, form =>
+                ActionsTests.WhenShown<FormDocumentSettingsFmtPrim>(fmt.ShowEditForm, form =>
                 {
                     UltraTree tree = form.FormatTree;
                     Assert.Equal("Сумма > 0", tree.Nodes[1].Nodes[0].Nodes[0].Text);
@@ -185,30 +157,12 @@ namespace SmartBudget.Tests
         /// </summary>
         private static void JournalTool(string tag, Action<Form> act, Func<Form, bool> isDialog)
         {
-            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-            TreeManager treeManager = TreeManager.GetTreeManager();
-            ObjectManager.PrepareManager(treeManager).Load();
-            var tree = new UltraTree();
-            treeManager.BuildTree(tree);
-            Func<UltraTreeNode, UltraTreeNode> find = null;
-            find = n => n.Tag != null && n.Tag.ToString() == "DOCUMENTS_0401060" ? n : n.Nodes.Cast<UltraTreeNode>().Select(find).FirstOrDefault(x => x != null);
-            File.Delete(Path.Combine(Path.Combine(Mapper.UserCachePath, "Doclists"), "DOCUMENTS_0401060_list.xml"));   // список — серверный, не кэш других тестов
-            var form = new LanvoNo.SmartBudget.Forms.FormDocList("DOCUMENTS_0401060", tree.Nodes.Cast<UltraTreeNode>().Select(find).First(x => x != null).Key);
-            form.Show();
-            var grid = (UltraGrid)typeof(LanvoNo.SmartBudget.Forms.FormDocList).GetField("documentListGrid", flags).GetValue(form);
-            var manager = (Infragistics.Win.UltraWinToolbars.UltraToolbarsManager)typeof(LanvoNo.SmartBudget.Forms.FormDocList).GetField("toolbarsManager", flags).GetValue(form);
-            var watch = System.Diagnostics.Stopwatch.StartNew();
-            while ((grid.Rows.Count == 0 || manager.Tools.Cast<Infragistics.Win.UltraWinToolbars.ToolBase>().All(t => (string)t.Tag != tag)) && watch.Elapsed.TotalSeconds < 30)
-            { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
-            var tool = manager.Tools.Cast<Infragistics.Win.UltraWinToolbars.ToolBase>().First(t => (string)t.Tag == tag);
-            string call = (string)tool.Tag == "SmartBudget.Settings" ? "SmartBudget.ShowDocumentSettings" : (string)tool.Tag;
-            string plugin;
-            string[] args = LanvoNo.SmartBudget.KSBase.Utils.ExtractPluginArguments(call, out plugin);
-            Type type = typeof(CountTotal).Assembly.GetType("LanvoNo.SmartBudget.Plugins." + plugin.Split('.')[1], true);
-            var names = ((LanvoNo.SmartBudget.KSBase.CallParametersAttribute)type.GetCustomAttributes(typeof(LanvoNo.SmartBudget.KSBase.CallParametersAttribute), false)[0]).methodParams;
-            var resolver = typeof(LanvoNo.SmartBudget.Forms.FormDocList).GetMethod("ArgResolver", flags);
-            object[] parameters = names.Split(',').Select(n => resolver.Invoke(form, new object[] { n.Trim(), tool.Key, args })).ToArray();
-            try { WhenShown<Form>(() => ((LanvoNo.SmartBudget.KSBase.IPluginInterface)Activator.CreateInstance(type)).Execute(parameters), act, isDialog); }
+            FormDocList form = ActionsTests.Open("DOCUMENTS_0401060");
+            var manager = ActionsTests.Field<UltraToolbarsManager>(form, "toolbarsManager");
+            ActionsTests.WaitFor(() => manager.Tools.Cast<ToolBase>().Any(t => (string)t.Tag == tag));
+            var tool = manager.Tools.Cast<ToolBase>().First(t => (string)t.Tag == tag);
+            string call = tag == "SmartBudget.Settings" ? "SmartBudget.ShowDocumentSettings" : tag;
+            try { ActionsTests.WhenShown<Form>(() => ActionsTests.Click(form, tool.Key, call), act, isDialog); }
             finally { form.Close(); }
         }
 
@@ -250,7 +204,7 @@ namespace SmartBudget.Tests
             var grid = new UltraGrid();
             grid.DataSource = table;
             List<string[]> totals = null;
-            WhenShown<FormDocumentSettingsReferUtils>(() => new CountTotal().Execute(new object[] { grid }), f => totals = f.Totals);
+            ActionsTests.WhenShown<FormDocumentSettingsReferUtils>(() => new CountTotal().Execute(new object[] { grid }), f => totals = f.Totals);
             Assert.Equal(new[] { "NUMDOC", "48,00", "3" }, totals[0]);
             Assert.Equal(new[] { "SUMMA", "1 600,00", "2" }, totals[1].Select(s => s.Replace('\u00A0', ' ')).ToArray());
         }
