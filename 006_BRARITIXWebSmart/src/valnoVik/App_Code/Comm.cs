@@ -89,24 +89,32 @@ namespace KSService.Lib
 
         private static readonly string[] m_conditionNames = { "ЕСЛИ", "IIF" };
 
+        // Кавычки ('', "" и, если brackets, []): true, если символ c внутри них или открывает их; quote - закрывающий символ открытых
+        private static bool Quoted(char c, ref char quote, bool brackets)
+        {
+            if (quote != '\0')
+            {
+                if (c == quote)
+                    quote = '\0';
+                return true;
+            }
+            if (c == '\'' || c == '"' || (brackets && c == '['))
+            {
+                quote = c == '[' ? ']' : c;
+                return true;
+            }
+            return false;
+        }
+
+
         // Позиция имени условия (вне кавычек, целым словом, за ним "(")
         private static int FindCondition(string text, int from, out int nameLength)
         {
             char quote = '\0';
             for (int i = 0; i < text.Length; i++)
             {
-                char c = text[i];
-                if (quote != '\0')
-                {
-                    if (c == quote)
-                        quote = '\0';
+                if (Quoted(text[i], ref quote, false))
                     continue;
-                }
-                if (c == '\'' || c == '"')
-                {
-                    quote = c;
-                    continue;
-                }
                 if (i < from || (i > 0 && (Char.IsLetterOrDigit(text[i - 1]) || text[i - 1] == '_' || text[i - 1] == '.')))
                     continue;
                 foreach (string name in m_conditionNames)
@@ -137,17 +145,9 @@ namespace KSService.Lib
             for (int i = open; i < text.Length; i++)
             {
                 char c = text[i];
-                if (quote != '\0')
-                {
-                    if (c == quote)
-                        quote = '\0';
+                if (Quoted(c, ref quote, true))
                     continue;
-                }
-                if (c == '\'' || c == '"')
-                    quote = c;
-                else if (c == '[')
-                    quote = ']';
-                else if (c == '(')
+                if (c == '(')
                     depth++;
                 else if (c == ')' && --depth == 0)
                     return i;
@@ -165,17 +165,9 @@ namespace KSService.Lib
             for (int i = 0; i < text.Length; i++)
             {
                 char c = text[i];
-                if (quote != '\0')
-                {
-                    if (c == quote)
-                        quote = '\0';
+                if (Quoted(c, ref quote, true))
                     continue;
-                }
-                if (c == '\'' || c == '"')
-                    quote = c;
-                else if (c == '[')
-                    quote = ']';
-                else if (c == '(')
+                if (c == '(')
                     depth++;
                 else if (c == ')')
                     depth--;
@@ -197,22 +189,8 @@ namespace KSService.Lib
             for (int i = 0; i < text.Length; i++)
             {
                 char c = text[i];
-                if (quote != '\0')
-                {
-                    if (c == quote)
-                        quote = '\0';
+                if (Quoted(c, ref quote, true))
                     continue;
-                }
-                if (c == '\'' || c == '"')
-                {
-                    quote = c;
-                    continue;
-                }
-                if (c == '[')
-                {
-                    quote = ']';
-                    continue;
-                }
                 if (c == '(')
                     depth++;
                 else if (c == ')')
