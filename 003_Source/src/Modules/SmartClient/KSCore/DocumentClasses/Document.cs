@@ -236,7 +236,8 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         public SaveDocumentResult SaveToServer()
         {
             var view = m_docViewBase as DocumentView;
-            bool inForm = view != null && view.IsDrawn;
+            // передача из FormTransferDocumets (фоновый поток) - как без формы: протоколы показывает она, документ ищет по локальному линку
+            bool inForm = view != null && view.IsDrawn && !System.Threading.Thread.CurrentThread.IsThreadPoolThread;
             m_saveGuid = Guid.NewGuid().ToString();
             ServerGetResult srv = ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
             if (!srv.S)
@@ -256,11 +257,9 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             if (!inForm)
                 return result;
             byte[] html = Misc.IsStringEmpty(result.Ln) && result.CDR != null ? result.CDR.Ht : result.Ht;
-            // передача из FormTransferDocumets (фоновый поток): протоколы показывает она, документ ищет по локальному линку
-            bool background = System.Threading.Thread.CurrentThread.IsThreadPoolThread;
             if (Misc.IsStringEmpty(result.Ln))
                 ClientLogger.Error(string.Format("Документ [{0}] не сохранен: {1}", GetSaveId(), result.Er));
-            else if (!background)
+            else
             {
                 string oldLink = m_link;
                 if (IsCached)
@@ -272,8 +271,6 @@ namespace LanvoNo.SmartBudget.DocumentClasses
                     m_owner.UpdateSavedLinks(new[] { new[] { oldLink, m_link } });
                 AddToList();
             }
-            if (background)
-                return result;
             if (html != null)
                 new FormPrint(Misc.UnPackData<string>(html)).Show();
             else if (!Misc.IsStringEmpty(result.Er))
