@@ -9,6 +9,7 @@ using Infragistics.Win.UltraWinGrid;
 using KSCommon.Services;
 using LanvoNo.SmartBudget.DocumentClasses;
 using LanvoNo.SmartBudget.KSCommon;
+using LanvoNo.SmartBudget.Service;
 using LanvoNo.SmartBudget.WelraLor;
 using Infragistics.Win.Misc;
 using LanvoNo.SmartBudget.Forms;
@@ -104,6 +105,8 @@ namespace SmartBudget.Tests
                 service.RemovePrimaryDocuments(Server.Budget, Server.Url, "0", link);
                 Scalar(string.Format("delete from doc_header where filename = '{0}'", file));
                 File.Delete(file);
+                // список первичных 800 в кэше — с удаленным образом; другие тесты открывают его из кэша
+                File.Delete(Path.Combine(Path.Combine(Mapper.UserCachePath, "PrimDoclists"), Primary + "#800_primlist.xml"));
             }
         }
 
