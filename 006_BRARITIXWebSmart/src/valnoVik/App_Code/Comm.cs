@@ -106,7 +106,6 @@ namespace KSService.Lib
             return false;
         }
 
-
         // Позиция имени условия (вне кавычек, целым словом, за ним "(")
         private static int FindCondition(string text, int from, out int nameLength)
         {
