@@ -7,7 +7,8 @@ dotnet build -nologo -v q SmartBudget.sln
 trap 'scripts/server.sh stop' EXIT
 scripts/server.sh start
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
-export SMARTBUDGET_HOME=$(mktemp -d) MONO_IOMAP=all
+# клиент работает в русской культуре, как у пользователей
+export SMARTBUDGET_HOME=$(mktemp -d) MONO_IOMAP=all LANG=ru_RU.UTF-8
 # диалоги файлов Mono открываются в ~/Desktop и без него показывают модальную ошибку
 mkdir -p "$HOME/Desktop"
 xvfb-run -a mono "$runner" tests/SmartBudget.Tests/bin/SmartBudget.Tests.dll -noshadow -parallel none "$@"
