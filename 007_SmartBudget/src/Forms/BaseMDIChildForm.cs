@@ -7,9 +7,16 @@ namespace LanvoNo.SmartBudget.Forms
     /// </summary>
     public class BaseMDIChildForm : BoundsStorableForm
     {
-        public BaseMDIChildForm()
+        public BaseMDIChildForm() : this(true)
         {
-            Form container = FindMdiContainer();
+        }
+
+        /// <summary>
+        /// mdiChild = false — окно не присоединяется к контейнеру (показывается ShowDialog)
+        /// </summary>
+        protected BaseMDIChildForm(bool mdiChild)
+        {
+            Form container = mdiChild ? FindMdiContainer() : null;
             if (container != null)
                 MdiParent = container;
         }

@@ -47,10 +47,8 @@ namespace LanvoNo.SmartBudget.Forms
         /// <summary>
         /// Готовый документ (копия, первоисточник, документ-диалог); modal — для ShowDialog
         /// </summary>
-        public FormDocument(Document document, bool modal)
+        public FormDocument(Document document, bool modal) : base(!modal)
         {
-            if (modal)
-                MdiParent = null;
             m_document = document;
             Size = new Size(760, 560);
             StartPosition = FormStartPosition.CenterParent;
