@@ -213,6 +213,12 @@ namespace LanvoNo.SmartBudget.DocumentClasses
                                       ? new MultiRowCoord(d.Alias, grid.Columns[grid.CurrentCell.ColumnIndex].Name, grid.CurrentCell.RowIndex)
                                       : new MultiRowCoord(d.Alias, "", -1);
                               };
+            // строка, выделенная заголовком, — текущая (Mono текущую ячейку при этом не переносит)
+            grid.SelectionChanged += delegate
+                                         {
+                                             if (grid.SelectedRows.Count > 0)
+                                                 m_activeCoord = new MultiRowCoord(d.Alias, "", grid.SelectedRows[0].Index);
+                                         };
             grid.CellDoubleClick += delegate(object s, DataGridViewCellEventArgs e)
                                         {
                                             ColumnDescription c = e.ColumnIndex < 0 || e.RowIndex < 0 ? null : columns[e.ColumnIndex];
