@@ -167,15 +167,15 @@ namespace SmartBudget.Tests
         }
 
         [Fact]
-        public void RowsAddAndDeleteAtCurrentCellAndTreeControlEdits()
+        public void RowsAddAndDeleteSelectedRowAndTreeControlEdits()
         {
             new EditDocument().Execute(new object[] { "810", Schema(Needs), null });
             FormDocument form = Opened();
             var grid = All(form).OfType<DataGridView>().Single(g => g.Name == "GRID_SPEC");
             Assert.Equal(2, grid.Rows.Count);
             grid.Focus();
-            grid.CurrentCell = grid.Rows[1].Cells[0];
             Application.DoEvents();
+            grid.Rows[1].Selected = true;   // выделение строки ее заголовком; текущая ячейка — в первой строке
             Run<DelLine>(form);
             Assert.Equal(new[] { "Бумага А4, пачка" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value.ToString()));
             Run<AddLine>(form);
@@ -264,14 +264,27 @@ namespace SmartBudget.Tests
             WhenShown<FormDocument>(() => new Form_doc().Execute(new object[] { new[] { Payments } }),
                                     f => { Assert.Equal(320, f.Width); Assert.Equal("Платежное поручение (новый)", f.Text); f.Close(); });
 
-            var list = new DocumentList(Schema(Payments), "0");
-            WhenShown<FormDocument>(() => new EditInitialForm().Execute(new object[] { "800", list }),
-                                    f =>
-                                        {
-                                            Assert.Equal("Оплата канцтоваров по счету 15 от 10.01.2024", Field(f, "EDIT_DOC_NAZN").Text);
-                                            Assert.Equal("DOCUMENTS_X401002_SHOW", f.Document.Schema.ObjectCode);
-                                            f.Close();
-                                        });
+            // «Первоисточник по отмеченным» с панели журнала — дочернего окна MDI-контейнера, как в главном окне
+            var main = new Form { IsMdiContainer = true };
+            main.Show();
+            FormDocList journal = ActionsTests.Open(Payments);
+            try
+            {
+                Assert.Same(main, journal.MdiParent);
+                ActionsTests.Check(journal, "831", "803");
+                WhenShown<FormDocument>(() => ActionsTests.Click(journal, "BUTTON_INITIAL"),
+                                        f =>
+                                            {
+                                                Assert.Equal("Оплата бумаги", Field(f, "EDIT_DOC_NAZN").Text);   // 803 — меньший из линков
+                                                Assert.Equal("DOCUMENTS_X401002_SHOW", f.Document.Schema.ObjectCode);
+                                                f.Close();
+                                            });
+            }
+            finally
+            {
+                journal.Close();
+                main.Close();
+            }
         }
 
         [Fact]
