@@ -120,7 +120,7 @@ namespace SmartBudget.Tests
             KSSmartService service = Server.Service();
             // Вид с отчетом печати — узел навигатора отчета; без него — печатная форма по SQL_PRINT вида
             var report = (ServerQueryResult)service.GetDocType("DOCUMENTS_GOS_NEED", Server.Budget);
-            Assert.Equal("SQUERY_BUDGET_EXEC", ((string[])report.D)[2]);
+            Assert.Equal("SQUERY_GOS_NEED_PRINT", ((string[])report.D)[2]);
             var none = (ServerQueryResult)service.GetDocType("DOCUMENTS_0401060", Server.Budget);
             Assert.True(none.S);
             Assert.Null(none.D);
@@ -143,6 +143,35 @@ namespace SmartBudget.Tests
                 var command = connection.CreateCommand();
                 command.CommandText = string.Format("select link from rep_razdel where code='{0}'", code);
                 return Convert.ToString(command.ExecuteScalar());
+            }
+        }
+
+        [Fact]
+        public void PrintDocumentsOfCheckedRequestsBuildsRequestsPrintReport()
+        {
+            FormDocList journal = ActionsTests.Open("DOCUMENTS_GOS_NEED");
+            FormNewReport form = null;
+            try
+            {
+                ActionsTests.Check(journal, "810", "811");
+                ActionsTests.Click(journal, "BUTTON_PRINT_DOC");
+                form = Application.OpenForms.OfType<FormNewReport>().Last();
+                Assert.Equal("Отчет [SQUERY_GOS_NEED_PRINT]", form.Text);
+                // заявки 1 и 2 выбирает период отчета: заявка 3 — от 02.04.2024
+                form.Controls.OfType<TableLayoutPanel>().Single().Controls.OfType<DateTimePicker>().Last().Value = new DateTime(2024, 3, 31);
+                new LanvoNo.SmartBudget.Plugins.PrintReport().Execute(new object[] { form });
+
+                string[] numbers = Column(form.ReportFile, 0), notes = Column(form.ReportFile, 4);
+                Assert.Equal("Заявки на закупку", numbers[0]);
+                int first = Array.IndexOf(numbers, "numdoc") + 1;
+                Assert.Equal(new[] { "1", "2", "" }, numbers.Skip(first).Take(3).ToArray());
+                Assert.Equal(new[] { "Обеспечение канцтоварами на I квартал", "Картриджи для принтеров" }, notes.Skip(first).Take(2).ToArray());
+            }
+            finally
+            {
+                if (form != null)
+                    form.Close();
+                journal.Close();
             }
         }
 

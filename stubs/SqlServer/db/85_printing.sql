@@ -42,7 +42,30 @@ $$;
 
 insert into object_var_values (link_up, property, users, value) values
     (obj_id('DOCUMENTS_0401060'), prop_id('SQL_PRINT'), null, 'exec DOC_PRINT_0401060 @RID'),
-    (obj_id('DOCUMENTS_GOS_NEED'), prop_id('PRINT_SQUERY'), null, 'SQUERY_BUDGET_EXEC');
+    (obj_id('DOCUMENTS_GOS_NEED'), prop_id('PRINT_SQUERY'), null, 'SQUERY_GOS_NEED_PRINT');
+
+-- Отчет печати заявок на закупку (PRINT_SQUERY вида; узел навигатора в «Госзаказ»). PrintDocument передает отчету
+-- только его коды: заявки выбирает параметр отчета — период дат заявок.
+do $$
+declare
+    rep int; gz int; n1 int; n2 int;
+begin
+    insert into object_var (object, code, name, orders) values (obj_id('SQUERY_USER'), 'SQUERY_GOS_NEED_PRINT', 'Заявки на закупку', 3)
+    returning link into rep;
+    select g.link into gz from gate g where g.name = 'Госзаказ' and g.object is null and g.object_var is null order by g.link limit 1;
+    insert into gate (link_up, name, object_var, orders) values (gz, 'Печать заявок на закупку', rep, 2);
+    insert into object_var (object, name, orders, link_self) values (obj_id('SQUERY_NASTR'), 'Дата с', 1, rep) returning link into n1;
+    insert into object_var (object, name, orders, link_self) values (obj_id('SQUERY_NASTR'), 'Дата по', 2, rep) returning link into n2;
+    insert into object_var_values (link_up, property, value) values
+        (n1, prop_id('SQUERY_KEY'), '@date1'), (n1, prop_id('SQUERY_CONTROL_TYPE'), 'DATE'), (n1, prop_id('SQUERY_NASTR_VALUE'), '01.01.2024'),
+        (n2, prop_id('SQUERY_KEY'), '@date2'), (n2, prop_id('SQUERY_CONTROL_TYPE'), 'DATE'), (n2, prop_id('SQUERY_NASTR_VALUE'), '31.12.2024'),
+        (rep, prop_id('SQUERY_REPORT'), '[gos_need_print.xls]'),
+        (rep, prop_id('SQUERY_SQL'),
+'select h.numdoc, h.date_doc, c.name as corr, h.date_plan, h.note, h.summa
+from dbo.doc_header h left join dbo.s_corr c on c.link = h.corr
+where h.object = dbo.obj_id(''DOCUMENTS_GOS_NEED'') and h.date_doc between @date1::date and @date2::date
+order by h.date_doc, h.link');
+end $$;
 
 -- Панель формы отчета: построение отчета (плагин PrintReport с параметром FORM)
 insert into s_menu (menu, place, obj_code, title, plugin, icon, access, obj_parent_code, tool_type, orders) values
