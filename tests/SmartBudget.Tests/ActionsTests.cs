@@ -104,6 +104,16 @@ namespace SmartBudget.Tests
             Application.DoEvents();
         }
 
+        /// <summary>Щелчок инструмента key на панели формы (или в подменю панели), построенной заменой Infragistics: как щелчок пользователя.</summary>
+        internal static void ToolClick(Form form, string key)
+        {
+            Func<IEnumerable<ToolStripItem>, ToolStripItem> find = null;
+            find = items => items.Select(i => i.Name == key ? i : i is ToolStripDropDownItem ? find(((ToolStripDropDownItem)i).DropDownItems.Cast<ToolStripItem>()) : null)
+                                 .FirstOrDefault(i => i != null);
+            All(form).OfType<ToolStrip>().Select(s => find(s.Items.Cast<ToolStripItem>())).First(i => i != null).PerformClick();
+            Application.DoEvents();
+        }
+
         /// <summary>Текст окна сообщения Mono (MessageBoxForm) или заголовок окна.</summary>
         internal static string Message(Form form)
         {
@@ -352,7 +362,7 @@ namespace SmartBudget.Tests
             FormDocList form = Open(Payments);
             Check(form, "831", "801");
             string html = null;
-            List<string> seen = Dialogs(() => Click(form, "SERVICE_ACCEPT_DOCS"), Answer("Yes"), d => { html = ((FormPrint)d).Html; d.Close(); });
+            List<string> seen = Dialogs(() => ToolClick(form, "SERVICE_ACCEPT_DOCS"), Answer("Yes"), d => { html = ((FormPrint)d).Html; d.Close(); });
             Assert.Equal("Принять выбранные документы?", seen[0]);
             Assert.Contains("принято 1", html);
             Assert.Contains("в состоянии «Принят»", html);

@@ -126,7 +126,8 @@ namespace LanvoNo.SmartBudget.Forms
 
         private void toolbarsManager_ToolClick(object sender, ToolClickEventArgs e)
         {
-            object tag = e.Tool.Tag;
+            // строка вызова — у корневого инструмента, как в журнале (FormDocList)
+            object tag = m_toolbarsManager.Tools[e.Tool.Key].Tag;
             if (Misc.IsStringEmpty(tag))
             {
                 ClientLogger.Error(string.Format("Ошибка вызова модуля, у кнопки [{0}] нет строки вызова.", e.Tool.Key));

@@ -126,7 +126,7 @@ namespace LanvoNo.SmartBudget.Service
 
         /// <summary>
         /// Построение инструментов в первой панели менеджера (она создается, если ее нет).
-        /// Tag инструмента — строка вызова плагина.
+        /// Tag корневого инструмента — строка вызова плагина (Tag экземпляра, если задан, заменяет код кнопки).
         /// </summary>
         /// <param name="toolbarsManager">Менеджер панелей формы</param>
         /// <param name="access">Маска прав на объект</param>
@@ -194,18 +194,11 @@ namespace LanvoNo.SmartBudget.Service
                 if (Misc.IsStringEmpty(parent))
                 {
                     if (toolbar.Tools.IndexOf(key) < 0)
-                    {
-                        ToolBase instance = toolbar.Tools.AddTool(key);
-                        instance.Tag = Convert.ToString(row["plugin"]);
-                    }
+                        toolbar.Tools.AddTool(key);
                 }
                 else
                 {
                     UToolbarsBuilder.FillPopup(toolbarsManager, parent, new[] { key });
-                    // пункт подменю — свой экземпляр инструмента: строка вызова и ему
-                    var menu = toolbarsManager.Tools.IndexOf(parent) >= 0 ? toolbarsManager.Tools[parent] as PopupMenuTool : null;
-                    if (menu != null && menu.Tools.IndexOf(key) >= 0)
-                        menu.Tools[key].Tag = Convert.ToString(row["plugin"]);
                 }
             }
         }
