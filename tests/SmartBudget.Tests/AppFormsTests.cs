@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinGrid;
-using Infragistics.Win.UltraWinToolbars;
 using Infragistics.Win.UltraWinTree;
 using KSCommon.Services;
 using LanvoNo.SmartBudget.DocumentClasses;
@@ -127,14 +126,6 @@ namespace SmartBudget.Tests
             return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
         }
 
-        /// <summary>Нажатие инструмента панели формы: ее собственный обработчик ToolClick</summary>
-        private static void Click(Form form, string key)
-        {
-            var tool = Field<UltraToolbarsManager>(form, "toolbarsManager").Tools[key];
-            form.GetType().GetMethod("toolbarsManager_ToolClick", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(form, new object[] { null, new ToolClickEventArgs(tool) });
-        }
-
         private static UltraTreeNode Node(TreeNodesCollection nodes, string key)
         {
             foreach (UltraTreeNode node in nodes)
@@ -178,16 +169,16 @@ namespace SmartBudget.Tests
 
                 // обновление с сервера: отметка узла, «Выполнить»
                 Node(tree.Nodes, dates).CheckedState = CheckState.Checked;
-                Click(form, "refreshTool");
+                ActionsTests.ToolClick(form, "refreshTool");
                 Node(tree.Nodes, dates).CheckedState = CheckState.Unchecked;
-                Click(form, "execTool");
+                ActionsTests.ToolClick(form, "execTool");
                 Assert.Contains("current_", File.ReadAllText(dates));
 
                 // удаление отмеченного каталога протоколов (вопрос — «Да»)
                 Node(tree.Nodes, protocols).Selected = true;
-                Click(form, "markDelete");
+                ActionsTests.ToolClick(form, "markDelete");
                 using (AnswerYes())
-                    Click(form, "execTool");
+                    ActionsTests.ToolClick(form, "execTool");
                 Assert.False(Directory.Exists(protocols));
                 Assert.Null(Node(tree.Nodes, protocols));
             }
@@ -240,9 +231,9 @@ namespace SmartBudget.Tests
                     // выгрузка: локальные данные и расчетный период
                     Node(tree.Nodes, "local").CheckedState = CheckState.Checked;
                     Node(tree.Nodes, dates).CheckedState = CheckState.Checked;
-                    Click(form, "markUnload");
+                    ActionsTests.ToolClick(form, "markUnload");
                     using (DriveDialogs(form, file, messages))
-                        Click(form, "execTool");
+                        ActionsTests.ToolClick(form, "execTool");
                     Assert.Empty(messages);
                     Assert.True(File.Exists(file));
 
@@ -251,7 +242,7 @@ namespace SmartBudget.Tests
                     File.WriteAllText(dates, "испорчен");
                     using (DriveDialogs(form, file, messages))
                     {
-                        Click(form, "loadData");
+                        ActionsTests.ToolClick(form, "loadData");
                         Assert.True(MainWindowTests.Pump(() => messages.Count == 2), string.Join(" | ", messages));
                     }
                     Assert.Equal("Пакет выгружен с теми же настройками. Загрузить данные?", messages[0]);
@@ -286,8 +277,8 @@ namespace SmartBudget.Tests
                 Assert.Equal(new[] { "DICTIONARY_CORR", "DICTIONARY_KBK", "DICTIONARY_PERSONAL_ACCOUNT" },
                              schema.GetChildRows("rel").Select(r => (string)r["obj_code"]).OrderBy(c => c).ToArray());
 
-                Click(form, "selectAllTool");
-                Click(form, "refreshTool");
+                ActionsTests.ToolClick(form, "selectAllTool");
+                ActionsTests.ToolClick(form, "refreshTool");
                 Assert.True(MainWindowTests.Pump(() => schema["status"] is string));
                 Assert.Equal("Загружено 3 из 3", schema["status"]);
                 Assert.Equal("Корреспонденты", schema.GetChildRows("rel").First(r => (string)r["obj_code"] == "DICTIONARY_CORR")["obj_name"]);

@@ -281,6 +281,8 @@ namespace Infragistics.Win.UltraWinToolbars
                 {
                     var b = new ToolStripDropDownButton();
                     b.ShowDropDownArrow = ((PopupToolBase)root).DropDownArrowStyle != DropDownArrowStyle.None;
+                    // без стрелки щелчок и раскрывает меню, и поднимает ToolClick инструмента
+                    if (!b.ShowDropDownArrow) b.Click += delegate { PerformToolClick(inst); };
                     dd = b;
                 }
                 if (depth < 16) FillItems(dd.DropDownItems, popup.Tools, false, depth + 1);
