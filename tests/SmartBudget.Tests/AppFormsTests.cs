@@ -210,6 +210,31 @@ namespace SmartBudget.Tests
         }
 
         [Fact]
+        public void CacheManagerOpensWithoutErrorForUserWithoutCache()
+        {
+            string user = SmartClientSettings.UserName;
+            SmartClientSettings.UserName = "";   // до первого входа: каталога кэша пользователя еще нет
+            string cache = Mapper.UserCachePath;
+            if (Directory.Exists(cache)) Directory.Delete(cache, true);
+            var messages = new List<string>();
+            try
+            {
+                using (var form = new FormSelectTemporary(true, true))
+                using (DriveDialogs(form, null, messages))
+                {
+                    form.Show();
+                    Application.DoEvents();
+                }
+                Assert.Empty(messages);
+            }
+            finally
+            {
+                SmartClientSettings.UserName = user;
+                if (Directory.Exists(cache)) Directory.Delete(cache, true);
+            }
+        }
+
+        [Fact]
         public void CacheManagerExportsUserDataToSmdzAndImportsItMergingLocalDictionaries()
         {
             MainWindowTests.LoggedIn();

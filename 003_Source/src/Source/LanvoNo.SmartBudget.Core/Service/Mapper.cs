@@ -35,7 +35,7 @@ namespace LanvoNo.SmartBudget.Service
         }
 
         /// <summary>
-        /// Кэш текущего пользователя: отдельный для пользователя, сервера и базы
+        /// Кэш текущего пользователя: отдельный для пользователя, сервера и базы (каталог создается)
         /// </summary>
         public static string UserCachePath
         {
@@ -43,7 +43,9 @@ namespace LanvoNo.SmartBudget.Service
             {
                 string id = string.Format("{0}@{1}_{2}", SmartClientSettings.UserName, SmartClientSettings.SqlServer,
                                           SmartClientSettings.DataBase);
-                return Path.Combine(Path.Combine(BasePath, "cache"), SafeName(id));
+                string path = Path.Combine(Path.Combine(BasePath, "cache"), SafeName(id));
+                Directory.CreateDirectory(path);
+                return path;
             }
         }
 
