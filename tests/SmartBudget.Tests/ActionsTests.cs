@@ -104,13 +104,15 @@ namespace SmartBudget.Tests
             Application.DoEvents();
         }
 
-        /// <summary>Щелчок инструмента key на панели формы (или в подменю панели), построенной заменой Infragistics: как щелчок пользователя.</summary>
+        /// <summary>Щелчок инструмента key на панели формы (или в подменю панели), построенной заменой Infragistics, как щелчок пользователя.</summary>
         internal static void ToolClick(Form form, string key)
         {
             Func<IEnumerable<ToolStripItem>, ToolStripItem> find = null;
             find = items => items.Select(i => i.Name == key ? i : i is ToolStripDropDownItem ? find(((ToolStripDropDownItem)i).DropDownItems.Cast<ToolStripItem>()) : null)
                                  .FirstOrDefault(i => i != null);
-            All(form).OfType<ToolStrip>().Select(s => find(s.Items.Cast<ToolStripItem>())).First(i => i != null).PerformClick();
+            ToolStripItem item = All(form).OfType<ToolStrip>().Select(s => find(s.Items.Cast<ToolStripItem>())).First(i => i != null);
+            if (item is ToolStripSplitButton) ((ToolStripSplitButton)item).PerformButtonClick();   // кнопка подменю, а не его стрелка
+            else item.PerformClick();
             Application.DoEvents();
         }
 

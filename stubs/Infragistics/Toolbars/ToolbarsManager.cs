@@ -271,19 +271,17 @@ namespace Infragistics.Win.UltraWinToolbars
             {
                 ToolStripDropDownItem dd;
                 if (!onToolbar) dd = new ToolStripMenuItem();
-                else if (((PopupToolBase)root).DropDownArrowStyle == DropDownArrowStyle.Segmented)
+                else if (((PopupToolBase)root).DropDownArrowStyle == DropDownArrowStyle.Segmented
+                         || ((PopupToolBase)root).DropDownArrowStyle == DropDownArrowStyle.None)
                 {
+                    // без стрелки щелчок по инструменту поднимает ToolClick (как у разделенного), меню — по узкой стрелке
                     var split = new ToolStripSplitButton();
                     split.ButtonClick += delegate { PerformToolClick(inst); };
                     dd = split;
                 }
                 else
                 {
-                    var b = new ToolStripDropDownButton();
-                    b.ShowDropDownArrow = ((PopupToolBase)root).DropDownArrowStyle != DropDownArrowStyle.None;
-                    // без стрелки щелчок и раскрывает меню, и поднимает ToolClick инструмента
-                    if (!b.ShowDropDownArrow) b.Click += delegate { PerformToolClick(inst); };
-                    dd = b;
+                    dd = new ToolStripDropDownButton();
                 }
                 if (depth < 16) FillItems(dd.DropDownItems, popup.Tools, false, depth + 1);
                 foreach (ToolStripItem child in dd.DropDownItems)
