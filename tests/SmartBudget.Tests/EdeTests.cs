@@ -369,14 +369,12 @@ namespace SmartBudget.Tests
         }
 
         [Fact]
-        public void ScannedCardBecomesEdeTextAndIsImported()
+        public void ScannedCardsBecomeEdeTextAndAreImported()
         {
             string dir = Path.Combine(Path.GetTempPath(), "aps_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BPKnlApi.dll"), Path.Combine(dir, "BPKnlApi.dll"));
             string num = Unique();
-            File.WriteAllText(Path.Combine(dir, "BPKnlApi.xml"), "<Doc DocId=\"1\"><f1>" + num + "</f1><f2>20.03.2024</f2><f5>1520,5</f5>"
-                              + "<f14>7709000009</f14><f16>ООО Сканер-Сервис</f16><f27>Оплата по договору 12</f27></Doc>");
             MainWindowTests.LoggedIn();
             SmartClientSettings.ReaderDllPath = Path.Combine(dir, "BPKnlApi.dll");
             string log = null;
@@ -385,17 +383,24 @@ namespace SmartBudget.Tests
             try
             {
                 Assert.True(MainWindowTests.Pump(() => Field<Control>(form, "inputButton").Enabled));
-                Field<Infragistics.Win.Misc.UltraButton>(form, "inputButton").PerformClick();
+                // две карточки подряд: строки второй не должны склеиться с PPST первой
+                foreach (string card in new[] { "1", "2" })
+                {
+                    File.WriteAllText(Path.Combine(dir, "BPKnlApi.xml"), "<Doc DocId=\"1\"><f1>" + num + card + "</f1><f2>20.03.2024</f2><f5>152" + card + ",5</f5>"
+                                      + "<f14>7709000009</f14><f16>ООО Сканер-Сервис</f16><f27>Оплата по договору 12</f27></Doc>");
+                    Field<Infragistics.Win.Misc.UltraButton>(form, "inputButton").PerformClick();
+                }
                 Assert.True(Field<Control>(form, "applyButton").Enabled);
                 Dialogs(() => Field<Infragistics.Win.Misc.UltraButton>(form, "applyButton").PerformClick(), AcceptEde(t => log = t));
-                Assert.Contains("создано 1", log);
-                Assert.Equal("ООО Сканер-Сервис", Scalar("select c.name from doc_header h join s_corr c on c.link = h.corr where h.numdoc = '" + num + "'"));
-                Assert.Equal(1520.50m, Scalar("select summa from doc_header where numdoc = '" + num + "'"));
+                Assert.Contains("создано 2", log);
+                Assert.Equal("ООО Сканер-Сервис", Scalar("select c.name from doc_header h join s_corr c on c.link = h.corr where h.numdoc = '" + num + "1'"));
+                Assert.Equal(new[] { 1521.50m, 1522.50m }, Table("select summa from doc_header where numdoc in ('" + num + "1', '" + num + "2') order by numdoc")
+                                                                  .Rows.Cast<DataRow>().Select(r => (decimal)r[0]).ToArray());
             }
             finally
             {
                 form.Close();
-                Scalar("delete from doc_header where numdoc = '" + num + "'");
+                Scalar("delete from doc_header where numdoc in ('" + num + "1', '" + num + "2')");
             }
         }
 

@@ -664,7 +664,7 @@ namespace LanvoNo.SmartBudget.Forms
                                         data.Kbk, data.OkatoCode, data.IndexPaymentBasis));
                 sb.Append(string.Format("{0}|{1}|{2}|{3}|{4}|\r\n", data.IndexTax, data.IndexNumber,
                                         data.IndexDate, data.IndexPaymentType, ""));
-                sb.Append(string.Format("PPST|{0}|{1}|{2}|{3}|{4}||||||||{5}||",
+                sb.Append(string.Format("PPST|{0}|{1}|{2}|{3}|{4}||||||||{5}||\r\n",
                                          data.m_vedom,data.m_podrazdel,data.m_centralStat,data.m_rashodType,
                                          data.m_econClass, data.Summa));
             }
