@@ -97,6 +97,10 @@ namespace LanvoNo.SmartBudget.Forms
         private static void OnThreadException(object sender, ThreadExceptionEventArgs e)
         {
             ClientLogger.Error("Необработанная ошибка", e.Exception);
+            // Окна уже закрыты (Application.Exit из навигатора, Mono доделывает закрытие MDI): цикл окна сообщения
+            // забрал бы WM_QUIT, и Application.Run остался бы без окон
+            if (Application.OpenForms.Count == 0)
+                return;
             MessageBox.Show(string.Format("Произошла ошибка: {0}", e.Exception.Message), "Ошибка",
                             MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
