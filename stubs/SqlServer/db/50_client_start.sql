@@ -98,8 +98,7 @@ begin
 
     insert into dbo.gate (link_up, name, orders) values (root, 'Документы', 1) returning link into docs;
     insert into dbo.gate (link_up, name, object, orders) values
-        (docs, 'Платежные поручения', dbo.obj_id('DOCUMENTS_0401060'), 1),
-        (docs, 'Первичные документы', dbo.obj_id('DOCUMENT_MODE_PRIMARY_IMAGE'), 2);
+        (docs, 'Платежные поручения', dbo.obj_id('DOCUMENTS_0401060'), 1);
 
     insert into dbo.gate (link_up, name, orders) values (root, 'Госзаказ', 2) returning link into gz;
     insert into dbo.gate (link_up, name, object, orders) values
