@@ -282,9 +282,10 @@ create function dbo.doc_staged(rid varchar, calias varchar, nrow int, field varc
     order by s.nrow, s.link desc limit 1
 $$;
 
--- Протокол HTML из строк (ошибки и предупреждения).
+-- Протокол HTML из строк (ошибки и предупреждения). Без объявления кодировки: клиент пишет протокол в файл
+-- и в windows-1251 (FormTransferDocumets), и в UTF-8 с BOM (FormPrint).
 create function dbo.doc_html(title text, errs text[], warns text[]) returns text language sql immutable as $$
-    select '<html><head><meta charset="utf-8"></head><body><h3>' || title || '</h3>'
+    select '<html><body><h3>' || title || '</h3>'
         || case when coalesce(cardinality(errs), 0) = 0 and coalesce(cardinality(warns), 0) = 0 then '<p>Замечаний нет.</p>' else '' end
         || coalesce('<p><b>Ошибки:</b></p><ul>' || (select string_agg('<li>' || e || '</li>', '') from unnest(errs) e) || '</ul>', '')
         || coalesce('<p><b>Предупреждения:</b></p><ul>' || (select string_agg('<li>' || w || '</li>', '') from unnest(warns) w) || '</ul>', '')

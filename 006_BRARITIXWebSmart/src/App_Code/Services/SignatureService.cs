@@ -289,12 +289,12 @@ namespace LanvoNo.SmartBudget.Services
         }
 
         /// <summary>
-        /// Html протокола установки ЭЦП
+        /// Html протокола установки ЭЦП (без объявления кодировки: клиент пишет его в файл и в windows-1251, и в UTF-8)
         /// </summary>
         private static string ProtocolHtml(string docCode, List<string[]> rows)
         {
             var sb = new StringBuilder();
-            sb.Append("<HTML><HEAD><META http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\">");
+            sb.Append("<HTML><HEAD>");
             sb.Append("<STYLE type=\"text/css\">.myClass {font-family: 'Arial',sans-serif; font-size: 9pt; color:black}</STYLE></HEAD><BODY>");
             sb.AppendFormat("<P class=myClass><B>Установка ЭЦП: {0}</B></P>", HttpUtility.HtmlEncode(docCode));
             sb.Append("<TABLE class=myClass border=1 frame=border><TR><TH>Документ<TH>Подписал<TH>Результат</TR>");
