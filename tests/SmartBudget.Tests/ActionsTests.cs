@@ -240,6 +240,7 @@ namespace SmartBudget.Tests
             Check(form, "810");
             List<string> seen = Dialogs(() => Click(form, "BUTTON_COPY_LINKED"), Answer("OK"));
             Assert.Contains("уже имеет последующий документ", seen[0]);
+            Assert.False(Field<StatusBarManager>(form, "m_statusManager").ShowProgress);   // ход «Копирование документа» остановлен
             seen = Dialogs(() => Click(form, "BUTTON_DRAFT_LINKED"), Answer("OK"));
             Assert.Contains("уже имеет последующий документ", seen[0]);
             seen = Dialogs(() => PluginFunctions.CopyDocumentLinkedToDraft(form, "811", new DocumentSchema("DOCUMENTS_GOS_NEED_DRAFT")), Answer("OK"));

@@ -353,7 +353,10 @@ namespace LanvoNo.SmartBudget.Forms
 
             m_linkPrevDocument = linkPrevDocument;
             if (linkPrevDocument && !CopyLinkedAllowed(link))
+            {
+                m_statusManager.ShowProgress = false;
                 return;
+            }
 
             Utils.StartToWork(CopyDocumentWorkHandler, CopyDocumentCompleteHandler, link);
         }
