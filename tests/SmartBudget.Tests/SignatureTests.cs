@@ -50,10 +50,16 @@ namespace SmartBudget.Tests
         {
             Environment.SetEnvironmentVariable("SB_CRYPTO_DIR", Path.Combine(Path.GetTempPath(), "sb-crypto-actions"));
             KSSmartService service = Server.Service();
-            ServerQueryResult added = service.AddPrimaryDocument(Server.Budget, ValmeNex.Compress(Encoding.ASCII.GetBytes("scan " + Guid.NewGuid())), "act.png", true);
-            Assert.True(added.S, added.L);
-            string link = Scalar(string.Format("insert into doc_header (object, numdoc, filename, path, link_doc) values "
-                                               + "(obj_id('{0}'), '3', 'act.png', '{1}', 800) returning link", Primary, added.D)).ToString();
+            // два образа одного документа, подписанные вместе: подпись каждого — по его файлу
+            string[] scans = { "scan " + Guid.NewGuid(), "scan " + Guid.NewGuid() };
+            string[] links = scans.Select((scan, i) =>
+            {
+                ServerQueryResult added = service.AddPrimaryDocument(Server.Budget, ValmeNex.Compress(Encoding.ASCII.GetBytes(scan)), "act" + i + ".png", true);
+                Assert.True(added.S, added.L);
+                return Scalar(string.Format("insert into doc_header (object, numdoc, filename, path, link_doc) values "
+                                            + "(obj_id('{0}'), '3', 'act{2}.png', '{1}', 800) returning link", Primary, added.D, i)).ToString();
+            }).ToArray();
+            string link = string.Join(",", links);
             string file = Path.Combine(Path.GetTempPath(), "primary_" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".png");
             File.WriteAllText(file, "scan of act 22");
             FormDocList journal = Open("DOCUMENTS_0401060");
@@ -64,7 +70,7 @@ namespace SmartBudget.Tests
             {
                 WaitFor(() => Status(form).StartsWith("Всего документов"));
                 Reloading(form, () => Click(form, "BUTTON_REFRESH"));   // список из кэша — без нового образа
-                Check(form, link);
+                Check(form, links);
                 string html = null;
                 Reloading(form, () => Dialogs(() => Click(form, "BUTTON_SIGN"),
                     d =>
@@ -73,9 +79,19 @@ namespace SmartBudget.Tests
                         Field<UltraButton>(d, "ubSign").PerformClick();
                     },
                     d => { html = ((FormPrint)d).Html; d.Close(); },
-                    d => { WaitFor(() => Field<UltraGrid>(d, "ultraGrid").Rows.Count == 1); d.Close(); }));
+                    d => { WaitFor(() => Field<UltraGrid>(d, "ultraGrid").Rows.Count == 2); d.Close(); }));
                 Assert.Contains("ЭЦП уровня 1 установлена", html);
-                Assert.Equal(1L, Convert.ToInt64(Scalar(string.Format("select count(*) from sign_signatures where doc_code = '{0}' and doc_link = {1}", Primary, link))));
+                for (int i = 0; i < links.Length; i++)
+                {
+                    string sig = Path.GetTempFileName(), content = Path.GetTempFileName();
+                    File.WriteAllBytes(sig, Convert.FromBase64String((string)Scalar(string.Format("select signature from sign_signatures where doc_code = '{0}' and doc_link = {1}", Primary, links[i]))));
+                    File.WriteAllText(content, scans[i]);
+                    var openssl = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("openssl", string.Format("cms -verify -binary -inform DER -noverify -in {0} -content {1} -out /dev/null", sig, content)) { UseShellExecute = false, RedirectStandardError = true });
+                    openssl.WaitForExit();
+                    Assert.True(openssl.ExitCode == 0, "act" + i + ".png: " + openssl.StandardError.ReadToEnd());
+                    File.Delete(sig);
+                    File.Delete(content);
+                }
 
                 SmartClientSettings.SignPrimarySave = true;
                 string[] before = Links(form);   // локальные первичные других тестов остаются в кэше
@@ -101,7 +117,7 @@ namespace SmartBudget.Tests
                 SmartClientSettings.SignPrimarySave = false;
                 form.Close();
                 journal.Close();
-                Scalar(string.Format("delete from sign_signatures where doc_code = '{0}' and doc_link in (select link from doc_header where link = {1} or filename = '{2}')", Primary, link, file));
+                Scalar(string.Format("delete from sign_signatures where doc_code = '{0}' and doc_link in (select link from doc_header where link in ({1}) or filename = '{2}')", Primary, link, file));
                 service.RemovePrimaryDocuments(Server.Budget, Server.Url, "0", link);
                 Scalar(string.Format("delete from doc_header where filename = '{0}'", file));
                 File.Delete(file);

@@ -257,7 +257,8 @@ begin
                           cast(s.name as varchar(100)) as "CANALITIC"
                    from dbo.doc_header h join dbo.doc_state s on s.code = h.state
                    where h.object = o and (h.link_doc = any(links) or h.link = any(links))
-                   order by h."date" desc, h.link desc;
+                   -- по линку, как тексты SIGN_GET_SIGNATURES: FormCrypto сопоставляет по номеру пути образов (в порядке списка)
+                   order by h.link;
     elsif lower(cmode) = 'del' then
         open c for with del as (delete from dbo.doc_header h where h.object = o and h.link = any(links) returning h.link)
                    select cast(link as int) as "LINK" from del;
