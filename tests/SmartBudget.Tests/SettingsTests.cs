@@ -72,6 +72,29 @@ namespace SmartBudget.Tests
         }
 
         [Fact]
+        public void WrongNumberIsAskedAgainAndRightOneSaved()
+        {
+            OpenSettings("DOCUMENTS_0401060", form =>
+            {
+                ActionsTests.All(form).OfType<ListView>().Single().Items.Cast<ListViewItem>()
+                    .Single(i => ((IDocumentProperty)i.Tag).PropertyCode == "DOC_PRINT_COPIES").Selected = true;
+                List<string> seen = ActionsTests.Dialogs(() => ActionsTests.Press(form, "Изменить..."),
+                    d => { ActionsTests.All(d).OfType<TextBox>().Single().Text = "abc"; ActionsTests.Press(d, "Сохранить"); },
+                    d => ActionsTests.Press(d, "OK"),
+                    d =>
+                    {
+                        TextBox value = ActionsTests.All(d).OfType<TextBox>().Single();
+                        Assert.Equal("abc", value.Text);
+                        value.Text = "3";
+                        ActionsTests.Press(d, "Сохранить");
+                    });
+                Assert.Equal(new[] { "Число экземпляров при печати", "Значение должно быть числом.", "Число экземпляров при печати" }, seen);
+                Assert.Equal("3", ActionsTests.Scalar("select value from settings_values where prop_code = 'DOC_PRINT_COPIES' and users is not null"));
+                Assert.True(Prop<IDocumentProperty>(form, "DOC_PRINT_COPIES").ResetUserProperty().S);
+            });
+        }
+
+        [Fact]
         public void OperationAutomatEditedSavedExportedImportedAndGenerated()
         {
             DocPropertyOper oper = null;

@@ -163,7 +163,9 @@ namespace LanvoNo.SmartBudget.Settings
                 form.Controls.AddRange(new[] { editor, ok, cancel });
                 form.AcceptButton = ok;
                 form.CancelButton = cancel;
-                return form.ShowDialog() == DialogResult.OK;
+                bool saved = form.ShowDialog() == DialogResult.OK;
+                form.Controls.Remove(editor); // элемент не уничтожается с окном: после ошибки ввода окно показывается с ним снова
+                return saved;
             }
         }
     }
