@@ -139,6 +139,30 @@ namespace SmartBudget.Tests
         }
 
         [Fact]
+        public void ListFieldConditionTakesChosenValue()
+        {
+            OpenSettings("DOCUMENTS_0401060", settings =>
+            {
+                var oper = Prop<DocPropertyOper>(settings, "OPER_AUTOMAT");
+                ActionsTests.WhenShown<FormDocumentSettingsOper>(oper.ShowEditForm, form =>
+                {
+                    UltraTree tree = form.OperTree;
+                    Assert.True(oper.InsertOperation("Перечисление налога", "2").S);
+                    tree.ActiveNode = oper.ShowNewConditionForm(tree.Nodes[1]);
+                    Find<ComboBox>(form, "fieldBox").SelectedItem = "Очередность";
+                    Find<ComboBox>(form, "funcBox").SelectedItem = "=";
+                    Find<ComboBox>(form, "valueBox").SelectedIndex = 3;
+                    Assert.Equal("Очередность = 4", tree.ActiveNode.Text);
+                    Assert.True(form.Save());
+                    Assert.Equal("Очередность = 4", tree.Nodes[1].Nodes[0].Text);
+                    Assert.Equal("4", ActionsTests.Scalar("select i.value from automat_items i join automat_fields f on f.link = i.field where f.name = 'Очередность'"));
+                    Assert.True(oper.DeleteElem(tree.Nodes[1]));
+                    Assert.True(form.Save());
+                });
+            });
+        }
+
+        [Fact]
         public void PrimaryFormatEditedSavedQueryChosenAndExported()
         {
             OpenSettings("DOCUMENTS_0401060", settings =>

@@ -56,7 +56,9 @@ namespace LanvoNo.SmartBudget.Settings
             m_tree.AfterSelect += (s, e) => SelectNode();
             m_fieldBox.SelectedIndexChanged += (s, e) => { if (!m_binding) { m_property.ProcessFieldChange(m_tree.ActiveNode, true); m_changed = true; } };
             m_funcBox.SelectedIndexChanged += (s, e) => { if (!m_binding) { m_property.ProcessFunctionChange(m_tree.ActiveNode); m_changed = true; } };
-            m_valueBox.TextChanged += (s, e) => { if (!m_binding) { m_property.ProcessValueChange(m_tree.ActiveNode); m_changed = true; } };
+            EventHandler value = (s, e) => { if (!m_binding) { m_property.ProcessValueChange(m_tree.ActiveNode); m_changed = true; } };
+            m_valueBox.TextChanged += value;
+            m_valueBox.SelectedIndexChanged += value; // выбор из списка значений (DropDownList) TextChanged не вызывает
             m_dictButton.Click += (s, e) => Changed(m_property.ShowCondEditForm(m_tree.ActiveNode));
             Load += (s, e) => LoadAutomat();
         }
