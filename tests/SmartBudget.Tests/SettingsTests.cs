@@ -178,6 +178,12 @@ namespace SmartBudget.Tests
                     Find<ComboBox>(form, "fieldsCombo").SelectedIndex = 2;
                     Find<ComboBox>(form, "funcCombo").SelectedIndex = 0;
                     Find<TextBox>(form, "condValue").Text = "700";
+                    tree.ActiveNode = fmt.AddItem(tree.Nodes[1].Nodes[0]);   // третье условие под «И» — под функцией «НЕ»
+                    Find<ComboBox>(form, "fieldsCombo").SelectedIndex = 0;
+                    Find<ComboBox>(form, "funcCombo").SelectedIndex = 2;
+                    Find<TextBox>(form, "condValue").Text = "15";
+                    fmt.AddItem(tree.ActiveNode);
+                    Assert.Equal("Номер ПП[Получатель > 700]|Сумма[И[Сумма > 0|Номер <> 0|НЕ[Номер = 15]]]", Shape(tree.Nodes));
                     Assert.True(form.Save());
                     var export = new FormDocumentSettingsFmtPrimExport(fmt);
                     export.FileBox.Text = Path.GetTempFileName();
@@ -186,6 +192,8 @@ namespace SmartBudget.Tests
                     Assert.Equal("QUERY|SYS_FMT_0401060", lines[0]);
                     Assert.True(lines.Contains("CONDITION|0|CORR > 700|"), string.Join("\n", lines));
                 });
+                ActionsTests.WhenShown<FormDocumentSettingsFmtPrim>(fmt.ShowEditForm, form =>
+                    Assert.Equal("Номер ПП[Получатель > 700]|Сумма[И[Сумма > 0|Номер <> 0|НЕ[Номер = 15]]]", Shape(form.FormatTree.Nodes)));
             });
 
             KSSmartService service = Server.Service();
@@ -196,6 +204,13 @@ namespace SmartBudget.Tests
             Assert.Equal(2, data[1].Length);
             var common = Misc.UnPackData<string[][][]>((byte[])service.GetFmtData(Server.Budget, "DOCUMENTS_0401060", "FMT_PRIM_0401060", "NULL").D);
             Assert.Equal("Номер документа", common[0][0][1]);
+            Assert.True(DocSetting.ResetProperty("DOCUMENTS_0401060", "FMT_PRIM_0401060", "1", false).S);
+        }
+
+        /// <summary>Дерево формата строкой: «текст[дочерние|...]|...»</summary>
+        private static string Shape(TreeNodesCollection nodes)
+        {
+            return string.Join("|", nodes.Select(n => n.Text + (n.Nodes.Count > 0 ? "[" + Shape(n.Nodes) + "]" : "")));
         }
 
         /// <summary>

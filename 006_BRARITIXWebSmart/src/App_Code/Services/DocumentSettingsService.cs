@@ -450,7 +450,7 @@ namespace LanvoNo.SmartBudget.Services
                 rows.Add(new[] { parent.ToString(), "OPERATION", s.Substring(pos + 1, end - pos - 1), null });
                 int me = rows.Count - 1;
                 pos = end + 1;
-                while (s[pos] != '#') ParseFmt(s, ref pos, me, rows);
+                while (pos + 1 < s.Length && s[pos + 1] != '#') ParseFmt(s, ref pos, me, rows); // '#' перед '#' или в конце закрывает операцию
                 pos++;
                 return;
             }
