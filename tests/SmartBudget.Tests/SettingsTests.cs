@@ -72,6 +72,29 @@ namespace SmartBudget.Tests
         }
 
         [Fact]
+        public void WrongNumberIsAskedAgainAndRightOneSaved()
+        {
+            OpenSettings("DOCUMENTS_0401060", form =>
+            {
+                ActionsTests.All(form).OfType<ListView>().Single().Items.Cast<ListViewItem>()
+                    .Single(i => ((IDocumentProperty)i.Tag).PropertyCode == "DOC_PRINT_COPIES").Selected = true;
+                List<string> seen = ActionsTests.Dialogs(() => ActionsTests.Press(form, "Изменить..."),
+                    d => { ActionsTests.All(d).OfType<TextBox>().Single().Text = "abc"; ActionsTests.Press(d, "Сохранить"); },
+                    d => ActionsTests.Press(d, "OK"),
+                    d =>
+                    {
+                        TextBox value = ActionsTests.All(d).OfType<TextBox>().Single();
+                        Assert.Equal("abc", value.Text);
+                        value.Text = "3";
+                        ActionsTests.Press(d, "Сохранить");
+                    });
+                Assert.Equal(new[] { "Число экземпляров при печати", "Значение должно быть числом.", "Число экземпляров при печати" }, seen);
+                Assert.Equal("3", ActionsTests.Scalar("select value from settings_values where prop_code = 'DOC_PRINT_COPIES' and users is not null"));
+                Assert.True(Prop<IDocumentProperty>(form, "DOC_PRINT_COPIES").ResetUserProperty().S);
+            });
+        }
+
+        [Fact]
         public void OperationAutomatEditedSavedExportedImportedAndGenerated()
         {
             DocPropertyOper oper = null;
@@ -116,6 +139,30 @@ namespace SmartBudget.Tests
         }
 
         [Fact]
+        public void ListFieldConditionTakesChosenValue()
+        {
+            OpenSettings("DOCUMENTS_0401060", settings =>
+            {
+                var oper = Prop<DocPropertyOper>(settings, "OPER_AUTOMAT");
+                ActionsTests.WhenShown<FormDocumentSettingsOper>(oper.ShowEditForm, form =>
+                {
+                    UltraTree tree = form.OperTree;
+                    Assert.True(oper.InsertOperation("Перечисление налога", "2").S);
+                    tree.ActiveNode = oper.ShowNewConditionForm(tree.Nodes[1]);
+                    Find<ComboBox>(form, "fieldBox").SelectedItem = "Очередность";
+                    Find<ComboBox>(form, "funcBox").SelectedItem = "=";
+                    Find<ComboBox>(form, "valueBox").SelectedIndex = 3;
+                    Assert.Equal("Очередность = 4", tree.ActiveNode.Text);
+                    Assert.True(form.Save());
+                    Assert.Equal("Очередность = 4", tree.Nodes[1].Nodes[0].Text);
+                    Assert.Equal("4", ActionsTests.Scalar("select i.value from automat_items i join automat_fields f on f.link = i.field where f.name = 'Очередность'"));
+                    Assert.True(oper.DeleteElem(tree.Nodes[1]));
+                    Assert.True(form.Save());
+                });
+            });
+        }
+
+        [Fact]
         public void PrimaryFormatEditedSavedQueryChosenAndExported()
         {
             OpenSettings("DOCUMENTS_0401060", settings =>
@@ -131,6 +178,12 @@ namespace SmartBudget.Tests
                     Find<ComboBox>(form, "fieldsCombo").SelectedIndex = 2;
                     Find<ComboBox>(form, "funcCombo").SelectedIndex = 0;
                     Find<TextBox>(form, "condValue").Text = "700";
+                    tree.ActiveNode = fmt.AddItem(tree.Nodes[1].Nodes[0]);   // третье условие под «И» — под функцией «НЕ»
+                    Find<ComboBox>(form, "fieldsCombo").SelectedIndex = 0;
+                    Find<ComboBox>(form, "funcCombo").SelectedIndex = 2;
+                    Find<TextBox>(form, "condValue").Text = "15";
+                    fmt.AddItem(tree.ActiveNode);
+                    Assert.Equal("Номер ПП[Получатель > 700]|Сумма[И[Сумма > 0|Номер <> 0|НЕ[Номер = 15]]]", Shape(tree.Nodes));
                     Assert.True(form.Save());
                     var export = new FormDocumentSettingsFmtPrimExport(fmt);
                     export.FileBox.Text = Path.GetTempFileName();
@@ -139,6 +192,8 @@ namespace SmartBudget.Tests
                     Assert.Equal("QUERY|SYS_FMT_0401060", lines[0]);
                     Assert.True(lines.Contains("CONDITION|0|CORR > 700|"), string.Join("\n", lines));
                 });
+                ActionsTests.WhenShown<FormDocumentSettingsFmtPrim>(fmt.ShowEditForm, form =>
+                    Assert.Equal("Номер ПП[Получатель > 700]|Сумма[И[Сумма > 0|Номер <> 0|НЕ[Номер = 15]]]", Shape(form.FormatTree.Nodes)));
             });
 
             KSSmartService service = Server.Service();
@@ -149,6 +204,13 @@ namespace SmartBudget.Tests
             Assert.Equal(2, data[1].Length);
             var common = Misc.UnPackData<string[][][]>((byte[])service.GetFmtData(Server.Budget, "DOCUMENTS_0401060", "FMT_PRIM_0401060", "NULL").D);
             Assert.Equal("Номер документа", common[0][0][1]);
+            Assert.True(DocSetting.ResetProperty("DOCUMENTS_0401060", "FMT_PRIM_0401060", "1", false).S);
+        }
+
+        /// <summary>Дерево формата строкой: «текст[дочерние|...]|...»</summary>
+        private static string Shape(TreeNodesCollection nodes)
+        {
+            return string.Join("|", nodes.Select(n => n.Text + (n.Nodes.Count > 0 ? "[" + Shape(n.Nodes) + "]" : "")));
         }
 
         /// <summary>
