@@ -3,6 +3,9 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Windows.Forms;
+using Infragistics.Win.UltraWinDataSource;
+using Infragistics.Win.UltraWinGrid;
+using Infragistics.Win.UltraWinToolbars;
 using Infragistics.Win.UltraWinTree;
 using LanvoNo.SmartBudget.Classes;
 using LanvoNo.SmartBudget.DocumentClasses;
@@ -44,6 +47,21 @@ namespace SmartBudget.Tests
             var names = ((CallParametersAttribute)typeof(T).GetCustomAttributes(typeof(CallParametersAttribute), false)[0]).methodParams;
             object[] parameters = names.Split(',').Select(n => form.ArgResolver(n.Trim(), "", args)).ToArray();
             object result = new T().Execute(parameters);
+            Application.DoEvents();
+            return result;
+        }
+
+        /// <summary>
+        /// Нажатие инструмента key панели формы, как ее ToolClick: плагин из строки вызова инструмента с параметрами
+        /// ArgResolver формы (Utils.ExecutePlugin ищет плагин в каталоге программы, здесь — исполнителя тестов)
+        /// </summary>
+        private static object Click(FormDocument form, string key)
+        {
+            string plugin;
+            string[] args = Utils.ExtractPluginArguments((string)ActionsTests.Field<UltraToolbarsManager>(form, "m_toolbarsManager").Tools[key].Tag, out plugin);
+            Type type = typeof(FormDocument).Assembly.GetType("LanvoNo.SmartBudget.Plugins." + plugin.Split('.')[1], true, true);
+            var names = ((CallParametersAttribute)type.GetCustomAttributes(typeof(CallParametersAttribute), false)[0]).methodParams;
+            object result = ((IPluginInterface)Activator.CreateInstance(type)).Execute(names.Split(',').Select(n => form.ArgResolver(n.Trim(), key, args)).ToArray());
             Application.DoEvents();
             return result;
         }
@@ -272,6 +290,34 @@ namespace SmartBudget.Tests
                                             Assert.Equal("DOCUMENTS_X401002_SHOW", f.Document.Schema.ObjectCode);
                                             f.Close();
                                         });
+        }
+
+        [Fact]
+        public void ValuesWrittenByAdditionalEntriesShownInFormAndSavedToServer()
+        {
+            new EditDocument().Execute(new object[] { "811", Schema(Needs), null });
+            FormDocument form = Opened();
+            try
+            {
+                ActionsTests.WhenShown<FormAdditionalEntries>(() => Click(form, "BUTTON_ADD_ATTR"), f =>
+                {
+                    var rows = ((UltraDataSource)ActionsTests.Field<UltraGrid>(f, "ultraGrid").DataSource).Rows.Cast<UltraDataRow>().ToArray();
+                    rows.Single(r => (string)r[0] == "Обоснование")[1] = "Картриджи на полугодие";
+                    rows.Single(r => (string)r[0] == "Срок поставки")[1] = "02.05.2024";
+                    ActionsTests.Press(f, "Сохранить");
+                }, f => ActionsTests.Field<UltraGrid>(f, "ultraGrid").DataSource != null);
+                Assert.Equal("Картриджи на полугодие", Field(form, "EDIT_DOC_NOTE").Text);
+                Assert.Equal("02.05.2024", Field(form, "EDIT_DOC_DATE_PLAN").Text);
+                Click(form, "BUTTON_SAVE_SERVER");
+                Assert.Equal(1, Protocol());
+                Assert.Equal("Картриджи на полугодие", Scalar("select note from doc_header where link = 811"));
+                Assert.Equal(new DateTime(2024, 5, 2), Scalar("select date_plan from doc_header where link = 811"));
+            }
+            finally
+            {
+                Scalar("update doc_header set note = 'Картриджи для принтеров', date_plan = '2024-04-01' where link = 811");
+                form.Close();
+            }
         }
 
         [Fact]

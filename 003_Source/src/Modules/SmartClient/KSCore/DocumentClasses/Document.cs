@@ -60,6 +60,8 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             : base(schema, controller, view, link, list)
         {
             m_isCacheable = link != null && link.StartsWith("-");
+            // значения, записанные в модель (формами документа, плагинами), показывает отображение
+            ColumnChangedHandler.ColumnChanged += OnValidate;
         }
 
         #endregion
@@ -218,14 +220,11 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         }
 
         /// <summary>
-        /// Проверка значения поля, записанного в модель: отображение показывает значения модели
+        /// Проверка значения поля, записанного в модель: отображение показывает значение модели
         /// </summary>
         public virtual bool OnValidate(IDataCoordinates coord, object value)
         {
-            var view = m_docViewBase as DocumentView;
-            if (view != null)
-                view.Refresh();
-            return true;
+            return m_docViewBase == null || m_docViewBase.SetValue(coord, value);
         }
 
         /// <summary>

@@ -266,8 +266,15 @@ namespace LanvoNo.SmartBudget.DocumentClasses
                     ((DataGridView)c.Control).DataSource = ((DocBase)m_model).GetTable(c.Definition.Alias);
         }
 
+        /// <summary>
+        /// Значение, записанное в модель: поле шапки с этими координатами показывает его (гриды связаны с таблицами)
+        /// </summary>
         public virtual bool SetValue(IDataCoordinates coord, object value)
         {
+            foreach (KeyValuePair<Control, IDataCoordinates> c in m_coords)
+                if (string.Equals(c.Value.Alias, coord.Alias, StringComparison.OrdinalIgnoreCase)
+                    && string.Equals(c.Value.Field, coord.Field, StringComparison.OrdinalIgnoreCase))
+                    c.Key.Text = FormatValue(m_model.GetValue(c.Value));
             return true;
         }
 
