@@ -320,6 +320,45 @@ namespace SmartBudget.Tests
             }
         }
 
+        /// <summary>Ввод текста в ячейку грида, как с клавиатуры: правка ячейки и ее окончание</summary>
+        private static void Type(DataGridView grid, int row, string column, string text)
+        {
+            grid.Focus();
+            grid.CurrentCell = grid.Rows[row].Cells[column];
+            grid.BeginEdit(true);
+            grid.EditingControl.Text = text;
+            grid.EndEdit();
+            Application.DoEvents();
+        }
+
+        [Fact]
+        public void DatesTypedInFieldAndInCellSavedAsTheseDates()
+        {
+            new EditDocument().Execute(new object[] { "811", Schema(Needs), null });
+            FormDocument form = Opened();
+            try
+            {
+                TextBox plan = Field(form, "EDIT_DOC_DATE_PLAN");
+                plan.Focus();
+                plan.Text = "02.01.2030";
+                var grid = All(form).OfType<DataGridView>().Single(g => g.Name == "GRID_BASIS");
+                grid.Focus();
+                Click(form, "BUTTON_ADD_LINE");
+                Type(grid, 0, "NAME", "Письмо");
+                Type(grid, 0, "BDATE", "05.02.2024");
+                Assert.Equal("05.02.2024", grid.Rows[0].Cells["BDATE"].FormattedValue);
+                Click(form, "BUTTON_SAVE_SERVER");
+                Assert.Equal(1, Protocol());
+                Assert.Equal(new DateTime(2030, 1, 2), Scalar("select date_plan from doc_header where link = 811"));
+                Assert.Equal(new DateTime(2024, 2, 5), Scalar("select bdate from doc_rows where link_up = 811 and calias = 'basis'"));
+            }
+            finally
+            {
+                Scalar("delete from doc_rows where link_up = 811 and calias = 'basis'; update doc_header set date_plan = '2024-04-01' where link = 811");
+                form.Close();
+            }
+        }
+
         [Fact]
         public void DictionaryFieldTakesValueChosenInDictionaryWindow()
         {

@@ -41,6 +41,11 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         private IDataCoordinates m_activeCoord = DataCoordinates.Empty;
 
         /// <summary>
+        /// Формат, в котором даты показываются и читаются
+        /// </summary>
+        private const string DateFormat = "dd.MM.yyyy";
+
+        /// <summary>
         /// Элемент формы: поле шапки или грид таблицы строк
         /// </summary>
         public class ViewControl : IControl
@@ -149,7 +154,7 @@ namespace LanvoNo.SmartBudget.DocumentClasses
 
         private static string FormatValue(object value)
         {
-            return value is DateTime ? ((DateTime)value).ToString("dd.MM.yyyy") : value == null ? "" : value.ToString();
+            return value is DateTime ? ((DateTime)value).ToString(DateFormat) : value == null ? "" : value.ToString();
         }
 
         private static void WriteField(DocBase doc, IDataCoordinates coord, ColumnDescription d, TextBox box)
@@ -162,7 +167,7 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             else if (d.AspType == "date")
             {
                 DateTime date;
-                if (!DateTime.TryParse(box.Text, out date))
+                if (!DateTime.TryParseExact(box.Text.Trim(), DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
                 {
                     MessageBox.Show(string.Format("Неверная дата «{0}»", box.Text), "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
