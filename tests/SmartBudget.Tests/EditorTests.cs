@@ -360,6 +360,39 @@ namespace SmartBudget.Tests
         }
 
         [Fact]
+        public void WrongDateInCellRefusedOnceAndEditCancelled()
+        {
+            new EditDocument().Execute(new object[] { "810", Schema(Needs), null });
+            FormDocument form = Opened();
+            var grid = All(form).OfType<DataGridView>().Single(g => g.Name == "GRID_BASIS");
+            var messages = new System.Collections.Generic.List<string>();
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                Form box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (box == null) return;
+                messages.Add(ActionsTests.Message(box));
+                ActionsTests.Press(box, "OK");
+            };
+            timer.Start();
+            try
+            {
+                Type(grid, 0, "BDATE", "31.02.2024");
+                Field(form, "EDIT_DOC_NOTE").Focus();
+                MainWindowTests.Pump(() => false, 1500);
+                Assert.Equal(1, messages.Count);
+                Assert.StartsWith("Неверное значение", messages[0]);
+                Assert.False(grid.IsCurrentCellInEditMode);
+                Assert.Equal(new DateTime(2024, 1, 10), form.Document.GetValue(new MultiRowCoord("basis", "BDATE", 0)));
+            }
+            finally
+            {
+                timer.Stop();
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void DictionaryFieldTakesValueChosenInDictionaryWindow()
         {
             new NewDocument().Execute(new object[] { Schema(Payments), null });

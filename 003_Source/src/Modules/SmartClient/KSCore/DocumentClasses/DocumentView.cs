@@ -227,6 +227,8 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             grid.DataError += delegate(object s, DataGridViewDataErrorEventArgs e)
                                   {
                                       MessageBox.Show(string.Format("Неверное значение: {0}", e.Exception.Message), "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                      // правка отменяется: иначе ячейка остается в правке и ошибка показывается снова при уходе из нее
+                                      grid.CancelEdit();
                                   };
             return grid;
         }
