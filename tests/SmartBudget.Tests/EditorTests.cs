@@ -129,8 +129,6 @@ namespace SmartBudget.Tests
             Assert.Equal(1, Protocol());
             Assert.Equal("0", doc.Link);
 
-            Field(form, "EDIT_DOC_NOTE").Text = "Тестовая заявка редактора";
-            doc.UpdateData();
             var grid = All(form).OfType<DataGridView>().Single(g => g.Name == "GRID_SPEC");
             grid.Focus();
             Application.DoEvents();
@@ -141,9 +139,14 @@ namespace SmartBudget.Tests
             doc.SetValue(new MultiRowCoord("spec", "KOL", 0), 10m);
             doc.SetValue(new MultiRowCoord("spec", "PRICE", 0), 2.5m);
 
-            Assert.Equal(true, Run<SaveDocument>(form));
+            // поле, в котором идет ввод, записывается в документ перед сохранением с панели
+            TextBox note = Field(form, "EDIT_DOC_NOTE");
+            note.Focus();
+            note.Text = "Тестовая заявка редактора";
+            Click(form, "BUTTON_SAVE");
             Assert.StartsWith("-", doc.Link);
             Assert.True(doc.IsCached);
+            Assert.Equal("Тестовая заявка редактора", doc.GetText(new DataCoordinates("doc", "NOTE")));
             string local = doc.Link;
 
             Assert.Equal(true, Run<SaveOtherOrganisation>(form));

@@ -119,10 +119,11 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         #region Сохранение локально и в списке
 
         /// <summary>
-        /// Сохранение документа в кэше пользователя; новый документ получает отрицательный линк
+        /// Сохранение документа в кэше пользователя (с правкой, не перенесенной из формы); новый документ получает отрицательный линк
         /// </summary>
         public bool SaveToLocal()
         {
+            UpdateData();
             if (Misc.IsStringEmpty(m_link) || m_link == "0")
                 m_link = (-DateTime.Now.Ticks % 1000000000).ToString();
             m_isCacheable = true;
