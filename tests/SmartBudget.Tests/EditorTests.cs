@@ -196,8 +196,11 @@ namespace SmartBudget.Tests
             Assert.Equal(2, grid.Rows.Count);
             grid.Focus();
             grid.CurrentCell = grid.Rows[1].Cells[0];
+            grid.BeginEdit(true);   // строка удаляется во время правки ячейки
+            grid.EditingControl.Text = "Ручка гелевая";
             Application.DoEvents();
             Run<DelLine>(form);
+            Assert.False(grid.IsCurrentCellInEditMode);
             Assert.Equal(new[] { "Бумага А4, пачка" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value.ToString()));
             Run<AddLine>(form);
             Assert.Equal(2, form.Document.GetRowCount("spec"));

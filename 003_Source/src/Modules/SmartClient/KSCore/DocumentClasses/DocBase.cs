@@ -195,6 +195,10 @@ namespace LanvoNo.SmartBudget.DocumentClasses
 
         public virtual bool DeleteRow(IDataCoordinates coord)
         {
+            // правка ячейки заканчивается до удаления строки (иначе поле правки остается у удаленной строки)
+            var view = m_docViewBase as DocumentView;
+            if (view != null)
+                view.EndEdit();
             // координаты таблицы без строки (форма оснований) — активная строка этой таблицы в отображении
             if (!(coord is Classes.MultiRowCoord) && GetActiveCoord().Alias == coord.Alias)
                 coord = GetActiveCoord();
