@@ -115,6 +115,7 @@ namespace SmartBudget.Tests
                         ((ListBox)tabs.TabPages[1].Controls[0]).SelectedItem = rzpr;
                         var codes = Find<ListBox>(f, "listCodes");
                         Assert.Equal(1, codes.Items.Count);
+                        Assert.Equal("90105020100000000244", codes.GetItemText(codes.Items[0]));
                         codes.SelectedIndex = 0;
                         Find<Button>(f, button).PerformClick();
                     });

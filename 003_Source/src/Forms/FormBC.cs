@@ -141,10 +141,13 @@ namespace LanvoNo.SmartBudget.Forms
                 list.Items.AddRange(Matching(i).Select(r => Part(r["NAME"].ToString(), (DataRow)tabParts.TabPages[i].Tag))
                                                .Distinct().OrderBy(p => p).Cast<object>().ToArray());
             }
-            DataView view = m_codes.DefaultView;
+            // коды — таблицей: список показывает ее колонку NAME (у списка DataRowView Mono показывает имя типа)
+            DataTable codes = m_codes.Clone();
+            foreach (DataRow r in Matching(tabParts.TabPages.Count))
+                codes.ImportRow(r);
             listCodes.DataSource = null;
             listCodes.DisplayMember = "NAME";
-            listCodes.DataSource = Matching(tabParts.TabPages.Count).Select(r => view[m_codes.Rows.IndexOf(r)]).ToList();
+            listCodes.DataSource = codes;
         }
 
         #endregion
