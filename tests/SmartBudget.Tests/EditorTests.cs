@@ -214,79 +214,98 @@ namespace SmartBudget.Tests
         }
 
         [Fact]
-        public void RegisterOfOverlaysStringToRowsAddAttrAndCandidates()
+        public void BasisRegisterQuantityInAllRowsSupplierAttributesAndBasesToSpecificationFromButtons()
         {
-            DocumentSchema schema = Schema(Needs);
-            schema.DocumentValues.Tables["doc"].Columns.Add("BOSS");
-            DataTable candidates = schema.DocumentValues.Tables["spec"].Clone();
-            candidates.TableName = "cand";
-            DataRow candidate = candidates.NewRow();
-            candidate["NAME"] = "Кандидат";
-            candidates.Rows.Add(candidate);
-            schema.DocumentValues.Tables.Add(candidates);
-            var doc = new Document(schema, "0", null);
-            var head = new DataCoordinates("doc", "NOTE");
-            doc.SetValue(head, "Ключ");
-            doc.SetValue(new DataCoordinates("doc", "SUMMA"), 15m);
-            string[] args = { "2", "NAME", "NOTE", "PRICE", "SUMMA", "NROW" };
+            new EditDocument().Execute(new object[] { "810", Schema(Needs), null });
+            FormDocument form = Opened();
+            Document doc = form.Document;
+            try
+            {
+                // реестр оснований: строка с наименованием — обоснованием шапки и датой документа
+                Click(form, "BUTTON_ALIAS_ADD");
+                Assert.Equal(3, doc.GetRowCount("basis"));
+                Assert.Equal("Обеспечение канцтоварами на I квартал", doc.GetText(new MultiRowCoord("basis", "NAME", 2)));
+                Assert.Equal(new DateTime(2024, 1, 20), doc.GetValue(new MultiRowCoord("basis", "BDATE", 2)));
+                doc.SetValue(new DataCoordinates("doc", "DATE_DOC"), new DateTime(2024, 1, 25));
+                Click(form, "BUTTON_ALIAS_EDIT");
+                Assert.Equal(3, doc.GetRowCount("basis"));
+                Assert.Equal(new DateTime(2024, 1, 25), doc.GetValue(new MultiRowCoord("basis", "BDATE", 2)));
+                Click(form, "BUTTON_ALIAS_DEL");
+                Assert.Equal(2, doc.GetRowCount("basis"));
 
-            new AddDocAlias().Execute(new object[] { args, doc });
-            Assert.Equal(15m, doc.GetValue(new MultiRowCoord("spec", "PRICE", 0)));
-            doc.SetValue(new DataCoordinates("doc", "SUMMA"), 20m);
-            new EditDocAlias().Execute(new object[] { args, doc });
-            Assert.Equal(1, doc.GetRowCount("spec"));
-            Assert.Equal(20m, doc.GetValue(new MultiRowCoord("spec", "PRICE", 0)));
-            new bStringfDS().Execute(new object[] { new[] { "2", "KOL", "3" }, doc });
-            Assert.Equal(3m, doc.GetValue(new MultiRowCoord("spec", "KOL", 0)));
-            new DelDocAlias().Execute(new object[] { new[] { "2", "NAME", "NOTE" }, doc });
-            Assert.Equal(0, doc.GetRowCount("spec"));
+                Click(form, "BUTTON_KOL_ALL");
+                Assert.Equal(new[] { 1m, 1m }, new[] { 0, 1 }.Select(r => Convert.ToDecimal(doc.GetValue(new MultiRowCoord("spec", "KOL", r)))));
+                Click(form, "BUTTON_BASIS_SPEC");
+                Assert.Equal(0, doc.GetRowCount("basis"));
+                Assert.Equal(new[] { "Бумага А4, пачка", "Ручка шариковая", "Договор поставки канцтоваров", "Счет на оплату" },
+                             All(form).OfType<DataGridView>().Single(g => g.Name == "GRID_SPEC").Rows.Cast<DataGridViewRow>().Select(r => r.Cells["NAME"].Value.ToString()));
 
-            new MoveCandidates().Execute(new object[] { doc, new[] { "cand", "2" } });
-            Assert.Equal(0, doc.GetRowCount("cand"));
-            Assert.Equal("Кандидат", doc.GetText(new MultiRowCoord("spec", "NAME", 0)));
-
-            doc.SetValue(new DataCoordinates("doc", "CORR"), 700);
-            new SetAddAttr().Execute(new object[] { doc, new[] { "CORR", "1" } });
-            Assert.Equal("Сидоров А. В.", doc.GetText(new DataCoordinates("doc", "BOSS")));
+                Click(form, "BUTTON_CORR_ATTR");
+                Assert.Equal("Сидоров А. В.", Field(form, "EDIT_DOC_BOSS").Text);
+                Assert.Equal("Кузнецова Е. П.", Field(form, "EDIT_DOC_BUH_FIO").Text);
+            }
+            finally
+            {
+                form.Close();
+            }
         }
 
         [Fact]
-        public void AddDocSaveAndEditDocSaveSaveFromFormAndCloseIt()
+        public void SaveToServerAndCloseFromButtonsOfNewPaymentOrderAndEditedRequest()
         {
-            DocumentSchema schema = Schema(Payments);
-            var doc = new Document(schema, "0", null);
+            var doc = new Document(Schema(Payments), "0", null);
             doc.SetValue(new DataCoordinates("doc", "CORR"), 701);
             doc.SetValue(new DataCoordinates("doc", "KBK"), 721);
             doc.SetValue(new DataCoordinates("doc", "SUMMA"), 100m);
             doc.SetValue(new DataCoordinates("doc", "NAZN"), "Проверка AddDocSave");
             var form = new FormDocument(doc, false);
             form.Show();
-            object link = Run<AddDocSave>(form);
+            Click(form, "BUTTON_ADD_SAVE");
             Protocol();
             Assert.True(form.IsDisposed);
-            Assert.Equal(link, doc.Link);
-
-            var edit = new FormDocument(schema, doc.Link, null);
-            edit.Show();
-            Field(edit, "EDIT_DOC_NAZN").Text = "Проверка EditDocSave";
-            Assert.Equal(doc.Link, Run<EditDocSave>(edit));
-            Protocol();
-            Assert.True(edit.IsDisposed);
-            Assert.Equal("Проверка EditDocSave", Scalar("select nazn from doc_header where link = " + doc.Link));
+            Assert.True(doc.IsServerDocument);
+            Assert.Equal("Проверка AddDocSave", Scalar("select nazn from doc_header where link = " + doc.Link));
             Scalar("delete from doc_header where link = " + doc.Link);
+
+            new EditDocument().Execute(new object[] { "811", Schema(Needs), null });
+            FormDocument edit = Opened();
+            Field(edit, "EDIT_DOC_NOTE").Text = "Проверка EditDocSave";
+            try
+            {
+                Click(edit, "BUTTON_EDIT_SAVE");
+                Protocol();
+                Assert.True(edit.IsDisposed);
+                Assert.Equal("Проверка EditDocSave", Scalar("select note from doc_header where link = 811"));
+            }
+            finally
+            {
+                Scalar("update doc_header set note = 'Картриджи для принтеров' where link = 811");
+                edit.Close();
+            }
         }
 
         [Fact]
-        public void ChildNodeFormDocDialogAndInitialFormFromCheckedDocuments()
+        public void DocumentInSeparateWindowFromJournalPaymentOrderDialogFromRequestAndInitialForm()
         {
-            DocumentSchema schema = Schema(Payments);
-            new NewChildNodeDocument().Execute(new object[] { schema, null, "801" });
-            FormDocument child = Opened();
-            Assert.Equal("Оплата теплоснабжения за январь 2024", Field(child, "EDIT_DOC_NAZN").Text);
-            child.Close();
+            FormDocList journal = ActionsTests.Open(Payments);
+            try
+            {
+                ActionsTests.Check(journal, "801");
+                ActionsTests.Click(journal, "BUTTON_CHILD_NODE");
+                FormDocument child = Opened();
+                Assert.Equal("Оплата теплоснабжения за январь 2024", Field(child, "EDIT_DOC_NAZN").Text);
+                child.Close();
+            }
+            finally
+            {
+                journal.Close();
+            }
 
-            WhenShown<FormDocument>(() => new Form_doc().Execute(new object[] { new[] { Payments } }),
+            new EditDocument().Execute(new object[] { "811", Schema(Needs), null });
+            FormDocument request = Opened();
+            WhenShown<FormDocument>(() => Click(request, "BUTTON_NEW_PAYMENT"),
                                     f => { Assert.Equal(320, f.Width); Assert.Equal("Платежное поручение (новый)", f.Text); f.Close(); });
+            request.Close();
 
             var list = new DocumentList(Schema(Payments), "0");
             WhenShown<FormDocument>(() => new EditInitialForm().Execute(new object[] { "800", list }),
