@@ -3,6 +3,9 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Windows.Forms;
+using Infragistics.Win.UltraWinDataSource;
+using Infragistics.Win.UltraWinGrid;
+using Infragistics.Win.UltraWinToolbars;
 using Infragistics.Win.UltraWinTree;
 using LanvoNo.SmartBudget.Classes;
 using LanvoNo.SmartBudget.DocumentClasses;
@@ -44,6 +47,21 @@ namespace SmartBudget.Tests
             var names = ((CallParametersAttribute)typeof(T).GetCustomAttributes(typeof(CallParametersAttribute), false)[0]).methodParams;
             object[] parameters = names.Split(',').Select(n => form.ArgResolver(n.Trim(), "", args)).ToArray();
             object result = new T().Execute(parameters);
+            Application.DoEvents();
+            return result;
+        }
+
+        /// <summary>
+        /// Нажатие инструмента key панели формы, как ее ToolClick: плагин из строки вызова инструмента с параметрами
+        /// ArgResolver формы (Utils.ExecutePlugin ищет плагин в каталоге программы, здесь — исполнителя тестов)
+        /// </summary>
+        private static object Click(FormDocument form, string key)
+        {
+            string plugin;
+            string[] args = Utils.ExtractPluginArguments((string)ActionsTests.Field<UltraToolbarsManager>(form, "m_toolbarsManager").Tools[key].Tag, out plugin);
+            Type type = typeof(FormDocument).Assembly.GetType("LanvoNo.SmartBudget.Plugins." + plugin.Split('.')[1], true, true);
+            var names = ((CallParametersAttribute)type.GetCustomAttributes(typeof(CallParametersAttribute), false)[0]).methodParams;
+            object result = ((IPluginInterface)Activator.CreateInstance(type)).Execute(names.Split(',').Select(n => form.ArgResolver(n.Trim(), key, args)).ToArray());
             Application.DoEvents();
             return result;
         }
@@ -111,8 +129,6 @@ namespace SmartBudget.Tests
             Assert.Equal(1, Protocol());
             Assert.Equal("0", doc.Link);
 
-            Field(form, "EDIT_DOC_NOTE").Text = "Тестовая заявка редактора";
-            doc.UpdateData();
             var grid = All(form).OfType<DataGridView>().Single(g => g.Name == "GRID_SPEC");
             grid.Focus();
             Application.DoEvents();
@@ -123,9 +139,14 @@ namespace SmartBudget.Tests
             doc.SetValue(new MultiRowCoord("spec", "KOL", 0), 10m);
             doc.SetValue(new MultiRowCoord("spec", "PRICE", 0), 2.5m);
 
-            Assert.Equal(true, Run<SaveDocument>(form));
+            // поле, в котором идет ввод, записывается в документ перед сохранением с панели
+            TextBox note = Field(form, "EDIT_DOC_NOTE");
+            note.Focus();
+            note.Text = "Тестовая заявка редактора";
+            Click(form, "BUTTON_SAVE");
             Assert.StartsWith("-", doc.Link);
             Assert.True(doc.IsCached);
+            Assert.Equal("Тестовая заявка редактора", doc.GetText(new DataCoordinates("doc", "NOTE")));
             string local = doc.Link;
 
             Assert.Equal(true, Run<SaveOtherOrganisation>(form));
@@ -180,6 +201,12 @@ namespace SmartBudget.Tests
             Assert.Equal(new[] { "Бумага А4, пачка" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value.ToString()));
             Run<AddLine>(form);
             Assert.Equal(2, form.Document.GetRowCount("spec"));
+            grid.CurrentCell = grid.Rows[1].Cells[0];
+            grid.BeginEdit(true);   // строка удаляется во время правки ячейки
+            grid.EditingControl.Text = "Ручка гелевая";
+            Run<DelLine>(form);
+            Assert.False(grid.IsCurrentCellInEditMode);
+            Assert.Equal(1, form.Document.GetRowCount("spec"));
             form.Close();
 
             var tree = new UltraTree();
@@ -190,79 +217,98 @@ namespace SmartBudget.Tests
         }
 
         [Fact]
-        public void RegisterOfOverlaysStringToRowsAddAttrAndCandidates()
+        public void BasisRegisterQuantityInAllRowsSupplierAttributesAndBasesToSpecificationFromButtons()
         {
-            DocumentSchema schema = Schema(Needs);
-            schema.DocumentValues.Tables["doc"].Columns.Add("BOSS");
-            DataTable candidates = schema.DocumentValues.Tables["spec"].Clone();
-            candidates.TableName = "cand";
-            DataRow candidate = candidates.NewRow();
-            candidate["NAME"] = "Кандидат";
-            candidates.Rows.Add(candidate);
-            schema.DocumentValues.Tables.Add(candidates);
-            var doc = new Document(schema, "0", null);
-            var head = new DataCoordinates("doc", "NOTE");
-            doc.SetValue(head, "Ключ");
-            doc.SetValue(new DataCoordinates("doc", "SUMMA"), 15m);
-            string[] args = { "2", "NAME", "NOTE", "PRICE", "SUMMA", "NROW" };
+            new EditDocument().Execute(new object[] { "810", Schema(Needs), null });
+            FormDocument form = Opened();
+            Document doc = form.Document;
+            try
+            {
+                // реестр оснований: строка с наименованием — обоснованием шапки и датой документа
+                Click(form, "BUTTON_ALIAS_ADD");
+                Assert.Equal(3, doc.GetRowCount("basis"));
+                Assert.Equal("Обеспечение канцтоварами на I квартал", doc.GetText(new MultiRowCoord("basis", "NAME", 2)));
+                Assert.Equal(new DateTime(2024, 1, 20), doc.GetValue(new MultiRowCoord("basis", "BDATE", 2)));
+                doc.SetValue(new DataCoordinates("doc", "DATE_DOC"), new DateTime(2024, 1, 25));
+                Click(form, "BUTTON_ALIAS_EDIT");
+                Assert.Equal(3, doc.GetRowCount("basis"));
+                Assert.Equal(new DateTime(2024, 1, 25), doc.GetValue(new MultiRowCoord("basis", "BDATE", 2)));
+                Click(form, "BUTTON_ALIAS_DEL");
+                Assert.Equal(2, doc.GetRowCount("basis"));
 
-            new AddDocAlias().Execute(new object[] { args, doc });
-            Assert.Equal(15m, doc.GetValue(new MultiRowCoord("spec", "PRICE", 0)));
-            doc.SetValue(new DataCoordinates("doc", "SUMMA"), 20m);
-            new EditDocAlias().Execute(new object[] { args, doc });
-            Assert.Equal(1, doc.GetRowCount("spec"));
-            Assert.Equal(20m, doc.GetValue(new MultiRowCoord("spec", "PRICE", 0)));
-            new bStringfDS().Execute(new object[] { new[] { "2", "KOL", "3" }, doc });
-            Assert.Equal(3m, doc.GetValue(new MultiRowCoord("spec", "KOL", 0)));
-            new DelDocAlias().Execute(new object[] { new[] { "2", "NAME", "NOTE" }, doc });
-            Assert.Equal(0, doc.GetRowCount("spec"));
+                Click(form, "BUTTON_KOL_ALL");
+                Assert.Equal(new[] { 1m, 1m }, new[] { 0, 1 }.Select(r => Convert.ToDecimal(doc.GetValue(new MultiRowCoord("spec", "KOL", r)))));
+                Click(form, "BUTTON_BASIS_SPEC");
+                Assert.Equal(0, doc.GetRowCount("basis"));
+                Assert.Equal(new[] { "Бумага А4, пачка", "Ручка шариковая", "Договор поставки канцтоваров", "Счет на оплату" },
+                             All(form).OfType<DataGridView>().Single(g => g.Name == "GRID_SPEC").Rows.Cast<DataGridViewRow>().Select(r => r.Cells["NAME"].Value.ToString()));
 
-            new MoveCandidates().Execute(new object[] { doc, new[] { "cand", "2" } });
-            Assert.Equal(0, doc.GetRowCount("cand"));
-            Assert.Equal("Кандидат", doc.GetText(new MultiRowCoord("spec", "NAME", 0)));
-
-            doc.SetValue(new DataCoordinates("doc", "CORR"), 700);
-            new SetAddAttr().Execute(new object[] { doc, new[] { "CORR", "1" } });
-            Assert.Equal("Сидоров А. В.", doc.GetText(new DataCoordinates("doc", "BOSS")));
+                Click(form, "BUTTON_CORR_ATTR");
+                Assert.Equal("Сидоров А. В.", Field(form, "EDIT_DOC_BOSS").Text);
+                Assert.Equal("Кузнецова Е. П.", Field(form, "EDIT_DOC_BUH_FIO").Text);
+            }
+            finally
+            {
+                form.Close();
+            }
         }
 
         [Fact]
-        public void AddDocSaveAndEditDocSaveSaveFromFormAndCloseIt()
+        public void SaveToServerAndCloseFromButtonsOfNewPaymentOrderAndEditedRequest()
         {
-            DocumentSchema schema = Schema(Payments);
-            var doc = new Document(schema, "0", null);
+            var doc = new Document(Schema(Payments), "0", null);
             doc.SetValue(new DataCoordinates("doc", "CORR"), 701);
             doc.SetValue(new DataCoordinates("doc", "KBK"), 721);
             doc.SetValue(new DataCoordinates("doc", "SUMMA"), 100m);
             doc.SetValue(new DataCoordinates("doc", "NAZN"), "Проверка AddDocSave");
             var form = new FormDocument(doc, false);
             form.Show();
-            object link = Run<AddDocSave>(form);
+            Click(form, "BUTTON_ADD_SAVE");
             Protocol();
             Assert.True(form.IsDisposed);
-            Assert.Equal(link, doc.Link);
-
-            var edit = new FormDocument(schema, doc.Link, null);
-            edit.Show();
-            Field(edit, "EDIT_DOC_NAZN").Text = "Проверка EditDocSave";
-            Assert.Equal(doc.Link, Run<EditDocSave>(edit));
-            Protocol();
-            Assert.True(edit.IsDisposed);
-            Assert.Equal("Проверка EditDocSave", Scalar("select nazn from doc_header where link = " + doc.Link));
+            Assert.True(doc.IsServerDocument);
+            Assert.Equal("Проверка AddDocSave", Scalar("select nazn from doc_header where link = " + doc.Link));
             Scalar("delete from doc_header where link = " + doc.Link);
+
+            new EditDocument().Execute(new object[] { "811", Schema(Needs), null });
+            FormDocument edit = Opened();
+            Field(edit, "EDIT_DOC_NOTE").Text = "Проверка EditDocSave";
+            try
+            {
+                Click(edit, "BUTTON_EDIT_SAVE");
+                Protocol();
+                Assert.True(edit.IsDisposed);
+                Assert.Equal("Проверка EditDocSave", Scalar("select note from doc_header where link = 811"));
+            }
+            finally
+            {
+                Scalar("update doc_header set note = 'Картриджи для принтеров' where link = 811");
+                edit.Close();
+            }
         }
 
         [Fact]
-        public void ChildNodeFormDocDialogAndInitialFormFromCheckedDocuments()
+        public void DocumentInSeparateWindowFromJournalPaymentOrderDialogFromRequestAndInitialForm()
         {
-            DocumentSchema schema = Schema(Payments);
-            new NewChildNodeDocument().Execute(new object[] { schema, null, "801" });
-            FormDocument child = Opened();
-            Assert.Equal("Оплата теплоснабжения за январь 2024", Field(child, "EDIT_DOC_NAZN").Text);
-            child.Close();
+            FormDocList journal = ActionsTests.Open(Payments);
+            try
+            {
+                ActionsTests.Check(journal, "801");
+                ActionsTests.Click(journal, "BUTTON_CHILD_NODE");
+                FormDocument child = Opened();
+                Assert.Equal("Оплата теплоснабжения за январь 2024", Field(child, "EDIT_DOC_NAZN").Text);
+                child.Close();
+            }
+            finally
+            {
+                journal.Close();
+            }
 
-            WhenShown<FormDocument>(() => new Form_doc().Execute(new object[] { new[] { Payments } }),
+            new EditDocument().Execute(new object[] { "811", Schema(Needs), null });
+            FormDocument request = Opened();
+            WhenShown<FormDocument>(() => Click(request, "BUTTON_NEW_PAYMENT"),
                                     f => { Assert.Equal(320, f.Width); Assert.Equal("Платежное поручение (новый)", f.Text); f.Close(); });
+            request.Close();
 
             // «Первоисточник по отмеченным» с панели журнала — дочернего окна MDI-контейнера, как в главном окне
             var main = new Form { IsMdiContainer = true };
@@ -284,6 +330,106 @@ namespace SmartBudget.Tests
             {
                 journal.Close();
                 main.Close();
+            }
+        }
+
+        [Fact]
+        public void ValuesWrittenByAdditionalEntriesShownInFormAndSavedToServer()
+        {
+            new EditDocument().Execute(new object[] { "811", Schema(Needs), null });
+            FormDocument form = Opened();
+            try
+            {
+                ActionsTests.WhenShown<FormAdditionalEntries>(() => Click(form, "BUTTON_ADD_ATTR"), f =>
+                {
+                    var rows = ((UltraDataSource)ActionsTests.Field<UltraGrid>(f, "ultraGrid").DataSource).Rows.Cast<UltraDataRow>().ToArray();
+                    rows.Single(r => (string)r[0] == "Обоснование")[1] = "Картриджи на полугодие";
+                    rows.Single(r => (string)r[0] == "Срок поставки")[1] = "02.05.2024";
+                    ActionsTests.Press(f, "Сохранить");
+                }, f => ActionsTests.Field<UltraGrid>(f, "ultraGrid").DataSource != null);
+                Assert.Equal("Картриджи на полугодие", Field(form, "EDIT_DOC_NOTE").Text);
+                Assert.Equal("02.05.2024", Field(form, "EDIT_DOC_DATE_PLAN").Text);
+                Click(form, "BUTTON_SAVE_SERVER");
+                Assert.Equal(1, Protocol());
+                Assert.Equal("Картриджи на полугодие", Scalar("select note from doc_header where link = 811"));
+                Assert.Equal(new DateTime(2024, 5, 2), Scalar("select date_plan from doc_header where link = 811"));
+            }
+            finally
+            {
+                Scalar("update doc_header set note = 'Картриджи для принтеров', date_plan = '2024-04-01' where link = 811");
+                form.Close();
+            }
+        }
+
+        /// <summary>Ввод текста в ячейку грида, как с клавиатуры: правка ячейки и ее окончание</summary>
+        private static void Type(DataGridView grid, int row, string column, string text)
+        {
+            grid.Focus();
+            grid.CurrentCell = grid.Rows[row].Cells[column];
+            grid.BeginEdit(true);
+            grid.EditingControl.Text = text;
+            grid.EndEdit();
+            Application.DoEvents();
+        }
+
+        [Fact]
+        public void DatesTypedInFieldAndInCellSavedAsTheseDates()
+        {
+            new EditDocument().Execute(new object[] { "811", Schema(Needs), null });
+            FormDocument form = Opened();
+            try
+            {
+                TextBox plan = Field(form, "EDIT_DOC_DATE_PLAN");
+                plan.Focus();
+                plan.Text = "02.01.2030";
+                var grid = All(form).OfType<DataGridView>().Single(g => g.Name == "GRID_BASIS");
+                grid.Focus();
+                Click(form, "BUTTON_ADD_LINE");
+                Type(grid, 0, "NAME", "Письмо");
+                Type(grid, 0, "BDATE", "05.02.2024");
+                Assert.Equal("05.02.2024", grid.Rows[0].Cells["BDATE"].FormattedValue);
+                Click(form, "BUTTON_SAVE_SERVER");
+                Assert.Equal(1, Protocol());
+                Assert.Equal(new DateTime(2030, 1, 2), Scalar("select date_plan from doc_header where link = 811"));
+                Assert.Equal(new DateTime(2024, 2, 5), Scalar("select bdate from doc_rows where link_up = 811 and calias = 'basis'"));
+            }
+            finally
+            {
+                Scalar("delete from doc_rows where link_up = 811 and calias = 'basis'; update doc_header set date_plan = '2024-04-01' where link = 811");
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void WrongDateInCellRefusedOnceAndEditCancelled()
+        {
+            new EditDocument().Execute(new object[] { "810", Schema(Needs), null });
+            FormDocument form = Opened();
+            var grid = All(form).OfType<DataGridView>().Single(g => g.Name == "GRID_BASIS");
+            var messages = new System.Collections.Generic.List<string>();
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                Form box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (box == null) return;
+                messages.Add(ActionsTests.Message(box));
+                ActionsTests.Press(box, "OK");
+            };
+            timer.Start();
+            try
+            {
+                Type(grid, 0, "BDATE", "31.02.2024");
+                Field(form, "EDIT_DOC_NOTE").Focus();
+                MainWindowTests.Pump(() => false, 1500);
+                Assert.Equal(1, messages.Count);
+                Assert.StartsWith("Неверное значение", messages[0]);
+                Assert.False(grid.IsCurrentCellInEditMode);
+                Assert.Equal(new DateTime(2024, 1, 10), form.Document.GetValue(new MultiRowCoord("basis", "BDATE", 0)));
+            }
+            finally
+            {
+                timer.Stop();
+                form.Close();
             }
         }
 

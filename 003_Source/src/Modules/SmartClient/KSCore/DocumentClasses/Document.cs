@@ -60,6 +60,8 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             : base(schema, controller, view, link, list)
         {
             m_isCacheable = link != null && link.StartsWith("-");
+            // значения, записанные в модель (формами документа, плагинами), показывает отображение
+            ColumnChangedHandler.ColumnChanged += OnValidate;
         }
 
         #endregion
@@ -117,10 +119,11 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         #region Сохранение локально и в списке
 
         /// <summary>
-        /// Сохранение документа в кэше пользователя; новый документ получает отрицательный линк
+        /// Сохранение документа в кэше пользователя (с правкой, не перенесенной из формы); новый документ получает отрицательный линк
         /// </summary>
         public bool SaveToLocal()
         {
+            UpdateData();
             if (Misc.IsStringEmpty(m_link) || m_link == "0")
                 m_link = (-DateTime.Now.Ticks % 1000000000).ToString();
             m_isCacheable = true;
@@ -218,14 +221,11 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         }
 
         /// <summary>
-        /// Проверка значения поля, записанного в модель: отображение показывает значения модели
+        /// Проверка значения поля, записанного в модель: отображение показывает значение модели
         /// </summary>
         public virtual bool OnValidate(IDataCoordinates coord, object value)
         {
-            var view = m_docViewBase as DocumentView;
-            if (view != null)
-                view.Refresh();
-            return true;
+            return m_docViewBase == null || m_docViewBase.SetValue(coord, value);
         }
 
         /// <summary>

@@ -41,6 +41,11 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         private IDataCoordinates m_activeCoord = DataCoordinates.Empty;
 
         /// <summary>
+        /// Формат, в котором даты показываются и читаются
+        /// </summary>
+        private const string DateFormat = "dd.MM.yyyy";
+
+        /// <summary>
         /// Элемент формы: поле шапки или грид таблицы строк
         /// </summary>
         public class ViewControl : IControl
@@ -149,7 +154,7 @@ namespace LanvoNo.SmartBudget.DocumentClasses
 
         private static string FormatValue(object value)
         {
-            return value is DateTime ? ((DateTime)value).ToString("dd.MM.yyyy") : value == null ? "" : value.ToString();
+            return value is DateTime ? ((DateTime)value).ToString(DateFormat) : value == null ? "" : value.ToString();
         }
 
         private static void WriteField(DocBase doc, IDataCoordinates coord, ColumnDescription d, TextBox box)
@@ -162,7 +167,7 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             else if (d.AspType == "date")
             {
                 DateTime date;
-                if (!DateTime.TryParse(box.Text, out date))
+                if (!DateTime.TryParseExact(box.Text.Trim(), DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
                 {
                     MessageBox.Show(string.Format("Неверная дата «{0}»", box.Text), "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
@@ -228,6 +233,8 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             grid.DataError += delegate(object s, DataGridViewDataErrorEventArgs e)
                                   {
                                       MessageBox.Show(string.Format("Неверное значение: {0}", e.Exception.Message), "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                      // правка отменяется: иначе ячейка остается в правке и ошибка показывается снова при уходе из нее
+                                      grid.CancelEdit();
                                   };
             return grid;
         }
@@ -272,8 +279,15 @@ namespace LanvoNo.SmartBudget.DocumentClasses
                     ((DataGridView)c.Control).DataSource = ((DocBase)m_model).GetTable(c.Definition.Alias);
         }
 
+        /// <summary>
+        /// Значение, записанное в модель: поле шапки с этими координатами показывает его (гриды связаны с таблицами)
+        /// </summary>
         public virtual bool SetValue(IDataCoordinates coord, object value)
         {
+            foreach (KeyValuePair<Control, IDataCoordinates> c in m_coords)
+                if (string.Equals(c.Value.Alias, coord.Alias, StringComparison.OrdinalIgnoreCase)
+                    && string.Equals(c.Value.Field, coord.Field, StringComparison.OrdinalIgnoreCase))
+                    c.Key.Text = FormatValue(m_model.GetValue(c.Value));
             return true;
         }
 
