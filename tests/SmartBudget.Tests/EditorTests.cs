@@ -313,7 +313,7 @@ namespace SmartBudget.Tests
             // «Первоисточник по отмеченным» с панели журнала — дочернего окна MDI-контейнера, как в главном окне
             var main = new Form { IsMdiContainer = true };
             main.Show();
-            FormDocList journal = ActionsTests.Open(Payments);
+            journal = ActionsTests.Open(Payments);
             try
             {
                 Assert.Same(main, journal.MdiParent);
