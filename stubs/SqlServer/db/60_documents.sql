@@ -343,15 +343,18 @@ language sql stable as $$
            f.multirow::int
     from f
     union all
-    -- таблицы строк: грид под полями шапки
+    -- таблицы строк: гриды под полями шапки, один под другим (до низа формы — последний)
     select ('GRID_' || upper(a.calias))::varchar, 'GRID_CLASS'::varchar, ''::varchar, a.calias::varchar, ''::varchar, ''::varchar,
            ''::varchar, a.name::varchar, 'grid'::varchar, ''::varchar, a.required::int, 0, null::int, null::int, 700,
            (a.orders * 100)::int, null::int, null::int,
            format('<?xml version="1.0" encoding="windows-1251" ?><Attr><Ctrl><prop name="left">10</prop><prop name="top">%s</prop>'
                   '<prop name="width">700</prop><prop name="height">200</prop><prop name="extendtoright">true</prop>'
-                  '<prop name="extendtobottom">true</prop><prop name="caption">%s</prop></Ctrl></Attr>',
+                  '%s<prop name="caption">%s</prop></Ctrl></Attr>',
                   20 + 28 * (select count(*) from dbo.doc_fields h join dbo.doc_aliases ha on ha.object = h.object and ha.calias = h.calias
-                             where h.object = a.object and ha.multirow = 0), a.name),
+                             where h.object = a.object and ha.multirow = 0)
+                     + 210 * (select count(*) from dbo.doc_aliases g where g.object = a.object and g.multirow = 1 and g.orders < a.orders),
+                  case when exists (select 1 from dbo.doc_aliases g where g.object = a.object and g.multirow = 1 and g.orders > a.orders)
+                       then '' else '<prop name="extendtobottom">true</prop>' end, a.name),
            1
     from dbo.doc_aliases a where a.object = dbo.obj_id(cobj) and a.multirow = 1
 $$;

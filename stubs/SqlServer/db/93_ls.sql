@@ -12,6 +12,9 @@ insert into dbo.s_objects (code, name, class) values
 insert into dbo.doc_aliases (object, calias, orders, name, multirow, storage) values
     (dbo.obj_id('DOCUMENT_LS_STATE'), 'ls',   0, 'Лицевой счет', 0, 'doc_header'),
     (dbo.obj_id('LS_STATE_GRID'),     'rows', 1, 'Состояние',    1, 'doc_rows');
+-- колонки грида в таблице строк: пустой шаблон грида (EDIT -1) читает их оттуда
+alter table dbo.doc_rows add column baccount varchar(50), add column rospis numeric(18,2), add column limits numeric(18,2),
+    add column rashod numeric(18,2), add column ostatok numeric(18,2);
 insert into dbo.doc_fields (object, calias, field, title, ftype, dict, orders, width, def_value) values
     (dbo.obj_id('DOCUMENT_LS_STATE'), 'ls', 'caccount', 'Лицевой счет', 'DICT', 'DICTIONARY_PERSONAL_ACCOUNT', 1, 250,
      'select min(u.account) from dbo.s_user_account u where u.users = dbo.cur_uid()'),

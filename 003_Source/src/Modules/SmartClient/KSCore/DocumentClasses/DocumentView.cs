@@ -117,7 +117,8 @@ namespace LanvoNo.SmartBudget.DocumentClasses
                 }
                 control.SetBounds(num("left", 10), num("top", 10), num("width", 200), num("height", 22));
                 if (attr.ContainsKey("extendtoright"))
-                    control.Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right | AnchorStyles.Bottom;
+                    control.Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right
+                                     | (attr.ContainsKey("extendtobottom") ? AnchorStyles.Bottom : AnchorStyles.None);
                 container.Controls.Add(control);
                 m_controls.Add(new ViewControl { Definition = d, Control = control });
             }
