@@ -90,18 +90,10 @@ namespace SmartBudget.Tests
                 Grid(form).ActiveRow = Grid(form).Rows[Array.IndexOf(all, links[0])];
         }
 
-        /// <summary>Нажатие инструмента панели журнала: плагин из Tag (или из call, которым журнал его заменяет) с параметрами ArgResolver формы.</summary>
-        internal static void Click(FormDocList form, string key, string call = null)
+        /// <summary>Нажатие инструмента панели журнала, как щелчок пользователя</summary>
+        internal static void Click(FormDocList form, string key)
         {
-            var manager = Field<UltraToolbarsManager>(form, "toolbarsManager");
-            string plugin;
-            string[] args = Utils.ExtractPluginArguments(call ?? (string)manager.Tools[key].Tag, out plugin);
-            Type type = typeof(FormDocList).Assembly.GetType("LanvoNo.SmartBudget.Plugins." + plugin.Split('.')[1], true, true);
-            var names = ((CallParametersAttribute)type.GetCustomAttributes(typeof(CallParametersAttribute), false)[0]).methodParams;
-            MethodInfo resolver = typeof(FormDocList).GetMethod("ArgResolver", BindingFlags.Instance | BindingFlags.NonPublic);
-            object[] parameters = names.Split(',').Select(n => resolver.Invoke(form, new object[] { n.Trim(), key, args })).ToArray();
-            ((IPluginInterface)Activator.CreateInstance(type)).Execute(parameters);
-            Application.DoEvents();
+            ToolClick(form, key);
         }
 
         /// <summary>Щелчок инструмента key на панели формы (или в подменю панели), построенной заменой Infragistics, как щелчок пользователя.</summary>
@@ -210,12 +202,19 @@ namespace SmartBudget.Tests
             return f => Press(f, button);
         }
 
-        /// <summary>Действие, после которого журнал перезагружается с сервера: ждет нового числа документов в строке состояния.</summary>
+        /// <summary>Действие, после которого журнал перезагружается с сервера: ждет конца обновления списка (AfterRefresh).</summary>
         internal static void Reloading(FormDocList form, Action action)
         {
-            Field<UltraStatusBar>(form, "statusBar").Panels["status"].Text = "";
-            action();
-            WaitFor(() => Status(form).StartsWith("Всего документов"));
+            var list = Field<DocumentList>(form, "m_docList");
+            bool done = false;
+            EventHandler refreshed = delegate { done = true; };
+            list.AfterRefresh += refreshed;
+            try
+            {
+                action();
+                WaitFor(() => done);
+            }
+            finally { list.AfterRefresh -= refreshed; }
         }
 
         private static int Local(FormDocList form)

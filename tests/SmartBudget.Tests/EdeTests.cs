@@ -269,16 +269,10 @@ namespace SmartBudget.Tests
             return Field<UltraGrid>(form, "documentListGrid");
         }
 
-        /// <summary>Инструмент панели журнала: плагин строки вызова с параметрами от ArgResolver формы (как Utils.ExecutePlugin)</summary>
+        /// <summary>Инструмент панели журнала, как щелчок пользователя</summary>
         internal static void Click(FormDocList form, string key)
         {
-            string plugin;
-            string[] args = Utils.ExtractPluginArguments((string)Field<UltraToolbarsManager>(form, "toolbarsManager").Tools[key].Tag, out plugin);
-            Type type = typeof(FormDocList).Assembly.GetType("LanvoNo.SmartBudget.Plugins." + plugin.Split('.')[1], true, true);
-            string names = ((CallParametersAttribute)type.GetCustomAttributes(typeof(CallParametersAttribute), false)[0]).methodParams;
-            MethodInfo resolver = typeof(FormDocList).GetMethod("ArgResolver", BindingFlags.Instance | BindingFlags.NonPublic);
-            ((IPluginInterface)Activator.CreateInstance(type)).Execute(
-                names.Split(',').Select(n => resolver.Invoke(form, new object[] { n.Trim(), key, args })).ToArray());
+            ActionsTests.ToolClick(form, key);
         }
 
         /// <summary>Вызов, открывающий модальные окна одно за другим: шаг повторяется, пока не вернет true</summary>
@@ -447,9 +441,6 @@ namespace SmartBudget.Tests
             string names = "'" + string.Join("','", files) + "'", site = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../006_BRARITIXWebSmart/site");
             string browserLog = Path.Combine(Path.GetTempPath(), "browser_" + Guid.NewGuid().ToString("N") + ".log");
             Environment.SetEnvironmentVariable("SB_BROWSER_LOG", browserLog);
-            string page = Path.Combine(Application.StartupPath, "primary.html");   // шаблон страницы — в каталоге программы (здесь — исполнителя тестов)
-            bool copied = !File.Exists(page);
-            if (copied) File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "primary.html"), page);
             try
             {
                 Grid(journal).ActiveRow = Grid(journal).Rows.Cast<UltraGridRow>().First(r => r.Cells["link"].Text == "800");
@@ -502,7 +493,6 @@ namespace SmartBudget.Tests
             finally
             {
                 Environment.SetEnvironmentVariable("SB_BROWSER_LOG", null);
-                if (copied) File.Delete(page);
                 if (primary != null) primary.Close();
                 journal.Close();
                 Scalar("delete from doc_header where filename in (" + names + ")");

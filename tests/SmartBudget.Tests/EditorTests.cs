@@ -51,19 +51,10 @@ namespace SmartBudget.Tests
             return result;
         }
 
-        /// <summary>
-        /// Нажатие инструмента key панели формы, как ее ToolClick: плагин из строки вызова инструмента с параметрами
-        /// ArgResolver формы (Utils.ExecutePlugin ищет плагин в каталоге программы, здесь — исполнителя тестов)
-        /// </summary>
-        private static object Click(FormDocument form, string key)
+        /// <summary>Щелчок инструмента key панели формы, как щелчок пользователя</summary>
+        private static void Click(FormDocument form, string key)
         {
-            string plugin;
-            string[] args = Utils.ExtractPluginArguments((string)ActionsTests.Field<UltraToolbarsManager>(form, "m_toolbarsManager").Tools[key].Tag, out plugin);
-            Type type = typeof(FormDocument).Assembly.GetType("LanvoNo.SmartBudget.Plugins." + plugin.Split('.')[1], true, true);
-            var names = ((CallParametersAttribute)type.GetCustomAttributes(typeof(CallParametersAttribute), false)[0]).methodParams;
-            object result = ((IPluginInterface)Activator.CreateInstance(type)).Execute(names.Split(',').Select(n => form.ArgResolver(n.Trim(), key, args)).ToArray());
-            Application.DoEvents();
-            return result;
+            ActionsTests.ToolClick(form, key);
         }
 
         private static TextBox Field(FormDocument form, string objCode)

@@ -36,22 +36,10 @@ namespace SmartBudget.Tests
             return form;
         }
 
-        /// <summary>
-        /// Нажатие инструмента панели журнала: плагин из строки вызова (Tag) с параметрами от ArgResolver формы,
-        /// как в Utils.ExecutePlugin (плагины ищутся в каталоге программы, а тесты запускает xunit), затем число документов.
-        /// </summary>
+        /// <summary>Нажатие инструмента панели журнала, как щелчок пользователя (журнал затем обновляет число документов)</summary>
         private static void Click(FormDocList form, string key)
         {
-            var manager = Field<UltraToolbarsManager>(form, "toolbarsManager");
-            string plugin;
-            string[] args = Utils.ExtractPluginArguments((string)manager.Tools[key].Tag, out plugin);
-            Type type = typeof(FormDocList).Assembly.GetType("LanvoNo.SmartBudget.Plugins." + plugin.Split('.')[1], true, true);
-            var names = ((CallParametersAttribute)type.GetCustomAttributes(typeof(CallParametersAttribute), false)[0]).methodParams;
-            MethodInfo resolver = typeof(FormDocList).GetMethod("ArgResolver", BindingFlags.Instance | BindingFlags.NonPublic);
-            object[] parameters = names.Split(',').Select(n => resolver.Invoke(form, new object[] { n.Trim(), key, args })).ToArray();
-            ((IPluginInterface)Activator.CreateInstance(type)).Execute(parameters);
-            typeof(FormDocList).GetMethod("UpdateDocumentsString", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
-            Application.DoEvents();
+            ActionsTests.ToolClick(form, key);
         }
 
         private static string[] Checked(FormDocList form)

@@ -214,8 +214,8 @@ namespace SmartBudget.Tests
         }
 
         /// <summary>
-        /// Инструмент панели журнала (вид DOCUMENTS_0401060) по строке вызова: плагин с параметрами от ArgResolver
-        /// журнала; тег SmartBudget.Settings журнал заменяет на ShowDocumentSettings (как toolbarsManager_ToolClick)
+        /// Инструмент панели журнала (вид DOCUMENTS_0401060) по строке вызова — щелчком; тег SmartBudget.Settings
+        /// журнал заменяет на ShowDocumentSettings (toolbarsManager_ToolClick)
         /// </summary>
         private static void JournalTool(string tag, Action<Form> act, Func<Form, bool> isDialog)
         {
@@ -223,8 +223,7 @@ namespace SmartBudget.Tests
             var manager = ActionsTests.Field<UltraToolbarsManager>(form, "toolbarsManager");
             ActionsTests.WaitFor(() => manager.Tools.Cast<ToolBase>().Any(t => (string)t.Tag == tag));
             var tool = manager.Tools.Cast<ToolBase>().First(t => (string)t.Tag == tag);
-            string call = tag == "SmartBudget.Settings" ? "SmartBudget.ShowDocumentSettings" : tag;
-            try { ActionsTests.WhenShown<Form>(() => ActionsTests.Click(form, tool.Key, call), act, isDialog); }
+            try { ActionsTests.WhenShown<Form>(() => ActionsTests.Click(form, tool.Key), act, isDialog); }
             finally { form.Close(); }
         }
 
