@@ -90,14 +90,8 @@ namespace SmartBudget.Tests
                 Grid(form).ActiveRow = Grid(form).Rows[Array.IndexOf(all, links[0])];
         }
 
-        /// <summary>Нажатие инструмента панели журнала, как щелчок пользователя</summary>
-        internal static void Click(FormDocList form, string key)
-        {
-            ToolClick(form, key);
-        }
-
         /// <summary>Щелчок инструмента key на панели формы (или в подменю панели), построенной заменой Infragistics, как щелчок пользователя.</summary>
-        internal static void ToolClick(Form form, string key)
+        internal static void Click(Form form, string key)
         {
             Func<IEnumerable<ToolStripItem>, ToolStripItem> find = null;
             find = items => items.Select(i => i.Name == key ? i : i is ToolStripDropDownItem ? find(((ToolStripDropDownItem)i).DropDownItems.Cast<ToolStripItem>()) : null)
@@ -364,7 +358,7 @@ namespace SmartBudget.Tests
             FormDocList form = Open(Payments);
             Check(form, "831", "801");
             string html = null;
-            List<string> seen = Dialogs(() => ToolClick(form, "SERVICE_ACCEPT_DOCS"), Answer("Yes"), d => { html = ((FormPrint)d).Html; d.Close(); });
+            List<string> seen = Dialogs(() => Click(form, "SERVICE_ACCEPT_DOCS"), Answer("Yes"), d => { html = ((FormPrint)d).Html; d.Close(); });
             Assert.Equal("Принять выбранные документы?", seen[0]);
             Assert.Contains("принято 1", html);
             Assert.Contains("в состоянии «Принят»", html);

@@ -169,16 +169,16 @@ namespace SmartBudget.Tests
 
                 // обновление с сервера: отметка узла, «Выполнить»
                 Node(tree.Nodes, dates).CheckedState = CheckState.Checked;
-                ActionsTests.ToolClick(form, "refreshTool");
+                ActionsTests.Click(form, "refreshTool");
                 Node(tree.Nodes, dates).CheckedState = CheckState.Unchecked;
-                ActionsTests.ToolClick(form, "execTool");
+                ActionsTests.Click(form, "execTool");
                 Assert.Contains("current_", File.ReadAllText(dates));
 
                 // удаление отмеченного каталога протоколов (вопрос — «Да»)
                 Node(tree.Nodes, protocols).Selected = true;
-                ActionsTests.ToolClick(form, "markDelete");
+                ActionsTests.Click(form, "markDelete");
                 using (AnswerYes())
-                    ActionsTests.ToolClick(form, "execTool");
+                    ActionsTests.Click(form, "execTool");
                 Assert.False(Directory.Exists(protocols));
                 Assert.Null(Node(tree.Nodes, protocols));
             }
@@ -256,9 +256,9 @@ namespace SmartBudget.Tests
                     // выгрузка: локальные данные и расчетный период
                     Node(tree.Nodes, "local").CheckedState = CheckState.Checked;
                     Node(tree.Nodes, dates).CheckedState = CheckState.Checked;
-                    ActionsTests.ToolClick(form, "markUnload");
+                    ActionsTests.Click(form, "markUnload");
                     using (DriveDialogs(form, file, messages))
-                        ActionsTests.ToolClick(form, "execTool");
+                        ActionsTests.Click(form, "execTool");
                     Assert.Empty(messages);
                     Assert.True(File.Exists(file));
 
@@ -267,7 +267,7 @@ namespace SmartBudget.Tests
                     File.WriteAllText(dates, "испорчен");
                     using (DriveDialogs(form, file, messages))
                     {
-                        ActionsTests.ToolClick(form, "loadData");
+                        ActionsTests.Click(form, "loadData");
                         Assert.True(MainWindowTests.Pump(() => messages.Count == 2), string.Join(" | ", messages));
                     }
                     Assert.Equal("Пакет выгружен с теми же настройками. Загрузить данные?", messages[0]);
@@ -302,8 +302,8 @@ namespace SmartBudget.Tests
                 Assert.Equal(new[] { "DICTIONARY_CORR", "DICTIONARY_KBK", "DICTIONARY_PERSONAL_ACCOUNT" },
                              schema.GetChildRows("rel").Select(r => (string)r["obj_code"]).OrderBy(c => c).ToArray());
 
-                ActionsTests.ToolClick(form, "selectAllTool");
-                ActionsTests.ToolClick(form, "refreshTool");
+                ActionsTests.Click(form, "selectAllTool");
+                ActionsTests.Click(form, "refreshTool");
                 Assert.True(MainWindowTests.Pump(() => schema["status"] is string));
                 Assert.Equal("Загружено 3 из 3", schema["status"]);
                 Assert.Equal("Корреспонденты", schema.GetChildRows("rel").First(r => (string)r["obj_code"] == "DICTIONARY_CORR")["obj_name"]);

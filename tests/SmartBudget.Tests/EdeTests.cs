@@ -269,12 +269,6 @@ namespace SmartBudget.Tests
             return Field<UltraGrid>(form, "documentListGrid");
         }
 
-        /// <summary>Инструмент панели журнала, как щелчок пользователя</summary>
-        internal static void Click(FormDocList form, string key)
-        {
-            ActionsTests.ToolClick(form, key);
-        }
-
         /// <summary>Вызов, открывающий модальные окна одно за другим: шаг повторяется, пока не вернет true</summary>
         internal static void Dialogs(Action call, params Func<Form, bool>[] steps)
         {
@@ -345,7 +339,7 @@ namespace SmartBudget.Tests
                 string zs = WriteFile("ZS1", "FK|2005.12|Банк||",
                     Line("PP", 47, 1, num + "1", 2, "2024-03-20", 4, "300.00", 21, "Заявитель", 19, "7701000001"),
                     Line("PPST", 10, 1, "901", 10, "300.00"));
-                Dialogs(() => Click(form, "BUTTON_EDE_LOAD"), ChooseFile(zs), AcceptEde(t => log = t));
+                Dialogs(() => ActionsTests.Click(form, "BUTTON_EDE_LOAD"), ChooseFile(zs), AcceptEde(t => log = t));
                 Assert.True(MainWindowTests.Pump(() => Grid(form).Rows.Cast<UltraGridRow>().Any(r => r.Cells["numdoc"].Text == num + "1")));
             }
             finally
@@ -407,13 +401,13 @@ namespace SmartBudget.Tests
             {
                 UltraGrid grid = Grid(journal);
                 grid.ActiveRow = grid.Rows.Cast<UltraGridRow>().First(r => r.Cells["link"].Text == "800");
-                Click(journal, "BUTTON_PRIMARY");
+                ActionsTests.Click(journal, "BUTTON_PRIMARY");
                 primary = Application.OpenForms.OfType<FormDocList>().Last();
                 Assert.True(MainWindowTests.Pump(() => Status(primary).StartsWith("Всего документов")));
                 Assert.Equal(new[] { "schet15.png" }, Grid(primary).Rows.Cast<UltraGridRow>().Select(r => r.Cells["filename"].Text).ToArray());
 
                 string[] files = { WriteFile("png", "scan 1"), WriteFile("png", "scan 2") };
-                Dialogs(() => Click(primary, "BUTTON_ADD_PRIMARY"), dialog =>
+                Dialogs(() => ActionsTests.Click(primary, "BUTTON_ADD_PRIMARY"), dialog =>
                 {
                     dialog.GetType().GetMethod("AddFiles", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { files });
                     Field<TextBox>(dialog, "m_comment").Text = "Счет и акт № 21";
@@ -444,12 +438,12 @@ namespace SmartBudget.Tests
             try
             {
                 Grid(journal).ActiveRow = Grid(journal).Rows.Cast<UltraGridRow>().First(r => r.Cells["link"].Text == "800");
-                Click(journal, "BUTTON_PRIMARY");
+                ActionsTests.Click(journal, "BUTTON_PRIMARY");
                 primary = Application.OpenForms.OfType<FormDocList>().Last();
                 Assert.True(MainWindowTests.Pump(() => Status(primary).StartsWith("Всего документов")));
                 int count = Grid(primary).Rows.Count;
                 string[] before = ActionsTests.Links(primary);
-                Dialogs(() => Click(primary, "BUTTON_ADD_PRIMARY"), dialog =>
+                Dialogs(() => ActionsTests.Click(primary, "BUTTON_ADD_PRIMARY"), dialog =>
                 {
                     dialog.GetType().GetMethod("AddFiles", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { files });
                     Field<TextBox>(dialog, "m_comment").Text = "Акт сверки";
@@ -460,7 +454,7 @@ namespace SmartBudget.Tests
                 // передача: файлы — в uploads/<логин>/ сайта, записи — первичные документы платежного поручения 800
                 string[] local = ActionsTests.Links(primary).Except(before).ToArray();
                 ActionsTests.Check(primary, local);
-                ActionsTests.Dialogs(() => Click(primary, "BUTTON_TRANSFER"), d =>
+                ActionsTests.Dialogs(() => ActionsTests.Click(primary, "BUTTON_TRANSFER"), d =>
                 {
                     UltraGrid transfer = Field<UltraGrid>(d, "ultraGrid");
                     ActionsTests.WaitFor(() => transfer.Rows.Count == 2 && transfer.Rows.Cast<UltraGridRow>().All(r => r.Cells["STATUS"].Text == "Сохранен"));
@@ -478,7 +472,7 @@ namespace SmartBudget.Tests
 
                 // просмотр: файл с сервера во временном файле, страница primary.html с ним — браузеру
                 ActionsTests.Check(primary, links[0]);
-                Click(primary, "BUTTON_VIEW_PRIMARY");
+                ActionsTests.Click(primary, "BUTTON_VIEW_PRIMARY");
                 ActionsTests.WaitFor(() => File.Exists(browserLog));
                 string html = File.ReadAllText(File.ReadAllText(browserLog).Trim().Split(' ').Last(), Encoding.Default);
                 string image = System.Text.RegularExpressions.Regex.Match(html, "src=\"file:///([^\"]+)\"").Groups[1].Value;
@@ -486,7 +480,7 @@ namespace SmartBudget.Tests
 
                 // удаление: записи первичных документов уходят с сервера и из журнала
                 ActionsTests.Check(primary, links);
-                ActionsTests.Dialogs(() => Click(primary, "BUTTON_DELETE"), d => ActionsTests.Press(d, "Yes"));
+                ActionsTests.Dialogs(() => ActionsTests.Click(primary, "BUTTON_DELETE"), d => ActionsTests.Press(d, "Yes"));
                 ActionsTests.WaitFor(() => Grid(primary).Rows.Count == count);
                 Assert.Equal(0L, Convert.ToInt64(Scalar("select count(*) from doc_header where link in (" + string.Join(",", links) + ")")));
             }
@@ -510,7 +504,7 @@ namespace SmartBudget.Tests
             {
                 UltraGrid grid = Grid(form);
                 grid.ActiveRow = grid.Rows.Cast<UltraGridRow>().First(r => r.Cells["link"].Text == "801");
-                Dialogs(() => Click(form, "BUTTON_EOD_TXT"), ChooseFile(file));
+                Dialogs(() => ActionsTests.Click(form, "BUTTON_EOD_TXT"), ChooseFile(file));
                 DataTable list = GetList(file, out _);
                 Assert.Equal(new[] { 84300.50m }, list.Rows.Cast<DataRow>().Select(x => (decimal)x["Сумма"]).ToArray());
             }

@@ -51,12 +51,6 @@ namespace SmartBudget.Tests
             return result;
         }
 
-        /// <summary>Щелчок инструмента key панели формы, как щелчок пользователя</summary>
-        private static void Click(FormDocument form, string key)
-        {
-            ActionsTests.ToolClick(form, key);
-        }
-
         private static TextBox Field(FormDocument form, string objCode)
         {
             return All(form).OfType<TextBox>().Single(t => t.Name == objCode);
@@ -134,7 +128,7 @@ namespace SmartBudget.Tests
             TextBox note = Field(form, "EDIT_DOC_NOTE");
             note.Focus();
             note.Text = "Тестовая заявка редактора";
-            Click(form, "BUTTON_SAVE");
+            ActionsTests.Click(form, "BUTTON_SAVE");
             Assert.StartsWith("-", doc.Link);
             Assert.True(doc.IsCached);
             Assert.Equal("Тестовая заявка редактора", doc.GetText(new DataCoordinates("doc", "NOTE")));
@@ -216,25 +210,25 @@ namespace SmartBudget.Tests
             try
             {
                 // реестр оснований: строка с наименованием — обоснованием шапки и датой документа
-                Click(form, "BUTTON_ALIAS_ADD");
+                ActionsTests.Click(form, "BUTTON_ALIAS_ADD");
                 Assert.Equal(3, doc.GetRowCount("basis"));
                 Assert.Equal("Обеспечение канцтоварами на I квартал", doc.GetText(new MultiRowCoord("basis", "NAME", 2)));
                 Assert.Equal(new DateTime(2024, 1, 20), doc.GetValue(new MultiRowCoord("basis", "BDATE", 2)));
                 doc.SetValue(new DataCoordinates("doc", "DATE_DOC"), new DateTime(2024, 1, 25));
-                Click(form, "BUTTON_ALIAS_EDIT");
+                ActionsTests.Click(form, "BUTTON_ALIAS_EDIT");
                 Assert.Equal(3, doc.GetRowCount("basis"));
                 Assert.Equal(new DateTime(2024, 1, 25), doc.GetValue(new MultiRowCoord("basis", "BDATE", 2)));
-                Click(form, "BUTTON_ALIAS_DEL");
+                ActionsTests.Click(form, "BUTTON_ALIAS_DEL");
                 Assert.Equal(2, doc.GetRowCount("basis"));
 
-                Click(form, "BUTTON_KOL_ALL");
+                ActionsTests.Click(form, "BUTTON_KOL_ALL");
                 Assert.Equal(new[] { 1m, 1m }, new[] { 0, 1 }.Select(r => Convert.ToDecimal(doc.GetValue(new MultiRowCoord("spec", "KOL", r)))));
-                Click(form, "BUTTON_BASIS_SPEC");
+                ActionsTests.Click(form, "BUTTON_BASIS_SPEC");
                 Assert.Equal(0, doc.GetRowCount("basis"));
                 Assert.Equal(new[] { "Бумага А4, пачка", "Ручка шариковая", "Договор поставки канцтоваров", "Счет на оплату" },
                              All(form).OfType<DataGridView>().Single(g => g.Name == "GRID_SPEC").Rows.Cast<DataGridViewRow>().Select(r => r.Cells["NAME"].Value.ToString()));
 
-                Click(form, "BUTTON_CORR_ATTR");
+                ActionsTests.Click(form, "BUTTON_CORR_ATTR");
                 Assert.Equal("Сидоров А. В.", Field(form, "EDIT_DOC_BOSS").Text);
                 Assert.Equal("Кузнецова Е. П.", Field(form, "EDIT_DOC_BUH_FIO").Text);
             }
@@ -254,7 +248,7 @@ namespace SmartBudget.Tests
             doc.SetValue(new DataCoordinates("doc", "NAZN"), "Проверка AddDocSave");
             var form = new FormDocument(doc, false);
             form.Show();
-            Click(form, "BUTTON_ADD_SAVE");
+            ActionsTests.Click(form, "BUTTON_ADD_SAVE");
             Protocol();
             Assert.True(form.IsDisposed);
             Assert.True(doc.IsServerDocument);
@@ -266,7 +260,7 @@ namespace SmartBudget.Tests
             Field(edit, "EDIT_DOC_NOTE").Text = "Проверка EditDocSave";
             try
             {
-                Click(edit, "BUTTON_EDIT_SAVE");
+                ActionsTests.Click(edit, "BUTTON_EDIT_SAVE");
                 Protocol();
                 Assert.True(edit.IsDisposed);
                 Assert.Equal("Проверка EditDocSave", Scalar("select note from doc_header where link = 811"));
@@ -297,7 +291,7 @@ namespace SmartBudget.Tests
 
             new EditDocument().Execute(new object[] { "811", Schema(Needs), null });
             FormDocument request = Opened();
-            WhenShown<FormDocument>(() => Click(request, "BUTTON_NEW_PAYMENT"),
+            WhenShown<FormDocument>(() => ActionsTests.Click(request, "BUTTON_NEW_PAYMENT"),
                                     f => { Assert.Equal(320, f.Width); Assert.Equal("Платежное поручение (новый)", f.Text); f.Close(); });
             request.Close();
 
@@ -331,7 +325,7 @@ namespace SmartBudget.Tests
             FormDocument form = Opened();
             try
             {
-                ActionsTests.WhenShown<FormAdditionalEntries>(() => Click(form, "BUTTON_ADD_ATTR"), f =>
+                ActionsTests.WhenShown<FormAdditionalEntries>(() => ActionsTests.Click(form, "BUTTON_ADD_ATTR"), f =>
                 {
                     var rows = ((UltraDataSource)ActionsTests.Field<UltraGrid>(f, "ultraGrid").DataSource).Rows.Cast<UltraDataRow>().ToArray();
                     rows.Single(r => (string)r[0] == "Обоснование")[1] = "Картриджи на полугодие";
@@ -340,7 +334,7 @@ namespace SmartBudget.Tests
                 }, f => ActionsTests.Field<UltraGrid>(f, "ultraGrid").DataSource != null);
                 Assert.Equal("Картриджи на полугодие", Field(form, "EDIT_DOC_NOTE").Text);
                 Assert.Equal("02.05.2024", Field(form, "EDIT_DOC_DATE_PLAN").Text);
-                Click(form, "BUTTON_SAVE_SERVER");
+                ActionsTests.Click(form, "BUTTON_SAVE_SERVER");
                 Assert.Equal(1, Protocol());
                 Assert.Equal("Картриджи на полугодие", Scalar("select note from doc_header where link = 811"));
                 Assert.Equal(new DateTime(2024, 5, 2), Scalar("select date_plan from doc_header where link = 811"));
@@ -375,11 +369,11 @@ namespace SmartBudget.Tests
                 plan.Text = "02.01.2030";
                 var grid = All(form).OfType<DataGridView>().Single(g => g.Name == "GRID_BASIS");
                 grid.Focus();
-                Click(form, "BUTTON_ADD_LINE");
+                ActionsTests.Click(form, "BUTTON_ADD_LINE");
                 Type(grid, 0, "NAME", "Письмо");
                 Type(grid, 0, "BDATE", "05.02.2024");
                 Assert.Equal("05.02.2024", grid.Rows[0].Cells["BDATE"].FormattedValue);
-                Click(form, "BUTTON_SAVE_SERVER");
+                ActionsTests.Click(form, "BUTTON_SAVE_SERVER");
                 Assert.Equal(1, Protocol());
                 Assert.Equal(new DateTime(2030, 1, 2), Scalar("select date_plan from doc_header where link = 811"));
                 Assert.Equal(new DateTime(2024, 2, 5), Scalar("select bdate from doc_rows where link_up = 811 and calias = 'basis'"));

@@ -36,12 +36,6 @@ namespace SmartBudget.Tests
             return form;
         }
 
-        /// <summary>Нажатие инструмента панели журнала, как щелчок пользователя (журнал затем обновляет число документов)</summary>
-        private static void Click(FormDocList form, string key)
-        {
-            ActionsTests.ToolClick(form, key);
-        }
-
         private static string[] Checked(FormDocList form)
         {
             return Grid(form).Rows.Cast<UltraGridRow>().Where(r => UltraGridCellIsTrue(r.Cells["checked"].Text))

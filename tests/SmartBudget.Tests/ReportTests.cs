@@ -184,7 +184,7 @@ namespace SmartBudget.Tests
                 UltraGrid grid = EdeTests.Grid(form);
                 grid.ActiveRow = grid.Rows.Cast<UltraGridRow>().First(r => r.Cells["link"].Text == "800");
                 string report = null;
-                EdeTests.Dialogs(() => EdeTests.Click(form, "BUTTON_PRINT_DOC"), dialog =>
+                EdeTests.Dialogs(() => ActionsTests.Click(form, "BUTTON_PRINT_DOC"), dialog =>
                 {
                     if (!(dialog is FormReport)) return false;
                     report = ((FormReport)dialog).ReportFile;
