@@ -182,14 +182,14 @@ namespace SmartBudget.Tests
             grid.Focus();
             Application.DoEvents();
             grid.Rows[1].Selected = true;   // выделение строки ее заголовком; текущая ячейка — в первой строке
-            Run<DelLine>(form);
+            ActionsTests.Click(form, "BUTTON_DEL_LINE");
             Assert.Equal(new[] { "Бумага А4, пачка" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value.ToString()));
-            Run<AddLine>(form);
+            ActionsTests.Click(form, "BUTTON_ADD_LINE");
             Assert.Equal(2, form.Document.GetRowCount("spec"));
             grid.CurrentCell = grid.Rows[1].Cells[0];
             grid.BeginEdit(true);   // строка удаляется во время правки ячейки
             grid.EditingControl.Text = "Ручка гелевая";
-            Run<DelLine>(form);
+            ActionsTests.Click(form, "BUTTON_DEL_LINE");
             Assert.False(grid.IsCurrentCellInEditMode);
             Assert.Equal(1, form.Document.GetRowCount("spec"));
             form.Close();

@@ -82,7 +82,7 @@ namespace SmartBudget.Tests
                 date2.Value = new DateTime(2024, 3, 31);
                 var otbor = form.Controls.OfType<TableLayoutPanel>().Single().Controls.OfType<TextBox>().Last();
                 otbor.Text = RazdelLink("0100") + "," + RazdelLink("0500");
-                new LanvoNo.SmartBudget.Plugins.PrintReport().Execute(new object[] { form });
+                ActionsTests.Click(form, "BUTTON_PRINT_REPORT");
 
                 Assert.True(File.Exists(form.ReportFile), form.ReportFile);
                 // Группировка "По разделам": отбор 0100 и 0500, период по 31.03 (строка 0500 за апрель не входит)
@@ -159,7 +159,7 @@ namespace SmartBudget.Tests
                 Assert.Equal("Отчет [SQUERY_GOS_NEED_PRINT]", form.Text);
                 // заявки 1 и 2 выбирает период отчета: заявка 3 — от 02.04.2024
                 form.Controls.OfType<TableLayoutPanel>().Single().Controls.OfType<DateTimePicker>().Last().Value = new DateTime(2024, 3, 31);
-                new LanvoNo.SmartBudget.Plugins.PrintReport().Execute(new object[] { form });
+                ActionsTests.Click(form, "BUTTON_PRINT_REPORT");
 
                 string[] numbers = Column(form.ReportFile, 0), notes = Column(form.ReportFile, 4);
                 Assert.Equal("Заявки на закупку", numbers[0]);
