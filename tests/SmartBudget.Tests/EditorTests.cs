@@ -140,6 +140,13 @@ namespace SmartBudget.Tests
             Assert.False(ObjectManager.IsCached(new Document(schema, local, null)));
             Assert.Equal(25m, Convert.ToDecimal(Scalar("select summa from doc_header where link = " + doc.Link)));
             Assert.Equal("Скрепки", Scalar("select name from doc_rows where link_up = " + doc.Link));
+            // сумма строки следует за количеством; форма показывает сохраненное сервером
+            ActionsTests.Click(form, "BUTTON_KOL_ALL");
+            ActionsTests.Click(form, "BUTTON_SAVE_SERVER");
+            Assert.Equal(1, Protocol());
+            Assert.Equal(2.5m, Convert.ToDecimal(Scalar("select summa from doc_rows where link_up = " + doc.Link)));
+            Assert.Equal("2,50", Field(form, "EDIT_DOC_SUMMA").Text);
+            Assert.Equal(2.5m, Convert.ToDecimal(grid.Rows[0].Cells["SUMMA"].Value));
             Assert.Equal(true, Run<ExecuteDocument>(form));
             Assert.True(form.IsDisposed);
             Scalar("delete from doc_rows where link_up = " + doc.Link + "; delete from doc_header where link = " + doc.Link);

@@ -79,12 +79,12 @@ namespace SmartBudget.Tests
                 ActionsTests.All(form).OfType<ListView>().Single().Items.Cast<ListViewItem>()
                     .Single(i => ((IDocumentProperty)i.Tag).PropertyCode == "DOC_PRINT_COPIES").Selected = true;
                 List<string> seen = ActionsTests.Dialogs(() => ActionsTests.Press(form, "Изменить..."),
-                    d => { ActionsTests.All(d).OfType<TextBox>().Single().Text = "abc"; ActionsTests.Press(d, "Сохранить"); },
+                    d => { ActionsTests.All(d).OfType<TextBox>().Single().Text = "2,5"; ActionsTests.Press(d, "Сохранить"); },
                     d => ActionsTests.Press(d, "OK"),
                     d =>
                     {
                         TextBox value = ActionsTests.All(d).OfType<TextBox>().Single();
-                        Assert.Equal("abc", value.Text);
+                        Assert.Equal("2,5", value.Text);
                         value.Text = "3";
                         ActionsTests.Press(d, "Сохранить");
                     });

@@ -85,8 +85,7 @@ on conflict (code) do nothing;
 -- Отчеты навигатора: переменные отчетов (код SQUERY_*/QUERY_*)
 insert into dbo.object_var (object, code, name, orders)
 select dbo.obj_id('SQUERY_USER'), x.code, x.name, x.orders
-from (values ('SQUERY_BUDGET_EXEC', 'Исполнение бюджета', 1),
-             ('QUERY_PAYMENT_REESTR', 'Реестр платежных поручений', 2)) x(code, name, orders)
+from (values ('SQUERY_BUDGET_EXEC', 'Исполнение бюджета', 1)) x(code, name, orders)
 where not exists (select 1 from dbo.object_var v where v.code = x.code);
 
 -- Дерево навигатора
@@ -107,7 +106,7 @@ begin
     insert into dbo.gate (link_up, name, orders) values (root, 'Отчеты', 3) returning link into reps;
     insert into dbo.gate (link_up, name, object_var, orders)
     select reps, v.name, v.link, v.orders from dbo.object_var v
-    where v.code in ('SQUERY_BUDGET_EXEC', 'QUERY_PAYMENT_REESTR');
+    where v.code = 'SQUERY_BUDGET_EXEC';
 
     insert into dbo.gate (link_up, name, orders) values (root, 'Обмен', 4) returning link into eod;
     insert into dbo.gate (link_up, name, object, orders) values

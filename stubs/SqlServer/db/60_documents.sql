@@ -588,9 +588,9 @@ begin
                         using v, rowlink;
                 end loop;
             end loop;
-            -- сумма строки = количество * цена, если не задана
+            -- сумма строки = количество * цена, если оба заданы
             update dbo.doc_rows r set summa = round(r.kol * r.price, 2)
-             where r.link_up = nlink and r.calias = a.calias and r.summa is null and r.kol is not null and r.price is not null;
+             where r.link_up = nlink and r.calias = a.calias and r.kol is not null and r.price is not null;
         end if;
     end loop;
     -- вычисляемая сумма шапки (поле SUMMA только для чтения) — сумма строк

@@ -52,6 +52,9 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         {
             foreach (ColumnDescription cd in Schema.ControlsList)
             {
+                // привязка поля (в Mono) записывает показанное значение обратно и оставляет строку в правке,
+                // тогда значение, записанное в строку следом, другим полям не показывается
+                GetTable(cd.Alias).Rows[0].EndEdit();
                 if (Misc.IsStringsEqual(cd.ObjCode, ACCOUNT_CODE))
                     SetValue(new DataCoordinates(cd.Alias, ValueField(cd)), budgetMode);
                 else if (Misc.IsStringsEqual(cd.ObjCode, CORRECTION_CODE))

@@ -141,7 +141,7 @@ namespace LanvoNo.SmartBudget.Settings
                 string newValue = result();
                 decimal number;
                 if ((PropertyDescription[2] == "NUMERIC" || PropertyDescription[2] == "INT" || PropertyDescription[2] == "SMALLINT")
-                    && newValue != "" && !decimal.TryParse(newValue.Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out number))
+                    && newValue != "" && !decimal.TryParse(newValue.Replace(',', '.'), PropertyDescription[2] == "NUMERIC" ? NumberStyles.Number : NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
                 {
                     MessageBox.Show("Значение должно быть числом.", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     continue;

@@ -267,6 +267,9 @@ namespace LanvoNo.SmartBudget.DocumentClasses
                 m_link = result.Ln;
                 m_isCacheable = false;
                 SetValue(new DataCoordinates(Schema.ResolveAlias("1"), "LINK"), int.Parse(m_link));
+                // форма показывает документ, как его сохранил сервер (вычисленные суммы), как при открытии
+                if (GetFromWebService(srv.Service).S)
+                    RefreshView();
                 if (m_owner != null && oldLink.StartsWith("-"))
                     m_owner.UpdateSavedLinks(new[] { new[] { oldLink, m_link } });
                 AddToList();
