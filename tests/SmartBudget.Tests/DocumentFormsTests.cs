@@ -84,29 +84,6 @@ namespace SmartBudget.Tests
         #endregion
 
         [Fact]
-        public void BudgetModeButtonShowsSavedAccountAndCorrectionAndWritesEditedBack()
-        {
-            var schema = new DocumentSchema("DOCUMENTS_0401060");
-            Assert.NotNull(ObjectManager.PrepareManager(schema).Load());
-            new EditDocument().Execute(new object[] { "800", schema, null });
-            Application.DoEvents();
-            FormDocument form = Application.OpenForms.OfType<FormDocument>().Last();
-            Dialog<FormBudgetMode>(() => ActionsTests.Click(form, "BUTTON_BUDGET_MODE"),
-                f => Find<TextBox>(f, "column_doc_budg_account") != null, f =>
-                {
-                    TextBox account = Find<TextBox>(f, "column_doc_budg_account");
-                    Assert.Equal("40201810000000000001", account.Text);
-                    Assert.Equal("0", Find<TextBox>(f, "column_doc_budg_ccorr").Text);
-                    account.Text = "40201810000000000002";
-                    Find<TextBox>(f, "column_doc_budg_ccorr").Text = "1";
-                    ActionsTests.Click(f, "saveTool");
-                });
-            Assert.Equal("40201810000000000002", Text(form.Document, "doc", "BACCOUNT"));
-            Assert.Equal("1", Text(form.Document, "doc", "BCORR"));
-            form.Close();
-        }
-
-        [Fact]
         public void ShowBKSelectsPartsOfCurrentCodeAndWritesChosenCodeIntoRowOrNewRow()
         {
             Document doc = Load("DOCUMENTS_GOS_NEED", "810");

@@ -51,7 +51,7 @@ namespace SmartBudget.Tests
             return result;
         }
 
-        private static TextBox Field(FormDocument form, string objCode)
+        private static TextBox Field(Form form, string objCode)
         {
             return All(form).OfType<TextBox>().Single(t => t.Name == objCode);
         }
@@ -351,6 +351,25 @@ namespace SmartBudget.Tests
                 Scalar("update doc_header set note = 'Картриджи для принтеров', date_plan = '2024-04-01' where link = 811");
                 form.Close();
             }
+        }
+
+        [Fact]
+        public void BudgetModeButtonShowsSavedAccountAndCorrectionAndWritesEditedBack()
+        {
+            new EditDocument().Execute(new object[] { "800", Schema(Payments), null });
+            FormDocument form = Opened();
+            ActionsTests.WhenShown<FormBudgetMode>(() => ActionsTests.Click(form, "BUTTON_BUDGET_MODE"), f =>
+            {
+                TextBox account = Field(f, "column_doc_budg_account");
+                Assert.Equal("40201810000000000001", account.Text);
+                Assert.Equal("0", Field(f, "column_doc_budg_ccorr").Text);
+                account.Text = "40201810000000000002";
+                Field(f, "column_doc_budg_ccorr").Text = "1";
+                ActionsTests.Click(f, "saveTool");
+            }, f => All(f).OfType<TextBox>().Any(t => t.Name == "column_doc_budg_account"));
+            Assert.Equal("40201810000000000002", form.Document.GetText(new DataCoordinates("doc", "BACCOUNT")));
+            Assert.Equal("1", form.Document.GetText(new DataCoordinates("doc", "BCORR")));
+            form.Close();
         }
 
         /// <summary>Ввод текста в ячейку грида, как с клавиатуры: правка ячейки и ее окончание</summary>
