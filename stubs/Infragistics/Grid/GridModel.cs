@@ -610,9 +610,9 @@ namespace Infragistics.Win.UltraWinGrid
         {
             if (IsCheckBox) return ToBool(v) ? "True" : "False";
             if (v == null || v is DBNull) return column.NullText ?? "";
-            if (StyleResolved == ColumnStyle.Date && v is DateTime) return ((DateTime)v).ToShortDateString();
             var f = v as IFormattable;
             if (f != null && !string.IsNullOrEmpty(column.Format)) return f.ToString(column.Format, CultureInfo.CurrentCulture);
+            if (v is DateTime) return ((DateTime)v).ToShortDateString();
             return Convert.ToString(v, CultureInfo.CurrentCulture);
         }
 
