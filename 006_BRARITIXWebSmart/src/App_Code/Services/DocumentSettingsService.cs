@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Text;
 using LanvoNo.SmartBudget.WelraLor;
 using Microsoft.ApplicationBlocks.Data;
@@ -350,7 +351,7 @@ namespace LanvoNo.SmartBudget.Services
                 foreach (DataRow op in rows.FindAll(x => x["PARENT"] == DBNull.Value))
                 {
                     string cond = ItemSql(rows, op["LINK"].ToString(), "and");
-                    sql.AppendFormat("\n  when {0} then '{1}'", cond == "" ? "1 = 1" : cond, op["OPCODE"]);
+                    sql.AppendFormat("\n  when {0} then {1}", cond == "" ? "1 = 1" : cond, Q(op["OPCODE"].ToString()));
                 }
                 sql.Append("\nend");
                 Exec(connectionString, string.Format("exec AUTOMAT_SET_SQL @nAutomat = {0}, @cSql = {1}", int.Parse(automatLink), Q(sql.ToString())));
@@ -373,9 +374,11 @@ namespace LanvoNo.SmartBudget.Services
                     if (func == "= Пусто") parts.Add(field + " is null");
                     else if (func == "= Не пусто") parts.Add(field + " is not null");
                     else if (r["FTYPE"].ToString() == "Справочник")
-                        parts.Add(string.Format("{0} {1} ({2})", field, func == "=" ? "in" : "not in", r["CHECKS"]));
+                        parts.Add(string.Format("{0} {1} ({2})", field, func == "=" ? "in" : "not in", string.Join(",", Array.ConvertAll(r["CHECKS"].ToString().Split(','), Q))));
+                    else if (Array.IndexOf(new[] { "=", "<>", "<", "<=", ">", ">=" }, func) < 0)
+                        throw new ArgumentException(string.Format("Недопустимая функция условия '{0}'", func));
                     else parts.Add(string.Format("{0} {1} {2}", field, func,
-                        r["FTYPE"].ToString() == "Строка" ? Q(r["VALUE"].ToString()) : r["VALUE"].ToString()));
+                        r["FTYPE"].ToString() == "Строка" ? Q(r["VALUE"].ToString()) : decimal.Parse(r["VALUE"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture)));
                 }
                 else
                 {

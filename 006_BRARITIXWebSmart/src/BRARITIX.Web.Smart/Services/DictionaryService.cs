@@ -73,7 +73,7 @@ namespace LanvoNo.SmartBudget.Services
                table.Load( reader );
                ds.Tables.Add( table );
             }
-            while (!reader.IsClosed && reader.Read());
+            while (!reader.IsClosed);
 
             if (schemaTable != null)
             {
@@ -203,13 +203,13 @@ namespace LanvoNo.SmartBudget.Services
                default:
                    commandString = string.Format("GET_DOC_LIST @cObjCode = '{0}'", SqlCommon.EscapeSqlString(dictionaryCode));
                    if (!Misc.IsStringEmpty(sFields))
-                       commandString += string.Format(", @cFields='{0}'", sFields);
+                       commandString += string.Format(", @cFields='{0}'", SqlCommon.EscapeSqlString(sFields));
 
                    if (!Misc.IsStringEmpty(sFrom))
-                       commandString += string.Format(", @cFrom='{0}'", sFrom);
+                       commandString += string.Format(", @cFrom='{0}'", SqlCommon.EscapeSqlString(sFrom));
 
                    if (!Misc.IsStringEmpty(sWhere))
-                       commandString += string.Format(", @cWhere='{0}'", sWhere);
+                       commandString += string.Format(", @cWhere='{0}'", SqlCommon.EscapeSqlString(sWhere));
                    if (!Misc.IsStringEmpty(refDocCode))
                        commandString += string.Format(", @cDocRefCode='{0}'", SqlCommon.EscapeSqlString(refDocCode));
 

@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Data;
+using System.Data.SqlClient;
 
 using Microsoft.ApplicationBlocks.Data;
 
@@ -85,14 +86,15 @@ namespace LanvoNo.SmartBudget.Services
             // устанавливаем данные
             string cmd = "create table #TMP_INS_LINKS (record int)";
             if (!Misc.IsStringEmpty( newValue ))
-               cmd += string.Format( "  insert into #TMP_INS_LINKS (record)values({0})", newValue );
+               cmd += "  insert into #TMP_INS_LINKS (record)values(@newValue)";
 
             cmd += "create table #TMP_DEL_LINKS (record int)";
             if (!Misc.IsStringEmpty( oldValue ))
-               cmd += string.Format( "  insert into #TMP_DEL_LINKS (record)values({0})", oldValue );
+               cmd += "  insert into #TMP_DEL_LINKS (record)values(@oldValue)";
 
             cmd += " execute SET_TFD 'NASTR_DEFAULT_PERSONAL_ACCOUNT', 'USED_VALUES_02','DICTIONARY_PERSONAL_ACCOUNT', @nUser =" + rows[0]["UID"];
-            SqlHelper.ExecuteNonQuery( connectionString, CommandType.Text, cmd, cmdTimeOut );
+            SqlHelper.ExecuteNonQuery( connectionString, CommandType.Text, cmd, cmdTimeOut,
+                                       new SqlParameter( "@newValue", (object)newValue ?? DBNull.Value ), new SqlParameter( "@oldValue", (object)oldValue ?? DBNull.Value ) );
 
             return new ServerQueryResult( null, true );
          }
