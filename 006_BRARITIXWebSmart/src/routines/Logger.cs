@@ -22,7 +22,7 @@ namespace LanvoNo.SmartBudget.Services
 
         private Logger()
         {
-            XmlConfigurator.Configure(new FileInfo( HttpContext.Current.Server.MapPath("log.config")));
+            XmlConfigurator.Configure(new FileInfo( HttpContext.Current.Server.MapPath("~/log.config")));
             log = LogManager.GetLogger("SmartBudget.Logging");
         }
 

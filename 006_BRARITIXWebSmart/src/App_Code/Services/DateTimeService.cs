@@ -43,6 +43,7 @@ namespace LanvoNo.SmartBudget.Services
             
             try
             {
+                bool saved = true;
                 string[] parts = clientDateTimes.Split('$');
                 foreach (string part in parts)
                 {
@@ -51,15 +52,15 @@ namespace LanvoNo.SmartBudget.Services
                     {                        
                         switch(nameValuePair[0])
                         {
-                            case "current": SqlCommon.SetObjectPropertyValue(connectionString, "NASTR_RASH_DATE", "DATE_VALUE", nameValuePair[1]); break;
-                            case "begin": SqlCommon.SetObjectPropertyValue(connectionString, "NASTR_BEGIN_DATE", "DATE_VALUE", nameValuePair[1]); break;
-                            case "end": SqlCommon.SetObjectPropertyValue(connectionString, "NASTR_END_DATE", "DATE_VALUE", nameValuePair[1]); break;
-                            case "cded": SqlCommon.SetObjectPropertyValue(connectionString, "NASTR_RASH_CHANGE_DATE", "BIT_VALUE", nameValuePair[1]); break;
-                            case "list": SqlCommon.SetObjectPropertyValue(connectionString, "NASTR_SHOW_DOC_SPISOK", "CASE_VALUE", nameValuePair[1]); break;
+                            case "current": saved &= SqlCommon.SetObjectPropertyValue(connectionString, "NASTR_RASH_DATE", "DATE_VALUE", nameValuePair[1]); break;
+                            case "begin": saved &= SqlCommon.SetObjectPropertyValue(connectionString, "NASTR_BEGIN_DATE", "DATE_VALUE", nameValuePair[1]); break;
+                            case "end": saved &= SqlCommon.SetObjectPropertyValue(connectionString, "NASTR_END_DATE", "DATE_VALUE", nameValuePair[1]); break;
+                            case "cded": saved &= SqlCommon.SetObjectPropertyValue(connectionString, "NASTR_RASH_CHANGE_DATE", "BIT_VALUE", nameValuePair[1]); break;
+                            case "list": saved &= SqlCommon.SetObjectPropertyValue(connectionString, "NASTR_SHOW_DOC_SPISOK", "CASE_VALUE", nameValuePair[1]); break;
                         }                        
                     }
                 }
-                return new ServerQueryResult(null, true);
+                return saved ? new ServerQueryResult(null, true) : new ServerQueryResult(null, false, string.Empty, "Не удалось сохранить даты");
             }
             catch(Exception ex)
             {

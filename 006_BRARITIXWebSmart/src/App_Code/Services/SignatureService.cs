@@ -174,7 +174,8 @@ namespace LanvoNo.SmartBudget.Services
                     try
                     {
                         string text;
-                        texts.TryGetValue(ids[i], out text);
+                        if (!texts.TryGetValue(ids[i], out text) && !isPrimary)
+                            throw new ApplicationException("Текст документа для проверки подписи не найден.");
                         X509Certificate2 cert;
                         string status = VerifySignature(signatures[i], isPrimary ? null : text, checkMode, revoked, out cert);
                         signer = cert.GetNameInfo(X509NameType.SimpleName, false);

@@ -51,6 +51,8 @@ namespace LanvoNo.SmartBudget.Services
             {
                 if (bkValues == null || bkValues.Length != 6)
                     return new ServerQueryResult(null, false, "Ошибка вычисления росписи", "Неверное число параметров БК");
+                if (Misc.IsStringEmpty(docLink))
+                    docLink = "0";
 
                 string cmd;
                 string cmdDraft;
@@ -189,6 +191,8 @@ namespace LanvoNo.SmartBudget.Services
             {
                 if (bkValues == null || bkValues.Length != 6)
                     return new ServerQueryResult(null, false, "Ошибка вычисления росписи", "Неверное число параметров БК");
+                if (Misc.IsStringEmpty(docLink))
+                    docLink = "0";
 
                 string cmd;
                 string cmdDraft;

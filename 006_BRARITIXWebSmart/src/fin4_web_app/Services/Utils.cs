@@ -116,7 +116,7 @@ namespace LanvoNo.SmartBudget.Services
                 SqlConnectionStringBuilder connection = new SqlConnectionStringBuilder(connectionString);
                 return connection.UserID;
             }
-            catch (FormatException fex)
+            catch (Exception fex)
             {
                 Logger.Error(@"Неверный формат строки подключения", fex);
                 return "";

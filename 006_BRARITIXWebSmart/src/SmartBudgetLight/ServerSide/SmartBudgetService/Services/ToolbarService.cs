@@ -15,7 +15,7 @@ namespace LanvoNo.SmartBudget.Services
             bool hasLink = !Misc.IsStringEmpty(nLink);
             if (hasLink)
             {
-                sql = string.Format("DECLARE @nLinkObjVar varchar SELECT @nLinkObjVar = object_var " +
+                sql = string.Format("DECLARE @nLinkObjVar varchar(255) SELECT @nLinkObjVar = object_var " +
                     " FROM gate WHERE link = @nLink exec {0}, @nLinkObjVar", sql);
             }
             Logger.Debug(string.Format("Запрос тулбара [{0}]  {1}", sql, Utils.GetConnParams(connectionString)));
