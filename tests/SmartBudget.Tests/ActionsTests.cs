@@ -384,5 +384,45 @@ namespace SmartBudget.Tests
             register.Close();
             form.Close();
         }
+
+        [Fact]
+        public void PluginWithAnotherAttributeIsRunWithItsParameters()
+        {
+            File.Copy(typeof(ActionsTests).Assembly.Location, Path.Combine(Application.StartupPath, "TestPlugins.dll"), true);
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += delegate { Form box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal); if (box != null) box.Close(); };
+            timer.Start();
+            try { Assert.Equal("Бюджет", Utils.ExecutePlugin("TestPlugins.DescribedPlugin()", "", (name, key, args) => name == "title" ? "Бюджет" : null)); }
+            finally { timer.Stop(); }
+        }
+
+        [Fact]
+        public void TabOrderGoesByRowsIntoPanels()
+        {
+            var form = new Form();
+            var panel = new Panel { Top = 40, Height = 100 };
+            var lower = new TextBox { Top = 50 };
+            var upper = new TextBox { Top = 10 };
+            panel.Controls.AddRange(new Control[] { lower, upper });
+            form.Controls.Add(panel);
+            form.Show();
+            Utils.BuildTabOrder(form);
+            Assert.True(upper.TabIndex < lower.TabIndex);
+            form.Close();
+        }
+    }
+}
+
+namespace LanvoNo.SmartBudget.Plugins
+{
+    /// <summary>Плагин теста: другой атрибут перед CallParameters</summary>
+    [System.ComponentModel.Description("Плагин теста")]
+    [CallParameters("title")]
+    public class DescribedPlugin : IPluginInterface
+    {
+        public object Execute(object[] callParameters)
+        {
+            return callParameters[0];
+        }
     }
 }

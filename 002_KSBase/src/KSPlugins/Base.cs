@@ -34,18 +34,20 @@ namespace LanvoNo.SmartBudget.KSBase
 
 				if (System.IO.File.Exists(ini))
 				{
-					StreamReader sr = File.OpenText(ini);
-					string str;
-					while((str = sr.ReadLine())!=null)
+					using (StreamReader sr = File.OpenText(ini))
 					{
-						if (str.IndexOf("[Cells]") == -1)
+						string str;
+						while((str = sr.ReadLine())!=null)
 						{
-							// Передача активной ячейки в переменную
-							objRngOld = objWS.get_Range(str.Split('=')[0], objMissing);
-							objRngOld.Value2 = str.Split('=')[1];
+							if (str.IndexOf("[Cells]") == -1)
+							{
+								// Передача активной ячейки в переменную
+								objRngOld = objWS.get_Range(str.Split('=')[0], objMissing);
+								objRngOld.Value2 = str.Split('=')[1];
+							}
 						}
+						sr.Close();
 					}
-					sr.Close();
 				}
 				else
 				{

@@ -72,7 +72,7 @@ namespace LanvoNo.SmartBudget.Classes
 					ClientLogger.Error(string.Format("Ошибка инициализации считывателя платежек. {0}", GetErrorStrS(((int) result))));
 					PaymentScanner.HardwareBeep(3);
 				}
-				PaymentScanner.m_delegatesInitialized = true;
+				PaymentScanner.m_delegatesInitialized = result == 0;
 				return result;
 			}
 			return 0;
@@ -121,7 +121,8 @@ namespace LanvoNo.SmartBudget.Classes
 				errCode = PaymentScanner.GetVersion(realCount, buffer, ref realCount);
 				if (errCode == 9)
 				{
-					buffer.Length *= 2;
+					realCount *= 2;
+					buffer = new StringBuilder(realCount);
 				}
 			}
 			while (errCode == 9);

@@ -60,7 +60,7 @@ namespace LanvoNo.SmartBudget.KSBase
 				columnName = row["ColumnName"].ToString().ToLower();
 				providerType = (SqlDbType) row["ProviderType"];
 				columnSize = (int) row["ColumnSize"];
-				if (providerType == SqlDbType.VarChar || providerType == SqlDbType.Char)
+				if (providerType == SqlDbType.VarChar || providerType == SqlDbType.Char || providerType == SqlDbType.NVarChar || providerType == SqlDbType.NChar)
 				{
 					this.m_columnTypes.Add(columnName, string.Format("{0}({1})", providerType, columnSize));
 				}

@@ -281,7 +281,7 @@ namespace LanvoNo.SmartBudget.Classes
 
                 return null;
             }
-            switch (objcode.Substring(0, 8))
+            switch (objcode.Length < 8 ? objcode : objcode.Substring(0, 8))
             {
                 case "MENU_BAR":
                     return CreateToolBase(UToolsType.Button, objcode, title, null);

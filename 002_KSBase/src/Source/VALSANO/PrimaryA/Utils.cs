@@ -261,7 +261,7 @@ namespace LanvoNo.SmartBudget.KSBase
             {
                 foreach (Control childControl in control.Controls)
                 {
-                    if (childControl.CanSelect && (childControl.Visible) &&
+                    if ((childControl.CanSelect || childControl.HasChildren) && (childControl.Visible) &&
                        (childControl.Width != 0) && (childControl.Height != 0))
                     {
                         allControls.Add(childControl);
@@ -319,8 +319,8 @@ namespace LanvoNo.SmartBudget.KSBase
 
                 try
                 {
-                    object[] attributes = iface.GetType().GetCustomAttributes(false);
-                    CallParametersAttribute callParameters = attributes[0] as CallParametersAttribute;
+                    object[] attributes = iface.GetType().GetCustomAttributes(typeof(CallParametersAttribute), false);
+                    CallParametersAttribute callParameters = attributes.Length > 0 ? attributes[0] as CallParametersAttribute : null;
 
                     if (callParameters == null)
                     {

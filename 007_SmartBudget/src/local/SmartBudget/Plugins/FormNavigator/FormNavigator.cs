@@ -330,8 +330,8 @@ namespace LanvoNo.SmartBudget.Forms
 
             try
             {
-                object[] attributes = pluginObject.GetType().GetCustomAttributes(false);
-                var parms = attributes[0] as CallParametersAttribute;
+                object[] attributes = pluginObject.GetType().GetCustomAttributes(typeof(CallParametersAttribute), false);
+                var parms = attributes.Length > 0 ? attributes[0] as CallParametersAttribute : null;
 
                 if (parms == null)
                 {

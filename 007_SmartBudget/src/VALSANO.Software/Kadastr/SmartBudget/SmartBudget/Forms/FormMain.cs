@@ -220,9 +220,9 @@ namespace LanvoNo.SmartBudget.Forms
 
             try
             {
-                var attrs = pi.GetType().GetCustomAttributes(false);
+                var attrs = pi.GetType().GetCustomAttributes(typeof(CallParametersAttribute), false);
 
-                var params1 = attrs[0] as CallParametersAttribute;
+                var params1 = attrs.Length > 0 ? attrs[0] as CallParametersAttribute : null;
 
                 if (params1 == null)
                 {
