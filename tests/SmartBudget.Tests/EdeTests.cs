@@ -170,6 +170,34 @@ namespace SmartBudget.Tests
         }
 
         [Fact]
+        public void BudgetScheduleFileWithTwoRecordsKeepsNamesEndingInRecordCodes()
+        {
+            string num = Unique();
+            string file = WriteFile("BR1", "FK|2007.07|Финорган|2006.02|",
+                Line("RL", 17, 4, num, 5, "01.02.2024", 8, "Дирекция AUTO"),
+                Line("RLST", 24, 1, "901", 10, "100"),
+                Line("RL", 17, 4, num + "1", 5, "01.02.2024", 8, "Портал URL"),
+                Line("RLST", 24, 1, "902", 10, "200"));
+            DataTable list = GetList(file, out _);
+            Assert.Equal(new[] { "Дирекция AUTO", "Портал URL" }, list.Rows.Cast<DataRow>().Select(r => (string)r["Корреспондент"]).ToArray());
+            Assert.Equal(new[] { 100m, 200m }, list.Rows.Cast<DataRow>().Select(r => (decimal)r["Сумма"]).ToArray());
+        }
+
+        [Fact]
+        public void TableSchemaCreatesUnicodeTextColumnsWithTheirLength()
+        {
+            using (var c = new SqlConnection(Server.Budget))
+            {
+                c.Open();
+                DataTable schema;
+                using (SqlDataReader r = new SqlCommand("select cast(N'Ромашка' as nvarchar(20)) as name", c).ExecuteReader())
+                    schema = r.GetSchemaTable();
+                schema.TableName = "names";
+                Assert.Equal("CREATE TABLE #names ([name] NVarChar(20))", new TableSchema(schema).SqlScriptCreate);
+            }
+        }
+
+        [Fact]
         public void UnknownFormatIsRefused()
         {
             var ex = Assert.Throws<SmartException>(() => ParserBuilder.GetParser(WriteFile("PP1", "FK|2003.01|Банк||", "PP|1|")));

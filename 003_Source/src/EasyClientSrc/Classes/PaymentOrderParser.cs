@@ -51,7 +51,7 @@ namespace LanvoNo.SmartBudget.Classes
                         if (line.StartsWith("PP|"))
                         {
                             ppLink++;
-                            line = line.Replace("PP|", "");
+                            line = line.Substring("PP|".Length);
                             line = line.Remove(line.Length - 1, 1);
                             string[] s = line.Split('|');
                             switch (m_minFinVersion)
@@ -79,7 +79,7 @@ namespace LanvoNo.SmartBudget.Classes
                         if (line.StartsWith("PPST|"))
                         {
                             ppstLink++;
-                            line = line.Replace("PPST|", "");
+                            line = line.Substring("PPST|".Length);
                             line = line.Remove(line.Length - 1, 1);
                             string[] s = line.Split('|');
                             switch (m_minFinVersion)

@@ -60,7 +60,7 @@ namespace LanvoNo.SmartBudget.Classes
 
             string firstLine;
             using (StringReader sr = new StringReader(m_buffer))
-                firstLine = sr.ReadLine();
+                firstLine = sr.ReadLine() ?? "";
 
             if (firstLine.IndexOf("|2005.08|") != -1)
                 m_minFinVersion = 8;

@@ -44,11 +44,11 @@ namespace LanvoNo.SmartBudget.Classes
                 tmpBuffer = tmpBuffer.Replace("\n", "");
                 tmpBuffer = tmpBuffer.Replace("\r", "");
 
-                tmpBuffer = tmpBuffer.Replace("FROM|", "#FROM#|");
-                tmpBuffer = tmpBuffer.Replace("TO|", "#TO#|");
-                tmpBuffer = tmpBuffer.Replace("RL|", "#RL#|");
-                tmpBuffer = tmpBuffer.Replace("RLO|", "#RLO#|");
-                tmpBuffer = tmpBuffer.Replace("RLST|", "#RLST#|");
+                tmpBuffer = tmpBuffer.Replace("|FROM|", "|#FROM#|");
+                tmpBuffer = tmpBuffer.Replace("|TO|", "|#TO#|");
+                tmpBuffer = tmpBuffer.Replace("|RL|", "|#RL#|");
+                tmpBuffer = tmpBuffer.Replace("|RLO|", "|#RLO#|");
+                tmpBuffer = tmpBuffer.Replace("|RLST|", "|#RLST#|");
 
                 tmpBuffer = tmpBuffer.Replace("#FROM#", "\r\nFROM");
                 tmpBuffer = tmpBuffer.Replace("#TO#", "\r\nTO");
@@ -94,7 +94,7 @@ namespace LanvoNo.SmartBudget.Classes
                     if (line.StartsWith("RL|"))
                     {
                         linkRl++;
-                        line = line.Replace("RL|", "");
+                        line = line.Substring("RL|".Length);
                         line = line.Remove(line.Length - 1, 1);
                         string[] values = line.Split(new char[] { '|' });
                         StringBuilder localQuery = new StringBuilder();
@@ -103,7 +103,7 @@ namespace LanvoNo.SmartBudget.Classes
                         {
                             case 2:
                             case 8:
-                                localQuery.AppendFormat("insert #RL (link, PERIOD, TYPE_RL, VID_RL, NUMBER, DATE, DATE_EXEC, KOD_RBS, NAME_RBS, ACC_NUM, ACC_SEND, KOD_BP, NAME_BP, ACC_RCP, IST, YEAR_GOD, PRIM, VID_IZM) select {0}", linkRl);
+                                localQuery.AppendFormat("\r\n insert #RL (link, PERIOD, TYPE_RL, VID_RL, NUMBER, DATE, DATE_EXEC, KOD_RBS, NAME_RBS, ACC_NUM, ACC_SEND, KOD_BP, NAME_BP, ACC_RCP, IST, YEAR_GOD, PRIM, VID_IZM) select {0}", linkRl);
                                 break;
                         }
 
@@ -118,7 +118,7 @@ namespace LanvoNo.SmartBudget.Classes
                     if (line.StartsWith("RLO|"))
                     {
                         linkRlo++;
-                        line = line.Replace("RLO|", "");
+                        line = line.Substring("RLO|".Length);
                         line = line.Remove(line.Length - 1, 1);
                         string[] values = line.Split(new char[] { '|' });
                         StringBuilder localQuery = new StringBuilder();
@@ -144,7 +144,7 @@ namespace LanvoNo.SmartBudget.Classes
                     if (line.StartsWith("RLST|"))
                     {
                         linkRlst++;
-                        line = line.Replace("RLST|", "");
+                        line = line.Substring("RLST|".Length);
                         line = line.Remove(line.Length - 1, 1);
                         string[] values = line.Split(new char[] { '|' });
                         StringBuilder localQuery = new StringBuilder();

@@ -138,7 +138,7 @@ namespace LanvoNo.SmartBudget.Classes
                         {
                             lastPP++;
 
-                            line = line.Replace("PP|", "");
+                            line = line.Substring("PP|".Length);
                             line = line.Remove(line.Length - 1, 1);
                             values = line.Split('|');
 
@@ -218,13 +218,13 @@ namespace LanvoNo.SmartBudget.Classes
                         {
                             lastPPST++;
 
-                            line = line.Replace("PPST|", "");
+                            line = line.Substring("PPST|".Length);
                             line = line.Remove(line.Length - 1, 1);
                             values = line.Split('|');
 
                             switch (m_minFinVersion)
                             {
-                                case (1): case (2): case (6): case (8):
+                                case (1): case (2): case (6): case (7): case (8):
                                 case (12):
                                     builder.AppendFormat("insert #PPST (link,link_up,GLAVA,RAZDEL,STATIA,VID,E_KLASS,KKIVNF,KKIVF,ADD_KLASS,KOD_FIN,SUM_STR) " +
                                             "select {0}, {1}", lastPPST, lastPP);
