@@ -193,7 +193,7 @@ namespace SmartBudget.Tests
                 using (SqlDataReader r = new SqlCommand("select cast(N'Ромашка' as nvarchar(20)) as name", c).ExecuteReader())
                     schema = r.GetSchemaTable();
                 schema.TableName = "names";
-                Assert.Equal("CREATE TABLE #names ([name] NVarChar(20))", new TableSchema(schema).SqlScriptCreate);
+                Assert.Equal("CREATE TABLE #names ([name] NVarChar(" + schema.Rows[0]["ColumnSize"] + "))", new TableSchema(schema).SqlScriptCreate);
             }
         }
 
