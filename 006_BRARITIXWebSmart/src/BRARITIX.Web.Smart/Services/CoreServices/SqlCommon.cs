@@ -15,13 +15,13 @@ namespace LanvoNo.SmartBudget.Services
    public static class SqlCommon
    {
 
-      public static string GetScalar( string connectionString , string strComm )
+      public static string GetScalar( string connectionString , string strComm, params SqlParameter[] commandParameters )
       {
          object val = null;
 
          try
          {
-            val = SqlHelper.ExecuteScalar( connectionString, CommandType.Text, strComm, Utils.ExtSqlCmdTimeout(connectionString) );
+            val = SqlHelper.ExecuteScalar( connectionString, CommandType.Text, strComm, Utils.ExtSqlCmdTimeout(connectionString), commandParameters );
          }
          catch (SqlException ex)
          {
@@ -42,12 +42,12 @@ namespace LanvoNo.SmartBudget.Services
          return val!=null ? val.ToString() : null;
       }
 
-       public static ServerQueryResult ExecNonQuery( string connectionString, string command )
+       public static ServerQueryResult ExecNonQuery( string connectionString, string command, params SqlParameter[] commandParameters )
        {
            try
            {
                SqlHelper.ExecuteNonQuery( connectionString, CommandType.Text, command,
-                                          Utils.ExtSqlCmdTimeout( connectionString ) );
+                                          Utils.ExtSqlCmdTimeout( connectionString ), commandParameters );
 
                return new ServerQueryResult( null, true );
            }

@@ -42,7 +42,7 @@ public class NewReportService
          int cmdTimeout= Utils.ExtSqlCmdTimeout(connectionString);
 
       DataSet ds;
-      string repNum = SqlCommon.GetScalar(connectionString, String.Format("select object_var from gate where link={0}", gateLink));
+      string repNum = SqlCommon.GetScalar(connectionString, "select object_var from gate where link=@gateLink", new SqlParameter("@gateLink", gateLink));
       String variant = variant1;
       string user = SqlCommon.GetScalar(connectionString, String.Format("SELECT top 1 uid from s_users where loginame='{0}'", SqlText(user1)));
       string type = SqlCommon.GetScalar(connectionString, String.Format("SELECT top 1 code from s_objects where link=(select top 1 object FROM OBJECT_VAR WHERE CODE='{0}')", SqlText(squeryCode)));
@@ -231,7 +231,7 @@ public class NewReportService
         int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
       DataSet ds = new DataSet();
 
-      ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format("exec ISV_get_squery_variants {0},null,{1}", link, variant), cmdTimeout);
+      ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, "exec ISV_get_squery_variants @link,null,@variant", cmdTimeout, new SqlParameter("@link", link), new SqlParameter("@variant", variant));
       DataRow[] dr = ds.Tables[0].Select("obj_code='SQUERY_USER_VARIANT'");
       string varUserlink = dr[0]["users"].ToString();
       DataRow[] drowToBase = ds.Tables[0].Select("obj_code='SQUERY_USER_OTBOR' and users="+varUserlink);
@@ -267,7 +267,7 @@ public class NewReportService
       else
       {
           createUserOtborsForVariants(user, connectionString,link,variant);
-          ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format("exec ISV_get_squery_variants {0},null,{1}", link, variant), cmdTimeout);
+          ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, "exec ISV_get_squery_variants @link,null,@variant", cmdTimeout, new SqlParameter("@link", link), new SqlParameter("@variant", variant));
           drowToBase = ds.Tables[0].Select("obj_code='SQUERY_USER_OTBOR' and users=" + varUserlink);
           drowToUser = ds.Tables[0].Select("obj_code='SQUERY_USER_OTBOR' and users=" + user);
           foreach (DataRow dr1 in drowToBase)
@@ -324,19 +324,19 @@ public class NewReportService
     {
       DataSet ds;
       int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
-      ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format(
-                                    @"select value from object_var_values where link_up ={0} and property=(select top 1 link from s_objects where code='SQUERY_USER_VARIANT') and users={1}",
-                                     repNum, user), cmdTimeout);
+      ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text,
+                                    @"select value from object_var_values where link_up =@repNum and property=(select top 1 link from s_objects where code='SQUERY_USER_VARIANT') and users=@user",
+                                     cmdTimeout, new SqlParameter("@repNum", repNum), new SqlParameter("@user", user));
       if ((ds != null) && (ds.Tables.Count > 0) && (ds.Tables[0].Rows.Count > 0))
-        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
-                                    @"update object_var_values set value='{2}' where link_up ={0} and property=(select top 1 link from s_objects where code='SQUERY_USER_VARIANT') and users={1}",
-                                     repNum, user, SqlText(variant)),cmdTimeout);
+        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text,
+                                    @"update object_var_values set value=@variant where link_up =@repNum and property=(select top 1 link from s_objects where code='SQUERY_USER_VARIANT') and users=@user",
+                                     cmdTimeout, new SqlParameter("@repNum", repNum), new SqlParameter("@user", user), new SqlParameter("@variant", variant));
       else
         if ((ds != null) && (ds.Tables.Count > 0) && (ds.Tables[0].Rows.Count == 0))
-          SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
+          SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text,
                                       @"insert into object_var_values(link_up,property,users,value) 
-                                        select top 1 {0}, link,{1},'{2}' from s_objects where code='SQUERY_USER_VARIANT'",
-                                      repNum, user, SqlText(variant)),cmdTimeout);
+                                        select top 1 @repNum, link,@user,@variant from s_objects where code='SQUERY_USER_VARIANT'",
+                                      cmdTimeout, new SqlParameter("@repNum", repNum), new SqlParameter("@user", user), new SqlParameter("@variant", variant));
 
     }
 
@@ -564,8 +564,8 @@ public class NewReportService
             int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
             if (otbor != null)
             {
-                string type = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format(
-                        "select code from s_objects where link=(select object from object_var where link=(select link_self from object_var where link={0}))", otbor),cmdTimeout).ToString();
+                string type = SqlHelper.ExecuteScalar(connectionString, CommandType.Text,
+                        "select code from s_objects where link=(select object from object_var where link=(select link_self from object_var where link=@otbor))", cmdTimeout, new SqlParameter("@otbor", otbor)).ToString();
                 bool squery = !type.StartsWith("SQUERY_");
                 String t_check = "";
                 int _tmpCheck = 0;
@@ -586,82 +586,82 @@ public class NewReportService
                 if (squery)
                 {
                     int cnt_v = 0;
-                    cnt_v = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format(
-                                                            "select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='QUERY_OTBOR_VALUE')",
-                                                            otborLink,val),cmdTimeout));
+                    cnt_v = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text,
+                                                            "select count(*) from object_var_values where link_up=@link and property=(select top 1 link from s_objects where code='QUERY_OTBOR_VALUE')",
+                                                            cmdTimeout, new SqlParameter("@link", otborLink)));
                 
                 
                   if (cnt_v != 0)
                   {
                       SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
-                                                            "update object_var_values set value='{1}' where link_up={0} and property=(select link from s_objects where code='QUERY_OTBOR_VALUE')",
-                                                             otborLink,SqlText(val)),cmdTimeout);
+                                                            "update object_var_values set value='{0}' where link_up=@link and property=(select link from s_objects where code='QUERY_OTBOR_VALUE')",
+                                                             SqlText(val)),cmdTimeout, new SqlParameter("@link", otborLink));
                   }
                   else
                   {
                       SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
-                                                             "insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='QUERY_OTBOR_VALUE'),'{1}',{2}",
-                                                              otborLink,SqlText(val),user),cmdTimeout);
+                                                             "insert into object_var_values(link_up,property,value,users) select @link,(select top 1 link from s_objects where code='QUERY_OTBOR_VALUE'),'{0}',@user",
+                                                              SqlText(val)),cmdTimeout, new SqlParameter("@link", otborLink), new SqlParameter("@user", user));
                   
                   }
 
-                 cnt_v = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format(
-                                                            "select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK')",
-                                                            otborLink,val),cmdTimeout));
+                 cnt_v = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text,
+                                                            "select count(*) from object_var_values where link_up=@link and property=(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK')",
+                                                            cmdTimeout, new SqlParameter("@link", otborLink)));
 
 
                  if (cnt_v != 0)
                  {
                      SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
-                                                           "update object_var_values set value='{1}' where link_up={0} and property=(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK')",
-                                                            otborLink, t_check),cmdTimeout);
+                                                           "update object_var_values set value='{0}' where link_up=@link and property=(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK')",
+                                                            t_check),cmdTimeout, new SqlParameter("@link", otborLink));
                  }
                  else
                  {
                      SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
-                                                            "insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK'),'{1}',{2}",
-                                                             otborLink, t_check, user),cmdTimeout);
+                                                            "insert into object_var_values(link_up,property,value,users) select @link,(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK'),'{0}',@user",
+                                                             t_check),cmdTimeout, new SqlParameter("@link", otborLink), new SqlParameter("@user", user));
                  
                  }
                 }
                 else
                 {
                   int cnt_v = 0;
-                  cnt_v = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format(
-                                                            "select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE')",
-                                                            otborLink, val),cmdTimeout));
+                  cnt_v = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text,
+                                                            "select count(*) from object_var_values where link_up=@link and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE')",
+                                                            cmdTimeout, new SqlParameter("@link", otborLink)));
 
 
                   if (cnt_v != 0)
                   {
                     SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
-                                                          "update object_var_values set value='{1}' where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE')",
-                                                           otborLink, SqlText(val)),cmdTimeout);
+                                                          "update object_var_values set value='{0}' where link_up=@link and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE')",
+                                                           SqlText(val)),cmdTimeout, new SqlParameter("@link", otborLink));
                   }
                   else
                   {
                     SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
-                                                           "insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE'),'{1}',{2}",
-                                                            otborLink, SqlText(val), user),cmdTimeout);
+                                                           "insert into object_var_values(link_up,property,value,users) select @link,(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE'),'{0}',@user",
+                                                            SqlText(val)),cmdTimeout, new SqlParameter("@link", otborLink), new SqlParameter("@user", user));
 
                   }
 
-                  cnt_v = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format(
-                                                          "select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK')",
-                                                          otborLink, val),cmdTimeout));
+                  cnt_v = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text,
+                                                          "select count(*) from object_var_values where link_up=@link and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK')",
+                                                          cmdTimeout, new SqlParameter("@link", otborLink)));
 
 
                   if (cnt_v != 0)
                   {
                     SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
-                                                          "update object_var_values set value='{1}' where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK')",
-                                                           otborLink, t_check),cmdTimeout);
+                                                          "update object_var_values set value='{0}' where link_up=@link and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK')",
+                                                           t_check),cmdTimeout, new SqlParameter("@link", otborLink));
                   }
                   else
                   {
                     SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
-                                                           "insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK'),'{1}',{2}",
-                                                            otborLink, t_check, user),cmdTimeout);
+                                                           "insert into object_var_values(link_up,property,value,users) select @link,(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK'),'{0}',@user",
+                                                            t_check),cmdTimeout, new SqlParameter("@link", otborLink), new SqlParameter("@user", user));
 
                   }
                 
@@ -672,26 +672,26 @@ public class NewReportService
         {
             int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
             String obj = SqlCommon.GetScalar(connectionString, String.Format(
-                                            "select count(*) from object_var_values where link_up={0} and users={1} and property=(select link from s_objects where code='SQUERY_NASTR_VALUE')", link, user));                                            
+                                            "select count(*) from object_var_values where link_up={0} and users=@user and property=(select link from s_objects where code='SQUERY_NASTR_VALUE')", link), new SqlParameter("@user", user));                                            
             if (obj == "0")
             {
                 SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
-                                            "insert into object_var_values(link_up,users,value, property) select {0},{1},'{2}',(select link from s_objects where code='SQUERY_NASTR_VALUE')", link,user,SqlText(val)),cmdTimeout);                    
+                                            "insert into object_var_values(link_up,users,value, property) select {0},@user,'{1}',(select link from s_objects where code='SQUERY_NASTR_VALUE')", link,SqlText(val)),cmdTimeout, new SqlParameter("@user", user));                    
             
             }
             else
               SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
-              "update object_var_values set value='{2}' where link_up={0} and users={1} and property=(select link from s_objects where code='SQUERY_NASTR_VALUE')", link,user,SqlText(val)),cmdTimeout);                        
+              "update object_var_values set value='{1}' where link_up={0} and users=@user and property=(select link from s_objects where code='SQUERY_NASTR_VALUE')", link,SqlText(val)),cmdTimeout, new SqlParameter("@user", user));                        
 
 
         }
         public static void clearOVR(String link,string connectionString)
         {
-            SqlCommon.ExecNonQuery(connectionString, String.Format("delete from object_var_records where link_up={0}",link));
+            SqlCommon.ExecNonQuery(connectionString, "delete from object_var_records where link_up=@link", new SqlParameter("@link", link));
         }
         public static void addOVR(String link,String rec, string connectionString)
         {
-            SqlCommon.ExecNonQuery(connectionString, String.Format("insert into object_var_records (LINK_UP,RECORD) values ({0},{1})", link,rec));
+            SqlCommon.ExecNonQuery(connectionString, "insert into object_var_records (LINK_UP,RECORD) values (@link,@rec)", new SqlParameter("@link", link), new SqlParameter("@rec", rec));
         }
 
     private static string SqlText(string value)
@@ -705,17 +705,17 @@ public class NewReportService
     {
       int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
       string tuser = user;
-      DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format("select * from object_var where link_self={0} and object=(select link from s_objects where code='SQUERY_OTBOR') order by name", repNum), cmdTimeout);
+      DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, "select * from object_var where link_self=@repNum and object=(select link from s_objects where code='SQUERY_OTBOR') order by name", cmdTimeout, new SqlParameter("@repNum", repNum));
       string obj = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, "select link from s_objects where code='SQUERY_USER_OTBOR'", cmdTimeout).ToString();
       string obj_check = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, "select link from s_objects where code='SQUERY_OTBOR_CHECK'", cmdTimeout).ToString();
       string obj_value = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, "select link from s_objects where code='SQUERY_OTBOR_VALUE'", cmdTimeout).ToString();
 
       foreach (DataRow dr in ds.Tables[0].Rows)
       {
-        SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self,link_state)values({0},'{1}',{2},{3},{4},{5})", obj, dr["name"], dr["orders"], tuser, variant,dr["link"]), cmdTimeout);
-        String otherLink1 =SqlHelper.ExecuteScalar(connectionString, System.Data.CommandType.Text, String.Format("select * from object_var where link_self={0} and link_state={1} and users={2}", variant, dr["link"], tuser),cmdTimeout).ToString();
-        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',{2})", otherLink1, obj_check, tuser),cmdTimeout);
-        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',{2})", otherLink1, obj_value, tuser),cmdTimeout);
+        SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self,link_state)values({0},'{1}',{2},@user,@variant,{3})", obj, dr["name"], dr["orders"], dr["link"]), cmdTimeout, new SqlParameter("@user", tuser), new SqlParameter("@variant", variant));
+        String otherLink1 =SqlHelper.ExecuteScalar(connectionString, System.Data.CommandType.Text, String.Format("select * from object_var where link_self=@variant and link_state={0} and users=@user", dr["link"]),cmdTimeout, new SqlParameter("@variant", variant), new SqlParameter("@user", tuser)).ToString();
+        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',@user)", otherLink1, obj_check),cmdTimeout, new SqlParameter("@user", tuser));
+        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',@user)", otherLink1, obj_value),cmdTimeout, new SqlParameter("@user", tuser));
         DataSet ds2=SqlHelper.ExecuteDataset(connectionString,CommandType.Text,String.Format("select * from object_var_records where link_up={0}",dr["link"]),cmdTimeout);
         clearOVR(otherLink1,connectionString);
         foreach (DataRow dr2 in ds2.Tables[0].Rows)
