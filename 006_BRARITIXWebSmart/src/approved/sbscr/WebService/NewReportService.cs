@@ -55,15 +55,15 @@ public class NewReportService
       FixOtbors(tp, repNum, user, connectionString);
 
       ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format(
-            @"IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK 
+            @"IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK 
               SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME 
-              INTO ##T_SPISOK FROM OBJECT_VAR OV 
+              INTO #T_SPISOK FROM OBJECT_VAR OV 
               WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0}  
-              UPDATE ##T_SPISOK SET USER_NAME=
+              UPDATE #T_SPISOK SET USER_NAME=
               LEFT(LTRIM(RTRIM(ISNULL(U.NAME,'')+' ('+ISNULL(S.NAME,'')+')')),254)
-              FROM ##T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID
-              SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME
-              DROP TABLE ##T_SPISOK", repNum),cmdTimeout);
+              FROM #T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID
+              SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME
+              DROP TABLE #T_SPISOK", repNum),cmdTimeout);
       ds.Tables[0].TableName = "variants";
 
       //    если список вариантов пуст
@@ -77,15 +77,15 @@ public class NewReportService
     {
        variant = createVariant(repNum, user, connectionString);
       ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format(
-            @"IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK 
+            @"IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK 
               SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME 
-              INTO ##T_SPISOK FROM OBJECT_VAR OV 
+              INTO #T_SPISOK FROM OBJECT_VAR OV 
               WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} 
-              UPDATE ##T_SPISOK SET USER_NAME=
+              UPDATE #T_SPISOK SET USER_NAME=
               LEFT(LTRIM(RTRIM(ISNULL(U.NAME,'')+' ('+ISNULL(S.NAME,'')+')')),254)
-              FROM ##T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID
-              SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME
-              DROP TABLE ##T_SPISOK", repNum),cmdTimeout);
+              FROM #T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID
+              SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME
+              DROP TABLE #T_SPISOK", repNum),cmdTimeout);
       ds.Tables[0].TableName = "variants";
     }
 
@@ -120,15 +120,15 @@ public class NewReportService
               {
                   variant = createVariant(repNum, user, connectionString);
                   ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format(
-                                @"IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK 
+                                @"IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK 
               SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME 
-              INTO ##T_SPISOK FROM OBJECT_VAR OV 
+              INTO #T_SPISOK FROM OBJECT_VAR OV 
               WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} 
-              UPDATE ##T_SPISOK SET USER_NAME=
+              UPDATE #T_SPISOK SET USER_NAME=
               LEFT(LTRIM(RTRIM(ISNULL(U.NAME,'')+' ('+ISNULL(S.NAME,'')+')')),254)
-              FROM ##T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID
-              SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME
-              DROP TABLE ##T_SPISOK", repNum), cmdTimeout);
+              FROM #T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID
+              SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME
+              DROP TABLE #T_SPISOK", repNum), cmdTimeout);
                   ds.Tables[0].TableName = "variants";
 
               }
