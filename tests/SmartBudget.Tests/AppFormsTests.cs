@@ -265,6 +265,7 @@ namespace SmartBudget.Tests
                     // после выгрузки: справочник изменен, период испорчен; загрузка возвращает период и объединяет справочник
                     File.WriteAllText(dict, "<dictionary><record code=\"2\" name=\"Вторая\" /></dictionary>");
                     File.WriteAllText(dates, "испорчен");
+                    using (File.Open(file, FileMode.Open, FileAccess.Read, FileShare.Read))   // пакет открыт и в другой программе
                     using (DriveDialogs(form, file, messages))
                     {
                         ActionsTests.Click(form, "loadData");

@@ -1,4 +1,5 @@
 using System.Data;
+using System.IO;
 using KSCommon.Services;
 using LanvoNo.SmartBudget.WelraLor;
 using Xunit;
@@ -24,6 +25,26 @@ namespace SmartBudget.Tests
             DataTable formats = ds.Tables["format"];
             Assert.Equal(new[] { "CODE", "NAME", "PROTOCOL" }, new[] { formats.Columns[0].ColumnName, formats.Columns[1].ColumnName, formats.Columns[2].ColumnName });
             Assert.Equal("PROTOCOLS_EOD_0401002", formats.Select("CODE = 'ZS'")[0]["PROTOCOL"]);
+        }
+
+        [Fact]
+        public void SerializedObjectReadsBackFromStreamAndFileAndDottedDateConvertsToYmd()
+        {
+            string[] data = { "О'Брайен", "Иванов" };
+            Assert.Equal(data, (string[])ObjectSerializer.Deserialize(ObjectSerializer.Serialize(data), typeof(string[])));
+            string dir = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Path.GetTempPath());
+            try
+            {
+                ObjectSerializer.Serialize("serializer_test.xml", data);   // имя файла без каталога
+                Assert.Equal(data, (string[])ObjectSerializer.Deserialize("serializer_test.xml", typeof(string[])));
+            }
+            finally
+            {
+                File.Delete("serializer_test.xml");
+                Directory.SetCurrentDirectory(dir);
+            }
+            Assert.Equal("20050105", DateTimeConverter.ConvertToYMD("2005.01.05", DateTimeConverter.SmartDateFormat.YMDP));
         }
     }
 }

@@ -82,6 +82,17 @@ namespace LanvoNo.SmartBudget.WelraLor
                 return string.Format("{0}{1}{2}", year, month, day);
             }
 
+            if (dateFormat == SmartDateFormat.YMDP)
+            {
+                //  2005.01.05
+                if (date.Length != 10
+                    || date.IndexOf('.') != 4
+                    || date.LastIndexOf('.') != 7)
+                    return "";
+
+                return date.Replace(".", "");
+            }
+
             return "";
         }
     }

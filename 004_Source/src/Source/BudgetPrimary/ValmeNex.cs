@@ -189,7 +189,7 @@ namespace LanvoNo.SmartBudget.WelraLor
             
             try
             {
-            using (ZipInputStream zInStream = new ZipInputStream(File.Open(zipFileName, FileMode.Open)))
+            using (ZipInputStream zInStream = new ZipInputStream(File.OpenRead(zipFileName)))
             {
                 if (!string.IsNullOrEmpty(password) && !string.IsNullOrEmpty(password.Trim()))
                     zInStream.Password = password;
@@ -210,7 +210,7 @@ namespace LanvoNo.SmartBudget.WelraLor
                     {
                         //если имя элемента заканчивается на разделитель директорий, 
                     //значит ссылка указывает на директорию
-                        if (zipEntry.Name.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                        if (zipEntry.IsDirectory)
                         {
                         //создаем директорию
                         path = string.Format("{0}{1}{2}", dirPath.TrimEnd(Path.DirectorySeparatorChar), Path.DirectorySeparatorChar, zipEntry.Name.Trim(Path.DirectorySeparatorChar));
@@ -285,7 +285,7 @@ namespace LanvoNo.SmartBudget.WelraLor
                 byte[] inputFileBytes = new byte[inputFileStream.Length];
                         inputFileStream.Read(inputFileBytes, 0, inputFileBytes.Length);
 
-                ZipEntry zipEntry = new ZipEntry(inputFileName);
+                ZipEntry zipEntry = new ZipEntry(Path.GetFileName(inputFileName));
                 zipEntry.DateTime = System.DateTime.Now;
                 zipEntry.Size = inputFileStream.Length;
                         inputFileStream.Close();

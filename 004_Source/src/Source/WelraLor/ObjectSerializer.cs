@@ -30,7 +30,7 @@ namespace LanvoNo.SmartBudget.WelraLor
                 //объект сериализуется в поток
                 szrObj.Serialize(serializeStream, serializedObject);
                 serializeStream.Position = 0;
-                return serializeStream;
+                return new MemoryStream(serializeStream.ToArray());
             }
         }
 
@@ -94,7 +94,7 @@ namespace LanvoNo.SmartBudget.WelraLor
             {
                 string objectDir = Path.GetDirectoryName(objectPath);
 
-                if (!Directory.Exists(objectDir))
+                if (!string.IsNullOrEmpty(objectDir) && !Directory.Exists(objectDir))
                     Directory.CreateDirectory(objectDir);
                 
                 using (FileStream serializeStream = File.Create(objectPath))
