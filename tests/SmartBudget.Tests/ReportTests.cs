@@ -114,6 +114,27 @@ namespace SmartBudget.Tests
         }
 
         [Fact]
+        public void ReportVariantCopiesOtborWithApostropheInNameToNewUser()
+        {
+            // Отбор отчета «Разделы 'А'»: пользователь (operator, uid 2) без своих отборов варианта получает их копию
+            string rep = "(select link from object_var where code='SQUERY_BUDGET_EXEC')";
+            string otbor = Convert.ToString(ActionsTests.Scalar("select link from object_var where object=dbo.obj_id('SQUERY_OTBOR') and link_self=" + rep));
+            string variant = Convert.ToString(ActionsTests.Scalar("select min(link) from object_var where object=dbo.obj_id('SQUERY_USER_VARIANT') and link_self=" + rep));
+            ActionsTests.Scalar("delete from object_var where users=2 and object=dbo.obj_id('SQUERY_USER_OTBOR') and link_self=" + variant);
+            ActionsTests.Scalar("update object_var set name='Разделы ''А''' where link=" + otbor);
+            try
+            {
+                ServerQueryResult res = Server.Service().GetReportVariant(Server.Budget, Convert.ToString(ActionsTests.Scalar("select " + rep)), variant, "2");
+                Assert.True(res.S, res.L);
+                Assert.Equal("Разделы 'А'", ActionsTests.Scalar("select name from object_var where users=2 and link_state=" + otbor + " and link_self=" + variant));
+            }
+            finally
+            {
+                ActionsTests.Scalar("update object_var set name='Разделы' where link=" + otbor);
+            }
+        }
+
+        [Fact]
         public void DocumentTypePrintGoesToReportOrToPrintForm()
         {
             Connect();

@@ -712,7 +712,7 @@ public class NewReportService
 
       foreach (DataRow dr in ds.Tables[0].Rows)
       {
-        SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self,link_state)values({0},'{1}',{2},@user,@variant,{3})", obj, dr["name"], dr["orders"], dr["link"]), cmdTimeout, new SqlParameter("@user", tuser), new SqlParameter("@variant", variant));
+        SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self,link_state)values({0},'{1}',{2},@user,@variant,{3})", obj, SqlText(dr["name"].ToString()), dr["orders"], dr["link"]), cmdTimeout, new SqlParameter("@user", tuser), new SqlParameter("@variant", variant));
         String otherLink1 =SqlHelper.ExecuteScalar(connectionString, System.Data.CommandType.Text, String.Format("select * from object_var where link_self=@variant and link_state={0} and users=@user", dr["link"]),cmdTimeout, new SqlParameter("@variant", variant), new SqlParameter("@user", tuser)).ToString();
         SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',@user)", otherLink1, obj_check),cmdTimeout, new SqlParameter("@user", tuser));
         SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',@user)", otherLink1, obj_value),cmdTimeout, new SqlParameter("@user", tuser));
@@ -839,7 +839,7 @@ public class NewReportService
         DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format("select * from object_var where link_self={0} and object=(select link from s_objects where code='SQUERY_OTBOR') order by name", repNum), cmdTimeout);
         foreach (DataRow dr in ds.Tables[0].Rows)
         {
-            SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self,link_state)values({0},'{1}',{2},{3},{4},{5})", obj2, dr["name"], dr["orders"], tuser, resultLink, dr["link"]), cmdTimeout);
+            SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self,link_state)values({0},'{1}',{2},{3},{4},{5})", obj2, SqlText(dr["name"].ToString()), dr["orders"], tuser, resultLink, dr["link"]), cmdTimeout);
             String otherLink1 = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select * from object_var where link_self={0} and link_state={1}", resultLink, dr["link"]), cmdTimeout).ToString();
             SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',{2})", otherLink1, obj_checkT, tuser), cmdTimeout);
             SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',{2})", otherLink1, obj_valueT, tuser), cmdTimeout);
@@ -934,9 +934,9 @@ public class NewReportService
             DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format("select * from object_var where link_self={0}",reportUserVariant),cmdTimeout);
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
-                SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self)values({0},'{1}',{2},{3},{4})", dr["object"], dr["name"], dr["orders"], tuser, resultLink), cmdTimeout);
+                SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self)values({0},'{1}',{2},{3},{4})", dr["object"], SqlText(dr["name"].ToString()), dr["orders"], tuser, resultLink), cmdTimeout);
                 String otherLink1;
-                otherLink1 = SqlCommon.GetScalar(connectionString, String.Format("select link from object_var where object={0} and name='{1}' and orders={2} and users={3} and link_self={4}", dr["object"], dr["name"], dr["orders"], tuser, resultLink)).ToString();
+                otherLink1 = SqlCommon.GetScalar(connectionString, String.Format("select link from object_var where object={0} and name='{1}' and orders={2} and users={3} and link_self={4}", dr["object"], SqlText(dr["name"].ToString()), dr["orders"], tuser, resultLink)).ToString();
                 DataSet ds2 = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format("select * from object_var_values where link_up={0}",dr["link"]), cmdTimeout);
                 foreach (DataRow dr2 in ds2.Tables[0].Rows)
                 {
