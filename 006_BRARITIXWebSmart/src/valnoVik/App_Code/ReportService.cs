@@ -26,7 +26,7 @@ namespace ReportProject.ReportUsers
         /// </summary>
         public static void ClearOVR(string link, string connectionString)
         {
-            SqlCommon.ExecNonQuery(connectionString, String.Format("delete from object_var_records where link_up={0}", link));
+            SqlCommon.ExecNonQuery(connectionString, String.Format("delete from object_var_records where link_up={0}", Convert.ToInt32(link)));
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace ReportProject.ReportUsers
         /// </summary>
         public static void AddOVR(string link, string rec, string connectionString)
         {
-            SqlCommon.ExecNonQuery(connectionString, String.Format("insert into object_var_records (LINK_UP,RECORD) values ({0},{1})", link, rec));
+            SqlCommon.ExecNonQuery(connectionString, String.Format("insert into object_var_records (LINK_UP,RECORD) values ({0},{1})", Convert.ToInt32(link), Convert.ToInt32(rec)));
         }
 
         /// <summary>

@@ -290,7 +290,7 @@ namespace LanvoNo.SmartBudget.Services
             }
             b = ValmeNex.Decompress(b);
             DataTable dt = LanvoNo.SmartBudget.WelraLor.ObjectSerializer.Deserialize(b, typeof(DataTable)) as DataTable;
-            string sql = "delete from object_var_tree where link_up=" + currTree;
+            string sql = "delete from object_var_tree where link_up=" + Convert.ToInt32(currTree);
             SqlCommon.ExecNonQuery(conString, sql);
             if (dt == null)
             {
@@ -511,7 +511,7 @@ namespace LanvoNo.SmartBudget.Services
         private static void SaveOtbors(string connectionString, ref string ot1, string otbors, ref string link, string user, string code, ref string userOtbors, string variant)
         {
             Logger.Debug("Сохранение отборов.  " + Utils.GetConnParams(connectionString));
-            link = SqlCommon.GetScalar(connectionString, String.Format("select object_var from gate where link={0}", link));
+            link = SqlCommon.GetScalar(connectionString, String.Format("select object_var from gate where link={0}", Convert.ToInt32(link)));
             try
             {
                 if (variant == "null")
@@ -569,7 +569,7 @@ namespace LanvoNo.SmartBudget.Services
             Logger.Debug(String.Format("Получение данных черновика бюджетной росписи:{0}  {1}", doc_code, Utils.GetConnParams(connectionString)));
             DataSet ds1;
             string[] pr = print.Split(',');
-            string strComm = String.Format("SELECT_DOC_7700022 2,{0}, '', '', '','','','{1}'", pr[0], doc_code);
+            string strComm = String.Format("SELECT_DOC_7700022 2,{0}, '', '', '','','','{1}'", Convert.ToInt32(pr[0]), doc_code);
             ds1 = GetDS(connectionString, strComm);
             for (int i = 0; i < ds1.Tables.Count; i++)
             {
@@ -603,7 +603,7 @@ namespace LanvoNo.SmartBudget.Services
             Logger.Debug(String.Format("Получение данных бюджетной росписи:{0}  {1}", doc_code, Utils.GetConnParams(connectionString)));
             DataSet ds1;
             string[] pr = print.Split(',');
-            string strComm = String.Format("SELECT_DOC_7700022 2,{0}, '', '', '','','','{1}'", pr[0], doc_code);
+            string strComm = String.Format("SELECT_DOC_7700022 2,{0}, '', '', '','','','{1}'", Convert.ToInt32(pr[0]), doc_code);
             ds1 = GetDS(connectionString, strComm);
             for (int i = 0; i < ds1.Tables.Count; i++)
             {
@@ -653,7 +653,7 @@ namespace LanvoNo.SmartBudget.Services
             foreach (string se in ses)
             {
                 a++;
-                insertComm += String.Format("INSERT INTO {0} (link,REC_ORDER) VALUES({1},{2})\r\n", tableName, se, a);
+                insertComm += String.Format("INSERT INTO {0} (link,REC_ORDER) VALUES({1},{2})\r\n", tableName, Convert.ToInt32(se), a);
             }
             strComm = strComm.Replace(String.Format("[m.TempTable]"), tableName);
             if (!strComm.Trim().ToLower().StartsWith("create") && !strComm.Trim().ToLower().StartsWith("declare") && !strComm.Trim().ToLower().StartsWith("select ") && !strComm.Trim().ToLower().StartsWith("exec "))
@@ -685,7 +685,7 @@ namespace LanvoNo.SmartBudget.Services
             foreach (string se in ses)
             {
                 a++;
-                insertComm += String.Format("INSERT INTO sys_link (RID,link) VALUES('{0}',{1})\r\n", rid, se);
+                insertComm += String.Format("INSERT INTO sys_link (RID,link) VALUES('{0}',{1})\r\n", rid, Convert.ToInt32(se));
             }
             strComm = String.Format("Declare @RID uniqueidentifier\r\n set @RID='{0}'\r\n", rid) + insertComm + strComm;
             strComm = strComm.Replace("\"", "''");
@@ -738,11 +738,11 @@ namespace LanvoNo.SmartBudget.Services
                     ses1 = se.ToString().Split('=');
                     if (ses1[0].ToLower().IndexOf("date") > -1)
                     {
-                        strNastr = strNastr + "''" + ConvDate(ses1[1]) + "'',";
+                        strNastr = strNastr + "''" + ConvDate(ses1[1]).Replace("'", "''") + "'',";
                     }
                     else
                     {
-                        strNastr = strNastr + ses1[1] + ",";
+                        strNastr = strNastr + ses1[1].Replace("'", "''") + ",";
                     }
                 }
 
@@ -770,7 +770,7 @@ namespace LanvoNo.SmartBudget.Services
                     currTree = "";
                     foreach (string s in groupCols)
                     {
-                        currTree += s.Split('=')[1] + ',';
+                        currTree += s.Split('=')[1].Replace("'", "''") + ',';
                     }
                     currTree = currTree.TrimEnd(',');
                 }
