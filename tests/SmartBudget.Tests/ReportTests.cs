@@ -147,6 +147,30 @@ namespace SmartBudget.Tests
         }
 
         [Fact]
+        public void ReportDataAndSettingsGiveBackTheirConnections()
+        {
+            // в пуле одно соединение: сохранение параметра отчета и печатная форма возвращают его после себя
+            string cs = Server.Budget + ";Max Pool Size=1";
+            KSSmartService service = Server.Service();
+            var rc = new ReportControls();
+            using (var connection = new System.Data.SqlClient.SqlConnection(Server.Budget))
+            {
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText = "select link from object_var where name='Дата с' and link_self=(select link from object_var where code='SQUERY_BUDGET_EXEC')";
+                rc.CommonControlList.Add(new ReportCommonControl { Code = "date1", ControlType = "DATE", Value = "01.01.2024", SelectedLink = Convert.ToInt32(command.ExecuteScalar()) });
+            }
+            byte[] packed = LanvoNo.SmartBudget.WelraLor.Misc.SerializeAndCompress(rc);
+            for (int i = 0; i < 2; i++)
+                Assert.True(service.SaveReportSettings(packed, cs));
+            for (int i = 0; i < 2; i++)
+            {
+                var data = (ServerQueryResult)service.GetReportData("budget", cs, "DOCUMENTS_0401060", "800,802", "", "", "", "", "DOCUMENTS_0401060", null, null, null, null, "", null);
+                Assert.True(data.S, data.L);
+            }
+        }
+
+        [Fact]
         public void PrintDocumentsOfCheckedRequestsBuildsRequestsPrintReport()
         {
             FormDocList journal = ActionsTests.Open("DOCUMENTS_GOS_NEED");

@@ -3,6 +3,7 @@ using System.Data;
 using System.Xml.Serialization;
 using System.Collections;
 using System.Data.SqlClient;
+using System.Text.RegularExpressions;
 using LanvoNo.SmartBudget.WelraLor;
 using KSService;
 using Allabex.Reports;
@@ -36,11 +37,13 @@ namespace LanvoNo.SmartBudget.Services
             Allabex.Reports.ReportControls rc = new ReportControls();
             rc =
                 LanvoNo.SmartBudget.WelraLor.ObjectSerializer.Deserialize(LanvoNo.SmartBudget.WelraLor.ValmeNex.Decompress(rcCompr), rc.GetType()) as Allabex.Reports.ReportControls;
-            SqlConnection sc = new SqlConnection(connectionString);
-            //Сохраняем обычные контролы
-            foreach (ReportCommonControl rcc in rc.CommonControls())
+            using (SqlConnection sc = new SqlConnection(connectionString))
             {
-                SaveControl(rcc.SelectedLink, rcc.Value,sc);                             
+                //Сохраняем обычные контролы
+                foreach (ReportCommonControl rcc in rc.CommonControls())
+                {
+                    SaveControl(rcc.SelectedLink, rcc.Value,sc);                             
+                }
             }
             //Сохраняем отборы
             foreach (ReportOtbor ro in rc.Otbors())
@@ -121,13 +124,15 @@ namespace LanvoNo.SmartBudget.Services
                     ReportControls rcs = new ReportControls();
                     rcs =
                         ObjectSerializer.Deserialize(ValmeNex.Decompress(rcCompr), rcs.GetType()) as ReportControls;
-                    SqlConnection sc = new SqlConnection(connectionString);
-                    string key, value;
-                    foreach (var s in nastrArrs)
+                    using (SqlConnection sc = new SqlConnection(connectionString))
                     {
-                        key = s.Split('=')[0];
-                        value = s.Split('=')[1].Trim('\'');
-                        SaveValue2Control(rcs, key, value, sc);
+                        string key, value;
+                        foreach (var s in nastrArrs)
+                        {
+                            key = s.Split('=')[0];
+                            value = s.Split('=')[1].Trim('\'');
+                            SaveValue2Control(rcs, key, value, sc);
+                        }
                     }
                 }
                 GetRekv(connectionString, ref ds);
@@ -1259,12 +1264,14 @@ namespace LanvoNo.SmartBudget.Services
             DataSet result = new DataSet();
             try
             {
-                SqlConnection sqlConnection = new SqlConnection(connectionString.ToLower().Replace("connect timeout=1", "connect timeout=1000000"));
-                sqlConnection.Open();
-                SqlDataAdapter daResults = new SqlDataAdapter("SET ANSI_NULLS ON SET ARITHABORT ON SET CONCAT_NULL_YIELDS_NULL ON SET ANSI_PADDING ON SET ANSI_WARNINGS ON SET NUMERIC_ROUNDABORT OFF " + strComm, sqlConnection);
-                daResults.AcceptChangesDuringFill = false;
-                daResults.SelectCommand.CommandTimeout = 1000000;
-                daResults.Fill(result);
+                using (SqlConnection sqlConnection = new SqlConnection(Regex.Replace(connectionString, "connect timeout=1", "connect timeout=1000000", RegexOptions.IgnoreCase)))
+                {
+                    sqlConnection.Open();
+                    SqlDataAdapter daResults = new SqlDataAdapter("SET ANSI_NULLS ON SET ARITHABORT ON SET CONCAT_NULL_YIELDS_NULL ON SET ANSI_PADDING ON SET ANSI_WARNINGS ON SET NUMERIC_ROUNDABORT OFF " + strComm, sqlConnection);
+                    daResults.AcceptChangesDuringFill = false;
+                    daResults.SelectCommand.CommandTimeout = 1000000;
+                    daResults.Fill(result);
+                }
             }
             catch (SqlException e)
             {
