@@ -15,7 +15,9 @@ namespace LanvoNo.SmartBudget.Services
 {
     public sealed class reportData
     {
+        [ThreadStatic]
         private static DataTable group;
+        [ThreadStatic]
         private static string link = null;
 
         private reportData()
