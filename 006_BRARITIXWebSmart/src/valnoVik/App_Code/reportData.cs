@@ -1005,6 +1005,7 @@ namespace LanvoNo.SmartBudget.Services
                                 {
                                     dt.TableName = "data";
                                 }
+                                isDataFind = true;
                             }
                         }
 
