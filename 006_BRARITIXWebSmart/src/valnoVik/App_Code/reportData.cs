@@ -3,6 +3,7 @@ using System.Data;
 using System.Xml.Serialization;
 using System.Collections;
 using System.Data.SqlClient;
+using System.Text.RegularExpressions;
 using LanvoNo.SmartBudget.WelraLor;
 using KSService;
 using Allabex.Reports;
@@ -14,7 +15,9 @@ namespace LanvoNo.SmartBudget.Services
 {
     public sealed class reportData
     {
+        [ThreadStatic]
         private static DataTable group;
+        [ThreadStatic]
         private static string link = null;
 
         private reportData()
@@ -36,11 +39,13 @@ namespace LanvoNo.SmartBudget.Services
             Allabex.Reports.ReportControls rc = new ReportControls();
             rc =
                 LanvoNo.SmartBudget.WelraLor.ObjectSerializer.Deserialize(LanvoNo.SmartBudget.WelraLor.ValmeNex.Decompress(rcCompr), rc.GetType()) as Allabex.Reports.ReportControls;
-            SqlConnection sc = new SqlConnection(connectionString);
-            //Сохраняем обычные контролы
-            foreach (ReportCommonControl rcc in rc.CommonControls())
+            using (SqlConnection sc = new SqlConnection(connectionString))
             {
-                SaveControl(rcc.SelectedLink, rcc.Value,sc);                             
+                //Сохраняем обычные контролы
+                foreach (ReportCommonControl rcc in rc.CommonControls())
+                {
+                    SaveControl(rcc.SelectedLink, rcc.Value,sc);                             
+                }
             }
             //Сохраняем отборы
             foreach (ReportOtbor ro in rc.Otbors())
@@ -121,13 +126,15 @@ namespace LanvoNo.SmartBudget.Services
                     ReportControls rcs = new ReportControls();
                     rcs =
                         ObjectSerializer.Deserialize(ValmeNex.Decompress(rcCompr), rcs.GetType()) as ReportControls;
-                    SqlConnection sc = new SqlConnection(connectionString);
-                    string key, value;
-                    foreach (var s in nastrArrs)
+                    using (SqlConnection sc = new SqlConnection(connectionString))
                     {
-                        key = s.Split('=')[0];
-                        value = s.Split('=')[1].Trim('\'');
-                        SaveValue2Control(rcs, key, value, sc);
+                        string key, value;
+                        foreach (var s in nastrArrs)
+                        {
+                            key = s.Split('=')[0];
+                            value = s.Split('=')[1].Trim('\'');
+                            SaveValue2Control(rcs, key, value, sc);
+                        }
                     }
                 }
                 GetRekv(connectionString, ref ds);
@@ -290,7 +297,7 @@ namespace LanvoNo.SmartBudget.Services
             }
             b = ValmeNex.Decompress(b);
             DataTable dt = LanvoNo.SmartBudget.WelraLor.ObjectSerializer.Deserialize(b, typeof(DataTable)) as DataTable;
-            string sql = "delete from object_var_tree where link_up=" + currTree;
+            string sql = "delete from object_var_tree where link_up=" + Convert.ToInt32(currTree);
             SqlCommon.ExecNonQuery(conString, sql);
             if (dt == null)
             {
@@ -511,7 +518,7 @@ namespace LanvoNo.SmartBudget.Services
         private static void SaveOtbors(string connectionString, ref string ot1, string otbors, ref string link, string user, string code, ref string userOtbors, string variant)
         {
             Logger.Debug("Сохранение отборов.  " + Utils.GetConnParams(connectionString));
-            link = SqlCommon.GetScalar(connectionString, String.Format("select object_var from gate where link={0}", link));
+            link = SqlCommon.GetScalar(connectionString, String.Format("select object_var from gate where link={0}", Convert.ToInt32(link)));
             try
             {
                 if (variant == "null")
@@ -569,7 +576,7 @@ namespace LanvoNo.SmartBudget.Services
             Logger.Debug(String.Format("Получение данных черновика бюджетной росписи:{0}  {1}", doc_code, Utils.GetConnParams(connectionString)));
             DataSet ds1;
             string[] pr = print.Split(',');
-            string strComm = String.Format("SELECT_DOC_7700022 2,{0}, '', '', '','','','{1}'", pr[0], doc_code);
+            string strComm = String.Format("SELECT_DOC_7700022 2,{0}, '', '', '','','','{1}'", Convert.ToInt32(pr[0]), doc_code);
             ds1 = GetDS(connectionString, strComm);
             for (int i = 0; i < ds1.Tables.Count; i++)
             {
@@ -603,7 +610,7 @@ namespace LanvoNo.SmartBudget.Services
             Logger.Debug(String.Format("Получение данных бюджетной росписи:{0}  {1}", doc_code, Utils.GetConnParams(connectionString)));
             DataSet ds1;
             string[] pr = print.Split(',');
-            string strComm = String.Format("SELECT_DOC_7700022 2,{0}, '', '', '','','','{1}'", pr[0], doc_code);
+            string strComm = String.Format("SELECT_DOC_7700022 2,{0}, '', '', '','','','{1}'", Convert.ToInt32(pr[0]), doc_code);
             ds1 = GetDS(connectionString, strComm);
             for (int i = 0; i < ds1.Tables.Count; i++)
             {
@@ -653,7 +660,7 @@ namespace LanvoNo.SmartBudget.Services
             foreach (string se in ses)
             {
                 a++;
-                insertComm += String.Format("INSERT INTO {0} (link,REC_ORDER) VALUES({1},{2})\r\n", tableName, se, a);
+                insertComm += String.Format("INSERT INTO {0} (link,REC_ORDER) VALUES({1},{2})\r\n", tableName, Convert.ToInt32(se), a);
             }
             strComm = strComm.Replace(String.Format("[m.TempTable]"), tableName);
             if (!strComm.Trim().ToLower().StartsWith("create") && !strComm.Trim().ToLower().StartsWith("declare") && !strComm.Trim().ToLower().StartsWith("select ") && !strComm.Trim().ToLower().StartsWith("exec "))
@@ -685,7 +692,7 @@ namespace LanvoNo.SmartBudget.Services
             foreach (string se in ses)
             {
                 a++;
-                insertComm += String.Format("INSERT INTO sys_link (RID,link) VALUES('{0}',{1})\r\n", rid, se);
+                insertComm += String.Format("INSERT INTO sys_link (RID,link) VALUES('{0}',{1})\r\n", rid, Convert.ToInt32(se));
             }
             strComm = String.Format("Declare @RID uniqueidentifier\r\n set @RID='{0}'\r\n", rid) + insertComm + strComm;
             strComm = strComm.Replace("\"", "''");
@@ -738,11 +745,11 @@ namespace LanvoNo.SmartBudget.Services
                     ses1 = se.ToString().Split('=');
                     if (ses1[0].ToLower().IndexOf("date") > -1)
                     {
-                        strNastr = strNastr + "''" + ConvDate(ses1[1]) + "'',";
+                        strNastr = strNastr + "''" + ConvDate(ses1[1]).Replace("'", "''") + "'',";
                     }
                     else
                     {
-                        strNastr = strNastr + ses1[1] + ",";
+                        strNastr = strNastr + ses1[1].Replace("'", "''") + ",";
                     }
                 }
 
@@ -770,7 +777,7 @@ namespace LanvoNo.SmartBudget.Services
                     currTree = "";
                     foreach (string s in groupCols)
                     {
-                        currTree += s.Split('=')[1] + ',';
+                        currTree += s.Split('=')[1].Replace("'", "''") + ',';
                     }
                     currTree = currTree.TrimEnd(',');
                 }
@@ -998,6 +1005,7 @@ namespace LanvoNo.SmartBudget.Services
                                 {
                                     dt.TableName = "data";
                                 }
+                                isDataFind = true;
                             }
                         }
 
@@ -1259,12 +1267,14 @@ namespace LanvoNo.SmartBudget.Services
             DataSet result = new DataSet();
             try
             {
-                SqlConnection sqlConnection = new SqlConnection(connectionString.ToLower().Replace("connect timeout=1", "connect timeout=1000000"));
-                sqlConnection.Open();
-                SqlDataAdapter daResults = new SqlDataAdapter("SET ANSI_NULLS ON SET ARITHABORT ON SET CONCAT_NULL_YIELDS_NULL ON SET ANSI_PADDING ON SET ANSI_WARNINGS ON SET NUMERIC_ROUNDABORT OFF " + strComm, sqlConnection);
-                daResults.AcceptChangesDuringFill = false;
-                daResults.SelectCommand.CommandTimeout = 1000000;
-                daResults.Fill(result);
+                using (SqlConnection sqlConnection = new SqlConnection(Regex.Replace(connectionString, "connect timeout=1", "connect timeout=1000000", RegexOptions.IgnoreCase)))
+                {
+                    sqlConnection.Open();
+                    SqlDataAdapter daResults = new SqlDataAdapter("SET ANSI_NULLS ON SET ARITHABORT ON SET CONCAT_NULL_YIELDS_NULL ON SET ANSI_PADDING ON SET ANSI_WARNINGS ON SET NUMERIC_ROUNDABORT OFF " + strComm, sqlConnection);
+                    daResults.AcceptChangesDuringFill = false;
+                    daResults.SelectCommand.CommandTimeout = 1000000;
+                    daResults.Fill(result);
+                }
             }
             catch (SqlException e)
             {
