@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using LanvoNo.SmartBudget.Services;
 using LanvoNo.SmartBudget.WelraLor;
 using Microsoft.ApplicationBlocks.Data;
@@ -26,7 +27,7 @@ namespace ReportProject.ReportUsers
         /// </summary>
         public static void ClearOVR(string link, string connectionString)
         {
-            SqlCommon.ExecNonQuery(connectionString, String.Format("delete from object_var_records where link_up={0}", Convert.ToInt32(link)));
+            SqlCommon.ExecNonQuery(connectionString, "delete from object_var_records where link_up=@link", new SqlParameter("@link", link));
         }
 
         /// <summary>
@@ -34,7 +35,7 @@ namespace ReportProject.ReportUsers
         /// </summary>
         public static void AddOVR(string link, string rec, string connectionString)
         {
-            SqlCommon.ExecNonQuery(connectionString, String.Format("insert into object_var_records (LINK_UP,RECORD) values ({0},{1})", Convert.ToInt32(link), Convert.ToInt32(rec)));
+            SqlCommon.ExecNonQuery(connectionString, "insert into object_var_records (LINK_UP,RECORD) values (@link,@rec)", new SqlParameter("@link", link), new SqlParameter("@rec", rec));
         }
 
         /// <summary>

@@ -518,7 +518,7 @@ namespace LanvoNo.SmartBudget.Services
         private static void SaveOtbors(string connectionString, ref string ot1, string otbors, ref string link, string user, string code, ref string userOtbors, string variant)
         {
             Logger.Debug("Сохранение отборов.  " + Utils.GetConnParams(connectionString));
-            link = SqlCommon.GetScalar(connectionString, String.Format("select object_var from gate where link={0}", Convert.ToInt32(link)));
+            link = SqlCommon.GetScalar(connectionString, "select object_var from gate where link=@link", new SqlParameter("@link", link));
             try
             {
                 if (variant == "null")
