@@ -138,6 +138,16 @@ namespace SmartBudget.Tests
             Assert.Equal("Договор поставки канцтоваров", Text(doc, "basis", "NAME", 0));
             Assert.Equal("15-К", Text(doc, "basis", "BNUM", 0));
             Assert.Equal("Акт сверки", Text(doc, "basis", "NAME", 1));
+
+            // кнопки до загрузки схемы оснований (окно еще не показано): документ не меняется, окно не закрывается
+            using (var form = new FormBasis(doc, 3))
+            {
+                foreach (string key in new[] { "ADD_LINE", "DEL_LINE", "SAVE" })
+                    Tool(form, "utm", "utm_ToolClick", key);
+                Assert.False(form.IsDisposed);
+            }
+            Assert.Equal(2, doc.GetRowCount("basis"));
+            Assert.Equal("15-К", Text(doc, "basis", "BNUM", 0));
         }
 
         [Fact]
@@ -184,6 +194,12 @@ namespace SmartBudget.Tests
                     Assert.Equal("102 Оплата поставщику", Field<UltraTree>(f, "operTree").ActiveNode.Text);
                     Assert.False(f.Search(new[] { "", "0", "0", "0" }, new[] { "Название", "NAME", "=", "999" }));
                     Assert.Equal("901@DICTIONARY_OPER_PROV", root.Nodes[0].Tag);
+
+                    // «Обновить» второй раз, пока дерево еще загружается
+                    Tool(f, "utm", "utm_ToolClick", "refreshButton");
+                    Tool(f, "utm", "utm_ToolClick", "refreshButton");
+                    ActionsTests.WaitFor(() => Field<UltraTree>(f, "operTree").Nodes.Count > 0);
+                    Assert.Equal("100 Принятие обязательства", Field<UltraTree>(f, "operTree").Nodes.Cast<UltraTreeNode>().Single().Text);
                 });
         }
 

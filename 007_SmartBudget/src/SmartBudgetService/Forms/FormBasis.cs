@@ -88,10 +88,12 @@ namespace LanvoNo.SmartBudget.Forms
 
         private void AddNewLine()
         {
+            if (m_basisDoc == null) return;
             m_basisDoc.AddRow(new DataCoordinates(m_basisAlias,""));
         }
         private void RemLine()
         {
+            if (m_basisDoc == null) return;
             m_basisDoc.DeleteRow(new DataCoordinates(m_basisAlias, ""));
         }
         private void utm_ToolClick(object sender, ToolClickEventArgs e)
@@ -99,8 +101,8 @@ namespace LanvoNo.SmartBudget.Forms
             switch (e.Tool.Key) 
             {
                 case "SAVE":
-                    SaveValues();
-                    Close();
+                    if (SaveValues())
+                        Close();
                     break;
                 case "ADD_LINE":
                     AddNewLine();
@@ -121,14 +123,15 @@ namespace LanvoNo.SmartBudget.Forms
         }
         #endregion
         #region Проц. для работы с основаниями
-        private void SaveValues()
+        private bool SaveValues()
         {
+            if (m_basisDoc == null) return false;
             try
             {
                 if (!m_doc.ClearRows(m_basisAlias))
                 {
                     ClientLogger.Error("Не удалось удалить значения из таблицы оснований");
-                    return;
+                    return false;
                     
                 }
                 MultiRowCoord coordinates = new MultiRowCoord(m_basisAlias, "");
@@ -140,7 +143,7 @@ namespace LanvoNo.SmartBudget.Forms
                     if (!m_doc.AddRow(coordinates))
                     {
                         ClientLogger.Error("Ошибка добавления ряда в таблицу оснований");
-                        return;
+                        return false;
                     }
                     coordinates.RowNum = i;
                    
@@ -157,11 +160,13 @@ namespace LanvoNo.SmartBudget.Forms
 
                     }
                 }
-
+                return true;
             }
             catch(Exception ex)
             {
                 ClientLogger.Error("Ошибка сохранения значений оснований", ex);
+                MessageBox.Show("Ошибка сохранения значений оснований", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
             }
         }
         #endregion

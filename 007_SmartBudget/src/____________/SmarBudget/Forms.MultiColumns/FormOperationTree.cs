@@ -256,6 +256,8 @@ namespace LanvoNo.SmartBudget.Forms
 					journalForm.ShowDialog();
 					break;
 				case "refreshButton": /// обновить
+					if (bwGetTree.IsBusy)
+						break;
 					operTree.Nodes.Clear();
 					FormOperationTree_Load(null, null);
 					break;
