@@ -160,12 +160,19 @@ namespace SmartBudget.Tests
             string protocol = Path.Combine(protocols, "test.txt");
             File.WriteAllText(protocol, "протокол");
             File.WriteAllText(dates, "испорчен");
+            string entries = Path.Combine(Mapper.AdditionalEntriesPath, "DOCUMENTS_TEST_additional_data.xml");
+            File.WriteAllText(entries, "<data/>");
             using (var form = new FormSelectTemporary(true, false))
             {
                 form.Show();
                 var tree = Field<UltraTree>(form, "cacheTree");
                 Assert.Equal("Кэш текущего пользователя", tree.Nodes["main"].Text);
                 Assert.Equal("Расчетный период", Node(tree.Nodes, dates).Text);
+
+                // «Открыть» на файле DOCUMENTS_* без линка (дополнительные реквизиты) — не локальный документ
+                tree.ActiveNode = Node(tree.Nodes, entries);
+                form.GetType().GetMethod("openMenuItem_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
+                File.Delete(entries);
 
                 // обновление с сервера: отметка узла, «Выполнить»
                 Node(tree.Nodes, dates).CheckedState = CheckState.Checked;
@@ -185,7 +192,7 @@ namespace SmartBudget.Tests
         }
 
         /// <summary>Модальные окна выгрузки и загрузки: файловый диалог получает путь, сравнение — «Да», сообщения закрываются (их текст — в messages)</summary>
-        private static Timer DriveDialogs(Form form, string file, List<string> messages)
+        private static Timer DriveDialogs(Form form, string file, List<string> messages, bool replace = true)
         {
             var timer = new Timer { Interval = 200 };
             timer.Tick += (s, e) =>
@@ -201,7 +208,7 @@ namespace SmartBudget.Tests
                 }
                 foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
                 {
-                    if (f is FormLoadCompare) { messages.Add(f.Controls.OfType<Label>().First().Text); f.DialogResult = DialogResult.Yes; }
+                    if (f is FormLoadCompare) { messages.Add(f.Controls.OfType<Label>().First().Text); f.Controls.OfType<CheckBox>().First(c => c.Text == "Заменять существующие файлы").Checked = replace; f.DialogResult = DialogResult.Yes; }
                     if (f.GetType().Name == "MessageBoxForm") { messages.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f)); f.DialogResult = DialogResult.OK; }
                 }
             };
@@ -282,6 +289,51 @@ namespace SmartBudget.Tests
             {
                 File.Delete(dict);
                 File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void CacheManagerImportWithoutReplacingKeepsConfigAndCopiesMissingUserFiles()
+        {
+            MainWindowTests.LoggedIn();
+            Assert.NotNull(ObjectManager.PrepareManager(DateManager.GetDateManager()).Load());
+            string dates = Path.Combine(Mapper.UserCachePath, "dates.xml");
+            string datesText = File.ReadAllText(dates);
+            string config = Path.Combine(Mapper.BasePath, SmartClientSettings.ConfigFileName);
+            bool hadConfig = File.Exists(config);
+            Assert.True(hadConfig || SmartClientSettings.Save(false));
+            string configText = File.ReadAllText(config);
+            string file = Path.Combine(Path.GetTempPath(), "smdz_test_" + Guid.NewGuid().ToString("N") + ".smdz");
+            var messages = new List<string>();
+            try
+            {
+                using (var form = new FormSelectTemporary(false, true))
+                {
+                    form.Show();
+                    var tree = Field<UltraTree>(form, "cacheTree");
+                    Node(tree.Nodes, "smart_config").CheckedState = CheckState.Checked;
+                    Node(tree.Nodes, dates).CheckedState = CheckState.Checked;
+                    ActionsTests.Click(form, "markUnload");
+                    using (DriveDialogs(form, file, messages))
+                        ActionsTests.Click(form, "execTool");
+                    Assert.Empty(messages);
+
+                    // без замены существующих файлов: конфигурация остается, отсутствующий период загружается
+                    File.Delete(dates);
+                    using (DriveDialogs(form, file, messages, false))
+                    {
+                        ActionsTests.Click(form, "loadData");
+                        Assert.True(MainWindowTests.Pump(() => messages.Count == 2), string.Join(" | ", messages));
+                    }
+                    Assert.Contains("рекомендуется перезапустить", messages[1]);
+                }
+                Assert.Equal(datesText, File.ReadAllText(dates));
+                Assert.Equal(configText, File.ReadAllText(config));
+            }
+            finally
+            {
+                File.Delete(file);
+                if (!hadConfig) File.Delete(config);
             }
         }
 

@@ -1137,7 +1137,7 @@ namespace LanvoNo.SmartBudget.Forms
                         CopyLocalDictionaries(dictDir, string.Format(@"{0}\local\DICTIONARIES", Mapper.BasePath));
                     }
                     string configSrc = string.Format(@"{0}\smartbudget.config", srcCommon);
-                    if(File.Exists(configSrc))
+                    if(File.Exists(configSrc) && (m_replaceFiels || !File.Exists(string.Format(@"{0}\smartbudget.config", Mapper.BasePath))))
                     {
                         File.Copy(configSrc, string.Format(@"{0}\smartbudget.config", Mapper.BasePath), m_replaceFiels);
                     }
@@ -1394,7 +1394,7 @@ namespace LanvoNo.SmartBudget.Forms
         {
             if (data == null) return false;
             string name = Path.GetFileNameWithoutExtension(data.Path);
-            if (!data.IsFile || !name.StartsWith("DOCUMENTS_", StringComparison.InvariantCultureIgnoreCase)) return false;
+            if (!data.IsFile || !name.StartsWith("DOCUMENTS_", StringComparison.InvariantCultureIgnoreCase) || !name.Contains("#")) return false;
             return true;
         }
 
