@@ -29,6 +29,7 @@ namespace LanvoNo.SmartBudget.Plugins
                 {
                     doc_list.RefreshAsync(true);
                 }
+                f.Dispose();
             }
             return null;
         }

@@ -11,6 +11,7 @@ namespace LanvoNo.SmartBudget.Plugins
         {
             FormState f = new FormState();
             f.ShowDialog();
+            f.Dispose();
             return null;
         }
     }

@@ -22,6 +22,7 @@ namespace LanvoNo.SmartBudget.Plugins
 
             FormDocumentSettings frDocSettings = new FormDocumentSettings(document_code);
             frDocSettings.ShowDialog();
+            frDocSettings.Dispose();
 
             return null;
         }

@@ -374,6 +374,7 @@ namespace LanvoNo.SmartBudget.Forms
                 }
                 m_lastScannedData = docFile;
                 string fileName = Path.GetTempFileName();
+                File.Delete(fileName);
                 fileName = Path.ChangeExtension(fileName, "PPA");
                 Stream fs = File.OpenWrite(fileName);
                 byte[] edeBytes = Encoding.GetEncoding("windows-1251").GetBytes(docFile);

@@ -52,6 +52,7 @@ namespace LanvoNo.SmartBudget.Plugins
                     doc.AddToList();
                 }
             }
+            form.Dispose();
             return null;
         }
 

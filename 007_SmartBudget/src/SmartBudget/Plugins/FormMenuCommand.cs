@@ -17,6 +17,7 @@ namespace LanvoNo.SmartBudget.Plugins
             try
             {
                 menuForm = Application.OpenForms[callParameters[0] as string];
+                if (menuForm == null) throw new System.ArgumentException();
             }
             catch
             {

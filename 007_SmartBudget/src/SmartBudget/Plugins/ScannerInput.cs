@@ -23,6 +23,7 @@ namespace LanvoNo.SmartBudget.Plugins
             PluginUtils.CheckCallParameters(callParameters, 1);
             FormScannerInput scannerForm = new FormScannerInput((DocumentList)callParameters[0]);
             scannerForm.ShowDialog();            
+            scannerForm.Dispose();
             return null;
         }
 

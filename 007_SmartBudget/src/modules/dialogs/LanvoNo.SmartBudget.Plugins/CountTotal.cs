@@ -50,6 +50,7 @@ namespace LanvoNo.SmartBudget.Plugins
 
             var frm = new FormDocumentSettingsReferUtils(columnsNames, countValues);
             frm.ShowDialog();
+            frm.Dispose();
             return null;
         }
     }

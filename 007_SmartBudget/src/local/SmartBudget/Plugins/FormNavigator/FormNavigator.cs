@@ -253,7 +253,10 @@ namespace LanvoNo.SmartBudget.Forms
             var toolBarManager = managedObject as ToolBarManager;
 
             if (CommonUtils.ShowErrMsg(toolBarManager, "Ошибка загрузки панели инструментов. ") || toolBarManager == null)
+            {
+                GetTreeAsync(false);
                 return;
+            }
 
             // Build ToolBar
             toolBarManager.BuildToolBar(utm, 63);
@@ -435,6 +438,7 @@ namespace LanvoNo.SmartBudget.Forms
             catch (Exception ex)
             {
                 ClientLogger.Error("Ошибка пинга", ex);
+                m_pingProcessing = false;
             }
         }
 
