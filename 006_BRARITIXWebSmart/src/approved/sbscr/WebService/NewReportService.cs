@@ -504,7 +504,7 @@ public class NewReportService
                                 if (param.ControlType.ToUpper().Trim() == "OPTIONGROUP")
                                 {
                                     String[] sameValues = param.Source.Split(new char[] { ',' });
-                                    val = sameValues[Convert.ToInt32(val)];
+                                    val = sameValues[Convert.ToInt32(val) - 1];
                                 }
                                 if (param.ControlType.ToUpper().Trim() == "COMBOBOX")
                                 {
@@ -541,7 +541,7 @@ public class NewReportService
                                 if (param.ControlType.ToUpper().Trim() == "OPTIONGROUP")
                                 {
                                     String[] sameValues = param.Source.Split(new char[] { ',' });
-                                    val = sameValues[Convert.ToInt32(val)];
+                                    val = sameValues[Convert.ToInt32(val) - 1];
                                 }
                                 if (param.ControlType.ToUpper().Trim() == "COMBOBOX")
                                 {
