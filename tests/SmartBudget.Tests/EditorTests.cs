@@ -369,6 +369,11 @@ namespace SmartBudget.Tests
             }, f => All(f).OfType<TextBox>().Any(t => t.Name == "column_doc_budg_account"));
             Assert.Equal("40201810000000000002", form.Document.GetText(new DataCoordinates("doc", "BACCOUNT")));
             Assert.Equal("1", form.Document.GetText(new DataCoordinates("doc", "BCORR")));
+            // «Сохранить» до загрузки схемы счета: окно закрывается, документ не меняется
+            var early = new FormBudgetMode(form.Document, null);
+            ActionsTests.Click(early, "saveTool");
+            Assert.True(early.IsDisposed || !early.Visible);
+            Assert.Equal("40201810000000000002", form.Document.GetText(new DataCoordinates("doc", "BACCOUNT")));
             form.Close();
         }
 

@@ -269,5 +269,53 @@ namespace SmartBudget.Tests
             Assert.Contains("Модуль печати списка документов в разработке", text);
             form.Close();
         }
+
+        [Fact]
+        public void LocalDocumentsAfterOneThatFailsToLoadAreListed()
+        {
+            FormDocList form = ActionsTests.Open(Payments);
+            Check(form, "831");
+            Click(form, "BUTTON_COPY_TO_DRAFT");
+            WaitFor(() => Links(form).Any(l => l.StartsWith("-")));
+            string local = Links(form).Single(l => l.StartsWith("-"));
+            form.Close();
+            string good = Directory.GetFiles(Mapper.LocalDocsPath, Payments + "#" + local + ".*").Single(), bad;
+            for (int i = 1; ; i++)   // битый файл, который каталог перечисляет раньше документа
+            {
+                bad = Path.Combine(Mapper.LocalDocsPath, Payments + "#-" + i + ".xml");
+                File.WriteAllText(bad, "<DataSet>");
+                string[] files = Directory.GetFiles(Mapper.LocalDocsPath, Payments + "#*");
+                if (Array.IndexOf(files, bad) < Array.IndexOf(files, good)) break;
+                File.Delete(bad);
+            }
+            try
+            {
+                form = ActionsTests.Open(Payments);
+                Assert.Contains(local, Links(form));
+            }
+            finally
+            {
+                File.Delete(bad);
+                File.Delete(good);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void ToolbarRowWithoutToolCodeIsSkipped()
+        {
+            var table = new System.Data.DataTable();
+            foreach (string column in new[] { "obj_code", "title", "plugin", "icon", "obj_parent_code", "tool_type", "orders" })
+                table.Columns.Add(column);
+            table.Rows.Add("BUTTON_A", "Кнопка", "", "", "", "BUTTON", "1");
+            table.Rows.Add("", "Без кода", "", "", "", "BUTTON", "2");
+            var set = new System.Data.DataSet();
+            set.Tables.Add(table);
+            ToolBarManager manager = ToolBarManager.PrepareToolBarManager(Payments, false, "");
+            manager.LoadCached(set);
+            var toolbars = new UltraToolbarsManager();
+            manager.BuildToolBar(toolbars, 7);
+            Assert.Equal(new[] { "BUTTON_A" }, toolbars.Toolbars[0].Tools.Cast<ToolBase>().Select(t => t.Key).ToArray());
+        }
     }
 }

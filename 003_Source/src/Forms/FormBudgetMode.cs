@@ -299,7 +299,8 @@ namespace LanvoNo.SmartBudget.Forms
             switch (e.Tool.Key)
             {
                 case "saveTool":
-                    SaveBudgetMode();
+                    if (m_budgetDocument != null)
+                        SaveBudgetMode();
                     this.Close();
                     break;
 

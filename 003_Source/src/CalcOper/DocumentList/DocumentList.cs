@@ -269,7 +269,7 @@ namespace LanvoNo.SmartBudget.DocumentClasses
                     ClientLogger.Debug(string.Format("Загружаем документ [{0}]", fileName));
                     var document = new Document(m_docList.Schema, fileName, this);
                     if (Service.ObjectManager.LoadCached(document) == null)
-                        return;
+                        continue;
                     document.Init();
                     document.FillDocument();
                     AddLocalDocument(document);

@@ -190,6 +190,8 @@ namespace LanvoNo.SmartBudget.Service
                 if (!IsAllowed(row, access))
                     continue;
                 string key = Convert.ToString(row["obj_code"]).Trim();
+                if (toolbarsManager.Tools.IndexOf(key) < 0)
+                    continue;
                 string parent = Convert.ToString(row["obj_parent_code"]).Trim();
                 if (Misc.IsStringEmpty(parent))
                 {
