@@ -458,7 +458,10 @@ namespace LanvoNo.SmartBudget.Forms
             m_statusmanager.ShowProgress = false;
             var r = e.Result as ServerResult;
             if (CommonUtils.ShowErrMsg(r, "Не удалось получить крипто-настройки. "))
+            {
+                ubSign.Enabled = true;
                 return;
+            }
 
             var cs = (CryptoSettings) ((ServerQueryResult) r).D;
             if (Misc.IsStringEmpty(cs.CertID))

@@ -237,7 +237,7 @@ namespace LanvoNo.SmartBudget.DocumentClasses
 
             //установка признака отображения колонок
             for (int i = 0; i < ctrlIndex.Count; i++)
-                if (!Misc.IsStringEmpty(ctrlIndex[i]))
+                if (m_evalData.Tables[1].Columns.IndexOf(ctrlIndex[i].Definition.FieldData) >= 0)
                     m_evalData.Tables[1].Columns[ctrlIndex[i].Definition.FieldData].SetOrdinal(i);
             m_evalData.Tables[1].Columns[CHECKED_KEY].SetOrdinal(0);
 
@@ -352,6 +352,7 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             string fullPath = String.Format("{0}{1}{2}.xls", Mapper.ProtocolsPath, Path.DirectorySeparatorChar, m_code);
             //формирам полное имя файла баланса
             string fileName = Utils.GetUtcAppendedFileName(fullPath);
+            bool hideChecked = false;
 
             try
             {
@@ -371,7 +372,7 @@ namespace LanvoNo.SmartBudget.DocumentClasses
                 sheet1.Columns[1].Width = 256 * 30;
 
                 // если таблица содержит колонку "Отметка", то скрываем её перед экспортом
-                bool hideChecked = ultraGrid.DisplayLayout.Bands[0].Columns.IndexOf(CHECKED_KEY) > -1;
+                hideChecked = ultraGrid.DisplayLayout.Bands[0].Columns.IndexOf(CHECKED_KEY) > -1;
                 if (hideChecked)
                     ultraGrid.DisplayLayout.Bands[0].Columns[CHECKED_KEY].Hidden = true;
                 //Выводим таблицу в экселевский лист
@@ -388,6 +389,8 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             catch (Exception ex)
             {
                 ClientLogger.Error(String.Format("Ошибка при выводе {0} в Excel", m_code), ex);
+                if (hideChecked)
+                    ultraGrid.DisplayLayout.Bands[0].Columns[CHECKED_KEY].Hidden = false;
                 MessageBox.Show("Не удалость вывести в Excel", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Stop);
                 return null;
             }

@@ -779,6 +779,7 @@ namespace LanvoNo.SmartBudget.Forms
                 string defaultPath = Application.StartupPath + @"\primary.html";
                 System.IO.StreamReader stream = new System.IO.StreamReader(defaultPath);
                 string content = stream.ReadToEnd();
+                stream.Close();
 
                 content = content.Replace("%%IMAGE_PATH%%", "file:///" + primaryPath);
 

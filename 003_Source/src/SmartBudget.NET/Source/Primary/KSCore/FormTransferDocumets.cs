@@ -243,6 +243,7 @@ namespace LanvoNo.SmartBudget.Forms
         private void bwSaveDocument_DoWork(object sender, DoWorkEventArgs e)
         {
             SaveDocumentResult result;
+            m_signDocumentsResult = null;
 
             // Проверяем, разрешено ли сохранение документа на сервере
             if (CurrentDocument.IsServerDocument && !CommonUtils.IsAllowServerSave(CurrentDocument.Schema.ObjectCode, CurrentDocument.Link))
@@ -319,14 +320,14 @@ namespace LanvoNo.SmartBudget.Forms
             }
             catch (Exception ex)
             {
-                sdr.Er = ex.Message;
+                m_signDocumentsResult.E = ex.Message;
             }
         }
 
         private void bwSaveDocument_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             m_statusmanager.ShowProgress = false;
-            SaveDocumentResult result = (SaveDocumentResult)e.Result;
+            SaveDocumentResult result = e.Error != null ? new SaveDocumentResult { Er = e.Error.Message } : (SaveDocumentResult)e.Result;
 
             if (result != null && !String.IsNullOrEmpty(result.Ln))
             {

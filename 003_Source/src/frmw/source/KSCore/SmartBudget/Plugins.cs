@@ -666,6 +666,8 @@ namespace LanvoNo.SmartBudget.Plugins
             string[] links = selectedLinks.Split(new char[] { ',' });
 
             string[][] files = GetListFieldsValues(docList, links, new string[] { "file_name" });
+            if (files == null)
+                return null;
 
             foreach (string[] row in files)
             {
@@ -797,14 +799,14 @@ namespace LanvoNo.SmartBudget.Plugins
                     if (!res.S)
                     {
                         ClientLogger.Error("Ошибка проверки на сервисе. " + res.L);
-                        row[4] = string.Format("Пользователь не имеет {0} уровня подписи.",signCount+1);
+                        row[4] = "Ошибка подписывания. " + res.U;
                         continue;
                     }
 
                     bool value = (bool)res.D;
                     if (!value)
                     {
-                        row[4] = "Ошибка подписывания. " + res.U;
+                        row[4] = string.Format("Пользователь не имеет {0} уровня подписи.",signCount+1);
                         continue; //если нет нужного уровня подписи - пропустить такой документ
                     }
                     ret.Add(row);
