@@ -62,6 +62,8 @@ namespace SmartBudget.Tests
             string link = string.Join(",", links);
             string file = Path.Combine(Path.GetTempPath(), "primary_" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".png");
             File.WriteAllText(file, "scan of act 22");
+            string[] pair = { Path.ChangeExtension(file, ".a.png"), Path.ChangeExtension(file, ".b.png") };
+            var locals = new System.Collections.Generic.List<string>();
             FormDocList journal = Open("DOCUMENTS_0401060");
             Check(journal, "800");
             Click(journal, "BUTTON_PRIMARY");
@@ -111,9 +113,44 @@ namespace SmartBudget.Tests
                 Assert.True(signed.S, signed.E);
                 Assert.Equal("SmartBudget", Scalar(string.Format("select s.signer from sign_signatures s join doc_header h on h.link = s.doc_link "
                                                                  + "where s.doc_code = '{0}' and h.filename = '{1}'", Primary, file)));
+
+                // два образа, файла второго (по порядку передачи) уже нет: подпись первого не показывается у второго
+                foreach (string name in pair)
+                {
+                    File.WriteAllText(name, "scan " + name);
+                    before = Links(form);
+                    Dialogs(() => Click(form, "BUTTON_ADD_PRIMARY"), d =>
+                    {
+                        d.GetType().GetMethod("AddFiles", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(d, new object[] { new[] { name } });
+                        Field<Button>(d, "m_okButton").PerformClick();
+                    });
+                    locals.Add(Links(form).Except(before).Single());
+                }
+                locals.Sort(System.Collections.Generic.Comparer<string>.Default);
+                var later = new Document(Field<DocumentList>(form, "m_docList").Schema, locals[1], null);
+                ObjectManager.LoadCached(later);
+                File.Delete(later.GetText(new LanvoNo.SmartBudget.Classes.DataCoordinates(later.Schema.ResolveAlias("1"), "FILENAME")));
+                Check(form, locals.ToArray());
+                string[] statuses = null;
+                Reloading(form, () => Dialogs(() => Click(form, "BUTTON_TRANSFER"), d =>
+                {
+                    var rows = Field<UltraGrid>(d, "ultraGrid").Rows.Cast<UltraGridRow>();
+                    WaitFor(() => !Field<BackgroundWorker>(d, "bwSaveDocument").IsBusy && rows.All(r => r.Cells["STATUS"].Text == "Сохранен" || r.Cells["STATUS"].Text == "Не сохранен"));
+                    statuses = locals.Select(l => rows.Single(r => r.Cells["LINK"].Text == l)).Select(r => r.Cells["STATUS"].Text + ":" + r.Cells["SIGN_STATUS"].Text).ToArray();
+                    d.Close();
+                }));
+                Assert.Equal(new[] { "Сохранен:OK", "Не сохранен:" }, statuses);
             }
             finally
             {
+                if (locals.Count > 1)
+                    ObjectManager.DeleteFromCache(new Document(Field<DocumentList>(form, "m_docList").Schema, locals[1], null));
+                foreach (string name in pair)
+                {
+                    Scalar(string.Format("delete from sign_signatures where doc_code = '{0}' and doc_link in (select link from doc_header where filename = '{1}')", Primary, name));
+                    Scalar(string.Format("delete from doc_header where filename = '{0}'", name));
+                    File.Delete(name);
+                }
                 SmartClientSettings.SignPrimarySave = false;
                 form.Close();
                 journal.Close();
