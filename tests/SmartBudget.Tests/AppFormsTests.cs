@@ -121,6 +121,31 @@ namespace SmartBudget.Tests
             }
         }
 
+        [Fact]
+        public void ExecLsShowsGridWhenSchemaHasColumnMissingFromResult()
+        {
+            MainWindowTests.LoggedIn();
+            string cached = Path.Combine(Mapper.SchemesPath, "schema_LS_STATE_GRID.xml");
+            ActionsTests.Scalar("insert into dbo.doc_fields (object, calias, field, title, ftype, orders, width) values (dbo.obj_id('LS_STATE_GRID'), 'rows', 'summa', 'Сумма', 'NUMBER', 7, 110)");
+            File.Delete(cached);
+            try
+            {
+                using (var form = new FormLsState())
+                {
+                    form.Show();
+                    var grid = Find<UltraGrid>(form, "grid");
+                    form.Controls.Find("panel", true)[0].Controls.OfType<Button>().Single(b => b.Text == "Вычислить").PerformClick();
+                    Assert.True(MainWindowTests.Pump(() => grid.DataSource != null));
+                    Assert.False(grid.DisplayLayout.Bands[0].Columns["ROSPIS"].Hidden);
+                }
+            }
+            finally
+            {
+                ActionsTests.Scalar("delete from dbo.doc_fields where object = dbo.obj_id('LS_STATE_GRID') and field = 'summa'");
+                File.Delete(cached);
+            }
+        }
+
         private static T Field<T>(Form form, string name)
         {
             return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
