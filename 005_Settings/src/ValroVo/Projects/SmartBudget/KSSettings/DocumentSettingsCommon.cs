@@ -436,10 +436,10 @@ namespace LanvoNo.SmartBudget.Settings
 
 			Regex re;
 			if (fullMatch)
-				re = new Regex(string.Format(@"^{0}$", searchText.Trim()), 
+				re = new Regex(string.Format(@"^{0}$", Regex.Escape(searchText.Trim())), 
 					        RegexOptions.IgnoreCase);
 			else
-				re = new Regex(string.Format(@"^.*{0}.*$", searchText.Trim()), 
+				re = new Regex(string.Format(@"^.*{0}.*$", Regex.Escape(searchText.Trim())), 
 					        RegexOptions.IgnoreCase);
 
 			bool fnd = DocumentSettingsCommon.SearchInTo(nodes, re, startNode, goUp, findEq);
