@@ -163,6 +163,37 @@ namespace SmartBudget.Tests
         }
 
         [Fact]
+        public void OperationAutomatFindsTextSavesEmptyListCheckAndDeletesEditedCondition()
+        {
+            OpenSettings("DOCUMENTS_0401060", settings =>
+            {
+                var oper = Prop<DocPropertyOper>(settings, "OPER_AUTOMAT");
+                ActionsTests.WhenShown<FormDocumentSettingsOper>(oper.ShowEditForm, form =>
+                {
+                    UltraTree tree = form.OperTree;
+                    Assert.True(oper.InsertOperation("Возврат (аванс)", "3").S);
+                    Assert.True(oper.Search(tree.Nodes[1].Text, false));
+                    Assert.Same(tree.Nodes[1], tree.ActiveNode);
+                    UltraTreeNode cond = oper.ShowNewConditionForm(tree.Nodes[1]);
+                    Assert.False(oper.SaveToWebService().S);
+                    Assert.Equal("Операция содержит неопределенное условие!", oper.SaveErrorMessage);
+                    tree.ActiveNode = cond;
+                    Find<ComboBox>(form, "fieldBox").SelectedItem = "Очередность";
+                    Find<ComboBox>(form, "funcBox").SelectedItem = "= Пусто";
+                    Assert.True(oper.SaveToWebService().S);
+                    const string count = "select count(*) from automat_items i join automat_fields f on f.link = i.field where f.name = 'Очередность'";
+                    Assert.Equal("1", ActionsTests.Scalar(count).ToString());
+                    Find<ComboBox>(form, "funcBox").SelectedItem = "= Не пусто";   // правка сохраненного условия, затем удаление
+                    Assert.True(oper.DeleteElem(cond));
+                    Assert.True(oper.SaveToWebService().S);
+                    Assert.Equal("0", ActionsTests.Scalar(count).ToString());
+                    Assert.True(oper.DeleteElem(tree.Nodes[1]));
+                    Assert.True(form.Save());
+                });
+            });
+        }
+
+        [Fact]
         public void PrimaryFormatEditedSavedQueryChosenAndExported()
         {
             OpenSettings("DOCUMENTS_0401060", settings =>

@@ -587,7 +587,7 @@ namespace LanvoNo.SmartBudget.Settings
                 string[] nodeValues = node.Tag as string[];
 
                 //Если был уже сохранен, то вставляем в массив на удаление
-                if (nodeValues != null && nodeValues[6] == "")
+                if (nodeValues != null && nodeValues[6] != "insert")
                 {
                     m_removedItems.Add(node);
                 }
@@ -657,7 +657,7 @@ namespace LanvoNo.SmartBudget.Settings
                     {
                         parentNode = node.Parent;
                     }
-                    newNode = parentNode.Nodes.Insert(node.Index, new Random().Next().ToString(), "НЕ");
+                    newNode = parentNode.Nodes.Insert(ReferenceEquals(parentNode, node) ? 0 : node.Index, new Random().Next().ToString(), "НЕ");
 
                     newItemValues[1] = "НЕ";
                     newItemValues[2] = "AUTO_OPERATOR_NOT";
@@ -666,7 +666,7 @@ namespace LanvoNo.SmartBudget.Settings
                     //Переносим потомков на уровень ниже нового элемента 
                     if (nodeValues[2] != "AUTO_EXPR")
                     {
-                        var enumerator = parentNode.Nodes.GetEnumerator();
+                        var enumerator = new List<UltraTreeNode>(parentNode.Nodes).GetEnumerator();
                         while (enumerator.MoveNext())
                         {
                             var child = enumerator.Current;
@@ -1084,6 +1084,8 @@ namespace LanvoNo.SmartBudget.Settings
                 if (!CommonUtils.ShowErrMsg(selVals, "Ошибка получения списка выделенных элементов. "))
                     checkedValues = ((ServerQueryResult)selVals).D as string[];
 
+                if (checkedValues == null) return false;
+
                 m_conditionChecks[nodeValues[0]] = checkedValues;
             }
 
@@ -1261,6 +1263,7 @@ namespace LanvoNo.SmartBudget.Settings
                 {
                     ClientLogger.Error("Ошибка окончательного удаления элемента дерева.", exception);
                     sr = ServiceWrapper.GetResultObject(null, exception);
+                    break;
                 }
             }
 
@@ -1457,6 +1460,7 @@ namespace LanvoNo.SmartBudget.Settings
                         Match operCodeMatch = operCodeRegEx.Match(node.Text);
                         string opNum = operCodeMatch.Groups[1].Value.Trim();
                         string opCode = operCodeMatch.Groups[2].Value.Trim();
+                        bRet = false;
 
                         ServerResult res = InsertOperationFinally(opNum, opCode);
 
@@ -1537,13 +1541,13 @@ namespace LanvoNo.SmartBudget.Settings
                             string[] strings = nodeValues[5].Split(',');
                             var iRight = 0;
                             var found = false;
-                            while (!found)
+                            while (!found && iRight < strings.Length)
                             {
                                 found = condStrs[2] == strings[iRight];
                                 iRight++;
                             }
 
-                            condParams[3] = iRight.ToString();
+                            condParams[3] = found ? iRight.ToString() : condStrs[2];
                         }
                         else
                             condParams[3] = condStrs[2]; // Значение полей для сравнения
@@ -1841,7 +1845,7 @@ namespace LanvoNo.SmartBudget.Settings
                         ClientLogger.Error(string.Format("Ошибка на сервисе при сохранении OPER. {0}", qres.L));
                 }
                 else
-                    qres = ServiceWrapper.GetResultObject(null, false);
+                    qres = ServiceWrapper.GetResultObject(null, false, m_saveErrMess, "");
             }
             catch (Exception exception)
             {
