@@ -208,8 +208,8 @@ namespace LanvoNo.SmartBudget.Settings{
                             condition.Tag = new[] { fmtData[i][2], field1 };
                             nodes.Add(condition);
                         }
-                        ++i;
                     }
+                    ++i;
                 }
                 res = true;
             }
@@ -829,6 +829,7 @@ namespace LanvoNo.SmartBudget.Settings{
             try
             {
                 string[] fmtData = GetSaveableFormatData();
+                if (fmtData == null) return ServiceWrapper.GetResultObject(null, false, "Ошибка получения формата дерева.", "");
                 ServerGetResult service = ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
                 if(!service.S)
                 {					
