@@ -13,7 +13,7 @@ public class NewReportService
   public NewReportService()
   {
    
-        Allabex.Loggers.Logger.configPath = HttpContext.Current.Server.MapPath("log.config");
+        Allabex.Loggers.Logger.configPath = HttpContext.Current.Server.MapPath("~/log.config");
   }
     /// <summary>
     /// Сохранить параметры отчета
