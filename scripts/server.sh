@@ -6,7 +6,7 @@
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 run=${SB_RUN_DIR:-$root/.run}
-site=$root/006_BRARITIXWebSmart/site
+site=$root/KSSmartService
 http=${SB_HTTP_PORT:-8080}
 fcgi=${SB_FCGI_PORT:-9000}
 export SB_SQL_PORT=${SB_SQL_PORT:-14330} SB_PG_PORT=${SB_PG_PORT:-54330}

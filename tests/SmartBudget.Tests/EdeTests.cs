@@ -460,7 +460,7 @@ namespace SmartBudget.Tests
             FormDocList journal = OpenJournal("DOCUMENTS_0401060");
             FormDocList primary = null;
             string[] files = { WriteFile("png", "scan 3"), WriteFile("png", "scan 4") };
-            string names = "'" + string.Join("','", files) + "'", site = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../006_BRARITIXWebSmart/site");
+            string names = "'" + string.Join("','", files) + "'", site = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../KSSmartService");
             string browserLog = Path.Combine(Path.GetTempPath(), "browser_" + Guid.NewGuid().ToString("N") + ".log");
             Environment.SetEnvironmentVariable("SB_BROWSER_LOG", browserLog);
             try

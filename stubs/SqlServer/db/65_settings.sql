@@ -1,6 +1,6 @@
 -- Замена SQL Server: настройки документов (библиотека 005, форма FormDocumentSettings).
 -- Загружается после 60_documents.sql. Соглашение о процедурах — в начале schema.sql.
--- Веб-методы DocumentSettingsService (006 App_Code/Services/DocumentSettingsService.cs) и что они вызывают:
+-- Веб-методы DocumentSettingsService (KSSmartService/Services/DocumentSettingsService.cs) и что они вызывают:
 --   GetDocumentSettings  exec SETTINGS_GET @cDocCode             2 набора: (ADMIN, NAME), дерево (CODE, NAME, PARENT_CODE, KIND)
 --   GetUserList          exec SETTINGS_USERS                      (NAME, UID): 'Общие настройки'/NULL и пользователи
 --   SaveParamValue       exec SETTINGS_SET @cSettCode, @cPropCode, @nUser, @cValue, @cLinks

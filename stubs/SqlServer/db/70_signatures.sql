@@ -1,5 +1,5 @@
 -- Замена SQL Server (stubs/SqlServer): объекты БД электронной цифровой подписи (ЭЦП), задача 9 «Цифровые подписи».
--- Их вызывает SignatureService веб-сервиса (006_BRARITIXWebSmart/src/App_Code/Services/SignatureService.cs):
+-- Их вызывает SignatureService веб-сервиса (KSSmartService/Services/SignatureService.cs):
 --   SIGN_GET_SETTINGS                         -> GetCryptoSettings   (идентификатор сертификата и тип провайдера)
 --   SIGN_GET_SIGNATURES @cDocCode, @cTable    -> GetSignatures/SetSignatures (наложенные ЭЦП и тексты для подписи)
 --   SIGN_SAVE @cDocCode, @nLink, ...          -> SetSignatures       (сохранение проверенной сервисом подписи)
