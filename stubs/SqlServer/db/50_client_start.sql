@@ -1,4 +1,4 @@
--- Замена SQL Server: объекты и данные для старта клиента (задача 5): параметры комплекса, навигатор, меню.
+-- Замена SQL Server: объекты и данные для старта клиента: параметры комплекса, навигатор, меню.
 -- Загружается после schema.sql и seed.sql (пользователь budget). Соглашение о процедурах — в начале schema.sql.
 --   exec GET_COMPLEX_DATA                       -> dbo.get_complex_data()          (ComplexData, complexdata.xml)
 --   exec [dbo].[Navigator] @nCut = 1            -> dbo.navigator(ncut)             (TreeManager, navigator.xml)

@@ -1,4 +1,4 @@
--- Замена SQL Server (stubs/SqlServer): действия журнала документов, задача 8 (загружается после 60_documents.sql).
+-- Замена SQL Server (stubs/SqlServer): действия журнала документов (загружается после 60_documents.sql).
 --   GetDocsSigns     #TEMP_SELECT_ANALITIC(LINK) -> exec DOC_ANALITIC_SELECT(_CREDIT) #TEMP_SELECT_ANALITIC, 'КОД'
 --                    набор (NOTE — линк признака, NAME, checked: 1 — признак есть у всех документов)
 --   SetDocsSigns     #TEMP_SELECT_LINKS(LINK), #TEMP_SELECT_CHECKS(checked, NOTE)

@@ -1,4 +1,4 @@
--- Замена SQL Server (stubs/SqlServer): объекты БД электронной цифровой подписи (ЭЦП), задача 9 «Цифровые подписи».
+-- Замена SQL Server (stubs/SqlServer): объекты БД электронной цифровой подписи (ЭЦП).
 -- Их вызывает SignatureService веб-сервиса (KSSmartService/Services/SignatureService.cs):
 --   SIGN_GET_SETTINGS                         -> GetCryptoSettings   (идентификатор сертификата и тип провайдера)
 --   SIGN_GET_SIGNATURES @cDocCode, @cTable    -> GetSignatures/SetSignatures (наложенные ЭЦП и тексты для подписи)

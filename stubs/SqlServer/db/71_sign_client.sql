@@ -1,4 +1,4 @@
--- Замена SQL Server: ЭЦП на клиенте (задача 9, задания 2 и 3). Загружается после 70_signatures.sql и 60_documents.sql.
+-- Замена SQL Server: ЭЦП на клиенте. Загружается после 70_signatures.sql и 60_documents.sql.
 -- 1. Журнал первичных документов (DOCUMENT_MODE_PRIMARY_IMAGE): «Передать на сервер» (FormTransferDocumets подписывает
 --    образ после сохранения при настройке SignPrimarySave) и «Подписать (ЭЦП)» (FormCrypto для первичных документов).
 -- 2. Журнал автономных (оффлайн) документов DOCUMENTS_AUTONOM_SIGN над sign_autonom: колонки, которые читают плагины

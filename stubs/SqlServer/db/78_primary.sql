@@ -1,4 +1,4 @@
--- Замена SQL Server: передача и удаление первичных документов из их журнала (задача 10).
+-- Замена SQL Server: передача и удаление первичных документов из их журнала.
 -- Загружается после 77_ede2.sql; кнопка «Передать на сервер» этого журнала — в 71_sign_client.sql. Строки s_menu — как в 60_documents.sql (menu = код вида, place = list).
 -- Передача на сервер (TransferToServer -> Document.SaveToServer): файл — AddPrimaryDocument в uploads/<логин>/,
 -- запись — SaveDocument (шапка doc_header: FILENAME, NOTE, DATE, PATH, LINK_DOC); удаление — RemovePrimaryDocuments.

@@ -1,4 +1,4 @@
--- Замена SQL Server (stubs/SqlServer): объекты печати и доступа к отчетам (задача печати и отчетов).
+-- Замена SQL Server (stubs/SqlServer): объекты печати и доступа к отчетам.
 -- Загружается после 80_reports.sql. Соглашение о процедурах — в начале schema.sql.
 --   ReportService.GetUserSqueryAccess -> select dbo.squery_access(@gate, @login)   (1 — отчет доступен)
 --   ReportService.GetDocType          -> exec GET_DOC_TYPE @code                   (отчет печати вида документа)
