@@ -9,7 +9,6 @@ using System.Drawing;
 using LanvoNo.SmartBudget.Classes;
 using LanvoNo.SmartBudget.KSBase;
 using LanvoNo.SmartBudget.KSCommon;
-using LanvoNo.SmartBudget.DocumentClasses.Reports;
 using LanvoNo.SmartBudget.Service;
 using KSCommon.Services;
 using System.IO;

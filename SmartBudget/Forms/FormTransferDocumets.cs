@@ -18,7 +18,6 @@ using LanvoNo.SmartBudget.WelraLor;
 using LanvoNo.SmartBudget.Service;
 using LanvoNo.SmartBudget.Interfaces;
 using System.Threading;
-using LanvoNo.SmartBudget.DocumentClasses.Reports;
 using Word = Microsoft.Office.Interop.Word;
 using KSCommon.Services;
 namespace LanvoNo.SmartBudget.Forms
