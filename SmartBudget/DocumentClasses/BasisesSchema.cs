@@ -47,12 +47,12 @@ namespace LanvoNo.SmartBudget.DocumentClasses
                 schemaObject.ObjectFields.Tables[1].AcceptChanges();
             }
 
-            object schemaError = base.InitModel(schemaObject);
-            if (schemaError != null)
+            object initResult = base.InitModel(schemaObject);
+            if (initResult != null)
             {
-                foreach (LanvoNo.SmartBudget.Classes.ColumnDescription colDState in this.ControlsList)
+                foreach (LanvoNo.SmartBudget.Classes.ColumnDescription column in this.ControlsList)
                 {
-                    colDState.Alias = m_aliasName;
+                    column.Alias = m_aliasName;
                 }
                 if (!Relations.Contains(m_aliasName))
                 {
@@ -61,7 +61,7 @@ namespace LanvoNo.SmartBudget.DocumentClasses
                 }
             }
 
-            return schemaError;
+            return initResult;
         }
     }
 }
