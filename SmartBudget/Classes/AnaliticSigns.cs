@@ -67,9 +67,9 @@ namespace LanvoNo.SmartBudget.Classes {
     #endregion
 
     #region Операции над признаками документов
-    private static ServerResult RunSignsByWebService(string[] links, bool operMode) {
+    private static ServerResult RunSignsByWebService(string[] links, bool undoMode) {
       try {
-        if (operMode) {
+        if (undoMode) {
           ClientLogger.Debug("Откат автоматической простановки значений аналитических признаков через Web-сервис");
         }
         else {
@@ -79,7 +79,7 @@ namespace LanvoNo.SmartBudget.Classes {
         if (!ws.S) {
           return ws;
         }
-        ServerQueryResult result = ws.Service.AutoSetDocsSigns(SmartClientSettings.ConnectionString, links, operMode);
+        ServerQueryResult result = ws.Service.AutoSetDocsSigns(SmartClientSettings.ConnectionString, links, undoMode);
         if (!result.S) {
           ClientLogger.Error("Ошибка на сервисе при автоматической простановке аналитических признаков" +result.L);
         }
