@@ -322,8 +322,8 @@ namespace LanvoNo.SmartBudget.DocumentClasses
                 {
                     if (band.Summaries.IndexOf(column.Key) < 0)
                     {
-                        SummarySettings cell = band.Summaries.Add(column.Key, SummaryType.Sum, column);
-                        cell.DisplayFormat = "{0}";
+                        SummarySettings summary = band.Summaries.Add(column.Key, SummaryType.Sum, column);
+                        summary.DisplayFormat = "{0}";
                     }
                 }
             }
@@ -344,11 +344,11 @@ namespace LanvoNo.SmartBudget.DocumentClasses
         /// <summary>
         /// Вывод баланса в Excel
         /// </summary>
-        public static object ExportExcel(UltraGrid ultraGrid, string m_code, string[] exportData)
+        public static object ExportExcel(UltraGrid ultraGrid, string exportCode, string[] exportData)
         {
-            ClientLogger.Debug(String.Format("Выводим {0} в Excel", m_code));
+            ClientLogger.Debug(String.Format("Выводим {0} в Excel", exportCode));
             //формирам имя файла по умолчанию для сохранения баланса
-            string fullPath = String.Format("{0}{1}{2}.xls", Mapper.ProtocolsPath, Path.DirectorySeparatorChar, m_code);
+            string fullPath = String.Format("{0}{1}{2}.xls", Mapper.ProtocolsPath, Path.DirectorySeparatorChar, exportCode);
             //формирам полное имя файла баланса
             string fileName = Utils.GetUtcAppendedFileName(fullPath);
             bool hideChecked = false;
@@ -387,7 +387,7 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             }
             catch (Exception ex)
             {
-                ClientLogger.Error(String.Format("Ошибка при выводе {0} в Excel", m_code), ex);
+                ClientLogger.Error(String.Format("Ошибка при выводе {0} в Excel", exportCode), ex);
                 if (hideChecked)
                     ultraGrid.DisplayLayout.Bands[0].Columns[CHECKED_KEY].Hidden = false;
                 MessageBox.Show("Не удалость вывести в Excel", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Stop);
