@@ -965,26 +965,26 @@ namespace LanvoNo.SmartBudget.DocumentClasses
             var coord = m_docList.GetActiveCoord();
             if (coord == null || coord.IsEmpty()) return;
             int rowCur= coord.GetRowNum();
-            int prevQuiet = 0;
+            int prevChecked = 0;
             for (int i = rowCur; i > 0; i--)
             {
                 if (GetCheck(i))
                 {
-                    prevQuiet = i;
+                    prevChecked = i;
                     break;
                 }
             }
             int rowCount = m_docList.GetRowCount(TABLE_ALIAS);
-            int nextQuiet = rowCount;
+            int nextChecked = rowCount;
             for (int i = rowCur; i < rowCount; i++)
             {
                 if (GetCheck(i))
                 {
-                    nextQuiet = i;
+                    nextChecked = i;
                     break;
                 }
             }
-            for (int i = prevQuiet; i < nextQuiet; i++)
+            for (int i = prevChecked; i < nextChecked; i++)
                 SetCheck(i, true);
         }
         #endregion
