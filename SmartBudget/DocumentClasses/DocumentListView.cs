@@ -192,14 +192,14 @@ namespace LanvoNo.SmartBudget.DocumentClasses {
         private void ColorizeGrid() {
             string group = "";
             bool hasMultipleGroups = m_docList.Links != null && m_docList.Links.Length > 1 && m_viewGrid.DisplayLayout.Bands[0].Columns.IndexOf(LINKDOC_COLUMN) >= 0;
-            bool flag = true;
+            bool highlighted = true;
             foreach (UltraGridRow row in m_viewGrid.Rows) {
                 if (hasMultipleGroups) {
                     if (!group.Equals(row.Cells[LINKDOC_COLUMN].Text, StringComparison.InvariantCultureIgnoreCase)) {
                         group = row.Cells[LINKDOC_COLUMN].Text;
-                        flag = !flag;
+                        highlighted = !highlighted;
                     }
-                    if (flag) {
+                    if (highlighted) {
                         row.Appearance.BackColor = Color.FromArgb(20, 0, 200, 0);
                     }
                 }
