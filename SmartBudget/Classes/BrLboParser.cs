@@ -88,7 +88,7 @@ namespace LanvoNo.SmartBudget.Classes
 
                     if (line.Length == (line.LastIndexOf("|") + 2))
                     {
-                        line = line.Substring(0, line.LastIndexOf("|") + +1);
+                        line = line.Substring(0, line.LastIndexOf("|") + 1);
                     }
 
                     if (line.StartsWith("RL|"))
