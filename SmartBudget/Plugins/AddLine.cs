@@ -19,7 +19,7 @@ namespace LanvoNo.SmartBudget.Plugins
                 MessageBox.Show("Выберите таблицу для добавления ряда", "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return null;
             }
-            ((IMultiRow)((IDocument)callParameters[0])).AddRow(coord);
+            ((IMultiRow)callParameters[0]).AddRow(coord);
             return null;
         }
     }

@@ -41,7 +41,7 @@ namespace LanvoNo.SmartBudget.Plugins
                 DataCoordinates coord = new DataCoordinates(primarySchema.ResolveAlias("1"),"");
                 foreach (string fileName in form.FileNames)
                 {
-                    Document doc = new Document(primarySchema, "0", (IDocumentList)list);
+                    Document doc = new Document(primarySchema, "0", list);
                     coord.Field = "filename";
                     doc.SetValue(coord, fileName);
                     coord.Field = "note";

@@ -23,7 +23,7 @@ namespace LanvoNo.SmartBudget.Plugins
             ObjectManager om = ObjectManager.PrepareManager(ds);
             
             om.LoadWithProgress();
-            Document doc = new Document(ds,"0",(IDocumentList)null);
+            Document doc = new Document(ds,"0",null);
 
             FormDocument form = new FormDocument(doc,true);
             form.Size = new Size(320, 250);

@@ -72,14 +72,14 @@ namespace LanvoNo.SmartBudget.Plugins
                     return null;
                 }
 
-                ServerResult r2 = result.Service.GetDocType(sCode, SmartClientSettings.ConnectionString);
-                if (CommonUtils.ShowErrMsg(r2, "Ошибка печати документа. "))
+                ServerResult docTypeResult = result.Service.GetDocType(sCode, SmartClientSettings.ConnectionString);
+                if (CommonUtils.ShowErrMsg(docTypeResult, "Ошибка печати документа. "))
                 {
-                    ClientLogger.Error(string.Format("Ошибка на сервисе при получении типа документа.{0}", r2.L));
+                    ClientLogger.Error(string.Format("Ошибка на сервисе при получении типа документа.{0}", docTypeResult.L));
                     return null;
                 }
 
-                string[] codeDoc = ((ServerQueryResult)(object)r2).D as string[];
+                string[] codeDoc = ((ServerQueryResult)docTypeResult).D as string[];
 
                 if (codeDoc == null)
                 {
@@ -105,8 +105,8 @@ namespace LanvoNo.SmartBudget.Plugins
                     report.Draw();
                 }
 
-                Infragistics.Win.UltraWinGrid.UltraGrid ugrid1 = (Infragistics.Win.UltraWinGrid.UltraGrid)callParameters[2];
-                GridUtilities.SetAllChecks(ugrid1, false);
+                Infragistics.Win.UltraWinGrid.UltraGrid ugrid = (Infragistics.Win.UltraWinGrid.UltraGrid)callParameters[2];
+                GridUtilities.SetAllChecks(ugrid, false);
             }
             catch (System.Net.WebException wex)
             {
