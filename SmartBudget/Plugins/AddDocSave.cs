@@ -18,9 +18,8 @@ namespace LanvoNo.SmartBudget.Plugins
         public object Execute(object[] callParameters)
         {
             PluginUtils.CheckCallParameters(callParameters, 3);
-            var form = callParameters[2] as FormDocument;
 
-            return PluginFunctions.AddDocSave(form, (Document)callParameters[1], (object[])callParameters[0]);
+            return PluginFunctions.AddDocSave(callParameters[2] as FormDocument, (Document)callParameters[1], (object[])callParameters[0]);
         }
 
 

@@ -19,9 +19,7 @@ namespace LanvoNo.SmartBudget.Plugins
         {
             PluginUtils.CheckCallParameters(callParameters, 3);
 
-            var form = callParameters[2] as FormDocument;
-
-            return PluginFunctions.EditDocSave(form, (Document)callParameters[1], (object[])callParameters[0]);
+            return PluginFunctions.EditDocSave(callParameters[2] as FormDocument, (Document)callParameters[1], (object[])callParameters[0]);
         }
     }
 }

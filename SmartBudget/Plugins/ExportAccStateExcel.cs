@@ -47,8 +47,7 @@ namespace LanvoNo.SmartBudget.Plugins
 
             try
             {
-                var document = LsDocument.ExportExcel(grid, settingName, (string[])callParameters[2]);
-                return document;
+                return LsDocument.ExportExcel(grid, settingName, (string[])callParameters[2]);
             }
             catch (Exception ex)
             {

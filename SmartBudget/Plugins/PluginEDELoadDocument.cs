@@ -18,12 +18,10 @@ namespace LanvoNo.SmartBudget.Plugins
 
             OpenFileDialog dialog = new OpenFileDialog();
             dialog.Multiselect = false;
-            DialogResult dr = dialog.ShowDialog();
 
-            if (dr == DialogResult.OK)
+            if (dialog.ShowDialog() == DialogResult.OK)
             {
-                string fname = dialog.FileName;
-                FormEDE f = new FormEDE(fname, doc_list, true);
+                FormEDE f = new FormEDE(dialog.FileName, doc_list, true);
                 f.ShowDialog();
                 if (f.Success && doc_list != null)
                 {

@@ -31,8 +31,7 @@ namespace LanvoNo.SmartBudget.Plugins
                 return null;
             }
 
-            PluginEod pef = new PluginEod();
-            pef.SaveFile(ds.ObjectCode, string.Join(",", links), 1);
+            new PluginEod().SaveFile(ds.ObjectCode, string.Join(",", links), 1);
             return null;
         }
     }

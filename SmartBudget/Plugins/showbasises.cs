@@ -15,8 +15,7 @@ namespace LanvoNo.SmartBudget.Plugins
         /// <returns></returns>
         public object Execute(object[] callParameters)
         {
-            IPluginInterface vb = new ViewBasis();
-            return vb.Execute(callParameters);
+            return new ViewBasis().Execute(callParameters);
         }
     }
 }
