@@ -167,7 +167,7 @@ namespace LanvoNo.SmartBudget.Forms
         private readonly StringDictionary m_nameCache = new StringDictionary();
 
         private bool m_mergeDictionaries = true;
-        private bool m_replaceFiels = true;
+        private bool m_replaceFiles = true;
         private bool m_dontCheck;
         private bool m_uncheckParent = true;
 
@@ -232,8 +232,7 @@ namespace LanvoNo.SmartBudget.Forms
         {
             try
             {
-                string schemesPath = Mapper.SchemesPath;
-                var files = Directory.GetFiles(schemesPath);
+                var files = Directory.GetFiles(Mapper.SchemesPath);
                 foreach (var path in files)
                 {
                     var schema = new DocumentSchema("");
@@ -383,8 +382,8 @@ namespace LanvoNo.SmartBudget.Forms
             foreach (var sdir in dirs)
             {
                 var subDirs = Directory.GetDirectories(sdir);
-                var subFiels = Directory.GetFiles(sdir);
-                if (subDirs.Length == 0 && subFiels.Length == 0) continue;
+                var subFiles = Directory.GetFiles(sdir);
+                if (subDirs.Length == 0 && subFiles.Length == 0) continue;
                 var dirname = Path.GetFileName(sdir);
                 bool realShowSubDirs = showSubDirs;
                 NodeState allowedStates = NodeState.Delete;
@@ -445,7 +444,7 @@ namespace LanvoNo.SmartBudget.Forms
             foreach (var sfile in files)
             {
                 var filename = Path.GetFileName(sfile);
-                bool bfile = false;
+                bool fileDescribed = false;
                 NodeState allowedStates = NodeState.Delete;
                 NodeState visibleStates = NodeState.Delete;
                 foreach (var itemDescr in m_fileDescr)
@@ -461,7 +460,7 @@ namespace LanvoNo.SmartBudget.Forms
                             nameSuf = string.Format("[{0}]", m_nameCache[nameSuf]);
                         }
                         filename = itemDescr.ItemAlias.TrimEnd('*') + nameSuf;
-                        bfile = true;
+                        fileDescribed = true;
                         break;
                     }
                     if (itemDescr.ItemName.EndsWith("*") &&
@@ -495,7 +494,7 @@ namespace LanvoNo.SmartBudget.Forms
                             nameSuf = string.Format("{0} [{1}]", nameSuf, id);
                         }
                         filename = itemDescr.ItemAlias.TrimEnd('*') + nameSuf;
-                        bfile = true;
+                        fileDescribed = true;
                         break;
                     }
                     if (filename.Equals(itemDescr.ItemName, StringComparison.InvariantCultureIgnoreCase))
@@ -503,11 +502,11 @@ namespace LanvoNo.SmartBudget.Forms
                         allowedStates = itemDescr.AllowedStates;
                         visibleStates = itemDescr.VisibleStates;
                         filename = itemDescr.ItemAlias;
-                        bfile = true;
+                        fileDescribed = true;
                         break;
                     }
                 }
-                if (!bfile) continue;
+                if (!fileDescribed) continue;
                 var fnode = parent.Nodes.Add(sfile, filename);
                 fnode.Tag = new NodeData(fnode, sfile, true, allowedStates, visibleStates);
                 EvalIcon(fnode);
@@ -985,8 +984,7 @@ namespace LanvoNo.SmartBudget.Forms
         {
             m_updated = true;
             m_messageForm.Close();
-            bool res = (bool) e.Result;
-            if (!res)
+            if (!(bool) e.Result)
             {
                 MessageBox.Show("Ошибка обновления объектов кэша", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
@@ -1053,7 +1051,7 @@ namespace LanvoNo.SmartBudget.Forms
             var dialog = new FormLoadCompare(list.ToArray());
             if (dialog.ShowDialog() == DialogResult.Yes)
             {
-                m_replaceFiels = dialog.ReplaceFiles;
+                m_replaceFiles = dialog.ReplaceFiles;
                 m_mergeDictionaries = dialog.MergeDictionaries;
                 return true;
             }
@@ -1137,14 +1135,14 @@ namespace LanvoNo.SmartBudget.Forms
                         CopyLocalDictionaries(dictDir, string.Format(@"{0}\local\DICTIONARIES", Mapper.BasePath));
                     }
                     string configSrc = string.Format(@"{0}\smartbudget.config", srcCommon);
-                    if(File.Exists(configSrc) && (m_replaceFiels || !File.Exists(string.Format(@"{0}\smartbudget.config", Mapper.BasePath))))
+                    if(File.Exists(configSrc) && (m_replaceFiles || !File.Exists(string.Format(@"{0}\smartbudget.config", Mapper.BasePath))))
                     {
-                        File.Copy(configSrc, string.Format(@"{0}\smartbudget.config", Mapper.BasePath), m_replaceFiels);
+                        File.Copy(configSrc, string.Format(@"{0}\smartbudget.config", Mapper.BasePath), m_replaceFiles);
                     }
                 }
                 if (currentSize > 0)
                 {
-                    CopyDirectory(srcCurrent, Mapper.UserCachePath, !m_replaceFiels);
+                    CopyDirectory(srcCurrent, Mapper.UserCachePath, !m_replaceFiles);
                 }
                 Directory.Delete(m_tempPath, true);
             }
@@ -1238,16 +1236,16 @@ namespace LanvoNo.SmartBudget.Forms
                 {
                     try
                     {
-                        bool bk = true;
+                        bool resetChilds = true;
                         var checkedNodes = GetCheckedNodes(cacheTree.Nodes);
                         if (checkedNodes == null || checkedNodes.Length == 0)
                         {
                             checkedNodes = GetSelectedNodes();
-                            bk = false;
+                            resetChilds = false;
                         }
                         foreach (var node in checkedNodes)
                         {
-                            ResetLeafState(node, bk);
+                            ResetLeafState(node, resetChilds);
                         }
                     }
                     catch (Exception ex)
@@ -1333,19 +1331,19 @@ namespace LanvoNo.SmartBudget.Forms
                 case "exectool":
                 {
                     bool executedDelete = DeleteItems();
-                    bool executedUndate = false;
-                    bool executedUnoad = false;
+                    bool executedUpdate = false;
+                    bool executedUnload = false;
                     if (SmartClientSettings.Authorized)
                     {
-                        executedUndate = UpdateItems();
-                        executedUnoad = UnloadItems();
+                        executedUpdate = UpdateItems();
+                        executedUnload = UnloadItems();
                     }
-                    if (executedDelete || executedUndate)
+                    if (executedDelete || executedUpdate)
                     {
                         cacheTree.Nodes.Clear();
                         InitCacheManager();
                     }
-                    else if (executedUnoad)
+                    else if (executedUnload)
                     {
                         foreach (var node in cacheTree.Nodes)
                         {
