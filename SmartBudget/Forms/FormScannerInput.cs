@@ -161,8 +161,8 @@ namespace LanvoNo.SmartBudget.Forms
                                                                   node.Attributes["Desc"].Value,
                                                                   node.Attributes["ErrStr"].Value));
                     }
-                    string cardNum = node.Name.Substring(1);
-                    SetByFieldNum(retVal, int.Parse(cardNum), node.InnerText);
+                    string fieldNum = node.Name.Substring(1);
+                    SetByFieldNum(retVal, int.Parse(fieldNum), node.InnerText);
                     continue;
                 }
                 if (node.Name.StartsWith("t"))
@@ -646,11 +646,11 @@ namespace LanvoNo.SmartBudget.Forms
         public static string GetEdeStr(EdeData[] docsData)
         {
             var sb = new StringBuilder("");
-            var m_version1 = "";
+            var version = "";
             foreach (EdeData data in docsData)
             {
                 data.PrepareData();
-                m_version1 = data.m_version;
+                version = data.m_version;
 
                 sb.Append(string.Format("PP|{0}|{1}|{2}|{3}|", data.Number, data.Date,
                                         data.PaymentDestinationCode, data.Summa));
@@ -669,7 +669,7 @@ namespace LanvoNo.SmartBudget.Forms
                                          data.m_vedom,data.m_podrazdel,data.m_centralStat,data.m_rashodType,
                                          data.m_econClass, data.Summa));
             }
-            return string.Format("FK|2007.07|Smart-Бюджет|{0}||\r\n", m_version1) + sb;
+            return string.Format("FK|2007.07|Smart-Бюджет|{0}||\r\n", version) + sb;
         }
     }
 }
