@@ -193,7 +193,7 @@ namespace LanvoNo.SmartBudget.Forms
 			appearance17.Image = global::LanvoNo.SmartBudget.Forms.Properties.Resources.unmark;
 			buttonTool6.SharedProps.AppearancesSmall.Appearance = appearance17;
 			buttonTool6.SharedProps.Caption = "Снять выделение";
-			appearance15.Image = ((object)(resources.GetObject("appearance15.Image")));
+			appearance15.Image = resources.GetObject("appearance15.Image");
 			buttonTool7.SharedProps.AppearancesSmall.Appearance = appearance15;
 			buttonTool7.SharedProps.Caption = "Обновить";
 			appearance16.Image = global::LanvoNo.SmartBudget.Forms.Properties.Resources.exit;
@@ -593,7 +593,7 @@ namespace LanvoNo.SmartBudget.Forms
 				return;
 			}
 
-			cacheGrid.DataSource = (DataSet)e.Result;
+			cacheGrid.DataSource = e.Result;
 			foreach (UltraGridBand band in cacheGrid.DisplayLayout.Bands)
 			{
 				foreach(UltraGridColumn col in band.Columns)
@@ -753,18 +753,18 @@ namespace LanvoNo.SmartBudget.Forms
 					var schCode = row.Cells[obj_code_column].Text;
 					if (updatedItems.ContainsKey(schCode))
 					{
-						int q = 0;
-						int n = 0;
+						int loaded = 0;
+						int total = 0;
 						foreach (UltraGridRow cell_row in row.ChildBands[0].Rows)
 						{
 							var dict_code = cell_row.Cells[obj_code_column].Text;
 							if (updatedItems[schCode].ContainsKey(dict_code))
 							{
-								n++;
+								total++;
 								if (Misc.IsStringEmpty(updatedItems[schCode][dict_code]))
 								{
 									cell_row.Cells[status_column].Value = "Загружен";
-									q++;
+									loaded++;
 								}
 								else
 								{
@@ -773,7 +773,7 @@ namespace LanvoNo.SmartBudget.Forms
 							}
 						}
 
-						row.Cells[status_column].Value = String.Format("Загружено {0} из {1}", q, n);
+						row.Cells[status_column].Value = String.Format("Загружено {0} из {1}", loaded, total);
 					}
 				}
 			}
