@@ -1440,7 +1440,7 @@ namespace LanvoNo.SmartBudget.Forms
         private void InitializeComponent()
         {
             components = new System.ComponentModel.Container();
-            Infragistics.Win.UltraWinTree.Override other_override = new Infragistics.Win.UltraWinTree.Override();
+            Infragistics.Win.UltraWinTree.Override treeOverride = new Infragistics.Win.UltraWinTree.Override();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FormSelectTemporary));
             Infragistics.Win.UltraWinToolbars.UltraToolbar ultraToolbar1 = new Infragistics.Win.UltraWinToolbars.UltraToolbar("UltraToolbar1");
             Infragistics.Win.UltraWinToolbars.PopupMenuTool popupMenuToolExec = new Infragistics.Win.UltraWinToolbars.PopupMenuTool("execTool");
@@ -1505,12 +1505,12 @@ namespace LanvoNo.SmartBudget.Forms
             cacheTree.Location = new System.Drawing.Point(12, 29);
             cacheTree.Name = "cacheTree";
             cacheTree.NodeConnectorColor = System.Drawing.SystemColors.ControlDark;
-            other_override.AllowCopy = Infragistics.Win.DefaultableBoolean.False;
-            other_override.AllowCut = Infragistics.Win.DefaultableBoolean.False;
-            other_override.AllowDelete = Infragistics.Win.DefaultableBoolean.False;
-            other_override.AllowPaste = Infragistics.Win.DefaultableBoolean.False;
-            other_override.NodeStyle = Infragistics.Win.UltraWinTree.NodeStyle.CheckBox;
-            cacheTree.Override = other_override;
+            treeOverride.AllowCopy = Infragistics.Win.DefaultableBoolean.False;
+            treeOverride.AllowCut = Infragistics.Win.DefaultableBoolean.False;
+            treeOverride.AllowDelete = Infragistics.Win.DefaultableBoolean.False;
+            treeOverride.AllowPaste = Infragistics.Win.DefaultableBoolean.False;
+            treeOverride.NodeStyle = Infragistics.Win.UltraWinTree.NodeStyle.CheckBox;
+            cacheTree.Override = treeOverride;
             cacheTree.ScrollBounds = Infragistics.Win.UltraWinTree.ScrollBounds.ScrollToFill;
             cacheTree.Size = new System.Drawing.Size(520, 256);
             cacheTree.TabIndex = 0;
