@@ -1,6 +1,6 @@
 -- Замена SQL Server: документы (схема документа, журнал, чтение, контроль, сохранение, удаление).
 -- Загружается после schema.sql, seed.sql и 50_client_start.sql. Соглашение о процедурах — в начале schema.sql.
--- Веб-методы DocumentService (KSSmartService/Services/DocumentServices.cs) и что они вызывают:
+-- Веб-методы DocumentService (KSSmartService/Services/DocumentService.cs) и что они вызывают:
 --   GetSchema          exec obj 'КОД'                      -> dbo.obj(code)                     свойства объекта
 --                      exec GET_OBJECT_FIELDS @cObj = ..   -> dbo.get_object_fields(cobj)       4 набора: view, edit, select, property
 --                      exec EDIT_ALIASES @ObjCode = ..     -> dbo.edit_aliases(objcode)         2 набора: alias, saveAlias
