@@ -34,7 +34,7 @@ namespace LanvoNo.SmartBudget.Services
 			try
 			{
 				objectSchema.ObjectProperties = GetObjectProperties(connectionString, objectCode);
-				objectSchema.ObjectFields = NeoGetObjectFields( connectionString, objectCode);
+				objectSchema.ObjectFields = GetObjectFields( connectionString, objectCode);
 				objectSchema.ObjectAliases = GetAliases( connectionString, objectCode);
 				objectSchema.DocumentValues = GetValues( connectionString, objectCode, objectSchema.ObjectAliases);
 				objectSchema.SchemaTables = GetSchemaTables( connectionString, objectCode, objectSchema.ObjectAliases);
@@ -107,7 +107,7 @@ namespace LanvoNo.SmartBudget.Services
         /// <param name="connectionString">строка подключения к базе</param>
         /// <param name="objectCode">код объекта</param>
         /// <returns>Dataset состоящий из четырех таблиц, в 1ой таблице содержатся поля объект которые видимы в таблице, 2ой редактируемые,3ей отображающиеся в select,4ый свойство(длина, точность,...)</returns>
-        private static DataSet NeoGetObjectFields(string connectionString, string objectCode)
+        private static DataSet GetObjectFields(string connectionString, string objectCode)
         {
             string query = string.Format("exec GET_OBJECT_FIELDS @cObj = '{0}'", QuoteSql(objectCode));
             try
@@ -505,7 +505,7 @@ namespace LanvoNo.SmartBudget.Services
 				//-------------------Выполняется контроль------------------
 				if (!skipControl)
 				{
-					saveResult.CDR = NeoControlDocument(sqlConnection, objectCode, guidStr, link);
+					saveResult.CDR = ControlDocument(sqlConnection, objectCode, guidStr, link);
 					
 					if (!saveResult.CDR.St.HasValue || saveResult.CDR.St <= 2)
 					{
@@ -666,7 +666,7 @@ namespace LanvoNo.SmartBudget.Services
 		/// <param name="guid">GUID xml документа без пробелов, содержащих верхней регистр и иных знаков, разделенных дефисом</param>
         /// <param name="link">Линк документа</param>
         /// <returns>результат контроля</returns>
-		private static ControlDocumentResult NeoControlDocument(SqlConnection sqlConnection, string objectCode, string guid, string link)
+		private static ControlDocumentResult ControlDocument(SqlConnection sqlConnection, string objectCode, string guid, string link)
 		{
 			ControlDocumentResult controlResult = new ControlDocumentResult();
 			
@@ -955,24 +955,24 @@ namespace LanvoNo.SmartBudget.Services
 		/// <returns>DataSet аналитических признаков</returns>
 		public static ServerQueryResult GetDocsSigns(string connectionString, string docCode, string[] links)
 		{
-		    string exm = "";
+		    string sql = "";
 			try
 			{
 				 Logger.Debug(string.Format("Получаем значения аналитических признаков [{0}, {1}]", docCode, Utils.GetConnParams(connectionString)));
 
 				 string query = PrepareTempTableSql("#TEMP_SELECT_ANALITIC", "LINK int", links);
-				 exm = string.Format(
+				 sql = string.Format(
 				 	"{0} IF dbo.obj_class_code('{2}') <> 'DOCUMENT_GZ_CLASS' exec DOC_ANALITIC_SELECT {1}, '{2}' ELSE exec DOC_ANALITIC_SELECT_CREDIT {1}, '{2}'",
 				 	query, "#TEMP_SELECT_ANALITIC", QuoteSql(docCode));
 
-				 exm += string.Format(" DROP TABLE {0}", "#TEMP_SELECT_ANALITIC");
-				 var queryResultDataSet = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, exm, Utils.ExtSqlCmdTimeout(connectionString));
+				 sql += string.Format(" DROP TABLE {0}", "#TEMP_SELECT_ANALITIC");
+				 var queryResultDataSet = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, sql, Utils.ExtSqlCmdTimeout(connectionString));
 
 				return new ServerQueryResult(Misc.SerializeAndCompress(queryResultDataSet), true);
 			}
 			catch (SqlException sqlEx)
 			{
-                Logger.Error(string.Format("SqlException получения аналитических признаков [{0}] {1}", exm, Utils.GetConnParams(connectionString)), sqlEx);
+                Logger.Error(string.Format("SqlException получения аналитических признаков [{0}] {1}", sql, Utils.GetConnParams(connectionString)), sqlEx);
 				if (sqlEx.State == 1 && sqlEx.Class == 16)
 				{
 					return new ServerQueryResult(null, false, sqlEx.Message, sqlEx.Message);
@@ -981,7 +981,7 @@ namespace LanvoNo.SmartBudget.Services
 			}
 			catch (Exception ex)
 			{
-                Logger.Error(string.Format("Ошибка получения аналитических признаков [{0}] {1}", exm, Utils.GetConnParams(connectionString)), ex);
+                Logger.Error(string.Format("Ошибка получения аналитических признаков [{0}] {1}", sql, Utils.GetConnParams(connectionString)), ex);
 				return new ServerQueryResult(null, false, "", ex.Message);
 			}
 		}
@@ -1003,17 +1003,17 @@ namespace LanvoNo.SmartBudget.Services
 			{
 				Logger.Debug(string.Format("Сохраняем значения аналитических признаков [{0}, {1}]", docCode, Utils.GetConnParams(connectionString)));
 
-				string exteqt1 = PrepareTempTableSql("#TEMP_SELECT_LINKS", "LINK int", links);
+				string linksSql = PrepareTempTableSql("#TEMP_SELECT_LINKS", "LINK int", links);
 				string[] fields = { "checked int", "NOTE int" };
-				string exteqt2 = PrepareTempTableSql("#TEMP_SELECT_CHECKS", fields, checks.Select(row => row.Select(v => SqlInteger(v)).ToArray()));
+				string checksSql = PrepareTempTableSql("#TEMP_SELECT_CHECKS", fields, checks.Select(row => row.Select(v => SqlInteger(v)).ToArray()));
 
-				string exteqt = string.Format(
+				string sql = string.Format(
 					"{0} {1} IF dbo.obj_class_code('{3}') <> 'DOCUMENT_GZ_CLASS'  exec DOC_ANALITIC_SAVE  {2}, '{3}', {4} ELSE exec DOC_ANALITIC_SAVE_CREDIT  {2}, '{3}', {4}",
-					exteqt1, exteqt2, "#TEMP_SELECT_LINKS", QuoteSql(docCode), "#TEMP_SELECT_CHECKS");
+					linksSql, checksSql, "#TEMP_SELECT_LINKS", QuoteSql(docCode), "#TEMP_SELECT_CHECKS");
 
-				exteqt += string.Format(" DROP TABLE {0} DROP TABLE {1}", "#TEMP_SELECT_LINKS", "#TEMP_SELECT_CHECKS");
+				sql += string.Format(" DROP TABLE {0} DROP TABLE {1}", "#TEMP_SELECT_LINKS", "#TEMP_SELECT_CHECKS");
 
-				SqlHelper.ExecuteDataset(connectionString, CommandType.Text, exteqt, Utils.ExtSqlCmdTimeout(connectionString));
+				SqlHelper.ExecuteDataset(connectionString, CommandType.Text, sql, Utils.ExtSqlCmdTimeout(connectionString));
 
 				return new ServerQueryResult(null, true, "", "");
 			}
@@ -1048,23 +1048,23 @@ namespace LanvoNo.SmartBudget.Services
         /// <returns>Успешность запроса</returns>
         public static ServerQueryResult AutoSetDocsSigns(string connectionString, string[] docLinks, bool modeUndo)
         {
-            string exteqt = "";
+            string sql = "";
 
             try
             {
                 Logger.Debug(string.Format("Проставляем автоматически значения аналитических признаков {0}, {1}", string.Join(",", docLinks), Utils.GetConnParams(connectionString)));
 
-                exteqt = PrepareTempTableSql("#TABLE_FOR_AUTOMAT", "LINK int", docLinks);
+                sql = PrepareTempTableSql("#TABLE_FOR_AUTOMAT", "LINK int", docLinks);
 
-                exteqt += modeUndo ? " exec P_UNDO_ANALITIC " : " exec P_SETAUTO 'AUTOMAT_ANALITIC' "; 
+                sql += modeUndo ? " exec P_UNDO_ANALITIC " : " exec P_SETAUTO 'AUTOMAT_ANALITIC' "; 
 
-                SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, exteqt, Utils.ExtSqlCmdTimeout(connectionString));
+                SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, sql, Utils.ExtSqlCmdTimeout(connectionString));
 
                 return new ServerQueryResult(null, true);
             }
             catch (Exception ex)
             {
-                Logger.Error(string.Format("Ошибка автоматической простановки аналитических признаков [{0}] {1}", exteqt, Utils.GetConnParams(connectionString)), ex);
+                Logger.Error(string.Format("Ошибка автоматической простановки аналитических признаков [{0}] {1}", sql, Utils.GetConnParams(connectionString)), ex);
                 return new ServerQueryResult(null, false, "", ex.Message);
             }
         }
@@ -1073,18 +1073,18 @@ namespace LanvoNo.SmartBudget.Services
 
         private static DataSet WebTempCollection(string connectionString, string[] links, int mode)
         {
-            string exteqt = "";
+            string sql = "";
 
             try
             {
-                exteqt = PrepareTempTableSql("#iia_temp_link_table", "LINK int", links);
-                exteqt += string.Format(" exec web_temp_collection @nMode = {0}, @cTable = '{1}'", mode, "#iia_temp_link_table");
-                return SqlHelper.ExecuteDataset(connectionString, CommandType.Text, exteqt, Utils.ExtSqlCmdTimeout(connectionString));
+                sql = PrepareTempTableSql("#iia_temp_link_table", "LINK int", links);
+                sql += string.Format(" exec web_temp_collection @nMode = {0}, @cTable = '{1}'", mode, "#iia_temp_link_table");
+                return SqlHelper.ExecuteDataset(connectionString, CommandType.Text, sql, Utils.ExtSqlCmdTimeout(connectionString));
 
             }
             catch (Exception ex)
             {
-                Logger.Error(string.Format("Ошибка сброса аналитических признаков [{0}] {1}", exteqt, Utils.GetConnParams(connectionString)), ex);
+                Logger.Error(string.Format("Ошибка сброса аналитических признаков [{0}] {1}", sql, Utils.GetConnParams(connectionString)), ex);
             }
 
             return null;
