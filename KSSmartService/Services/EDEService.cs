@@ -164,7 +164,7 @@ namespace LanvoNo.SmartBudget.Services
          sqlOut.Direction = ParameterDirection.Output;
          try
          {
-             string command = (string)WelraLor.Misc.UnPackData<string>(data);
+             string command = WelraLor.Misc.UnPackData<string>(data);
 
              sqlConnection.Open();
              SqlHelper.ExecuteNonQuery(sqlConnection, CommandType.Text, command, 
@@ -212,7 +212,7 @@ namespace LanvoNo.SmartBudget.Services
          try
          {
             int timeOut = Utils.ExtSqlCmdTimeout(connectionString);
-            string command = (string)WelraLor.Misc.UnPackData<string>(data);
+            string command = WelraLor.Misc.UnPackData<string>(data);
             sqlConnection.Open();
             SqlHelper.ExecuteNonQuery( sqlConnection, CommandType.Text, command, timeOut );
             DataSet ds = SqlHelper.ExecuteDataset( sqlConnection, CommandType.Text, cmd, timeOut );

@@ -70,7 +70,7 @@ namespace LanvoNo.SmartBudget.Services
 
            try
            {
-               command = (string)WelraLor.Misc.UnPackData<string>(cmd);
+               command = WelraLor.Misc.UnPackData<string>(cmd);
                return ExecNonQuery( connectionString, command );
            }
            catch (System.Exception ex)
@@ -115,7 +115,7 @@ namespace LanvoNo.SmartBudget.Services
 
           try
           {
-              command = (string)WelraLor.Misc.UnPackData<string>(cmd);
+              command = WelraLor.Misc.UnPackData<string>(cmd);
               return ExecutePackedDataSet( connectionString, command );
           }
           catch (Exception ex)

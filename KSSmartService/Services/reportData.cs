@@ -1051,10 +1051,10 @@ namespace LanvoNo.SmartBudget.Services
                 {
                     curObj[0] = dr["link"];
                     curObj[1] = dr["number"];
-                    curObj[2] = Comm.dateprop1(Convert.ToDateTime(dr["date"]), Convert.ToBoolean(nlong_year == "1"), Convert.ToBoolean(nmonth_word == "1"));
+                    curObj[2] = Comm.dateprop1(Convert.ToDateTime(dr["date"]), nlong_year == "1", nmonth_word == "1");
                     sum = Convert.ToDouble(dr["summa"].ToString());
-                    curObj[3] = Comm.summaprop1(sum, true, Convert.ToBoolean(npad_kop == "1"), Convert.ToBoolean(nsum_sign == "1"));
-                    curObj[4] = Comm.summaprop1(sum, false, false, Convert.ToBoolean(nsum_sign == "1"));
+                    curObj[3] = Comm.summaprop1(sum, true, npad_kop == "1", nsum_sign == "1");
+                    curObj[4] = Comm.summaprop1(sum, false, false, nsum_sign == "1");
                     curObj[5] = dr["summa"];
                     curObj[6] = "1";
                     if (dr["LINE_PL"] == DBNull.Value || dr["LINE_PL"].ToString().Trim() == "")
