@@ -10,7 +10,7 @@ using Microsoft.ApplicationBlocks.Data;
 namespace LanvoNo.SmartBudget.Services
 {
     /// <summary>
-    /// Настройки документов (библиотека 005 клиента): дерево настроек документа, пользователи, значения свойств,
+    /// Настройки документов (клиент: LanvoNo.SmartBudget.Settings): дерево настроек документа, пользователи, значения свойств,
     /// автомат операций (OPERATION) и формат первичного документа (FMT_PRIM).
     /// Процедуры БД: SETTINGS_GET, SETTINGS_USERS, SETTINGS_SET, AUTOMAT_*, FMT_* (stubs/SqlServer/db/65_settings.sql).
     /// </summary>
