@@ -185,11 +185,8 @@ public class NewReportService
             else row = ds.Tables[1].Select(String.Format("link_up={0} and prop_code='QUERY_OTBOR_DICTIONARY_CODE'", dr["link"]));
             string dictName = ""; if (row.Length > 0) dictName = row[0]["value"].ToString();
 
-          string _tmpClose = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select dbo.get_val('{0}','CLOSE_CODE',null)", dictName),cmdTimeout).ToString();
-          string _tmpOpen = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select dbo.get_val('{0}','OPEN_CODE',null)", dictName),cmdTimeout).ToString();          
-
-          _rw[1] = _tmpClose;
-          _rw[2] = _tmpOpen;                      
+          _rw[1] = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select dbo.get_val('{0}','CLOSE_CODE',null)", dictName),cmdTimeout).ToString();
+          _rw[2] = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select dbo.get_val('{0}','OPEN_CODE',null)", dictName),cmdTimeout).ToString();          
             ds.Tables["DictParam"].Rows.Add(_rw);            
     }
 
@@ -356,7 +353,6 @@ public class NewReportService
             String dictOtborValue= nastrValues[8];
             String otborSQuery = nastrValues[9];
             String links = nastrValues[10];
-            String header = hr;
             String dateFrom = dtFrom;
             if (dateFrom != null) dateFrom = dateFrom.Replace("Datex", "Date_");
             String dateTo = dtTo;
@@ -457,9 +453,7 @@ public class NewReportService
             if (tables == null) tables = "";
             if (treeNameLines == null) treeNameLines = "";
             if (querytype == null) querytype = "";
-            ReportControls m_rc = rc;
-
-            if (m_rc != null)
+            if (rc != null)
             {
 
                 // вставляем значения всего, что относится к дереву
@@ -474,7 +468,7 @@ public class NewReportService
 
                     for (int i = 0; i < links1.Length; i++)
                     {
-                        ReportTree rt = m_rc.Trees().GetValue(i) as ReportTree;
+                        ReportTree rt = rc.Trees().GetValue(i) as ReportTree;
                         rt.SelectedLink = Convert.ToInt32(links1[i]);
                         rt.SelectedName = names[i];
                         if (rt.Enabled)
@@ -489,7 +483,7 @@ public class NewReportService
                     String[] pars = sqlReportName.TrimEnd(new char[] { '$' }).Split(new char[] { '$' });
 
 
-                    foreach (ReportCommonControl param in m_rc.CommonControls())
+                    foreach (ReportCommonControl param in rc.CommonControls())
                         foreach (String s in pars)
                             if (param.Code.ToLower() == s.Split(new char[] { '*' })[0].ToLower() && param.Save)
                             {
@@ -525,7 +519,7 @@ public class NewReportService
                     String info = hr + dateFrom + querytype.Replace('=', '*').Replace(',', '$');
                     String[] pars = info.TrimEnd(new char[] { '$' }).Split(new char[] { '$' });
 
-                    foreach (ReportCommonControl param in m_rc.CommonControls())
+                    foreach (ReportCommonControl param in rc.CommonControls())
                         foreach (String s in pars)
                         
                             if (param.Code.ToLower() == s.Split(new char[] { '*' })[0].ToLower()&&param.Save)
@@ -753,8 +747,7 @@ public class NewReportService
     
     private static String createVariant(String repNum,String user, string connectionString)
     {
-        String res=SqlCommon.GetScalar(connectionString,String.Format("declare @resVar int exec IsvSqueryCreateVariant 1,{0},{1},null,null,@resVar output select @resVar",repNum,user));
-        return res;
+        return SqlCommon.GetScalar(connectionString,String.Format("declare @resVar int exec IsvSqueryCreateVariant 1,{0},{1},null,null,@resVar output select @resVar",repNum,user));
     }
 
     private static void FixOtbors(bool tp, String repNum, String user, string connectionString)

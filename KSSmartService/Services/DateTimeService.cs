@@ -18,8 +18,7 @@ namespace LanvoNo.SmartBudget.Services
                 object obj = SqlHelper.ExecuteScalar(connectionString, CommandType.StoredProcedure, "[dbo].[WEB_GET_CUSTOMDATES]", Utils.ExtSqlCmdTimeout(connectionString));
                 if (obj != null && obj.ToString().Trim() != string.Empty)
                 {
-                    string transferString = obj.ToString();
-                    return new ServerQueryResult(ValmeNex.Compress(Encoding.Unicode.GetBytes(transferString)), true);
+                    return new ServerQueryResult(ValmeNex.Compress(Encoding.Unicode.GetBytes(obj.ToString())), true);
                 }
                 else
                 {

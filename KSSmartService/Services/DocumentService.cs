@@ -1102,9 +1102,7 @@ namespace LanvoNo.SmartBudget.Services
         {
             Logger.Debug(string.Format("Сбрасываем значения аналитических признаков {0}, {1}", string.Join(",", docLinks), Utils.GetConnParams(connectionString)));
 
-            DataSet result = WebTempCollection(connectionString, docLinks, 1);
-
-            return result != null ? new ServerQueryResult(null, true, "", "") : new ServerQueryResult(null, false, "", "");
+            return WebTempCollection(connectionString, docLinks, 1) != null ? new ServerQueryResult(null, true, "", "") : new ServerQueryResult(null, false, "", "");
         }
         #endregion
 
@@ -1120,8 +1118,7 @@ namespace LanvoNo.SmartBudget.Services
             try
             {
                 DataSet dataSet = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, "select dbo.get_val('NASTR_USE_EDS','CASE_VALUE',NULL)", Utils.ExtSqlCmdTimeout(connectionString));
-                string isUseSigning = dataSet.Tables[0].Rows[0][0].ToString();
-                return new ServerQueryResult(isUseSigning.Trim().StartsWith("1"), true);
+                return new ServerQueryResult(dataSet.Tables[0].Rows[0][0].ToString().Trim().StartsWith("1"), true);
             }
             catch (Exception e)
             {

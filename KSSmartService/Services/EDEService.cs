@@ -243,8 +243,7 @@ namespace LanvoNo.SmartBudget.Services
             }
 
             string chkCode = tableWithHtmlData.Rows[0][1].ToString();
-            int iChkCode = Int32.Parse( chkCode );
-            if (iChkCode <= 2)
+            if (Int32.Parse( chkCode ) <= 2)
             {
                return new ServerQueryResult( WelraLor.Misc.SerializeAndCompress(s), true );
             }

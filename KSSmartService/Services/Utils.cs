@@ -130,8 +130,7 @@ namespace LanvoNo.SmartBudget.Services
         {
             try
             {
-                object config = HttpContext.Current.GetSection("appSettings");
-                NameValueCollection settings = config as NameValueCollection;
+                NameValueCollection settings = HttpContext.Current.GetSection("appSettings") as NameValueCollection;
                 if (settings == null)
                 {
                     return "";

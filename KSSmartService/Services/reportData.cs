@@ -226,8 +226,7 @@ namespace LanvoNo.SmartBudget.Services
                         Logger.Error(String.Format("Не указано имя шаблона печати объекта:{0}({1}).Печать невозможна.  {2}", repCode, repName, Utils.GetConnParams(connectionString)));
                         return null;
                     }
-                    string oldFilename = Comm.replParam(fileName, ds1.Tables[0]);
-                    result = Comm.rekEsli(oldFilename, ',');
+                    result = Comm.rekEsli(Comm.replParam(fileName, ds1.Tables[0]), ',');
                     if (result.Length < 3)
                     {
                         Logger.Error(String.Format("Некорректное имя шаблона печати объекта:{0}({1}). Получено следующее имя:{2}   {3}", repCode, repName, result, Utils.GetConnParams(connectionString)));
@@ -523,8 +522,7 @@ namespace LanvoNo.SmartBudget.Services
             {
                 if (variant == "null")
                 {
-                    string lastOtbor = GetLastUserOtborLink(connectionString, link, user);
-                    ot1 = lastOtbor;
+                    ot1 = GetLastUserOtborLink(connectionString, link, user);
                 }
                 else
                 {
@@ -967,8 +965,7 @@ namespace LanvoNo.SmartBudget.Services
         private static string GetLastUserOtborLink(string connectionString, string repNum, string user)
         {
             Logger.Debug("Получение линка на последний пользовательский отбор.  " + Utils.GetConnParams(connectionString));
-            string userOtbors = SqlCommon.GetScalar(connectionString, string.Format("select top 1 link from object_var where link_self={1} and (object = (select link from s_objects where code like 'QUERY_OTBORS') or object=(select link from s_objects where code like 'SQUERY_FILTER'))and users={0} order by orders desc", ReportService.GetUserId(user, connectionString), repNum));
-            return userOtbors;
+            return SqlCommon.GetScalar(connectionString, string.Format("select top 1 link from object_var where link_self={1} and (object = (select link from s_objects where code like 'QUERY_OTBORS') or object=(select link from s_objects where code like 'SQUERY_FILTER'))and users={0} order by orders desc", ReportService.GetUserId(user, connectionString), repNum));
         }
 
         private static DataSet AddOtherDate(string connectionString, string doc_code, DataSet ds)
