@@ -46,13 +46,13 @@ public class NewReportService
       String variant = variant1;
       string user = SqlCommon.GetScalar(connectionString, String.Format("SELECT top 1 uid from s_users where loginame='{0}'", SqlText(user1)));
       string type = SqlCommon.GetScalar(connectionString, String.Format("SELECT top 1 code from s_objects where link=(select top 1 object FROM OBJECT_VAR WHERE CODE='{0}')", SqlText(squeryCode)));
-      bool tp = false;
+      bool isSquery = false;
       if (type != null)
-          tp = type.StartsWith("SQUERY_");
+          isSquery = type.StartsWith("SQUERY_");
       else
-          tp = squeryCode.StartsWith("SQUERY_");
+          isSquery = squeryCode.StartsWith("SQUERY_");
 
-      FixOtbors(tp, repNum, user, connectionString);
+      FixOtbors(isSquery, repNum, user, connectionString);
 
       ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format(
             @"IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK 
@@ -138,7 +138,7 @@ public class NewReportService
 
     DataSet variants = ds;
     ds = new DataSet();
-    Exec_m_get_squery_objects(user, ds, repNum, tp, connectionString);
+    Exec_m_get_squery_objects(user, ds, repNum, isSquery, connectionString);
     ds.Tables.Add(variants.Tables[0].Copy());
 
     DataRow[] dr3 = ds.Tables[0].Select("obj_code='SQUERY_LINK_TREE'");
@@ -166,7 +166,7 @@ public class NewReportService
     ds.Tables["DictParam"].Columns.Add("closecode");
     ds.Tables["DictParam"].Columns.Add("opencode");
 
-    if (tp)
+    if (isSquery)
       dr3 = ds.Tables[0].Select("obj_code='SQUERY_OTBOR' or obj_code='SQUERY_USER_OTBOR'");
     else dr3 = ds.Tables[0].Select("obj_code like 'OTBOR_QUERY_%'");
     foreach (DataRow dr in dr3)
@@ -180,7 +180,7 @@ public class NewReportService
 
             _rw[0] = dr["link"];
             DataRow[] row;
-            if (tp)
+            if (isSquery)
                 row = ds.Tables[1].Select(String.Format("link_up={0} and prop_code='SQUERY_OTBOR_DICTIONARY'", dr["link"]));
             else row = ds.Tables[1].Select(String.Format("link_up={0} and prop_code='QUERY_OTBOR_DICTIONARY_CODE'", dr["link"]));
             string dictName = ""; if (row.Length > 0) dictName = row[0]["value"].ToString();
@@ -197,11 +197,11 @@ public class NewReportService
     ds.Tables["user"].Columns.Add("name");
     ds.Tables["user"].Rows.Add(new object[] { user, user1 });
 
-      byte[] ex;
+      byte[] packedData;
 
       if (ds != null)
 
-           ex = Misc.SerializeAndCompress(ds);
+           packedData = Misc.SerializeAndCompress(ds);
       else
       {
           string errMsg = "Ошибка получения настроек отчета ";
@@ -217,7 +217,7 @@ public class NewReportService
           Logger.Error(String.Format("{0} {1}  {2}",errMsg, String.Format("exec ISV_get_squery_variants {0},null,{1}",repNum,variant),Utils.GetConnParams(connectionString)));
           return new ServerQueryResult(null, false, "", errMsg);
       }
-        return new ServerQueryResult(ex, true);
+        return new ServerQueryResult(packedData, true);
     }
 
     /// <summary>
@@ -293,10 +293,10 @@ public class NewReportService
           }
       }
 
-      byte[] ex;
+      byte[] packedData;
       if (ds != null && ds.Tables.Count >= 2)
 
-          ex = Misc.SerializeAndCompress(ds);
+          packedData = Misc.SerializeAndCompress(ds);
       else
       {
           string errMsg = "Ошибка получения варианта отчета ";
@@ -314,7 +314,7 @@ public class NewReportService
           Logger.Error(String.Format("{0} {1}  {2}", errMsg, String.Format("exec ISV_get_squery_variants {0},null,{1}", link, variant), Utils.GetConnParams(connectionString)));
           return new ServerQueryResult(null, false, "", errMsg);
       }
-      return new ServerQueryResult(ex, true);
+      return new ServerQueryResult(packedData, true);
     }
 
     private static void saveVariant(String variant, String user, String repNum, String connectionString)
@@ -560,7 +560,7 @@ public class NewReportService
             {
                 string type = SqlHelper.ExecuteScalar(connectionString, CommandType.Text,
                         "select code from s_objects where link=(select object from object_var where link=(select link_self from object_var where link=@otbor))", cmdTimeout, new SqlParameter("@otbor", otbor)).ToString();
-                bool squery = !type.StartsWith("SQUERY_");
+                bool isOldQuery = !type.StartsWith("SQUERY_");
                 String t_check = "";
                 int _tmpCheck = 0;
                 String otborLink = otbor;
@@ -577,7 +577,7 @@ public class NewReportService
                
                 if (_tmpCheck >0 || dict.ToUpper().Trim() == "DICTIONARY_PERSONAL_ACCOUNT") t_check = "1";
 
-                if (squery)
+                if (isOldQuery)
                 {
                     int cnt_v = 0;
                     cnt_v = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text,
@@ -720,16 +720,16 @@ public class NewReportService
       
     }
 
-    private static void Exec_m_get_squery_objects(String user, DataSet myDS, String repNum, bool tp, string connectionString)
+    private static void Exec_m_get_squery_objects(String user, DataSet myDS, String repNum, bool isSquery, string connectionString)
     {
 
-        SqlDataAdapter myCMD = new SqlDataAdapter();
+        SqlDataAdapter adapter = new SqlDataAdapter();
         SqlCommand myCmd = new SqlCommand();
         myCmd.Connection = new SqlConnection(connectionString);
         myCmd.CommandTimeout = NorveVia.Lib.cmdTimeout;
         // получаем по новому (по 2008 ОМ)
 
-        if (tp)
+        if (isSquery)
             myCmd.CommandText = "exec m_get_squery_objects " + repNum + "," + user;
         // или по старому (по 2007)
         else myCmd.CommandText = "exec M_GET_QUERY_OBJ_PROP " + repNum + "," + user;
@@ -738,8 +738,8 @@ public class NewReportService
 
         myCmd.CommandType = CommandType.Text;
         myCmd.Connection.Open();
-        myCMD.SelectCommand = myCmd;
-        myCMD.Fill(myDS);
+        adapter.SelectCommand = myCmd;
+        adapter.Fill(myDS);
         myDS.Tables[0].TableName = "obj";
         myCmd.Connection.Close();
     }
@@ -750,10 +750,10 @@ public class NewReportService
         return SqlCommon.GetScalar(connectionString,String.Format("declare @resVar int exec IsvSqueryCreateVariant 1,{0},{1},null,null,@resVar output select @resVar",repNum,user));
     }
 
-    private static void FixOtbors(bool tp, String repNum, String user, string connectionString)
+    private static void FixOtbors(bool isSquery, String repNum, String user, string connectionString)
     {
           int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
-        if (!tp)
+        if (!isSquery)
         {
            
             object tCountOutOfLink = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format(
@@ -958,15 +958,15 @@ public class NewReportService
             temp = SqlHelper.ExecuteDataset(conString, CommandType.Text, String.Format("select (select convert(varchar(20),max(value)) from object_var_values where link_up=ov.link and property=dbo.PROP_ID('SQUERY_FIELD_CODE')) as FIELD, \tovt.orders, convert(varchar(254),ovt.name) as name, ovt.checked from object_var_tree ovt, object_var ov where ovt.record=ov.link and ovt.link_up={0} order by ovt.orders", parent),cmdTimeout);
         group.Tables.Add(temp.Tables[0].Copy());
       }
-        byte[] ex;
+        byte[] packedData;
       if (group != null)
-           ex = Misc.SerializeAndCompress(group);
+           packedData = Misc.SerializeAndCompress(group);
       else
       {
           string errMsg = "Ошибка получения группировки отчета ";
           Logger.Error(String.Format("select (select convert(varchar(20),max(value)) from object_var_values where link_up=ov.link and property=dbo.PROP_ID('SQUERY_FIELD_CODE')) as FIELD, \tovt.orders, convert(varchar(254),ovt.name) as name, ovt.checked from object_var_tree ovt, object_var ov where ovt.record=ov.link and ovt.link_up={0} order by ovt.orders       {1}", lnk, Utils.GetConnParams(conString)));
           return new ServerQueryResult(null, false, "", errMsg);
       }
-        return new ServerQueryResult(ex,true);
+        return new ServerQueryResult(packedData,true);
     }
 }
