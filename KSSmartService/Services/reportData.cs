@@ -864,70 +864,69 @@ namespace LanvoNo.SmartBudget.Services
             {
                 SqlConnection sc = new SqlConnection(connectionString);
                 var code = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, string.Format("select code from s_objects where link=(select object from object_var where link=(select link_self from object_var where link={0}))", otbor),timeout).ToString();
-                bool flag1 = (!code.StartsWith("SQUERY_"));
-                string str1 = "";
+                bool isOldQuery = (!code.StartsWith("SQUERY_"));
+                string checkValue = "";
                 int n = 0;
-                string ot = otbor;
-                ReportService.ClearOVR(ot, connectionString);
+                ReportService.ClearOVR(otbor, connectionString);
                 if (links != "")
                 {
-                    var str = links.Split(',');
-                    for (var i = 0; i < str.Length; i++)
+                    var records = links.Split(',');
+                    for (var i = 0; i < records.Length; i++)
                     {
                         n++;
-                        ReportService.AddOVR(ot, str[i], connectionString);
+                        ReportService.AddOVR(otbor, records[i], connectionString);
                     }
                 }
                 string otbname = "";
                 if (n > 0 || otbname == "DICTIONARY_PERSONAL_ACCOUNT")
                 {
-                    str1 = "1";
+                    checkValue = "1";
                 }
-                var str2 = String.Format("Отобрано элементов:{0}", n);
+                var summary = String.Format("Отобрано элементов:{0}", n);
                 if (n == 0)
-                    str2 = "Не отобрано";
-                if (flag1)
+                    summary = "Не отобрано";
+                if (isOldQuery)
                 {
                     int kol = 0;
-                    kol = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='QUERY_OTBOR_VALUE')", ot, str2),timeout));
+                    kol = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='QUERY_OTBOR_VALUE')", otbor, summary),timeout));
                     if (kol != 0)
                     {
-                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("update object_var_values set value='{1}' where link_up={0} and property=(select link from s_objects where code='QUERY_OTBOR_VALUE')", ot, str2),timeout);
+                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("update object_var_values set value='{1}' where link_up={0} and property=(select link from s_objects where code='QUERY_OTBOR_VALUE')", otbor, summary),timeout);
                     }
                     else
                     {
-                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='QUERY_OTBOR_VALUE'),'{1}',{2}", ot, str2, user),timeout);
+                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='QUERY_OTBOR_VALUE'),'{1}',{2}", otbor, summary, user),timeout);
                     }
-                    kol = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format( "select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK')", ot, str2),timeout));
+                    kol = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format( "select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK')", otbor, summary),timeout));
                     if (kol != 0)
                     {
-                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("update object_var_values set value='{1}' where link_up={0} and property=(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK')", ot, str1),timeout);
+                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("update object_var_values set value='{1}' where link_up={0} and property=(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK')", otbor, checkValue),timeout);
                     }
                     else
                     {
-                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK'),'{1}',{2}", ot, str1, user),timeout);
+                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK'),'{1}',{2}", otbor, checkValue, user),timeout);
                     }
                 }
                 else
                 {
                     int kol = 0;
-                    kol = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE')", ot, str2),timeout));
+                    kol = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE')", otbor, summary),timeout));
                     if (kol != 0)
                     {
-                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("update object_var_values set value='{1}' where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE')", ot, str2),timeout);
+                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("update object_var_values set value='{1}' where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE')", otbor, summary),timeout);
                     }
                     else
                     {
-                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE'),'{1}',{2}", ot, str2, user),timeout);
+                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE'),'{1}',{2}", otbor, summary, user),timeout);
                     }
-                    kol = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK')", ot, str2),timeout));
+                    kol = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK')", otbor, summary),timeout));
                     if (kol != 0)
                     {
-                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("update object_var_values set value='{1}' where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK')", ot, str1),timeout);
+                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("update object_var_values set value='{1}' where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK')", otbor, checkValue),timeout);
                     }
                     else
                     {
-                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK'),'{1}',{2}", ot, str1, user),timeout);
+                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK'),'{1}',{2}", otbor, checkValue, user),timeout);
                     }
                 }
             }
@@ -937,23 +936,23 @@ namespace LanvoNo.SmartBudget.Services
         {
             Logger.Debug("Конвертация даты из формата DD.MM.YYYY в формат YYYY.MM.DD");
             DateTime dt;
-            string vat, vat2, vat3;
+            string year, month, day;
             try
             {
                 dt = Convert.ToDateTime(date);
-                vat = dt.Year.ToString();
-                vat2 = dt.Month.ToString();
-                if (vat2.Length == 1)
+                year = dt.Year.ToString();
+                month = dt.Month.ToString();
+                if (month.Length == 1)
                 {
-                    vat2 = "0" + vat2;
+                    month = "0" + month;
                 }
-                vat3 = dt.Day.ToString();
-                if (vat3.Length == 1)
+                day = dt.Day.ToString();
+                if (day.Length == 1)
                 {
-                    vat3 = "0" + vat3;
+                    day = "0" + day;
                 }
                 Logger.Debug("Успешное завершение конвертации даты из формата DD.MM.YYYY в формат YYYY.MM.DD");
-                return vat + vat2 + vat3;
+                return year + month + day;
             }
             catch (Exception e)
             {
