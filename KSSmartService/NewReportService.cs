@@ -404,7 +404,7 @@ public class NewReportService
 
                              String otbor = dictspliter[i].Split('=')[1];
 
-                             saveOtbors1(key, otbor, queries[i], tmp[1], connectionString,user);
+                             saveUserOtbor(key, otbor, queries[i], tmp[1], connectionString,user);
                          }
                          else
                          {
@@ -413,7 +413,7 @@ public class NewReportService
 
                              String otbor = dictspliter[i].Split('=')[1];
 
-                             saveOtbors1(key, otbor, queries[i], null, connectionString,user);
+                             saveUserOtbor(key, otbor, queries[i], null, connectionString,user);
                            
                          }
                          
@@ -553,7 +553,7 @@ public class NewReportService
         /// Сохранение отборов отчета в Личный кабинет
         /// </summary>
         /// <param name="user">Пользователь</param>
-        public static void saveOtbors1(string dict,string val,string links,string otbor,string connectionString,string user)
+        public static void saveUserOtbor(string dict,string val,string links,string otbor,string connectionString,string user)
         {
             int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
             if (otbor != null)
@@ -790,9 +790,9 @@ public class NewReportService
             bool deleted = true;
             while (scalarLink != null & deleted)
             {
-                if (!UFequalSF1(scalarLink.ToString(), connectionString, repNum))
+                if (!UFequalSFSquery(scalarLink.ToString(), connectionString, repNum))
                 {
-                    deleteUF1(scalarLink.ToString(), connectionString);
+                    deleteUFSquery(scalarLink.ToString(), connectionString);
                 }
                 else
                 {
@@ -810,14 +810,14 @@ public class NewReportService
 
             if (scalarLink == null)
             {
-                scalarLink = createUserFilter1(user, connectionString,repNum);
+                scalarLink = createUserFilterSquery(user, connectionString,repNum);
             }
         }
     }
 
 
 
-    private static String createUserFilter1(String user, string connectionString, string repNum)
+    private static String createUserFilterSquery(String user, string connectionString, string repNum)
     {
           int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
 
@@ -854,13 +854,13 @@ public class NewReportService
         return resultLink;
     }
 
-    private static void deleteUF1(string link, string connectionString)
+    private static void deleteUFSquery(string link, string connectionString)
     {
 
        SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format(@"create table #TEMP (link int) insert into #TEMP (link)values({0}) 
         EXECUTE M_DEL_STEP 'OBJECT_VAR','LINK','#TEMP' DROP TABLE #TEMP", link),Utils.ExtSqlCmdTimeout(connectionString));
     }
-    private static bool UFequalSF1(string link, string connectionString,string repNum)
+    private static bool UFequalSFSquery(string link, string connectionString,string repNum)
     {
           int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
         bool equals = true;

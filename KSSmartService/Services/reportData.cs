@@ -50,7 +50,7 @@ namespace LanvoNo.SmartBudget.Services
             //Сохраняем отборы
             foreach (ReportOtbor ro in rc.Otbors())
             {
-                saveOtbors1(ro.SelectedLinks, ro.SelectedUserSquery.ToString(), connectionString,rc.m_user);                
+                saveUserOtbor(ro.SelectedLinks, ro.SelectedUserSquery.ToString(), connectionString,rc.m_user);                
             }
             return true;
         }
@@ -856,7 +856,7 @@ namespace LanvoNo.SmartBudget.Services
             return otbor;
         }
 
-        private static void saveOtbors1(string links, string otbor, string connectionString, string user)
+        private static void saveUserOtbor(string links, string otbor, string connectionString, string user)
         {
 
             int timeout = Utils.ExtSqlCmdTimeout(connectionString);
