@@ -364,72 +364,72 @@ namespace LanvoNo.SmartBudget.Services
             dc2.ColumnName = "Caption";
             ds.Tables["c_nastr"].Columns.Add(dc2);
 
-            object[] curPath = new object[] { "User_FIO", SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_USER_MAKER", "CHAR_VALUE"), null };
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            object[] nastrRow = new object[] { "User_FIO", SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_USER_MAKER", "CHAR_VALUE"), null };
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Zam_Boss_FIO";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_ZAM_BOSS_NAME", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Zam_Boss_FIO";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_ZAM_BOSS_NAME", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Zam_Chef_FIO";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_ZAM_CHEF_DEP_NAME", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Zam_Chef_FIO";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_ZAM_CHEF_DEP_NAME", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Zam_Buh_FIO";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_ZAM_BUH_NAME", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Zam_Buh_FIO";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_ZAM_BUH_NAME", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "User_Dol";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_USER_DOL", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "User_Dol";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_USER_DOL", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "User_Phone";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_USER_PHONE", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "User_Phone";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_USER_PHONE", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Rash_Date";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_RASH_DATE", "DATE_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Rash_Date";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_RASH_DATE", "DATE_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Chef_FIO";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_CHEF_DEP_NAME", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Chef_FIO";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_CHEF_DEP_NAME", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
             
-            curPath[0] = "Boss_FIO";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_BOSS_NAME", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Boss_FIO";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_BOSS_NAME", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Buh_FIO";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_BUH_NAME", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Buh_FIO";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_BUH_NAME", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Chef_Dol";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_CHEF_DEP_DOL", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Chef_Dol";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_CHEF_DEP_DOL", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Buh_Dol";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_BUH_DOL", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Buh_Dol";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_BUH_DOL", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Struct_Podraz";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_STRUCT_PODRAZ", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Struct_Podraz";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_STRUCT_PODRAZ", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Today2";
-            curPath[1] = Comm.dateprop1(DateTime.Now, true, true);
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Today2";
+            nastrRow[1] = Comm.dateprop1(DateTime.Now, true, true);
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Today";
-            curPath[1] = Comm.dateprop1(DateTime.Now, false, false);
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Today";
+            nastrRow[1] = Comm.dateprop1(DateTime.Now, false, false);
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Budget_Level";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, nameRep, "NASTR_PRINT_LEVEL_BUDGET");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Budget_Level";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, nameRep, "NASTR_PRINT_LEVEL_BUDGET");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "cFooter";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, nameRep, "NASTR_XL_FOOTER");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "cFooter";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, nameRep, "NASTR_XL_FOOTER");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
             nastr += currTree;
 
@@ -439,9 +439,9 @@ namespace LanvoNo.SmartBudget.Services
                 foreach (string n in nrs)
                 {
                     string[] ns = n.Split('=');
-                    curPath[0] = ns[0];
-                    curPath[1] = ns[1];
-                    ds.Tables["c_nastr"].Rows.Add(curPath);
+                    nastrRow[0] = ns[0];
+                    nastrRow[1] = ns[1];
+                    ds.Tables["c_nastr"].Rows.Add(nastrRow);
                 }
             }
             Logger.Debug("Завершение создания таблицы с настройками отчета.  " + Utils.GetConnParams(connectionString));
