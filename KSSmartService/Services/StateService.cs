@@ -133,7 +133,7 @@ namespace LanvoNo.SmartBudget.Services
         /// <returns>размер рассчитанного плана</returns>
         public static ServerQueryResult GetPlan(string connectionString, string docLink, string docCode, string corr2, string account, string dateStr, string period)
         {
-            string[] fieldAndValueList = new string[]
+            string[] fieldDefinitions = new string[]
             {
                 "[CORR2] numeric(20)NULL",
                 "[ACCOUNT2] numeric(20)NULL",
@@ -161,7 +161,7 @@ namespace LanvoNo.SmartBudget.Services
                      {
                          new[] {corr2, account, baccount}
                  };
-                sql = DocumentService.PrepareTempTableSql(tempTable, fieldAndValueList, rows);
+                sql = DocumentService.PrepareTempTableSql(tempTable, fieldDefinitions, rows);
                 sql += string.Format(" EXECUTE dbo.DocBR_GetAcc @cObjCode = '{0}', @cCorrAcc = '{1}', @cEndDate = '{2}', @nExclLink = {3}, @nPeriod = {4} ", SqlText(docCode, "''"), "#temp_links", SqlText(dateStr, "''"), SqlNumber(docLink), SqlNumber(period));
                 DataSet dsPlan = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, sql, timeout);
 
