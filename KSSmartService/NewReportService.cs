@@ -563,15 +563,14 @@ public class NewReportService
                 bool isOldQuery = !type.StartsWith("SQUERY_");
                 String t_check = "";
                 int _tmpCheck = 0;
-                String otborLink = otbor;
-                clearOVR(otborLink,connectionString);
+                clearOVR(otbor,connectionString);
                 if (links != "")
                 {
                     String[] values = links.Split(',');
                     for (int i=0; i < values.Length;i++ )
                     {
                         _tmpCheck++;
-											  addOVR(otborLink, values[i],connectionString);
+											  addOVR(otbor, values[i],connectionString);
                     }
                 }
                
@@ -582,39 +581,39 @@ public class NewReportService
                     int cnt_v = 0;
                     cnt_v = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text,
                                                             "select count(*) from object_var_values where link_up=@link and property=(select top 1 link from s_objects where code='QUERY_OTBOR_VALUE')",
-                                                            cmdTimeout, new SqlParameter("@link", otborLink)));
+                                                            cmdTimeout, new SqlParameter("@link", otbor)));
                 
                 
                   if (cnt_v != 0)
                   {
                       SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
                                                             "update object_var_values set value='{0}' where link_up=@link and property=(select link from s_objects where code='QUERY_OTBOR_VALUE')",
-                                                             SqlText(val)),cmdTimeout, new SqlParameter("@link", otborLink));
+                                                             SqlText(val)),cmdTimeout, new SqlParameter("@link", otbor));
                   }
                   else
                   {
                       SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
                                                              "insert into object_var_values(link_up,property,value,users) select @link,(select top 1 link from s_objects where code='QUERY_OTBOR_VALUE'),'{0}',@user",
-                                                              SqlText(val)),cmdTimeout, new SqlParameter("@link", otborLink), new SqlParameter("@user", user));
+                                                              SqlText(val)),cmdTimeout, new SqlParameter("@link", otbor), new SqlParameter("@user", user));
                   
                   }
 
                  cnt_v = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text,
                                                             "select count(*) from object_var_values where link_up=@link and property=(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK')",
-                                                            cmdTimeout, new SqlParameter("@link", otborLink)));
+                                                            cmdTimeout, new SqlParameter("@link", otbor)));
 
 
                  if (cnt_v != 0)
                  {
                      SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
                                                            "update object_var_values set value='{0}' where link_up=@link and property=(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK')",
-                                                            t_check),cmdTimeout, new SqlParameter("@link", otborLink));
+                                                            t_check),cmdTimeout, new SqlParameter("@link", otbor));
                  }
                  else
                  {
                      SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
                                                             "insert into object_var_values(link_up,property,value,users) select @link,(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK'),'{0}',@user",
-                                                             t_check),cmdTimeout, new SqlParameter("@link", otborLink), new SqlParameter("@user", user));
+                                                             t_check),cmdTimeout, new SqlParameter("@link", otbor), new SqlParameter("@user", user));
                  
                  }
                 }
@@ -623,39 +622,39 @@ public class NewReportService
                   int cnt_v = 0;
                   cnt_v = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text,
                                                             "select count(*) from object_var_values where link_up=@link and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE')",
-                                                            cmdTimeout, new SqlParameter("@link", otborLink)));
+                                                            cmdTimeout, new SqlParameter("@link", otbor)));
 
 
                   if (cnt_v != 0)
                   {
                     SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
                                                           "update object_var_values set value='{0}' where link_up=@link and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE')",
-                                                           SqlText(val)),cmdTimeout, new SqlParameter("@link", otborLink));
+                                                           SqlText(val)),cmdTimeout, new SqlParameter("@link", otbor));
                   }
                   else
                   {
                     SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
                                                            "insert into object_var_values(link_up,property,value,users) select @link,(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE'),'{0}',@user",
-                                                            SqlText(val)),cmdTimeout, new SqlParameter("@link", otborLink), new SqlParameter("@user", user));
+                                                            SqlText(val)),cmdTimeout, new SqlParameter("@link", otbor), new SqlParameter("@user", user));
 
                   }
 
                   cnt_v = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text,
                                                           "select count(*) from object_var_values where link_up=@link and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK')",
-                                                          cmdTimeout, new SqlParameter("@link", otborLink)));
+                                                          cmdTimeout, new SqlParameter("@link", otbor)));
 
 
                   if (cnt_v != 0)
                   {
                     SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
                                                           "update object_var_values set value='{0}' where link_up=@link and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK')",
-                                                           t_check),cmdTimeout, new SqlParameter("@link", otborLink));
+                                                           t_check),cmdTimeout, new SqlParameter("@link", otbor));
                   }
                   else
                   {
                     SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
                                                            "insert into object_var_values(link_up,property,value,users) select @link,(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK'),'{0}',@user",
-                                                            t_check),cmdTimeout, new SqlParameter("@link", otborLink), new SqlParameter("@user", user));
+                                                            t_check),cmdTimeout, new SqlParameter("@link", otbor), new SqlParameter("@user", user));
 
                   }
                 
@@ -698,7 +697,6 @@ public class NewReportService
     private static void createUserOtborsForVariants(string user, string connectionString, string repNum, string variant)
     {
       int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
-      string tuser = user;
       DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, "select * from object_var where link_self=@repNum and object=(select link from s_objects where code='SQUERY_OTBOR') order by name", cmdTimeout, new SqlParameter("@repNum", repNum));
       string obj = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, "select link from s_objects where code='SQUERY_USER_OTBOR'", cmdTimeout).ToString();
       string obj_check = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, "select link from s_objects where code='SQUERY_OTBOR_CHECK'", cmdTimeout).ToString();
@@ -706,10 +704,10 @@ public class NewReportService
 
       foreach (DataRow dr in ds.Tables[0].Rows)
       {
-        SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self,link_state)values({0},'{1}',{2},@user,@variant,{3})", obj, SqlText(dr["name"].ToString()), dr["orders"], dr["link"]), cmdTimeout, new SqlParameter("@user", tuser), new SqlParameter("@variant", variant));
-        String otherLink1 =SqlHelper.ExecuteScalar(connectionString, System.Data.CommandType.Text, String.Format("select * from object_var where link_self=@variant and link_state={0} and users=@user", dr["link"]),cmdTimeout, new SqlParameter("@variant", variant), new SqlParameter("@user", tuser)).ToString();
-        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',@user)", otherLink1, obj_check),cmdTimeout, new SqlParameter("@user", tuser));
-        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',@user)", otherLink1, obj_value),cmdTimeout, new SqlParameter("@user", tuser));
+        SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self,link_state)values({0},'{1}',{2},@user,@variant,{3})", obj, SqlText(dr["name"].ToString()), dr["orders"], dr["link"]), cmdTimeout, new SqlParameter("@user", user), new SqlParameter("@variant", variant));
+        String otherLink1 =SqlHelper.ExecuteScalar(connectionString, System.Data.CommandType.Text, String.Format("select * from object_var where link_self=@variant and link_state={0} and users=@user", dr["link"]),cmdTimeout, new SqlParameter("@variant", variant), new SqlParameter("@user", user)).ToString();
+        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',@user)", otherLink1, obj_check),cmdTimeout, new SqlParameter("@user", user));
+        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',@user)", otherLink1, obj_value),cmdTimeout, new SqlParameter("@user", user));
         DataSet ds2=SqlHelper.ExecuteDataset(connectionString,CommandType.Text,String.Format("select * from object_var_records where link_up={0}",dr["link"]),cmdTimeout);
         clearOVR(otherLink1,connectionString);
         foreach (DataRow dr2 in ds2.Tables[0].Rows)
@@ -821,10 +819,9 @@ public class NewReportService
     {
           int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
 
-        string tuser = user;
         string obj = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, "select link from s_objects where code='SQUERY_FILTER'", cmdTimeout).ToString();
-        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self)values({0},'Пользовательский фильтр',1,{2},{1})", obj, repNum, tuser),cmdTimeout);
-        String resultLink = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select top 1 link from object_var where link_self={0} and object=(select link from s_objects where code='SQUERY_FILTER') and users={1} order by orders desc", repNum, tuser),cmdTimeout).ToString();
+        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self)values({0},'Пользовательский фильтр',1,{2},{1})", obj, repNum, user),cmdTimeout);
+        String resultLink = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select top 1 link from object_var where link_self={0} and object=(select link from s_objects where code='SQUERY_FILTER') and users={1} order by orders desc", repNum, user),cmdTimeout).ToString();
 
         string obj2 = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, "select link from s_objects where code='SQUERY_USER_OTBOR'", cmdTimeout).ToString();
         string obj_checkT = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, "select link from s_objects where code='SQUERY_OTBOR_CHECK'", cmdTimeout).ToString();
@@ -832,10 +829,10 @@ public class NewReportService
         DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format("select * from object_var where link_self={0} and object=(select link from s_objects where code='SQUERY_OTBOR') order by name", repNum), cmdTimeout);
         foreach (DataRow dr in ds.Tables[0].Rows)
         {
-            SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self,link_state)values({0},'{1}',{2},{3},{4},{5})", obj2, SqlText(dr["name"].ToString()), dr["orders"], tuser, resultLink, dr["link"]), cmdTimeout);
+            SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self,link_state)values({0},'{1}',{2},{3},{4},{5})", obj2, SqlText(dr["name"].ToString()), dr["orders"], user, resultLink, dr["link"]), cmdTimeout);
             String otherLink1 = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select * from object_var where link_self={0} and link_state={1}", resultLink, dr["link"]), cmdTimeout).ToString();
-            SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',{2})", otherLink1, obj_checkT, tuser), cmdTimeout);
-            SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',{2})", otherLink1, obj_valueT, tuser), cmdTimeout);
+            SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',{2})", otherLink1, obj_checkT, user), cmdTimeout);
+            SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',{2})", otherLink1, obj_valueT, user), cmdTimeout);
             DataSet ds2 = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format("select * from object_var_records where link_up={0}", dr["link"]), cmdTimeout);
             clearOVR(otherLink1, connectionString);
             foreach (DataRow dr2 in ds2.Tables[0].Rows)
@@ -919,17 +916,16 @@ public class NewReportService
     {
       int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
 
-        string tuser = user;
         string obj = SqlCommon.GetScalar(connectionString, "select link from s_objects where code='QUERY_OTBORS'").ToString();
         string reportUserVariant = SqlCommon.GetScalar(connectionString, string.Format("select link from object_var where object=(select link from s_objects where code='QUERY_FILTER') and link_self={0}", repNum)).ToString();
-        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self)values({0},'Пользовательский фильтр',1,{2},{1})", obj, repNum,tuser),cmdTimeout);
-        String resultLink = SqlCommon.GetScalar(connectionString, String.Format("select link from object_var where object=(select link from s_objects where code='QUERY_OTBORS') and link_self={0} and users={1}", repNum, tuser)).ToString();
+        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self)values({0},'Пользовательский фильтр',1,{2},{1})", obj, repNum,user),cmdTimeout);
+        String resultLink = SqlCommon.GetScalar(connectionString, String.Format("select link from object_var where object=(select link from s_objects where code='QUERY_OTBORS') and link_self={0} and users={1}", repNum, user)).ToString();
             DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format("select * from object_var where link_self={0}",reportUserVariant),cmdTimeout);
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
-                SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self)values({0},'{1}',{2},{3},{4})", dr["object"], SqlText(dr["name"].ToString()), dr["orders"], tuser, resultLink), cmdTimeout);
+                SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self)values({0},'{1}',{2},{3},{4})", dr["object"], SqlText(dr["name"].ToString()), dr["orders"], user, resultLink), cmdTimeout);
                 String otherLink1;
-                otherLink1 = SqlCommon.GetScalar(connectionString, String.Format("select link from object_var where object={0} and name='{1}' and orders={2} and users={3} and link_self={4}", dr["object"], SqlText(dr["name"].ToString()), dr["orders"], tuser, resultLink)).ToString();
+                otherLink1 = SqlCommon.GetScalar(connectionString, String.Format("select link from object_var where object={0} and name='{1}' and orders={2} and users={3} and link_self={4}", dr["object"], SqlText(dr["name"].ToString()), dr["orders"], user, resultLink)).ToString();
                 DataSet ds2 = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format("select * from object_var_values where link_up={0}",dr["link"]), cmdTimeout);
                 foreach (DataRow dr2 in ds2.Tables[0].Rows)
                 {
