@@ -46,13 +46,13 @@ public class NewReportService
       String variant = variant1;
       string user = SqlCommon.GetScalar(connectionString, String.Format("SELECT top 1 uid from s_users where loginame='{0}'", SqlText(user1)));
       string type = SqlCommon.GetScalar(connectionString, String.Format("SELECT top 1 code from s_objects where link=(select top 1 object FROM OBJECT_VAR WHERE CODE='{0}')", SqlText(squeryCode)));
-      bool tp = false;
+      bool isSquery = false;
       if (type != null)
-          tp = type.StartsWith("SQUERY_");
+          isSquery = type.StartsWith("SQUERY_");
       else
-          tp = squeryCode.StartsWith("SQUERY_");
+          isSquery = squeryCode.StartsWith("SQUERY_");
 
-      FixOtbors(tp, repNum, user, connectionString);
+      FixOtbors(isSquery, repNum, user, connectionString);
 
       ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format(
             @"IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK 
@@ -138,7 +138,7 @@ public class NewReportService
 
     DataSet variants = ds;
     ds = new DataSet();
-    Exec_m_get_squery_objects(user, ds, repNum, tp, connectionString);
+    Exec_m_get_squery_objects(user, ds, repNum, isSquery, connectionString);
     ds.Tables.Add(variants.Tables[0].Copy());
 
     DataRow[] dr3 = ds.Tables[0].Select("obj_code='SQUERY_LINK_TREE'");
@@ -166,7 +166,7 @@ public class NewReportService
     ds.Tables["DictParam"].Columns.Add("closecode");
     ds.Tables["DictParam"].Columns.Add("opencode");
 
-    if (tp)
+    if (isSquery)
       dr3 = ds.Tables[0].Select("obj_code='SQUERY_OTBOR' or obj_code='SQUERY_USER_OTBOR'");
     else dr3 = ds.Tables[0].Select("obj_code like 'OTBOR_QUERY_%'");
     foreach (DataRow dr in dr3)
@@ -180,16 +180,13 @@ public class NewReportService
 
             _rw[0] = dr["link"];
             DataRow[] row;
-            if (tp)
+            if (isSquery)
                 row = ds.Tables[1].Select(String.Format("link_up={0} and prop_code='SQUERY_OTBOR_DICTIONARY'", dr["link"]));
             else row = ds.Tables[1].Select(String.Format("link_up={0} and prop_code='QUERY_OTBOR_DICTIONARY_CODE'", dr["link"]));
             string dictName = ""; if (row.Length > 0) dictName = row[0]["value"].ToString();
 
-          string _tmpClose = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select dbo.get_val('{0}','CLOSE_CODE',null)", dictName),cmdTimeout).ToString();
-          string _tmpOpen = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select dbo.get_val('{0}','OPEN_CODE',null)", dictName),cmdTimeout).ToString();          
-
-          _rw[1] = _tmpClose;
-          _rw[2] = _tmpOpen;                      
+          _rw[1] = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select dbo.get_val('{0}','CLOSE_CODE',null)", dictName),cmdTimeout).ToString();
+          _rw[2] = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select dbo.get_val('{0}','OPEN_CODE',null)", dictName),cmdTimeout).ToString();          
             ds.Tables["DictParam"].Rows.Add(_rw);            
     }
 
@@ -200,11 +197,11 @@ public class NewReportService
     ds.Tables["user"].Columns.Add("name");
     ds.Tables["user"].Rows.Add(new object[] { user, user1 });
 
-      byte[] ex;
+      byte[] packedData;
 
       if (ds != null)
 
-           ex = Misc.SerializeAndCompress(ds);
+           packedData = Misc.SerializeAndCompress(ds);
       else
       {
           string errMsg = "Ошибка получения настроек отчета ";
@@ -220,7 +217,7 @@ public class NewReportService
           Logger.Error(String.Format("{0} {1}  {2}",errMsg, String.Format("exec ISV_get_squery_variants {0},null,{1}",repNum,variant),Utils.GetConnParams(connectionString)));
           return new ServerQueryResult(null, false, "", errMsg);
       }
-        return new ServerQueryResult(ex, true);
+        return new ServerQueryResult(packedData, true);
     }
 
     /// <summary>
@@ -296,10 +293,10 @@ public class NewReportService
           }
       }
 
-      byte[] ex;
+      byte[] packedData;
       if (ds != null && ds.Tables.Count >= 2)
 
-          ex = Misc.SerializeAndCompress(ds);
+          packedData = Misc.SerializeAndCompress(ds);
       else
       {
           string errMsg = "Ошибка получения варианта отчета ";
@@ -317,7 +314,7 @@ public class NewReportService
           Logger.Error(String.Format("{0} {1}  {2}", errMsg, String.Format("exec ISV_get_squery_variants {0},null,{1}", link, variant), Utils.GetConnParams(connectionString)));
           return new ServerQueryResult(null, false, "", errMsg);
       }
-      return new ServerQueryResult(ex, true);
+      return new ServerQueryResult(packedData, true);
     }
 
     private static void saveVariant(String variant, String user, String repNum, String connectionString)
@@ -356,7 +353,6 @@ public class NewReportService
             String dictOtborValue= nastrValues[8];
             String otborSQuery = nastrValues[9];
             String links = nastrValues[10];
-            String header = hr;
             String dateFrom = dtFrom;
             if (dateFrom != null) dateFrom = dateFrom.Replace("Datex", "Date_");
             String dateTo = dtTo;
@@ -408,7 +404,7 @@ public class NewReportService
 
                              String otbor = dictspliter[i].Split('=')[1];
 
-                             saveOtbors1(key, otbor, queries[i], tmp[1], connectionString,user);
+                             saveUserOtbor(key, otbor, queries[i], tmp[1], connectionString,user);
                          }
                          else
                          {
@@ -417,7 +413,7 @@ public class NewReportService
 
                              String otbor = dictspliter[i].Split('=')[1];
 
-                             saveOtbors1(key, otbor, queries[i], null, connectionString,user);
+                             saveUserOtbor(key, otbor, queries[i], null, connectionString,user);
                            
                          }
                          
@@ -457,9 +453,7 @@ public class NewReportService
             if (tables == null) tables = "";
             if (treeNameLines == null) treeNameLines = "";
             if (querytype == null) querytype = "";
-            ReportControls m_rc = rc;
-
-            if (m_rc != null)
+            if (rc != null)
             {
 
                 // вставляем значения всего, что относится к дереву
@@ -474,7 +468,7 @@ public class NewReportService
 
                     for (int i = 0; i < links1.Length; i++)
                     {
-                        ReportTree rt = m_rc.Trees().GetValue(i) as ReportTree;
+                        ReportTree rt = rc.Trees().GetValue(i) as ReportTree;
                         rt.SelectedLink = Convert.ToInt32(links1[i]);
                         rt.SelectedName = names[i];
                         if (rt.Enabled)
@@ -489,7 +483,7 @@ public class NewReportService
                     String[] pars = sqlReportName.TrimEnd(new char[] { '$' }).Split(new char[] { '$' });
 
 
-                    foreach (ReportCommonControl param in m_rc.CommonControls())
+                    foreach (ReportCommonControl param in rc.CommonControls())
                         foreach (String s in pars)
                             if (param.Code.ToLower() == s.Split(new char[] { '*' })[0].ToLower() && param.Save)
                             {
@@ -525,7 +519,7 @@ public class NewReportService
                     String info = hr + dateFrom + querytype.Replace('=', '*').Replace(',', '$');
                     String[] pars = info.TrimEnd(new char[] { '$' }).Split(new char[] { '$' });
 
-                    foreach (ReportCommonControl param in m_rc.CommonControls())
+                    foreach (ReportCommonControl param in rc.CommonControls())
                         foreach (String s in pars)
                         
                             if (param.Code.ToLower() == s.Split(new char[] { '*' })[0].ToLower()&&param.Save)
@@ -559,68 +553,67 @@ public class NewReportService
         /// Сохранение отборов отчета в Личный кабинет
         /// </summary>
         /// <param name="user">Пользователь</param>
-        public static void saveOtbors1(string dict,string val,string links,string otbor,string connectionString,string user)
+        public static void saveUserOtbor(string dict,string val,string links,string otbor,string connectionString,string user)
         {
             int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
             if (otbor != null)
             {
                 string type = SqlHelper.ExecuteScalar(connectionString, CommandType.Text,
                         "select code from s_objects where link=(select object from object_var where link=(select link_self from object_var where link=@otbor))", cmdTimeout, new SqlParameter("@otbor", otbor)).ToString();
-                bool squery = !type.StartsWith("SQUERY_");
+                bool isOldQuery = !type.StartsWith("SQUERY_");
                 String t_check = "";
                 int _tmpCheck = 0;
-                String otborLink = otbor;
-                clearOVR(otborLink,connectionString);
+                clearOVR(otbor,connectionString);
                 if (links != "")
                 {
                     String[] values = links.Split(',');
                     for (int i=0; i < values.Length;i++ )
                     {
                         _tmpCheck++;
-											  addOVR(otborLink, values[i],connectionString);
+											  addOVR(otbor, values[i],connectionString);
                     }
                 }
                
                 if (_tmpCheck >0 || dict.ToUpper().Trim() == "DICTIONARY_PERSONAL_ACCOUNT") t_check = "1";
 
-                if (squery)
+                if (isOldQuery)
                 {
                     int cnt_v = 0;
                     cnt_v = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text,
                                                             "select count(*) from object_var_values where link_up=@link and property=(select top 1 link from s_objects where code='QUERY_OTBOR_VALUE')",
-                                                            cmdTimeout, new SqlParameter("@link", otborLink)));
+                                                            cmdTimeout, new SqlParameter("@link", otbor)));
                 
                 
                   if (cnt_v != 0)
                   {
                       SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
                                                             "update object_var_values set value='{0}' where link_up=@link and property=(select link from s_objects where code='QUERY_OTBOR_VALUE')",
-                                                             SqlText(val)),cmdTimeout, new SqlParameter("@link", otborLink));
+                                                             SqlText(val)),cmdTimeout, new SqlParameter("@link", otbor));
                   }
                   else
                   {
                       SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
                                                              "insert into object_var_values(link_up,property,value,users) select @link,(select top 1 link from s_objects where code='QUERY_OTBOR_VALUE'),'{0}',@user",
-                                                              SqlText(val)),cmdTimeout, new SqlParameter("@link", otborLink), new SqlParameter("@user", user));
+                                                              SqlText(val)),cmdTimeout, new SqlParameter("@link", otbor), new SqlParameter("@user", user));
                   
                   }
 
                  cnt_v = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text,
                                                             "select count(*) from object_var_values where link_up=@link and property=(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK')",
-                                                            cmdTimeout, new SqlParameter("@link", otborLink)));
+                                                            cmdTimeout, new SqlParameter("@link", otbor)));
 
 
                  if (cnt_v != 0)
                  {
                      SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
                                                            "update object_var_values set value='{0}' where link_up=@link and property=(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK')",
-                                                            t_check),cmdTimeout, new SqlParameter("@link", otborLink));
+                                                            t_check),cmdTimeout, new SqlParameter("@link", otbor));
                  }
                  else
                  {
                      SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
                                                             "insert into object_var_values(link_up,property,value,users) select @link,(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK'),'{0}',@user",
-                                                             t_check),cmdTimeout, new SqlParameter("@link", otborLink), new SqlParameter("@user", user));
+                                                             t_check),cmdTimeout, new SqlParameter("@link", otbor), new SqlParameter("@user", user));
                  
                  }
                 }
@@ -629,39 +622,39 @@ public class NewReportService
                   int cnt_v = 0;
                   cnt_v = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text,
                                                             "select count(*) from object_var_values where link_up=@link and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE')",
-                                                            cmdTimeout, new SqlParameter("@link", otborLink)));
+                                                            cmdTimeout, new SqlParameter("@link", otbor)));
 
 
                   if (cnt_v != 0)
                   {
                     SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
                                                           "update object_var_values set value='{0}' where link_up=@link and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE')",
-                                                           SqlText(val)),cmdTimeout, new SqlParameter("@link", otborLink));
+                                                           SqlText(val)),cmdTimeout, new SqlParameter("@link", otbor));
                   }
                   else
                   {
                     SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
                                                            "insert into object_var_values(link_up,property,value,users) select @link,(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE'),'{0}',@user",
-                                                            SqlText(val)),cmdTimeout, new SqlParameter("@link", otborLink), new SqlParameter("@user", user));
+                                                            SqlText(val)),cmdTimeout, new SqlParameter("@link", otbor), new SqlParameter("@user", user));
 
                   }
 
                   cnt_v = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text,
                                                           "select count(*) from object_var_values where link_up=@link and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK')",
-                                                          cmdTimeout, new SqlParameter("@link", otborLink)));
+                                                          cmdTimeout, new SqlParameter("@link", otbor)));
 
 
                   if (cnt_v != 0)
                   {
                     SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
                                                           "update object_var_values set value='{0}' where link_up=@link and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK')",
-                                                           t_check),cmdTimeout, new SqlParameter("@link", otborLink));
+                                                           t_check),cmdTimeout, new SqlParameter("@link", otbor));
                   }
                   else
                   {
                     SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format(
                                                            "insert into object_var_values(link_up,property,value,users) select @link,(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK'),'{0}',@user",
-                                                            t_check),cmdTimeout, new SqlParameter("@link", otborLink), new SqlParameter("@user", user));
+                                                            t_check),cmdTimeout, new SqlParameter("@link", otbor), new SqlParameter("@user", user));
 
                   }
                 
@@ -704,7 +697,6 @@ public class NewReportService
     private static void createUserOtborsForVariants(string user, string connectionString, string repNum, string variant)
     {
       int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
-      string tuser = user;
       DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, "select * from object_var where link_self=@repNum and object=(select link from s_objects where code='SQUERY_OTBOR') order by name", cmdTimeout, new SqlParameter("@repNum", repNum));
       string obj = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, "select link from s_objects where code='SQUERY_USER_OTBOR'", cmdTimeout).ToString();
       string obj_check = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, "select link from s_objects where code='SQUERY_OTBOR_CHECK'", cmdTimeout).ToString();
@@ -712,10 +704,10 @@ public class NewReportService
 
       foreach (DataRow dr in ds.Tables[0].Rows)
       {
-        SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self,link_state)values({0},'{1}',{2},@user,@variant,{3})", obj, SqlText(dr["name"].ToString()), dr["orders"], dr["link"]), cmdTimeout, new SqlParameter("@user", tuser), new SqlParameter("@variant", variant));
-        String otherLink1 =SqlHelper.ExecuteScalar(connectionString, System.Data.CommandType.Text, String.Format("select * from object_var where link_self=@variant and link_state={0} and users=@user", dr["link"]),cmdTimeout, new SqlParameter("@variant", variant), new SqlParameter("@user", tuser)).ToString();
-        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',@user)", otherLink1, obj_check),cmdTimeout, new SqlParameter("@user", tuser));
-        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',@user)", otherLink1, obj_value),cmdTimeout, new SqlParameter("@user", tuser));
+        SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self,link_state)values({0},'{1}',{2},@user,@variant,{3})", obj, SqlText(dr["name"].ToString()), dr["orders"], dr["link"]), cmdTimeout, new SqlParameter("@user", user), new SqlParameter("@variant", variant));
+        String otherLink1 =SqlHelper.ExecuteScalar(connectionString, System.Data.CommandType.Text, String.Format("select * from object_var where link_self=@variant and link_state={0} and users=@user", dr["link"]),cmdTimeout, new SqlParameter("@variant", variant), new SqlParameter("@user", user)).ToString();
+        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',@user)", otherLink1, obj_check),cmdTimeout, new SqlParameter("@user", user));
+        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',@user)", otherLink1, obj_value),cmdTimeout, new SqlParameter("@user", user));
         DataSet ds2=SqlHelper.ExecuteDataset(connectionString,CommandType.Text,String.Format("select * from object_var_records where link_up={0}",dr["link"]),cmdTimeout);
         clearOVR(otherLink1,connectionString);
         foreach (DataRow dr2 in ds2.Tables[0].Rows)
@@ -726,16 +718,16 @@ public class NewReportService
       
     }
 
-    private static void Exec_m_get_squery_objects(String user, DataSet myDS, String repNum, bool tp, string connectionString)
+    private static void Exec_m_get_squery_objects(String user, DataSet myDS, String repNum, bool isSquery, string connectionString)
     {
 
-        SqlDataAdapter myCMD = new SqlDataAdapter();
+        SqlDataAdapter adapter = new SqlDataAdapter();
         SqlCommand myCmd = new SqlCommand();
         myCmd.Connection = new SqlConnection(connectionString);
         myCmd.CommandTimeout = NorveVia.Lib.cmdTimeout;
         // получаем по новому (по 2008 ОМ)
 
-        if (tp)
+        if (isSquery)
             myCmd.CommandText = "exec m_get_squery_objects " + repNum + "," + user;
         // или по старому (по 2007)
         else myCmd.CommandText = "exec M_GET_QUERY_OBJ_PROP " + repNum + "," + user;
@@ -744,8 +736,8 @@ public class NewReportService
 
         myCmd.CommandType = CommandType.Text;
         myCmd.Connection.Open();
-        myCMD.SelectCommand = myCmd;
-        myCMD.Fill(myDS);
+        adapter.SelectCommand = myCmd;
+        adapter.Fill(myDS);
         myDS.Tables[0].TableName = "obj";
         myCmd.Connection.Close();
     }
@@ -753,14 +745,13 @@ public class NewReportService
     
     private static String createVariant(String repNum,String user, string connectionString)
     {
-        String res=SqlCommon.GetScalar(connectionString,String.Format("declare @resVar int exec IsvSqueryCreateVariant 1,{0},{1},null,null,@resVar output select @resVar",repNum,user));
-        return res;
+        return SqlCommon.GetScalar(connectionString,String.Format("declare @resVar int exec IsvSqueryCreateVariant 1,{0},{1},null,null,@resVar output select @resVar",repNum,user));
     }
 
-    private static void FixOtbors(bool tp, String repNum, String user, string connectionString)
+    private static void FixOtbors(bool isSquery, String repNum, String user, string connectionString)
     {
           int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
-        if (!tp)
+        if (!isSquery)
         {
            
             object tCountOutOfLink = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format(
@@ -797,9 +788,9 @@ public class NewReportService
             bool deleted = true;
             while (scalarLink != null & deleted)
             {
-                if (!UFequalSF1(scalarLink.ToString(), connectionString, repNum))
+                if (!UFequalSFSquery(scalarLink.ToString(), connectionString, repNum))
                 {
-                    deleteUF1(scalarLink.ToString(), connectionString);
+                    deleteUFSquery(scalarLink.ToString(), connectionString);
                 }
                 else
                 {
@@ -817,21 +808,20 @@ public class NewReportService
 
             if (scalarLink == null)
             {
-                scalarLink = createUserFilter1(user, connectionString,repNum);
+                scalarLink = createUserFilterSquery(user, connectionString,repNum);
             }
         }
     }
 
 
 
-    private static String createUserFilter1(String user, string connectionString, string repNum)
+    private static String createUserFilterSquery(String user, string connectionString, string repNum)
     {
           int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
 
-        string tuser = user;
         string obj = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, "select link from s_objects where code='SQUERY_FILTER'", cmdTimeout).ToString();
-        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self)values({0},'Пользовательский фильтр',1,{2},{1})", obj, repNum, tuser),cmdTimeout);
-        String resultLink = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select top 1 link from object_var where link_self={0} and object=(select link from s_objects where code='SQUERY_FILTER') and users={1} order by orders desc", repNum, tuser),cmdTimeout).ToString();
+        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self)values({0},'Пользовательский фильтр',1,{2},{1})", obj, repNum, user),cmdTimeout);
+        String resultLink = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select top 1 link from object_var where link_self={0} and object=(select link from s_objects where code='SQUERY_FILTER') and users={1} order by orders desc", repNum, user),cmdTimeout).ToString();
 
         string obj2 = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, "select link from s_objects where code='SQUERY_USER_OTBOR'", cmdTimeout).ToString();
         string obj_checkT = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, "select link from s_objects where code='SQUERY_OTBOR_CHECK'", cmdTimeout).ToString();
@@ -839,10 +829,10 @@ public class NewReportService
         DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format("select * from object_var where link_self={0} and object=(select link from s_objects where code='SQUERY_OTBOR') order by name", repNum), cmdTimeout);
         foreach (DataRow dr in ds.Tables[0].Rows)
         {
-            SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self,link_state)values({0},'{1}',{2},{3},{4},{5})", obj2, SqlText(dr["name"].ToString()), dr["orders"], tuser, resultLink, dr["link"]), cmdTimeout);
+            SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self,link_state)values({0},'{1}',{2},{3},{4},{5})", obj2, SqlText(dr["name"].ToString()), dr["orders"], user, resultLink, dr["link"]), cmdTimeout);
             String otherLink1 = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select * from object_var where link_self={0} and link_state={1}", resultLink, dr["link"]), cmdTimeout).ToString();
-            SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',{2})", otherLink1, obj_checkT, tuser), cmdTimeout);
-            SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',{2})", otherLink1, obj_valueT, tuser), cmdTimeout);
+            SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',{2})", otherLink1, obj_checkT, user), cmdTimeout);
+            SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values (link_up,property,value,users)values({0},{1},'',{2})", otherLink1, obj_valueT, user), cmdTimeout);
             DataSet ds2 = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format("select * from object_var_records where link_up={0}", dr["link"]), cmdTimeout);
             clearOVR(otherLink1, connectionString);
             foreach (DataRow dr2 in ds2.Tables[0].Rows)
@@ -861,13 +851,13 @@ public class NewReportService
         return resultLink;
     }
 
-    private static void deleteUF1(string link, string connectionString)
+    private static void deleteUFSquery(string link, string connectionString)
     {
 
        SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format(@"create table #TEMP (link int) insert into #TEMP (link)values({0}) 
         EXECUTE M_DEL_STEP 'OBJECT_VAR','LINK','#TEMP' DROP TABLE #TEMP", link),Utils.ExtSqlCmdTimeout(connectionString));
     }
-    private static bool UFequalSF1(string link, string connectionString,string repNum)
+    private static bool UFequalSFSquery(string link, string connectionString,string repNum)
     {
           int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
         bool equals = true;
@@ -926,17 +916,16 @@ public class NewReportService
     {
       int cmdTimeout=Utils.ExtSqlCmdTimeout(connectionString);
 
-        string tuser = user;
         string obj = SqlCommon.GetScalar(connectionString, "select link from s_objects where code='QUERY_OTBORS'").ToString();
         string reportUserVariant = SqlCommon.GetScalar(connectionString, string.Format("select link from object_var where object=(select link from s_objects where code='QUERY_FILTER') and link_self={0}", repNum)).ToString();
-        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self)values({0},'Пользовательский фильтр',1,{2},{1})", obj, repNum,tuser),cmdTimeout);
-        String resultLink = SqlCommon.GetScalar(connectionString, String.Format("select link from object_var where object=(select link from s_objects where code='QUERY_OTBORS') and link_self={0} and users={1}", repNum, tuser)).ToString();
+        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self)values({0},'Пользовательский фильтр',1,{2},{1})", obj, repNum,user),cmdTimeout);
+        String resultLink = SqlCommon.GetScalar(connectionString, String.Format("select link from object_var where object=(select link from s_objects where code='QUERY_OTBORS') and link_self={0} and users={1}", repNum, user)).ToString();
             DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format("select * from object_var where link_self={0}",reportUserVariant),cmdTimeout);
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
-                SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self)values({0},'{1}',{2},{3},{4})", dr["object"], SqlText(dr["name"].ToString()), dr["orders"], tuser, resultLink), cmdTimeout);
+                SqlHelper.ExecuteNonQuery(connectionString, System.Data.CommandType.Text, String.Format("insert into object_var (object,name,orders,users,link_self)values({0},'{1}',{2},{3},{4})", dr["object"], SqlText(dr["name"].ToString()), dr["orders"], user, resultLink), cmdTimeout);
                 String otherLink1;
-                otherLink1 = SqlCommon.GetScalar(connectionString, String.Format("select link from object_var where object={0} and name='{1}' and orders={2} and users={3} and link_self={4}", dr["object"], SqlText(dr["name"].ToString()), dr["orders"], tuser, resultLink)).ToString();
+                otherLink1 = SqlCommon.GetScalar(connectionString, String.Format("select link from object_var where object={0} and name='{1}' and orders={2} and users={3} and link_self={4}", dr["object"], SqlText(dr["name"].ToString()), dr["orders"], user, resultLink)).ToString();
                 DataSet ds2 = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, String.Format("select * from object_var_values where link_up={0}",dr["link"]), cmdTimeout);
                 foreach (DataRow dr2 in ds2.Tables[0].Rows)
                 {
@@ -965,15 +954,15 @@ public class NewReportService
             temp = SqlHelper.ExecuteDataset(conString, CommandType.Text, String.Format("select (select convert(varchar(20),max(value)) from object_var_values where link_up=ov.link and property=dbo.PROP_ID('SQUERY_FIELD_CODE')) as FIELD, \tovt.orders, convert(varchar(254),ovt.name) as name, ovt.checked from object_var_tree ovt, object_var ov where ovt.record=ov.link and ovt.link_up={0} order by ovt.orders", parent),cmdTimeout);
         group.Tables.Add(temp.Tables[0].Copy());
       }
-        byte[] ex;
+        byte[] packedData;
       if (group != null)
-           ex = Misc.SerializeAndCompress(group);
+           packedData = Misc.SerializeAndCompress(group);
       else
       {
           string errMsg = "Ошибка получения группировки отчета ";
           Logger.Error(String.Format("select (select convert(varchar(20),max(value)) from object_var_values where link_up=ov.link and property=dbo.PROP_ID('SQUERY_FIELD_CODE')) as FIELD, \tovt.orders, convert(varchar(254),ovt.name) as name, ovt.checked from object_var_tree ovt, object_var ov where ovt.record=ov.link and ovt.link_up={0} order by ovt.orders       {1}", lnk, Utils.GetConnParams(conString)));
           return new ServerQueryResult(null, false, "", errMsg);
       }
-        return new ServerQueryResult(ex,true);
+        return new ServerQueryResult(packedData,true);
     }
 }

@@ -164,7 +164,7 @@ namespace LanvoNo.SmartBudget.Services
          sqlOut.Direction = ParameterDirection.Output;
          try
          {
-             string command = (string)WelraLor.Misc.UnPackData<string>(data);
+             string command = WelraLor.Misc.UnPackData<string>(data);
 
              sqlConnection.Open();
              SqlHelper.ExecuteNonQuery(sqlConnection, CommandType.Text, command, 
@@ -212,7 +212,7 @@ namespace LanvoNo.SmartBudget.Services
          try
          {
             int timeOut = Utils.ExtSqlCmdTimeout(connectionString);
-            string command = (string)WelraLor.Misc.UnPackData<string>(data);
+            string command = WelraLor.Misc.UnPackData<string>(data);
             sqlConnection.Open();
             SqlHelper.ExecuteNonQuery( sqlConnection, CommandType.Text, command, timeOut );
             DataSet ds = SqlHelper.ExecuteDataset( sqlConnection, CommandType.Text, cmd, timeOut );
@@ -243,8 +243,7 @@ namespace LanvoNo.SmartBudget.Services
             }
 
             string chkCode = tableWithHtmlData.Rows[0][1].ToString();
-            int iChkCode = Int32.Parse( chkCode );
-            if (iChkCode <= 2)
+            if (Int32.Parse( chkCode ) <= 2)
             {
                return new ServerQueryResult( WelraLor.Misc.SerializeAndCompress(s), true );
             }

@@ -50,7 +50,7 @@ namespace LanvoNo.SmartBudget.Services
             //Сохраняем отборы
             foreach (ReportOtbor ro in rc.Otbors())
             {
-                saveOtbors1(ro.SelectedLinks, ro.SelectedUserSquery.ToString(), connectionString,rc.m_user);                
+                saveUserOtbor(ro.SelectedLinks, ro.SelectedUserSquery.ToString(), connectionString,rc.m_user);                
             }
             return true;
         }
@@ -226,8 +226,7 @@ namespace LanvoNo.SmartBudget.Services
                         Logger.Error(String.Format("Не указано имя шаблона печати объекта:{0}({1}).Печать невозможна.  {2}", repCode, repName, Utils.GetConnParams(connectionString)));
                         return null;
                     }
-                    string oldFilename = Comm.replParam(fileName, ds1.Tables[0]);
-                    result = Comm.rekEsli(oldFilename, ',');
+                    result = Comm.rekEsli(Comm.replParam(fileName, ds1.Tables[0]), ',');
                     if (result.Length < 3)
                     {
                         Logger.Error(String.Format("Некорректное имя шаблона печати объекта:{0}({1}). Получено следующее имя:{2}   {3}", repCode, repName, result, Utils.GetConnParams(connectionString)));
@@ -365,72 +364,72 @@ namespace LanvoNo.SmartBudget.Services
             dc2.ColumnName = "Caption";
             ds.Tables["c_nastr"].Columns.Add(dc2);
 
-            object[] curPath = new object[] { "User_FIO", SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_USER_MAKER", "CHAR_VALUE"), null };
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            object[] nastrRow = new object[] { "User_FIO", SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_USER_MAKER", "CHAR_VALUE"), null };
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Zam_Boss_FIO";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_ZAM_BOSS_NAME", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Zam_Boss_FIO";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_ZAM_BOSS_NAME", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Zam_Chef_FIO";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_ZAM_CHEF_DEP_NAME", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Zam_Chef_FIO";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_ZAM_CHEF_DEP_NAME", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Zam_Buh_FIO";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_ZAM_BUH_NAME", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Zam_Buh_FIO";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_ZAM_BUH_NAME", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "User_Dol";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_USER_DOL", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "User_Dol";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_USER_DOL", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "User_Phone";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_USER_PHONE", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "User_Phone";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_USER_PHONE", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Rash_Date";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_RASH_DATE", "DATE_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Rash_Date";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_RASH_DATE", "DATE_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Chef_FIO";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_CHEF_DEP_NAME", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Chef_FIO";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_CHEF_DEP_NAME", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
             
-            curPath[0] = "Boss_FIO";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_BOSS_NAME", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Boss_FIO";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_BOSS_NAME", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Buh_FIO";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_BUH_NAME", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Buh_FIO";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_BUH_NAME", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Chef_Dol";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_CHEF_DEP_DOL", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Chef_Dol";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_CHEF_DEP_DOL", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Buh_Dol";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_BUH_DOL", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Buh_Dol";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_BUH_DOL", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Struct_Podraz";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_STRUCT_PODRAZ", "CHAR_VALUE");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Struct_Podraz";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, "NASTR_REPORT_STRUCT_PODRAZ", "CHAR_VALUE");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Today2";
-            curPath[1] = Comm.dateprop1(DateTime.Now, true, true);
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Today2";
+            nastrRow[1] = Comm.dateprop1(DateTime.Now, true, true);
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Today";
-            curPath[1] = Comm.dateprop1(DateTime.Now, false, false);
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Today";
+            nastrRow[1] = Comm.dateprop1(DateTime.Now, false, false);
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "Budget_Level";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, nameRep, "NASTR_PRINT_LEVEL_BUDGET");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "Budget_Level";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, nameRep, "NASTR_PRINT_LEVEL_BUDGET");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
-            curPath[0] = "cFooter";
-            curPath[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, nameRep, "NASTR_XL_FOOTER");
-            ds.Tables["c_nastr"].Rows.Add(curPath);
+            nastrRow[0] = "cFooter";
+            nastrRow[1] = SqlCommon.GetUserObjectPropertyValue(connectionString, nameRep, "NASTR_XL_FOOTER");
+            ds.Tables["c_nastr"].Rows.Add(nastrRow);
 
             nastr += currTree;
 
@@ -440,9 +439,9 @@ namespace LanvoNo.SmartBudget.Services
                 foreach (string n in nrs)
                 {
                     string[] ns = n.Split('=');
-                    curPath[0] = ns[0];
-                    curPath[1] = ns[1];
-                    ds.Tables["c_nastr"].Rows.Add(curPath);
+                    nastrRow[0] = ns[0];
+                    nastrRow[1] = ns[1];
+                    ds.Tables["c_nastr"].Rows.Add(nastrRow);
                 }
             }
             Logger.Debug("Завершение создания таблицы с настройками отчета.  " + Utils.GetConnParams(connectionString));
@@ -523,8 +522,7 @@ namespace LanvoNo.SmartBudget.Services
             {
                 if (variant == "null")
                 {
-                    string lastOtbor = GetLastUserOtborLink(connectionString, link, user);
-                    ot1 = lastOtbor;
+                    ot1 = GetLastUserOtborLink(connectionString, link, user);
                 }
                 else
                 {
@@ -858,7 +856,7 @@ namespace LanvoNo.SmartBudget.Services
             return otbor;
         }
 
-        private static void saveOtbors1(string links, string otbor, string connectionString, string user)
+        private static void saveUserOtbor(string links, string otbor, string connectionString, string user)
         {
 
             int timeout = Utils.ExtSqlCmdTimeout(connectionString);
@@ -866,70 +864,69 @@ namespace LanvoNo.SmartBudget.Services
             {
                 SqlConnection sc = new SqlConnection(connectionString);
                 var code = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, string.Format("select code from s_objects where link=(select object from object_var where link=(select link_self from object_var where link={0}))", otbor),timeout).ToString();
-                bool flag1 = (!code.StartsWith("SQUERY_"));
-                string str1 = "";
+                bool isOldQuery = (!code.StartsWith("SQUERY_"));
+                string checkValue = "";
                 int n = 0;
-                string ot = otbor;
-                ReportService.ClearOVR(ot, connectionString);
+                ReportService.ClearOVR(otbor, connectionString);
                 if (links != "")
                 {
-                    var str = links.Split(',');
-                    for (var i = 0; i < str.Length; i++)
+                    var records = links.Split(',');
+                    for (var i = 0; i < records.Length; i++)
                     {
                         n++;
-                        ReportService.AddOVR(ot, str[i], connectionString);
+                        ReportService.AddOVR(otbor, records[i], connectionString);
                     }
                 }
                 string otbname = "";
                 if (n > 0 || otbname == "DICTIONARY_PERSONAL_ACCOUNT")
                 {
-                    str1 = "1";
+                    checkValue = "1";
                 }
-                var str2 = String.Format("Отобрано элементов:{0}", n);
+                var summary = String.Format("Отобрано элементов:{0}", n);
                 if (n == 0)
-                    str2 = "Не отобрано";
-                if (flag1)
+                    summary = "Не отобрано";
+                if (isOldQuery)
                 {
                     int kol = 0;
-                    kol = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='QUERY_OTBOR_VALUE')", ot, str2),timeout));
+                    kol = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='QUERY_OTBOR_VALUE')", otbor, summary),timeout));
                     if (kol != 0)
                     {
-                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("update object_var_values set value='{1}' where link_up={0} and property=(select link from s_objects where code='QUERY_OTBOR_VALUE')", ot, str2),timeout);
+                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("update object_var_values set value='{1}' where link_up={0} and property=(select link from s_objects where code='QUERY_OTBOR_VALUE')", otbor, summary),timeout);
                     }
                     else
                     {
-                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='QUERY_OTBOR_VALUE'),'{1}',{2}", ot, str2, user),timeout);
+                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, String.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='QUERY_OTBOR_VALUE'),'{1}',{2}", otbor, summary, user),timeout);
                     }
-                    kol = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format( "select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK')", ot, str2),timeout));
+                    kol = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format( "select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK')", otbor, summary),timeout));
                     if (kol != 0)
                     {
-                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("update object_var_values set value='{1}' where link_up={0} and property=(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK')", ot, str1),timeout);
+                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("update object_var_values set value='{1}' where link_up={0} and property=(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK')", otbor, checkValue),timeout);
                     }
                     else
                     {
-                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK'),'{1}',{2}", ot, str1, user),timeout);
+                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK'),'{1}',{2}", otbor, checkValue, user),timeout);
                     }
                 }
                 else
                 {
                     int kol = 0;
-                    kol = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE')", ot, str2),timeout));
+                    kol = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE')", otbor, summary),timeout));
                     if (kol != 0)
                     {
-                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("update object_var_values set value='{1}' where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE')", ot, str2),timeout);
+                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("update object_var_values set value='{1}' where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE')", otbor, summary),timeout);
                     }
                     else
                     {
-                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE'),'{1}',{2}", ot, str2, user),timeout);
+                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='SQUERY_OTBOR_VALUE'),'{1}',{2}", otbor, summary, user),timeout);
                     }
-                    kol = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK')", ot, str2),timeout));
+                    kol = Convert.ToInt32(SqlHelper.ExecuteScalar(connectionString, CommandType.Text, String.Format("select count(*) from object_var_values where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK')", otbor, summary),timeout));
                     if (kol != 0)
                     {
-                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("update object_var_values set value='{1}' where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK')", ot, str1),timeout);
+                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("update object_var_values set value='{1}' where link_up={0} and property=(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK')", otbor, checkValue),timeout);
                     }
                     else
                     {
-                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK'),'{1}',{2}", ot, str1, user),timeout);
+                        SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, string.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK'),'{1}',{2}", otbor, checkValue, user),timeout);
                     }
                 }
             }
@@ -939,23 +936,23 @@ namespace LanvoNo.SmartBudget.Services
         {
             Logger.Debug("Конвертация даты из формата DD.MM.YYYY в формат YYYY.MM.DD");
             DateTime dt;
-            string vat, vat2, vat3;
+            string year, month, day;
             try
             {
                 dt = Convert.ToDateTime(date);
-                vat = dt.Year.ToString();
-                vat2 = dt.Month.ToString();
-                if (vat2.Length == 1)
+                year = dt.Year.ToString();
+                month = dt.Month.ToString();
+                if (month.Length == 1)
                 {
-                    vat2 = "0" + vat2;
+                    month = "0" + month;
                 }
-                vat3 = dt.Day.ToString();
-                if (vat3.Length == 1)
+                day = dt.Day.ToString();
+                if (day.Length == 1)
                 {
-                    vat3 = "0" + vat3;
+                    day = "0" + day;
                 }
                 Logger.Debug("Успешное завершение конвертации даты из формата DD.MM.YYYY в формат YYYY.MM.DD");
-                return vat + vat2 + vat3;
+                return year + month + day;
             }
             catch (Exception e)
             {
@@ -967,8 +964,7 @@ namespace LanvoNo.SmartBudget.Services
         private static string GetLastUserOtborLink(string connectionString, string repNum, string user)
         {
             Logger.Debug("Получение линка на последний пользовательский отбор.  " + Utils.GetConnParams(connectionString));
-            string userOtbors = SqlCommon.GetScalar(connectionString, string.Format("select top 1 link from object_var where link_self={1} and (object = (select link from s_objects where code like 'QUERY_OTBORS') or object=(select link from s_objects where code like 'SQUERY_FILTER'))and users={0} order by orders desc", ReportService.GetUserId(user, connectionString), repNum));
-            return userOtbors;
+            return SqlCommon.GetScalar(connectionString, string.Format("select top 1 link from object_var where link_self={1} and (object = (select link from s_objects where code like 'QUERY_OTBORS') or object=(select link from s_objects where code like 'SQUERY_FILTER'))and users={0} order by orders desc", ReportService.GetUserId(user, connectionString), repNum));
         }
 
         private static DataSet AddOtherDate(string connectionString, string doc_code, DataSet ds)
@@ -1051,10 +1047,10 @@ namespace LanvoNo.SmartBudget.Services
                 {
                     curObj[0] = dr["link"];
                     curObj[1] = dr["number"];
-                    curObj[2] = Comm.dateprop1(Convert.ToDateTime(dr["date"]), Convert.ToBoolean(nlong_year == "1"), Convert.ToBoolean(nmonth_word == "1"));
+                    curObj[2] = Comm.dateprop1(Convert.ToDateTime(dr["date"]), nlong_year == "1", nmonth_word == "1");
                     sum = Convert.ToDouble(dr["summa"].ToString());
-                    curObj[3] = Comm.summaprop1(sum, true, Convert.ToBoolean(npad_kop == "1"), Convert.ToBoolean(nsum_sign == "1"));
-                    curObj[4] = Comm.summaprop1(sum, false, false, Convert.ToBoolean(nsum_sign == "1"));
+                    curObj[3] = Comm.summaprop1(sum, true, npad_kop == "1", nsum_sign == "1");
+                    curObj[4] = Comm.summaprop1(sum, false, false, nsum_sign == "1");
                     curObj[5] = dr["summa"];
                     curObj[6] = "1";
                     if (dr["LINE_PL"] == DBNull.Value || dr["LINE_PL"].ToString().Trim() == "")
