@@ -2,7 +2,10 @@ using System;
 
 namespace LanvoNo.SmartBudget.Forms
 {
-    class MySummary : Infragistics.Win.UltraWinGrid.ICustomSummaryCalculator
+    /// <summary>
+    /// Итог колонки грида по строкам, у которых колонка INC равна 0
+    /// </summary>
+    class IncZeroRowsSummary : Infragistics.Win.UltraWinGrid.ICustomSummaryCalculator
     {
         private double m_sum = 0;
         public void BeginCustomSummary(Infragistics.Win.UltraWinGrid.SummarySettings summarySettings, Infragistics.Win.UltraWinGrid.RowsCollection rows)
