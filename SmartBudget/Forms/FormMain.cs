@@ -12,7 +12,7 @@ using LanvoNo.SmartBudget.KSBase;
 using LanvoNo.SmartBudget.KSCommon;
 using LanvoNo.SmartBudget.Service;
 using Resources = Infragistics.Win.UltraWinToolbars.Resources;
-using Resources1 = Infragistics.Win.UltraWinTabbedMdi.Resources;
+using TabbedMdiResources = Infragistics.Win.UltraWinTabbedMdi.Resources;
 
 #endregion
 
@@ -115,12 +115,12 @@ namespace LanvoNo.SmartBudget.Forms
             Resources.Customizer.SetCustomizedString("QuickCustomizeToolTipXP", "Настроить");
 
 
-            Resources1.Customizer.SetCustomizedString("MenuItemCancel", "&Отмена");
-            Resources1.Customizer.SetCustomizedString("MenuItemClose", "&Закрыть");
-            Resources1.Customizer.SetCustomizedString("MenuItemNewHorizontalGroup", "Новая &горизонтальная группа");
-            Resources1.Customizer.SetCustomizedString("MenuItemNewVerticalGroup", "Новая &вертикальная группа");
-            Resources1.Customizer.SetCustomizedString("MenuItemMoveToNextGroup", "Переместить в &следующую группу");
-            Resources1.Customizer.SetCustomizedString("MenuItemMoveToPreviousGroup", "Переместить в &предыдущую группу");
+            TabbedMdiResources.Customizer.SetCustomizedString("MenuItemCancel", "&Отмена");
+            TabbedMdiResources.Customizer.SetCustomizedString("MenuItemClose", "&Закрыть");
+            TabbedMdiResources.Customizer.SetCustomizedString("MenuItemNewHorizontalGroup", "Новая &горизонтальная группа");
+            TabbedMdiResources.Customizer.SetCustomizedString("MenuItemNewVerticalGroup", "Новая &вертикальная группа");
+            TabbedMdiResources.Customizer.SetCustomizedString("MenuItemMoveToNextGroup", "Переместить в &следующую группу");
+            TabbedMdiResources.Customizer.SetCustomizedString("MenuItemMoveToPreviousGroup", "Переместить в &предыдущую группу");
         }
 
         #endregion
@@ -195,7 +195,7 @@ namespace LanvoNo.SmartBudget.Forms
 
         private void utm_ToolClick(object sender, ToolClickEventArgs e)
         {
-            ExecutePlugin(string.Format("SmartBudget.FormMenuCommand()"), new object[] {Name, e.Tool.Key});
+            ExecutePlugin("SmartBudget.FormMenuCommand()", new object[] {Name, e.Tool.Key});
         }
 
         #endregion
@@ -222,9 +222,9 @@ namespace LanvoNo.SmartBudget.Forms
             {
                 var attrs = pi.GetType().GetCustomAttributes(typeof(CallParametersAttribute), false);
 
-                var params1 = attrs.Length > 0 ? attrs[0] as CallParametersAttribute : null;
+                var parameters = attrs.Length > 0 ? attrs[0] as CallParametersAttribute : null;
 
-                if (params1 == null)
+                if (parameters == null)
                 {
                     MessageBox.Show("Ошибка получения параметров модуля.", "Ошибка",
                                     MessageBoxButtons.OK, MessageBoxIcon.Stop);
@@ -233,8 +233,7 @@ namespace LanvoNo.SmartBudget.Forms
                                       clsName));
                     return;
                 }
-                var methodParams = params1.methodParams;
-                var astrParams = methodParams.Split(',');
+                var astrParams = parameters.methodParams.Split(',');
                 var oArgs = new object[astrParams.Length];
 
                 oArgs[0] = args[0];
