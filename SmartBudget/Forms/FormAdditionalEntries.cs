@@ -223,8 +223,7 @@ namespace LanvoNo.SmartBudget.Forms
 
         private void ultraToolbarsManager1_ToolClick(object sender, ToolClickEventArgs e)
         {
-            string toolKey = e.Tool.Key;
-            switch (toolKey)
+            switch (e.Tool.Key)
             {
                 case "ButtonToolSave":
                     SaveAdditionalEntries();

@@ -124,7 +124,7 @@ namespace LanvoNo.SmartBudget.Forms
         private void GetToolbarAsync()
         {
             var toolbarManager = ToolBarManager.PrepareToolBarManager("MAIN_MENU_WEB", "navigator", false, "");
-            var manager = (ObjectManager)ObjectManager.PrepareManager(toolbarManager);
+            var manager = ObjectManager.PrepareManager(toolbarManager);
 
             if (manager == null)
             {
@@ -142,7 +142,7 @@ namespace LanvoNo.SmartBudget.Forms
 
         private void GetTreeAsync(bool forceServer)
         {
-            var manager = (ObjectManager)ObjectManager.PrepareManager(m_treeManager);
+            var manager = ObjectManager.PrepareManager(m_treeManager);
             
             if (manager == null)
                 return;

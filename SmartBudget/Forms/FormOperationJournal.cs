@@ -85,8 +85,7 @@ namespace LanvoNo.SmartBudget.Forms
                     "declare @NNN int select @NNN = dbo.obj_id('{0}')" +
                     "exec g_adm_sys_events 9, {1}, Null, @NNN",
                     safeDict, safeOpNum);
-                var ret = CommonUtils.GetDataSet(SmartClientSettings.ConnectionString, query);
-                return ret;
+                return CommonUtils.GetDataSet(SmartClientSettings.ConnectionString, query);
             }
             catch (Exception ex)
             {

@@ -104,8 +104,7 @@ namespace LanvoNo.SmartBudget.Forms
                                  Filter = "Все файлы (*.*)|*.*",
                                  FileName = FileName
                              };
-            var res = dialog.ShowDialog();
-            if (res != DialogResult.OK)
+            if (dialog.ShowDialog() != DialogResult.OK)
             {
                 return;
             }
