@@ -46,19 +46,19 @@ namespace LanvoNo.SmartBudget.Forms
         /// </summary>
         /// <param name="form">Форма отчета</param>
         /// <param name="variant">Вариант отчета ("null" — текущий вариант пользователя)</param>
-        /// <param name="reportCode">link узла навигатора отчета; пусто — отчет, уже выведенный на форму</param>
+        /// <param name="gateLink">link узла навигатора отчета; пусто — отчет, уже выведенный на форму</param>
         /// <param name="objectType">Код отчета</param>
         /// <param name="format">Формат результата ("excel")</param>
-        public ReportClass(FormNewReport form, string variant, string reportCode, string objectType, string format)
+        public ReportClass(FormNewReport form, string variant, string gateLink, string objectType, string format)
         {
             m_form = form;
-            if (Misc.IsStringEmpty(reportCode))
+            if (Misc.IsStringEmpty(gateLink))
             {
                 m_drawn = form.Report;
                 return;
             }
             m_variant = variant;
-            m_gateLink = reportCode;
+            m_gateLink = gateLink;
             m_objectType = objectType;
             m_format = format;
             form.Report = this;
