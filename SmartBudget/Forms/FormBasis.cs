@@ -135,10 +135,10 @@ namespace LanvoNo.SmartBudget.Forms
                     
                 }
                 MultiRowCoord coordinates = new MultiRowCoord(m_basisAlias, "");
-                int cont = m_basisDoc.GetRowCount(m_basisAlias);
+                int rowCount = m_basisDoc.GetRowCount(m_basisAlias);
                 DataTable docStructure = m_basisDoc.GetDataTableCopy(1);
                 
-                for (int i = 0; i < cont; i++)
+                for (int i = 0; i < rowCount; i++)
                 {
                     if (!m_doc.AddRow(coordinates))
                     {

@@ -178,14 +178,14 @@ namespace LanvoNo.SmartBudget.Forms
 			UltraTreeNode startNode = null;
 			var SearchStart = settings[2] == "1";
 			var SearchOnlyInStart = SearchStart && settings[1] == "1";
-			var FullCoincene = searchData[2] == "=";
+			var FullMatch = searchData[2] == "=";
 			var MatchCase = settings[3] == "1";
 
 			if (SearchStart && operTree.ActiveNode != null)
 				startNode = operTree.ActiveNode;
 
 			var foundNode = DocumentSettingsCommon.SearchInTree(operTree, startNode, searchData[3],
-			                                                    SearchOnlyInStart, FullCoincene,
+			                                                    SearchOnlyInStart, FullMatch,
 								   			                    MatchCase);
 
 			if (foundNode == null)

@@ -44,9 +44,9 @@ namespace LanvoNo.SmartBudget.Forms
                 return;
             }
             Links = stringLinks;
-            var r = global::KSCommon.Services.ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
+            var service = global::KSCommon.Services.ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
 
-            if (LanvoNo.SmartBudget.KSCommon.CommonUtils.ShowErrMsg(r, "Ошибка получения посылки")) return;
+            if (LanvoNo.SmartBudget.KSCommon.CommonUtils.ShowErrMsg(service, "Ошибка получения посылки")) return;
             byte[] query = null;
             byte[] data = null;
             DataTable table = null;
@@ -56,7 +56,7 @@ namespace LanvoNo.SmartBudget.Forms
             {
                 try
                 {
-                    result = r.Service.GEdeFileText(SmartClientSettings.ConnectionString, docCode, Links);
+                    result = service.Service.GEdeFileText(SmartClientSettings.ConnectionString, docCode, Links);
                     if (LanvoNo.SmartBudget.KSCommon.CommonUtils.ShowErrMsg(result, "Ошибка получения посылки"))
                     {
                         ClientLogger.Error(string.Format("Ошибка на сервисе при получении данных. {0}", result.L));
