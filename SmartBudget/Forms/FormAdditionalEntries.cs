@@ -78,12 +78,12 @@ namespace LanvoNo.SmartBudget.Forms
             m_statusmanager.StartProgress("Получение схемы", false);
         }
 
-        void additionalEntriesSchema_Completed(ILoadResult managable, Object result)
+        void additionalEntriesSchema_Completed(ILoadResult managedObject, Object result)
         {
             m_statusmanager.ShowProgress = false;
 
-            AddtitionalEntriesShema schema = managable as AddtitionalEntriesShema;
-            if (result == null || managable == null || schema == null)
+            AddtitionalEntriesShema schema = managedObject as AddtitionalEntriesShema;
+            if (result == null || managedObject == null || schema == null)
             {
                 ClientLogger.Error("Не инициализирована схема доп реквизитов.");
                 MessageBox.Show("Не удалось получить схему дополнительных реквизитов.", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -247,9 +247,9 @@ namespace LanvoNo.SmartBudget.Forms
              }
             try
             {
-                UltraDataSource da = new UltraDataSource();
-                da.LoadFromXml(m_cachedDataPath);
-                foreach (UltraDataRow row in da.Rows)
+                UltraDataSource cachedData = new UltraDataSource();
+                cachedData.LoadFromXml(m_cachedDataPath);
+                foreach (UltraDataRow row in cachedData.Rows)
                 {
                     string value = row[0].ToString();
                     foreach (UltraGridRow r in ultraGrid.Rows)
