@@ -19,7 +19,7 @@ namespace LanvoNo.SmartBudget.Services
                 if (obj != null && obj.ToString().Trim() != string.Empty)
                 {
                     string transferString = obj.ToString();
-                    return new ServerQueryResult(ValmeNex.Compress(Encoding.Unicode.GetBytes(transferString)), true);
+                    return new ServerQueryResult(ZipHelper.Compress(Encoding.Unicode.GetBytes(transferString)), true);
                 }
                 else
                 {

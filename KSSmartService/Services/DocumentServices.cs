@@ -755,7 +755,7 @@ namespace LanvoNo.SmartBudget.Services
                     Logger.Debug("Получаем файл от удаленного web-сервиса");
                     outByteArray = PrimaryRemoteService.GetFile(filename);
                     if (useCompression)
-                        outByteArray = ValmeNex.Compress(outByteArray);
+                        outByteArray = ZipHelper.Compress(outByteArray);
                     return new ServerQueryResult(outByteArray, true);
                 }
 
@@ -781,7 +781,7 @@ namespace LanvoNo.SmartBudget.Services
 
                 if (useCompression)
                 {
-                    bytes = ValmeNex.Compress(bytes);
+                    bytes = ZipHelper.Compress(bytes);
                 }
 
                 return new ServerQueryResult(bytes, true);
@@ -817,7 +817,7 @@ namespace LanvoNo.SmartBudget.Services
 
                 string path = "";
                 if (usedCompression)
-                    bytes = ValmeNex.Decompress(bytes);
+                    bytes = ZipHelper.Decompress(bytes);
 
                 // устанавливаем каталог 
                 SqlConnectionStringBuilder sqlConnection = new SqlConnectionStringBuilder(connectionString);

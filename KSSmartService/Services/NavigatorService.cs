@@ -19,7 +19,7 @@ namespace LanvoNo.SmartBudget.Services
                                                     "exec [dbo].[Navigator] @nCut = 1",
                                                     Utils.ExtSqlCmdTimeout(connectionString));
 
-                return new ServerQueryResult(ValmeNex.Compress(ObjectSerializer.Serialize(ds.Tables[0]).ToArray()), true);
+                return new ServerQueryResult(ZipHelper.Compress(ObjectSerializer.Serialize(ds.Tables[0]).ToArray()), true);
             }
             catch (Exception ex)
             {

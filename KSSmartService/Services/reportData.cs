@@ -38,7 +38,7 @@ namespace LanvoNo.SmartBudget.Services
             }
             Allabex.Reports.ReportControls rc = new ReportControls();
             rc =
-                LanvoNo.SmartBudget.WelraLor.ObjectSerializer.Deserialize(LanvoNo.SmartBudget.WelraLor.ValmeNex.Decompress(rcCompr), rc.GetType()) as Allabex.Reports.ReportControls;
+                LanvoNo.SmartBudget.WelraLor.ObjectSerializer.Deserialize(LanvoNo.SmartBudget.WelraLor.ZipHelper.Decompress(rcCompr), rc.GetType()) as Allabex.Reports.ReportControls;
             using (SqlConnection sc = new SqlConnection(connectionString))
             {
                 //Сохраняем обычные контролы
@@ -125,7 +125,7 @@ namespace LanvoNo.SmartBudget.Services
                     string[] nastrArrs = nastr.TrimEnd(';').Split(';');
                     ReportControls rcs = new ReportControls();
                     rcs =
-                        ObjectSerializer.Deserialize(ValmeNex.Decompress(rcCompr), rcs.GetType()) as ReportControls;
+                        ObjectSerializer.Deserialize(ZipHelper.Decompress(rcCompr), rcs.GetType()) as ReportControls;
                     using (SqlConnection sc = new SqlConnection(connectionString))
                     {
                         string key, value;
@@ -259,7 +259,7 @@ namespace LanvoNo.SmartBudget.Services
 
                 b[i] = Convert.ToByte(bArr[i]);
             }
-            b = ValmeNex.Decompress(b);
+            b = ZipHelper.Decompress(b);
             DataTable dt = LanvoNo.SmartBudget.WelraLor.ObjectSerializer.Deserialize(b, typeof(DataTable)) as DataTable;
             if (dt == null)
             {
@@ -295,7 +295,7 @@ namespace LanvoNo.SmartBudget.Services
                 
                 b[i] = Convert.ToByte(bArr[i]);
             }
-            b = ValmeNex.Decompress(b);
+            b = ZipHelper.Decompress(b);
             DataTable dt = LanvoNo.SmartBudget.WelraLor.ObjectSerializer.Deserialize(b, typeof(DataTable)) as DataTable;
             string sql = "delete from object_var_tree where link_up=" + Convert.ToInt32(currTree);
             SqlCommon.ExecNonQuery(conString, sql);

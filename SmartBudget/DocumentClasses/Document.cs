@@ -294,7 +294,7 @@ namespace LanvoNo.SmartBudget.DocumentClasses
                 byte[] bytes = File.ReadAllBytes(file);
                 bool compress = SmartClientSettings.CompressPrimary;
                 ServerQueryResult added = service.AddPrimaryDocument(SmartClientSettings.ConnectionString,
-                                                                     compress ? ValmeNex.Compress(bytes) : bytes, Path.GetFileName(file), compress);
+                                                                     compress ? ZipHelper.Compress(bytes) : bytes, Path.GetFileName(file), compress);
                 if (!added.S)
                     return added.L;
                 SetValue(new DataCoordinates(alias, "PATH"), added.D);

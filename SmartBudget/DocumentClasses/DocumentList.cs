@@ -774,7 +774,7 @@ namespace LanvoNo.SmartBudget.DocumentClasses
                                            FileShare.None);
                 var fileBytes = (byte[])serverResult.D;
                 if (SmartClientSettings.CompressPrimary)
-                    fileBytes = ValmeNex.Decompress(fileBytes);
+                    fileBytes = ZipHelper.Decompress(fileBytes);
                 fs.Write(fileBytes, 0, fileBytes.Length);
                 fs.Close();
                 serverResult.D = fileSavePath;

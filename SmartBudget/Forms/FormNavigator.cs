@@ -86,7 +86,7 @@ namespace LanvoNo.SmartBudget.Forms
                 if (!Directory.Exists(Path.GetDirectoryName(backupPath)))
                     Directory.CreateDirectory(Path.GetDirectoryName(backupPath));
 
-                if (!ValmeNex.ZipDirectory(tempBackupPath, backupPath, ""))
+                if (!ZipHelper.ZipDirectory(tempBackupPath, backupPath, ""))
                     ClientLogger.Error(string.Format("Ошибка архивации бэкапа {0}", backupPath));
             }
             catch (Exception ex)

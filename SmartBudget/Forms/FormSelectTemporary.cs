@@ -840,7 +840,7 @@ namespace LanvoNo.SmartBudget.Forms
                     }
                 }
                 CreateDescription(zipRoot);
-                if (ValmeNex.ZipDirectory(zipRoot, m_workingFile, ZIP_PASSWORD))
+                if (ZipHelper.ZipDirectory(zipRoot, m_workingFile, ZIP_PASSWORD))
                 {
                     Directory.Delete(zipRoot, true);
                     args.Result = "";
@@ -1082,7 +1082,7 @@ namespace LanvoNo.SmartBudget.Forms
         {
             try
             {
-                if (!ValmeNex.UnZipToDirectory(openFileDialog.FileName, m_tempPath, ZIP_PASSWORD))
+                if (!ZipHelper.UnZipToDirectory(openFileDialog.FileName, m_tempPath, ZIP_PASSWORD))
                 {
                     ClientLogger.Error("Ошибка распаковки файлов");                    
                     args.Result = null;

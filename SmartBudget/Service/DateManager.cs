@@ -90,7 +90,7 @@ namespace LanvoNo.SmartBudget.Service
             ServerQueryResult result = service.GetDateTime(SmartClientSettings.ConnectionString);
             if (!result.S)
                 return result;
-            string dates = Encoding.Unicode.GetString(ValmeNex.Decompress(result.D as byte[]));
+            string dates = Encoding.Unicode.GetString(ZipHelper.Decompress(result.D as byte[]));
             if (!Apply(dates))
                 return ServiceWrapper.GetResultObject(null, false, "Рабочие даты не получены.", "Неверная строка дат: " + dates);
             return ServiceWrapper.GetResultObject(dates, true);

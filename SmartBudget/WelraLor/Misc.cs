@@ -85,7 +85,7 @@ namespace LanvoNo.SmartBudget.WelraLor
             if (serializableObject == null) return null;
 
             MemoryStream dataStream = ObjectSerializer.Serialize(serializableObject);
-            return ValmeNex.Compress(dataStream.ToArray());
+            return ZipHelper.Compress(dataStream.ToArray());
         }
 
       
@@ -94,7 +94,7 @@ namespace LanvoNo.SmartBudget.WelraLor
         /// </summary>
         public static T UnPackData<T>(byte[] packedData)
         {
-            byte[] unZippedBytes = ValmeNex.Decompress(packedData);
+            byte[] unZippedBytes = ZipHelper.Decompress(packedData);
 
             return (T)ObjectSerializer.Deserialize(unZippedBytes, typeof(T));    
         }

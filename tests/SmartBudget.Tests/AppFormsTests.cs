@@ -30,7 +30,7 @@ namespace SmartBudget.Tests
         {
             ServerQueryResult r = Server.Service().GetDateTime(Server.Budget);
             Assert.True(r.S, r.U);
-            return Encoding.Unicode.GetString(ValmeNex.Decompress((byte[])r.D));
+            return Encoding.Unicode.GetString(ZipHelper.Decompress((byte[])r.D));
         }
 
         [Fact]

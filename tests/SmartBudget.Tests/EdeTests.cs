@@ -551,13 +551,13 @@ namespace SmartBudget.Tests
         {
             KSSmartService service = Server.Service();
             byte[] image = Encoding.ASCII.GetBytes("scan " + Guid.NewGuid());
-            ServerQueryResult added = service.AddPrimaryDocument(Server.Budget, ValmeNex.Compress(image), "scan.png", true);
+            ServerQueryResult added = service.AddPrimaryDocument(Server.Budget, ZipHelper.Compress(image), "scan.png", true);
             Assert.True(added.S, added.L);
             string path = (string)added.D;
             Assert.StartsWith("uploads/budget/scan", path);
 
             ServerQueryResult got = service.GetPrimaryDocument(Server.Budget, path, true);
-            Assert.Equal(image, ValmeNex.Decompress((byte[])got.D));
+            Assert.Equal(image, ZipHelper.Decompress((byte[])got.D));
 
             string link = Scalar(string.Format("insert into doc_header (object, numdoc, filename, path, link_doc) values "
                                                + "(obj_id('DOCUMENT_MODE_PRIMARY_IMAGE'), '2', 'scan.png', '{0}', 801) returning link", path)).ToString();

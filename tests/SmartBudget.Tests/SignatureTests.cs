@@ -54,7 +54,7 @@ namespace SmartBudget.Tests
             string[] scans = { "scan " + Guid.NewGuid(), "scan " + Guid.NewGuid() };
             string[] links = scans.Select((scan, i) =>
             {
-                ServerQueryResult added = service.AddPrimaryDocument(Server.Budget, ValmeNex.Compress(Encoding.ASCII.GetBytes(scan)), "act" + i + ".png", true);
+                ServerQueryResult added = service.AddPrimaryDocument(Server.Budget, ZipHelper.Compress(Encoding.ASCII.GetBytes(scan)), "act" + i + ".png", true);
                 Assert.True(added.S, added.L);
                 return Scalar(string.Format("insert into doc_header (object, numdoc, filename, path, link_doc) values "
                                             + "(obj_id('{0}'), '3', 'act{2}.png', '{1}', 800) returning link", Primary, added.D, i)).ToString();

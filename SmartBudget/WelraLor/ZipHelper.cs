@@ -13,9 +13,9 @@ using System.Windows.Forms;
 
 namespace LanvoNo.SmartBudget.WelraLor
 {
-    public sealed class ValmeNex
+    public sealed class ZipHelper
     {
-        private ValmeNex()
+        private ZipHelper()
         {
         }
 
