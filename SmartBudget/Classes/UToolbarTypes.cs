@@ -42,13 +42,3 @@ namespace LanvoNo.SmartBudget.Classes
 		StateButton
 	}
 }
-
-namespace LanvoNo.SmartBudget.KSCommon
-{
-	public class KSBase
-	{
-		public KSBase()
-		{
-		}
-	}
-}

@@ -5,7 +5,7 @@ namespace Allabex.Loggers
     /// <summary>
     /// Журнал модуля отчетов в клиенте: ClientLogger передает ему свой log4net-журнал
     /// (Logger.Current.Log), ReportOtbor пишет через Logger.Error.
-    /// Серверная сборка берет Logger.cs из этого же каталога, клиентская — этот файл.
+    /// Серверная сборка берет свой Logger.cs из KSSmartService/Allabex/Loggers, клиентская — этот файл.
     /// </summary>
     public class Logger
     {

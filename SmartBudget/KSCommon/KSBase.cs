@@ -1,0 +1,9 @@
+namespace LanvoNo.SmartBudget.KSCommon
+{
+	public class KSBase
+	{
+		public KSBase()
+		{
+		}
+	}
+}
