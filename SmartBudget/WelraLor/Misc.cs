@@ -84,8 +84,7 @@ namespace LanvoNo.SmartBudget.WelraLor
         {
             if (serializableObject == null) return null;
 
-            MemoryStream dataStream = ObjectSerializer.Serialize(serializableObject);
-            return ZipHelper.Compress(dataStream.ToArray());
+            return ZipHelper.Compress(ObjectSerializer.Serialize(serializableObject).ToArray());
         }
 
       
@@ -94,9 +93,7 @@ namespace LanvoNo.SmartBudget.WelraLor
         /// </summary>
         public static T UnPackData<T>(byte[] packedData)
         {
-            byte[] unZippedBytes = ZipHelper.Decompress(packedData);
-
-            return (T)ObjectSerializer.Deserialize(unZippedBytes, typeof(T));    
+            return (T)ObjectSerializer.Deserialize(ZipHelper.Decompress(packedData), typeof(T));
         }
 
    }

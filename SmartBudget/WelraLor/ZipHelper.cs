@@ -63,6 +63,13 @@ namespace LanvoNo.SmartBudget.WelraLor
         }
 
 
+        private static bool IsInsideDirectory(string baseDir, string path)
+        {
+            string fullBase = Path.GetFullPath(baseDir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string fullPath = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
+        }
+
         /// <summary>
         /// Добавляет ссылку на новую директорию из DirPath в поток, 
         /// добавляет ссылки на все файлы в записываемую директорию,
@@ -71,13 +78,6 @@ namespace LanvoNo.SmartBudget.WelraLor
         /// <param name="basePath"></param>
         /// <param name="dirPath"></param>
         /// <param name="zipOutputStream"></param>
-        private static bool IsInsideDirectory(string baseDir, string path)
-        {
-            string fullBase = Path.GetFullPath(baseDir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            string fullPath = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            return fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
-        }
-
         private static void AddZippedDirToStream(string basePath, string dirPath, ZipOutputStream zipOutputStream)
         {
             if (!(dirPath.StartsWith(basePath)))
