@@ -4,7 +4,7 @@ namespace LanvoNo.SmartBudget.Controls
 {
 	public class BaseEventsProvider : IBaseEventsProvider, IBaseEvents
 	{
-		#region IBaseEventsProvider Members
+		#region IBaseEvents Members
 
 		public event ColumnHandler CallDictionary;
 
@@ -14,7 +14,7 @@ namespace LanvoNo.SmartBudget.Controls
 
 		#endregion
 
-		#region IBase Members
+		#region IBaseEventsProvider Members
 
 		public virtual bool OnCallDictionary(IDataCoordinates coord, object value)
 		{

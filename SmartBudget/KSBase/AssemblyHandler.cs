@@ -162,20 +162,20 @@ namespace LanvoNo.SmartBudget.KSBase
 
 		}
 
-		private static Image GetIconFromAssembly(string assemlyPath, string toolIcon)
+		private static Image GetIconFromAssembly(string assemblyPath, string toolIcon)
 		{
-			if (!File.Exists(assemlyPath))
+			if (!File.Exists(assemblyPath))
 			{
 				return null;
 			}
 			try
 			{
-				Assembly assembly = Assembly.LoadFrom(assemlyPath);
+				Assembly assembly = Assembly.LoadFrom(assemblyPath);
 				return GetIconFromAssembly(assembly, toolIcon);
 			}
 			catch (Exception x)
 			{
-				ClientLogger.Error(string.Format("Ошибка при получении иконки {0} из {1}", toolIcon, assemlyPath), x);
+				ClientLogger.Error(string.Format("Ошибка при получении иконки {0} из {1}", toolIcon, assemblyPath), x);
 				return null;
 			}
 		}
@@ -196,8 +196,7 @@ namespace LanvoNo.SmartBudget.KSBase
 			{
 				if (manifestName.EndsWith(string.Format(".{0}", iconToSearch)))
 				{
-					Image img = Image.FromStream(assembly.GetManifestResourceStream(manifestName));
-					return img;
+					return Image.FromStream(assembly.GetManifestResourceStream(manifestName));
 				}
 			}
 			return null;
@@ -214,8 +213,7 @@ namespace LanvoNo.SmartBudget.KSBase
 			{
 				if (manifestName.EndsWith(string.Format(".{0}", imageName)))
 				{
-					Image img = Image.FromStream(assembly.GetManifestResourceStream(manifestName));
-					return img;
+					return Image.FromStream(assembly.GetManifestResourceStream(manifestName));
 				}
 			}
 			ClientLogger.Error(string.Format("Запрашиваемая картинка [{0}] в сборке [{1}] не найдена", imageName, assembly.FullName));

@@ -26,10 +26,10 @@ namespace LanvoNo.SmartBudget.KSBase
 					return;
 				}
 
-				ew = excelApp.ActiveWorkbook;
+				objWB = excelApp.ActiveWorkbook;
 
 				// Обращение к Активной рабочей книге на активном листе
-				objSheets = ew.Worksheets;
+				objSheets = objWB.Worksheets;
 				objWS = (Microsoft.Office.Interop.Excel.Worksheet)objSheets.get_Item(1);
 
 				if (System.IO.File.Exists(ini))
@@ -133,7 +133,7 @@ namespace LanvoNo.SmartBudget.KSBase
 		private readonly object objMissing;
 		
 		// Объекты Excel
-		private readonly Microsoft.Office.Interop.Excel.Workbook ew;		// Активная рабочая книга
+		private readonly Microsoft.Office.Interop.Excel.Workbook objWB;		// Активная рабочая книга
 		private readonly Microsoft.Office.Interop.Excel.Sheets objSheets;	// Листы активной книги
 		private readonly Microsoft.Office.Interop.Excel.Worksheet objWS;
 	}

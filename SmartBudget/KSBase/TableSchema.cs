@@ -29,11 +29,9 @@ namespace LanvoNo.SmartBudget.KSBase
 			{
 				StringBuilder script = new StringBuilder();
 				script.AppendFormat("CREATE TABLE #{0} (", this.TableName);
-				string columnType;
 				foreach (string columnName in m_columnTypes.Keys)
 				{
-					columnType = this.m_columnTypes[columnName];
-					script.AppendFormat("[{0}] {1},", columnName, columnType);
+					script.AppendFormat("[{0}] {1},", columnName, this.m_columnTypes[columnName]);
 				}
 				return string.Format("{0})", script.ToString().TrimEnd(new char[] { ',' }));
 			}

@@ -39,11 +39,9 @@ namespace LanvoNo.SmartBudget.KSBase
 				ClientLogger.Error("Датасет с таблицами схемами schemaDataSet == null");
 				throw new NullReferenceException();
 			}
-			TableSchema tableSchema;
 			foreach (DataTable schemaTable in schemaDataSet.Tables)
 			{
-				tableSchema = new TableSchema(schemaTable);
-				this.m_tableSchemas.Add(schemaTable.TableName, tableSchema);
+				this.m_tableSchemas.Add(schemaTable.TableName, new TableSchema(schemaTable));
 			}
 		}
 

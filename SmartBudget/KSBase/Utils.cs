@@ -31,8 +31,7 @@ namespace LanvoNo.SmartBudget.KSBase
         {
             get
             {
-                OperatingSystem osInfo = Environment.OSVersion;
-                return (osInfo.Platform == PlatformID.Win32NT);
+                return Environment.OSVersion.Platform == PlatformID.Win32NT;
             }
         }
 
