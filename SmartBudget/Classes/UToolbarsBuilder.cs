@@ -174,22 +174,22 @@ namespace LanvoNo.SmartBudget.Classes
             if (utm == null || dr == null)
                 return null;
             string key, title;
-            bool mainm;
-            int sdeskc, sdeskr;
-            bool allowsc, allowsh, shows, sf, showinlist, fillrow;
+            bool isMainMenu;
+            int dockedColumn, dockedRow;
+            bool allowCustomize, allowHiding, visible, allowFloating, showInToolbarList, fillEntireRow;
             try
             {
                 key = (string)dr[0];
                 title = (string)dr[1];
-                mainm = ((int)dr[2] > 0);
-                sdeskc = (int)dr[3];
-                sdeskr = (int)dr[4];
-                sf = ((int)dr[5] > 0);
-                allowsh = ((int)dr[6] > 0);
-                allowsc = ((int)dr[7] > 0);
-                fillrow = ((int)dr[8] > 0);
-                showinlist = ((int)dr[9] > 0);
-                shows = ((int)dr[10] > 0);
+                isMainMenu = ((int)dr[2] > 0);
+                dockedColumn = (int)dr[3];
+                dockedRow = (int)dr[4];
+                allowFloating = ((int)dr[5] > 0);
+                allowHiding = ((int)dr[6] > 0);
+                allowCustomize = ((int)dr[7] > 0);
+                fillEntireRow = ((int)dr[8] > 0);
+                showInToolbarList = ((int)dr[9] > 0);
+                visible = ((int)dr[10] > 0);
 
             }
             catch (Exception e)
@@ -198,21 +198,21 @@ namespace LanvoNo.SmartBudget.Classes
 
                 return null;
             }
-            UltraToolbar tempctoolb;
+            UltraToolbar toolbar;
             try
             {
-                tempctoolb = new UltraToolbar(key.Trim());
-                tempctoolb.IsMainMenuBar = mainm;
-                tempctoolb.DockedColumn = sdeskc;
-                tempctoolb.DockedRow = sdeskr;
-                tempctoolb.Visible = shows;
-                tempctoolb.ShowInToolbarList = showinlist;
-                tempctoolb.Settings.AllowCustomize = allowsc ? DefaultableBoolean.True : DefaultableBoolean.False;
-                tempctoolb.Settings.AllowFloating = sf ? DefaultableBoolean.True : DefaultableBoolean.False;
-                tempctoolb.Settings.AllowHiding = allowsh ? DefaultableBoolean.True : DefaultableBoolean.False;
-                tempctoolb.Settings.FillEntireRow = fillrow ? DefaultableBoolean.True : DefaultableBoolean.False;
-                tempctoolb.Text = title.Trim();
-                return tempctoolb;
+                toolbar = new UltraToolbar(key.Trim());
+                toolbar.IsMainMenuBar = isMainMenu;
+                toolbar.DockedColumn = dockedColumn;
+                toolbar.DockedRow = dockedRow;
+                toolbar.Visible = visible;
+                toolbar.ShowInToolbarList = showInToolbarList;
+                toolbar.Settings.AllowCustomize = allowCustomize ? DefaultableBoolean.True : DefaultableBoolean.False;
+                toolbar.Settings.AllowFloating = allowFloating ? DefaultableBoolean.True : DefaultableBoolean.False;
+                toolbar.Settings.AllowHiding = allowHiding ? DefaultableBoolean.True : DefaultableBoolean.False;
+                toolbar.Settings.FillEntireRow = fillEntireRow ? DefaultableBoolean.True : DefaultableBoolean.False;
+                toolbar.Text = title.Trim();
+                return toolbar;
             }
             catch (ArgumentException e)
             {
@@ -241,15 +241,15 @@ namespace LanvoNo.SmartBudget.Classes
 
                 return -1;
             }
-            foreach (string tempstr in items)
+            foreach (string item in items)
             {
                 try
                 {
-                    utm.OptionSets[result].Tools.AddTool(tempstr.Trim());
+                    utm.OptionSets[result].Tools.AddTool(item.Trim());
                 }
                 catch
                 {
-                    ClientLogger.Error("Неудалось добавить элемент " + tempstr + " в функциональную группу");
+                    ClientLogger.Error("Неудалось добавить элемент " + item + " в функциональную группу");
 
                 }
             }
@@ -329,27 +329,27 @@ namespace LanvoNo.SmartBudget.Classes
                 ClientLogger.Error("Строка для создания меню IS NULL");
                 return;
             }
-            DataRow[] temprarr;
-            temprarr = dt.Select("OBJ_CODE = 'MAIN_MENU'");
-            utm.Toolbars.Add(CreateToolbarObjectOld(utm, temprarr[0]));
-            temprarr = dt.Select("link_self is not NULL");
-            ToolBase temptoolbase;
-            foreach (DataRow tdr in temprarr)
+            DataRow[] rows;
+            rows = dt.Select("OBJ_CODE = 'MAIN_MENU'");
+            utm.Toolbars.Add(CreateToolbarObjectOld(utm, rows[0]));
+            rows = dt.Select("link_self is not NULL");
+            ToolBase toolBase;
+            foreach (DataRow row in rows)
             {
-                temptoolbase = CreateToolBaseOld(tdr);
-                if (temptoolbase != null)
-                    utm.Tools.Add(CreateToolBaseOld(tdr));
+                toolBase = CreateToolBaseOld(row);
+                if (toolBase != null)
+                    utm.Tools.Add(CreateToolBaseOld(row));
             }
-            temprarr = dt.Select("OBJ_PARENT_CODE = 'MAIN_MENU'");
-            foreach (DataRow tdr in temprarr)
+            rows = dt.Select("OBJ_PARENT_CODE = 'MAIN_MENU'");
+            foreach (DataRow row in rows)
             {
-                FillToolbar(utm, "MAIN_MENU", new string[] { tdr["obj_code"].ToString() });
+                FillToolbar(utm, "MAIN_MENU", new string[] { row["obj_code"].ToString() });
             }
-            temprarr = dt.Select("link_self is not NULL and not OBJ_PARENT_CODE = 'MAIN_MENU'");
+            rows = dt.Select("link_self is not NULL and not OBJ_PARENT_CODE = 'MAIN_MENU'");
 
-            foreach (DataRow tdr in temprarr)
+            foreach (DataRow row in rows)
             {
-                FillPopup(utm, tdr["OBJ_PARENT_CODE"].ToString(), new string[] { tdr["obj_CODE"].ToString() });
+                FillPopup(utm, row["OBJ_PARENT_CODE"].ToString(), new string[] { row["obj_CODE"].ToString() });
             }
         }
     }
