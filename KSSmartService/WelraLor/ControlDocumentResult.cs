@@ -12,7 +12,7 @@ namespace LanvoNo.SmartBudget.WelraLor
         /// <summary>
         /// Идентификатор состояния документа
         /// </summary>
-        private int? m_State;
+        private int? m_state;
         /// <summary>
         /// Текст ошибки, воникшей при проведении контроля
         /// </summary>
@@ -25,8 +25,8 @@ namespace LanvoNo.SmartBudget.WelraLor
         [XmlElement("St")]
         public int? St 
         {
-            get { return m_State; }
-            set { m_State = value; }
+            get { return m_state; }
+            set { m_state = value; }
         }
 
         [XmlElement("Er")]
