@@ -18,7 +18,7 @@ namespace LanvoNo.SmartBudget.Services
                 object obj = SqlHelper.ExecuteScalar(connectionString, CommandType.StoredProcedure, "[dbo].[WEB_GET_CUSTOMDATES]", Utils.ExtSqlCmdTimeout(connectionString));
                 if (obj != null && obj.ToString().Trim() != string.Empty)
                 {
-                    return new ServerQueryResult(ValmeNex.Compress(Encoding.Unicode.GetBytes(obj.ToString())), true);
+                    return new ServerQueryResult(ZipHelper.Compress(Encoding.Unicode.GetBytes(obj.ToString())), true);
                 }
                 else
                 {
