@@ -33,7 +33,7 @@ namespace LanvoNo.SmartBudget.Settings
         public bool IsCheckup { get { return m_kind == "CHECKUP"; } }
         public bool IsColumn { get { return m_kind == "COLUMN"; } }
 
-        private static string Q(string value)
+        private static string QuoteSql(string value)
         {
             return "'" + value.Replace("'", "''") + "'";
         }
@@ -49,7 +49,7 @@ namespace LanvoNo.SmartBudget.Settings
                 ServerGetResult srv = ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
                 if (CommonUtils.ShowErrMsg(srv, "Ошибка получения свойств. "))
                     return null;
-                string sql = string.Format("exec SETTINGS_PROPS @cSettCode = {0}, @nUser = {1}", Q(m_settingCode), users.CurrentUid);
+                string sql = string.Format("exec SETTINGS_PROPS @cSettCode = {0}, @nUser = {1}", QuoteSql(m_settingCode), users.CurrentUid);
                 ServerQueryResult res = srv.Service.ExecutePackedDataSet(SmartClientSettings.ConnectionString, Misc.SerializeAndCompress(sql));
                 if (CommonUtils.ShowErrMsg(res, "Ошибка получения свойств. "))
                     return null;
@@ -103,7 +103,7 @@ namespace LanvoNo.SmartBudget.Settings
                 ServerGetResult srv = ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
                 if (!srv.S) return srv;
                 string sql = string.Format("exec SETTINGS_RESET @cSettCode = {0}, @cPropCode = {1}, @nUser = {2}, @nAll = {3}",
-                                           Q(settingCode), Q(propertyCode), uid, all ? 1 : 0);
+                                           QuoteSql(settingCode), QuoteSql(propertyCode), uid, all ? 1 : 0);
                 ServerQueryResult res = srv.Service.ExecNonQuery(SmartClientSettings.ConnectionString, Misc.SerializeAndCompress(sql));
                 if (!res.S)
                     ClientLogger.Error(string.Format("Ошибка на сервисе при сбросе свойства {0}. {1}", propertyCode, res.L));
