@@ -268,7 +268,7 @@ namespace LanvoNo.SmartBudget.Settings
 			{
 				UltraTreeNode newNode = new UltraTreeNode("Новый", node.Text);
 				
-				newNode.Key = (m_randGen.Next().ToString().Clone() as string) + "new";
+				newNode.Key = m_randGen.Next() + "new";
 				
 				string[] tag = node.Tag as string[];
 				if (tag == null)
@@ -343,71 +343,70 @@ namespace LanvoNo.SmartBudget.Settings
 		}
 
 
-		private static bool SearchInTo(TreeNodesCollection nodes, Regex pattern, 
+		private static bool SearchInNodes(TreeNodesCollection nodes, Regex pattern, 
 									   UltraTreeNode startNode, bool goUp, bool findEq)
 		{
 			bool result = false;
 
 			int dir = goUp ? -1 : 1;
 			int i   = goUp ? nodes.Count-1 : 0;
-			bool  st = true;			
-			bool  bl = false;
-			UltraTreeNode nd = null;
+			bool  notStartNode = true;			
+			bool  foundHere = false;
+			UltraTreeNode node = null;
 
 			while ( i >= 0 && i < nodes.Count  && !result )
 			{
-				nd = nodes[i];
+				node = nodes[i];
 
 				if (DocumentSettingsCommon.m_skipFirst)
 				{
-					DocumentSettingsCommon.m_skipFirst = (nd != startNode);
-					st = DocumentSettingsCommon.m_skipFirst;
+					DocumentSettingsCommon.m_skipFirst = (node != startNode);
+					notStartNode = DocumentSettingsCommon.m_skipFirst;
 				}
 				else if (!goUp)
 				{
 					if (findEq)
-						result = pattern.IsMatch(nd.Text);
+						result = pattern.IsMatch(node.Text);
 					else
-						result = !pattern.IsMatch(nd.Text);
+						result = !pattern.IsMatch(node.Text);
 					
-					bl = result;
+					foundHere = result;
 				}
 
 				if (!result)
 				{
-					if (!(goUp && !st))
+					if (!(goUp && !notStartNode))
 					{
-						if (nd.HasNodes)
+						if (node.HasNodes)
 						{
-							TreeNodesCollection tnc = nd.Nodes;
-							result = DocumentSettingsCommon.SearchInTo(tnc, pattern, startNode, goUp, findEq);
+							result = DocumentSettingsCommon.SearchInNodes(node.Nodes, pattern, startNode, goUp, findEq);
 						}
 					}
 				}
 
                 if (!DocumentSettingsCommon.m_skipFirst)
 				{                  
-                    if (st)
+                    if (notStartNode)
 					{
                         if (goUp && !result)
 						{
 							if (findEq)
-								result = pattern.IsMatch(nd.Text);
+								result = pattern.IsMatch(node.Text);
 							else
-								result = !pattern.IsMatch(nd.Text);
+								result = !pattern.IsMatch(node.Text);
 							
-							bl = result;
+							foundHere = result;
 						}
 					}
 				}
 
 				i  += dir;
-				st  = true;
+				notStartNode  = true;
 			}
 
-			if (bl)
+			if (foundHere)
 			{
-				DocumentSettingsCommon.m_foundNode = nd;
+				DocumentSettingsCommon.m_foundNode = node;
 			}
 
 			return result;
@@ -442,10 +441,7 @@ namespace LanvoNo.SmartBudget.Settings
 				re = new Regex(string.Format(@"^.*{0}.*$", Regex.Escape(searchText.Trim())), 
 					        RegexOptions.IgnoreCase);
 
-			bool fnd = DocumentSettingsCommon.SearchInTo(nodes, re, startNode, goUp, findEq);
-
-
-			if (fnd)
+			if (DocumentSettingsCommon.SearchInNodes(nodes, re, startNode, goUp, findEq))
 			{
 				return DocumentSettingsCommon.m_foundNode;
 			}
