@@ -9,7 +9,7 @@ namespace LanvoNo.SmartBudget.Settings
 {
     public abstract class DocPropertyBase : IDocumentProperty, IGetable, ILoadResult
     {
-        private string[] m_pDescr;
+        private string[] m_propDescription;
         private ServerResult m_loadResult;
         protected bool m_dataHasChanged;
         
@@ -81,11 +81,11 @@ namespace LanvoNo.SmartBudget.Settings
         {
             get
             {
-                return m_pDescr;
+                return m_propDescription;
             }
             protected set
             {
-                m_pDescr = value;
+                m_propDescription = value;
                 CalcPropertyValue();
             }
         }
