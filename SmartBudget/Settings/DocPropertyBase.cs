@@ -16,7 +16,7 @@ namespace LanvoNo.SmartBudget.Settings
         protected string m_propValue = "";
 
         #region Abstract functions
-        //función protegida abstracta
+        //защищенная абстрактная функция
         protected abstract void CalcPropertyValue();
 
         public abstract ServerResult GetFromWebService(KSSmartService service);
@@ -35,13 +35,13 @@ namespace LanvoNo.SmartBudget.Settings
         #endregion
         #region Properties
         /// <summary>
-        /// La propiedad en formato cadena
+        /// Значение свойства в виде строки
         /// </summary>
         public string DisplayValue
         {
             get
             {
-                //calcular el valor de la propiedad de PropertyDescription
+                //вычисляем значение свойства по PropertyDescription
                 CalcPropertyValue();
                 return m_propValue;
             }
@@ -49,7 +49,7 @@ namespace LanvoNo.SmartBudget.Settings
         }
 
         /// <summary>
-        /// Indica si es o no una propiedad de usuario
+        /// Признак пользовательского свойства
         /// </summary>
         public bool IsUserProperty
         {
@@ -67,7 +67,7 @@ namespace LanvoNo.SmartBudget.Settings
         }
 
         /// <summary>
-        /// El código de la propiedad
+        /// Код свойства
         /// </summary>
         public string PropertyCode
         {
@@ -75,7 +75,7 @@ namespace LanvoNo.SmartBudget.Settings
         }
 
         /// <summary>
-        /// El objeto que contiene toda la información de la propiedad
+        /// Массив со всеми данными свойства
         /// </summary>
         public string[] PropertyDescription
         {
@@ -91,7 +91,7 @@ namespace LanvoNo.SmartBudget.Settings
         }
 
         /// <summary>
-        /// Indica si los datos de la propiedad han cambiado
+        /// Признак, что данные свойства изменились
         /// </summary>
         public bool DataChanged
         {
