@@ -913,16 +913,16 @@ namespace LanvoNo.SmartBudget.Settings
                 return false;
             }
 
-            bool iRet = false;
+            bool bRet = false;
 
             switch (nodeValues[2])
             {
                 //Операции
                 case "OPERATION":
-                    iRet = true;
+                    bRet = true;
                     if (node.HasNodes)
                     {
-                        iRet = CheckBranch(node.Nodes[0], out errNode, out errorMessage);
+                        bRet = CheckBranch(node.Nodes[0], out errNode, out errorMessage);
                     }
                     break;
 
@@ -935,10 +935,10 @@ namespace LanvoNo.SmartBudget.Settings
                     }
                     else
                     {
-                        iRet = node.Nodes.Count == 1;
-                        if (iRet)
+                        bRet = node.Nodes.Count == 1;
+                        if (bRet)
                         {
-                            iRet = CheckBranch(node.Nodes[0], out errNode, out errorMessage);
+                            bRet = CheckBranch(node.Nodes[0], out errNode, out errorMessage);
                         }
                         else
                         {
@@ -953,14 +953,14 @@ namespace LanvoNo.SmartBudget.Settings
                     //Или более
                     if (node.HasNodes)
                     {
-                        iRet = node.Nodes.Count > 1;
-                        if (iRet)
+                        bRet = node.Nodes.Count > 1;
+                        if (bRet)
                         {
                             foreach (UltraTreeNode childNode in node.Nodes)
                             {
                                 if (!CheckBranch(childNode, out errNode, out errorMessage))
                                 {
-                                    iRet = false;
+                                    bRet = false;
                                     break;
                                 }
                             }
@@ -997,13 +997,13 @@ namespace LanvoNo.SmartBudget.Settings
                     //В случае Пусто и Не пусто проверка закончена
                     if (condParams[2] != "")
                     {
-                        iRet = true;
+                        bRet = true;
 
                         //В случае Числового значения - проверяем только числовые
                         if (nodeValues[4] == "Числовое значение")
                         {
-                            iRet = Regex.IsMatch(condParams[2], "^\\d*$");
-                            if (!iRet)
+                            bRet = Regex.IsMatch(condParams[2], "^\\d*$");
+                            if (!bRet)
                             {
                                 errNode = node;
                                 errorMessage = "Строка содержит не только числа!";
@@ -1013,7 +1013,7 @@ namespace LanvoNo.SmartBudget.Settings
                     else
                     {
                         if (condParams[1] == "= Пусто" || condParams[1] == "= Не пусто")
-                            iRet = true;
+                            bRet = true;
                         else
                         {
                             errNode = node;
@@ -1023,11 +1023,11 @@ namespace LanvoNo.SmartBudget.Settings
 
                     break;
                 default:
-                    iRet = false;
+                    bRet = false;
                     break;
             }
 
-            return iRet;
+            return bRet;
         }
 
         public bool CheckAutomat(out string errorMessage)
