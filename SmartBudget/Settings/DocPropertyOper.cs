@@ -1512,17 +1512,17 @@ namespace LanvoNo.SmartBudget.Settings
 
                             childObjects.Add(resOfFind[1]);
                         }
-                        ServerResult res2 = InsertFunctionFinally(funcType, parentLink, childObjects.ToArray());
+                        ServerResult funcRes = InsertFunctionFinally(funcType, parentLink, childObjects.ToArray());
 
-                        string operCode1 = "";
-                        if (!CommonUtils.ShowErrMsg(res2, "Ошибка вставки функции"))
+                        string funcLink = "";
+                        if (!CommonUtils.ShowErrMsg(funcRes, "Ошибка вставки функции"))
                         {
-                            operCode1 = ((ServerQueryResult)res2).D as string;
+                            funcLink = ((ServerQueryResult)funcRes).D as string;
                         }
 
-                        bRet = operCode1 != "" && operCode1 != "$FUNCTION_INSERT_ERROR$";
+                        bRet = funcLink != "" && funcLink != "$FUNCTION_INSERT_ERROR$";
                         if (!bRet) break;
-                        nodeValues[0] = operCode1;
+                        nodeValues[0] = funcLink;
                         break;
 
                     //Условия выбора
@@ -1575,17 +1575,17 @@ namespace LanvoNo.SmartBudget.Settings
 
                         if (nodeValues[6] == "insert")
                         {
-                            ServerResult res3 = InsertConditionFinally(condParams, checks, parLink);
+                            ServerResult condRes = InsertConditionFinally(condParams, checks, parLink);
 
-                            string operCode = "";
-                            if (res3.S)
+                            string condLink = "";
+                            if (condRes.S)
                             {
-                                operCode = ((ServerQueryResult)res3).D as string;
+                                condLink = ((ServerQueryResult)condRes).D as string;
                             }
 
-                            bRet = operCode != "" && operCode != "$CONDITION_INSERT_ERROR$";
+                            bRet = condLink != "" && condLink != "$CONDITION_INSERT_ERROR$";
                             if (!bRet) break;
-                            nodeValues[0] = operCode;
+                            nodeValues[0] = condLink;
                         }
                         else
                         {
@@ -1808,15 +1808,15 @@ namespace LanvoNo.SmartBudget.Settings
                 startNode = m_operTree.ActiveNode;
             }
 
-            UltraTreeNode foundedNode = DocumentSettingsCommon.SearchInTree(m_operTree, startNode, searchText, goUp, true, true);
+            UltraTreeNode foundNode = DocumentSettingsCommon.SearchInTree(m_operTree, startNode, searchText, goUp, true, true);
 
-            if (foundedNode == null) 
+            if (foundNode == null) 
                 return false;
 
             m_operTree.Focus();
-            m_operTree.ActiveNode = foundedNode;
-            foundedNode.Selected = true;
-            foundedNode.BringIntoView(true);
+            m_operTree.ActiveNode = foundNode;
+            foundNode.Selected = true;
+            foundNode.BringIntoView(true);
             return true;
         }
 
