@@ -497,8 +497,7 @@ namespace LanvoNo.SmartBudget.Settings
                 if (m_operTree.Nodes.Count > 0)
                 {
                     UltraTreeNode lastNode = m_operTree.Nodes[m_operTree.Nodes.Count - 1];
-                    string lastNodeText = lastNode.Text;
-                    string[] operNoArr = lastNodeText.Split('-');
+                    string[] operNoArr = lastNode.Text.Split('-');
                     operNo = int.Parse(operNoArr[0].Trim());
                 }
 
@@ -861,8 +860,7 @@ namespace LanvoNo.SmartBudget.Settings
             UltraTreeNode anotherOperNode = null;
 
             // Разделяем её номер и текст
-            string operNodeTxt = operNode.Text;
-            string[] operCodeArr = operNodeTxt.Split('-');
+            string[] operCodeArr = operNode.Text.Split('-');
             int curOperCode = int.Parse(operCodeArr[0].Trim());
 
             // Двигаем вверх/вниз
@@ -886,15 +884,14 @@ namespace LanvoNo.SmartBudget.Settings
             if (anotherOperNode == null) return false;
 
             // Разеделяем номер и текст смежной с текущей операцией
-            string anotherOperNodeTxt = anotherOperNode.Text;
-            string[] twoOperCodeArr = anotherOperNodeTxt.Split('-');
-            int anotherOperCode = int.Parse(twoOperCodeArr[0].Trim());
+            string[] anotherOperCodeArr = anotherOperNode.Text.Split('-');
+            int anotherOperCode = int.Parse(anotherOperCodeArr[0].Trim());
 
             // Меняем их местами и обновляем текст узлов
             operCodeArr[0] = anotherOperCode.ToString();
             operNode.Text = String.Join("-", operCodeArr);
-            twoOperCodeArr[0] = curOperCode.ToString();
-            anotherOperNode.Text = String.Join("-", twoOperCodeArr);
+            anotherOperCodeArr[0] = curOperCode.ToString();
+            anotherOperNode.Text = String.Join("-", anotherOperCodeArr);
 
             return true;
         }
@@ -1480,9 +1477,8 @@ namespace LanvoNo.SmartBudget.Settings
                     case "AUTO_OPERATOR_AND":
                     case "AUTO_OPERATOR_OR":
                     case "AUTO_OPERATOR_NOT":
-                        Object prntNodeValue = node.Parent.Tag;
                         // Просто так она не модет существовать... потому что обязательно в операции
-                        string[] prntNodeValues = prntNodeValue as string[];
+                        string[] prntNodeValues = node.Parent.Tag as string[];
                         if (prntNodeValues == null) return false;
 
                         string parentLink = prntNodeValues[0];
@@ -1566,8 +1562,7 @@ namespace LanvoNo.SmartBudget.Settings
                         }
                         else checks = null;
 
-                        Object prNodeValue = node.Parent.Tag;
-                        string[] prNodeValues = prNodeValue as string[];
+                        string[] prNodeValues = node.Parent.Tag as string[];
 
                         if (prNodeValues == null) return false;
 
