@@ -1834,7 +1834,7 @@ namespace LanvoNo.SmartBudget.Settings
                     if (!srv.S) return srv;
 
                     qres = srv.Service.SaveParamValue(
-                        SmartClientSettings.ConnectionString, globSettCodes, PropertyDescription[5]);
+                        SmartClientSettings.ConnectionString, globSettCodes, PropertyDescription[m_baseLength]);
 
                     if (!qres.S)
                         ClientLogger.Error(string.Format("Ошибка на сервисе при сохранении OPER. {0}", qres.L));
