@@ -19,7 +19,7 @@ namespace LanvoNo.SmartBudget.Settings{
         private string[][][] m_fmtData;
         private Dictionary<string, string[]> m_fieldsData; 
         private UltraTree m_fmtTree;
-        private UltraTreeNode nodeBuffer;
+        private UltraTreeNode m_nodeBuffer;
         private readonly string m_settingCode = "";
 
         private const int m_baseLength = 5;
@@ -146,7 +146,7 @@ namespace LanvoNo.SmartBudget.Settings{
                     nodes.Add(node);
                     ++i;
                 }
-                string field1 = "";
+                string tagCode = "";
                 while (i < fmtData.Length)
                 {
                     int parentNode;                    
@@ -160,31 +160,31 @@ namespace LanvoNo.SmartBudget.Settings{
                                 #region Условие
 
                                 string[] condStrings = DocumentSettingsCommon.StripCondition(fmtData[i][1]);
-                                field1 = condStrings[0];
-                                if (m_fieldsData.ContainsKey(field1))
+                                tagCode = condStrings[0];
+                                if (m_fieldsData.ContainsKey(tagCode))
                                 {
-                                    string[] field = m_fieldsData[field1];
+                                    string[] field = m_fieldsData[tagCode];
                                     condStrings[0] = field[0];                                    
                                     condition = node.Nodes.Add(i.ToString(), String.Join(" ", condStrings));                                    
                                 }
                                 else
                                 {
-                                    ClientLogger.Debug("Не найдено поле " + field1 + " для запроса " + m_fmtData[2][0][0]);
+                                    ClientLogger.Debug("Не найдено поле " + tagCode + " для запроса " + m_fmtData[2][0][0]);
                                     MessageBox.Show(
-                                        String.Format("В запросе не найдено поле {0} для условия '{1} {2}'", field1, condStrings[1], condStrings[2]), 
+                                        String.Format("В запросе не найдено поле {0} для условия '{1} {2}'", tagCode, condStrings[1], condStrings[2]), 
                                         "Ошибка", 
                                         MessageBoxButtons.OK, 
                                         MessageBoxIcon.Error);
                                     condition = node.Nodes.Add(i.ToString(), " = ");
-                                    field1 = "";
+                                    tagCode = "";
                                 }
                                 #endregion
                                 break;
                             case "OPERATION":
                                 #region Операция
-                                field1 = fmtData[i][1];
+                                tagCode = fmtData[i][1];
                                 String operation;
-                                switch (field1)
+                                switch (tagCode)
                                 {
                                     case "NO":
 			                            operation = "НЕ";
@@ -205,7 +205,7 @@ namespace LanvoNo.SmartBudget.Settings{
                         }
                         if (condition != null)
                         {
-                            condition.Tag = new[] { fmtData[i][2], field1 };
+                            condition.Tag = new[] { fmtData[i][2], tagCode };
                             nodes.Add(condition);
                         }
                     }
@@ -610,8 +610,8 @@ namespace LanvoNo.SmartBudget.Settings{
         {
             try
             {
-                nodeBuffer = DocumentSettingsCommon.FullCopyNode(node);
-                return nodeBuffer != null;
+                m_nodeBuffer = DocumentSettingsCommon.FullCopyNode(node);
+                return m_nodeBuffer != null;
             }
             catch (Exception ex)
             {
@@ -622,14 +622,14 @@ namespace LanvoNo.SmartBudget.Settings{
 
         public bool PasteItem()
         {
-            if (nodeBuffer == null)
+            if (m_nodeBuffer == null)
             {
                 return false;
             }
             try
             {
-                int res = m_fmtTree.Nodes.Add(nodeBuffer);
-                nodeBuffer = null;
+                int res = m_fmtTree.Nodes.Add(m_nodeBuffer);
+                m_nodeBuffer = null;
                 return res >= 0;
             }
             catch (Exception ex)
@@ -710,9 +710,9 @@ namespace LanvoNo.SmartBudget.Settings{
             }            
             string[] condInfo = (string[])node.Tag;
             var fNames = m_fieldsData[condInfo[1]];
-            var condX = DocumentSettingsCommon.StripCondition(node.Text);
+            var condStrings = DocumentSettingsCommon.StripCondition(node.Text);
             var extDict = Dictionary.PrepareDictionary(fNames[2], "");
-            extDict.CallParams.Value = condX[2];
+            extDict.CallParams.Value = condStrings[2];
             if (!extDict.GetDictionaryWithProgress())
             {
                 return false;
@@ -722,8 +722,8 @@ namespace LanvoNo.SmartBudget.Settings{
             {
                 return false;
             }
-            condX[2] = extDict.DisplayString.Trim();
-            node.Text = String.Join(" ", condX);
+            condStrings[2] = extDict.DisplayString.Trim();
+            node.Text = String.Join(" ", condStrings);
             m_fmtTree.ActiveNode = node;
             node.Selected = true;
             return true;
