@@ -35,7 +35,7 @@ namespace LanvoNo.SmartBudget.Settings{
 
         protected override void CalcPropertyValue() 
         {
-            m_propValue = PropertyDescription[5];
+            m_propValue = PropertyDescription[m_baseLength];
         }
 
         public override void ShowEditForm() 
@@ -838,7 +838,7 @@ namespace LanvoNo.SmartBudget.Settings{
                 var res = service.Service.SaveFmtPrim(SmartClientSettings.ConnectionString, m_settingCode, PropertyDescription[1], fmtData, m_users.CurrentUid);         			
                 if (res.S)
                 {
-                    PropertyDescription[5] = fmtData[0];
+                    PropertyDescription[m_baseLength] = fmtData[0];
                     m_dataHasChanged = true;
                 }
                 else
