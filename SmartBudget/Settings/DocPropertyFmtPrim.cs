@@ -42,8 +42,7 @@ namespace LanvoNo.SmartBudget.Settings{
         {
             m_dataHasChanged = false;
             m_fieldsData = new Dictionary<string, string[]>();            
-            FormDocumentSettingsFmtPrim subForm = new FormDocumentSettingsFmtPrim(this);
-            subForm.ShowDialog();
+            new FormDocumentSettingsFmtPrim(this).ShowDialog();
             m_fieldsData = null;
         }
 
@@ -471,8 +470,7 @@ namespace LanvoNo.SmartBudget.Settings{
             try
             {
                 newNode = new UltraTreeNode(String.Format("{0}new", m_randGen.Next()), "Новый формат поля");
-                string[] field = new[] {"FIELDNAME", "#1######2##2###"};
-                newNode.Tag = field;
+                newNode.Tag = new[] {"FIELDNAME", "#1######2##2###"};
                 newNode.Override.NodeAppearance.Image = AssemblyHandler.GetImage("operation_separate");
                 m_fmtTree.Nodes.Add(newNode);
                 m_dataHasChanged = true;
@@ -660,14 +658,12 @@ namespace LanvoNo.SmartBudget.Settings{
             {
                 return false;
             }
-            DialogResult diagRes = MessageBox.Show(" Это приведет к изменению запроса на сервере. Продолжить?", "Внимание", 
-                                                   MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
-            if (diagRes != DialogResult.Yes)
+            if (MessageBox.Show(" Это приведет к изменению запроса на сервере. Продолжить?", "Внимание", 
+                                MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes)
             {
                 return false;
             }
-            ServerResult queryRes = SaveQuery(queryDict.Values[0]);
-            return !CommonUtils.ShowErrMsg(queryRes, "Ошибка сохранения запроса. ");
+            return !CommonUtils.ShowErrMsg(SaveQuery(queryDict.Values[0]), "Ошибка сохранения запроса. ");
         }
 
         private ServerResult SaveQuery(string queryId)
@@ -762,8 +758,7 @@ namespace LanvoNo.SmartBudget.Settings{
 
         public void ShowExportForm()
         {
-            FormDocumentSettingsFmtPrimExport subForm = new FormDocumentSettingsFmtPrimExport(this);
-            subForm.ShowDialog();
+            new FormDocumentSettingsFmtPrimExport(this).ShowDialog();
         }
 
         public string BuildLeafFormat(UltraTreeNode node)
@@ -805,8 +800,7 @@ namespace LanvoNo.SmartBudget.Settings{
                     res[1] += String.Format("{0}{1}", typeTagData[1], formatDelimiter);
                     if (root.Nodes.Count > 0)
                     {
-                        UltraTreeNode operation = root.Nodes[0];
-                        res[2] += BuildLeafFormat(operation);
+                        res[2] += BuildLeafFormat(root.Nodes[0]);
                     }
                     res[2] += lineDelimiter;
                 }
