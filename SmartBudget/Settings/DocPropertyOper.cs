@@ -90,7 +90,7 @@ namespace LanvoNo.SmartBudget.Settings
             fds.ShowDialog();
 
             //Если данные изменились
-            m_dataHasChanged = fds.DataChanged || fds.DataHasChanged;
+            m_dataHasChanged = fds.DataSaved || fds.DataHasChanged;
 
             m_removedItems = null;
             m_conditionChecks = null;

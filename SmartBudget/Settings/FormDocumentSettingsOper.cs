@@ -40,8 +40,8 @@ namespace LanvoNo.SmartBudget.Settings
             AddButton(tools, "Условие", (s, e) => Changed(m_property.ShowNewConditionForm(m_tree.ActiveNode)));
             AddButton(tools, "Функция", (s, e) => Changed(m_property.ShowEditFunctionForm(m_tree.ActiveNode)));
             AddButton(tools, "Удалить", (s, e) => { if (m_tree.ActiveNode != null) Changed(m_property.DeleteElem(m_tree.ActiveNode)); });
-            AddButton(tools, "Вверх", (s, e) => Move(false));
-            AddButton(tools, "Вниз", (s, e) => Move(true));
+            AddButton(tools, "Вверх", (s, e) => MoveOperation(false));
+            AddButton(tools, "Вниз", (s, e) => MoveOperation(true));
             AddButton(tools, "Экспорт", (s, e) => Export());
             AddButton(tools, "Импорт", (s, e) => Import());
             m_sqlButton = AddButton(tools, "SQL", (s, e) => GenerateSql());
@@ -56,15 +56,15 @@ namespace LanvoNo.SmartBudget.Settings
             m_tree.AfterSelect += (s, e) => SelectNode();
             m_fieldBox.SelectedIndexChanged += (s, e) => { if (!m_binding) { m_property.ProcessFieldChange(m_tree.ActiveNode, true); m_changed = true; } };
             m_funcBox.SelectedIndexChanged += (s, e) => { if (!m_binding) { m_property.ProcessFunctionChange(m_tree.ActiveNode); m_changed = true; } };
-            EventHandler value = (s, e) => { if (!m_binding) { m_property.ProcessValueChange(m_tree.ActiveNode); m_changed = true; } };
-            m_valueBox.TextChanged += value;
-            m_valueBox.SelectedIndexChanged += value; // выбор из списка значений (DropDownList) TextChanged не вызывает
+            EventHandler valueChanged = (s, e) => { if (!m_binding) { m_property.ProcessValueChange(m_tree.ActiveNode); m_changed = true; } };
+            m_valueBox.TextChanged += valueChanged;
+            m_valueBox.SelectedIndexChanged += valueChanged; // выбор из списка значений (DropDownList) TextChanged не вызывает
             m_dictButton.Click += (s, e) => Changed(m_property.ShowCondEditForm(m_tree.ActiveNode));
             Load += (s, e) => LoadAutomat();
         }
 
         /// <summary>Автомат был сохранен</summary>
-        public bool DataChanged { get { return m_saved; } }
+        public bool DataSaved { get { return m_saved; } }
 
         /// <summary>Есть несохраненные изменения</summary>
         public bool DataHasChanged { get { return m_changed; } }
@@ -111,7 +111,7 @@ namespace LanvoNo.SmartBudget.Settings
             m_binding = false;
         }
 
-        private void Move(bool down)
+        private void MoveOperation(bool down)
         {
             UltraTreeNode node = m_tree.ActiveNode;
             if (node != null && m_property.IsOperation(node) && m_property.MoveOperationOneStep(node.Index, down))
