@@ -54,10 +54,10 @@ namespace LanvoNo.SmartBudget.Settings
 
             m_tree.AfterSelect += (s, e) => SelectNode();
             m_fieldName.TextChanged += (s, e) => { if (!m_binding) m_property.ProcessFieldNameChange(m_tree.ActiveNode, m_fieldName); };
-            EventHandler oper = (s, e) => { if (!m_binding) m_property.ProcessOperationChange(m_tree.ActiveNode, m_notRadio, m_andRadio, m_orRadio); };
-            m_notRadio.CheckedChanged += oper;
-            m_andRadio.CheckedChanged += oper;
-            m_orRadio.CheckedChanged += oper;
+            EventHandler operationChanged = (s, e) => { if (!m_binding) m_property.ProcessOperationChange(m_tree.ActiveNode, m_notRadio, m_andRadio, m_orRadio); };
+            m_notRadio.CheckedChanged += operationChanged;
+            m_andRadio.CheckedChanged += operationChanged;
+            m_orRadio.CheckedChanged += operationChanged;
             m_fieldsCombo.SelectedIndexChanged += (s, e) => { if (!m_binding) m_property.ProcessFieldsChange(m_tree.ActiveNode, m_fieldsCombo, m_condValue, true); };
             m_funcCombo.SelectedIndexChanged += (s, e) => { if (!m_binding) m_property.ProcessFunctionChange(m_tree.ActiveNode, m_funcCombo); };
             m_condValue.TextChanged += (s, e) => { if (!m_binding) m_property.ProcessCondValueChange(m_tree.ActiveNode, m_condValue); };

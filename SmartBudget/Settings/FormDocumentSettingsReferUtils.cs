@@ -80,7 +80,7 @@ namespace LanvoNo.SmartBudget.Settings
 
         private static bool TryNumber(string text, out decimal value)
         {
-            return decimal.TryParse((text ?? "").Replace(" ", "").Replace('\u00A0'.ToString(), "").Replace(',', '.'),
+            return decimal.TryParse((text ?? "").Replace(" ", "").Replace("\u00A0", "").Replace(',', '.'),
                                     NumberStyles.Number, CultureInfo.InvariantCulture, out value);
         }
 
