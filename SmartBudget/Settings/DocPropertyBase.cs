@@ -9,14 +9,14 @@ namespace LanvoNo.SmartBudget.Settings
 {
     public abstract class DocPropertyBase : IDocumentProperty, IGetable, ILoadResult
     {
-        private string[] m_pDescr;
+        private string[] m_propDescription;
         private ServerResult m_loadResult;
         protected bool m_dataHasChanged;
         
         protected string m_propValue = "";
 
         #region Abstract functions
-        //función protegida abstracta
+        //защищенная абстрактная функция
         protected abstract void CalcPropertyValue();
 
         public abstract ServerResult GetFromWebService(KSSmartService service);
@@ -35,13 +35,13 @@ namespace LanvoNo.SmartBudget.Settings
         #endregion
         #region Properties
         /// <summary>
-        /// La propiedad en formato cadena
+        /// Значение свойства в виде строки
         /// </summary>
         public string DisplayValue
         {
             get
             {
-                //calcular el valor de la propiedad de PropertyDescription
+                //вычисляем значение свойства по PropertyDescription
                 CalcPropertyValue();
                 return m_propValue;
             }
@@ -49,7 +49,7 @@ namespace LanvoNo.SmartBudget.Settings
         }
 
         /// <summary>
-        /// Indica si es o no una propiedad de usuario
+        /// Признак пользовательского свойства
         /// </summary>
         public bool IsUserProperty
         {
@@ -67,7 +67,7 @@ namespace LanvoNo.SmartBudget.Settings
         }
 
         /// <summary>
-        /// El código de la propiedad
+        /// Код свойства
         /// </summary>
         public string PropertyCode
         {
@@ -75,23 +75,23 @@ namespace LanvoNo.SmartBudget.Settings
         }
 
         /// <summary>
-        /// El objeto que contiene toda la información de la propiedad
+        /// Массив со всеми данными свойства
         /// </summary>
         public string[] PropertyDescription
         {
             get
             {
-                return m_pDescr;
+                return m_propDescription;
             }
             protected set
             {
-                m_pDescr = value;
+                m_propDescription = value;
                 CalcPropertyValue();
             }
         }
 
         /// <summary>
-        /// Indica si los datos de la propiedad han cambiado
+        /// Признак, что данные свойства изменились
         /// </summary>
         public bool DataChanged
         {

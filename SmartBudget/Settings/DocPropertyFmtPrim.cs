@@ -19,7 +19,7 @@ namespace LanvoNo.SmartBudget.Settings{
         private string[][][] m_fmtData;
         private Dictionary<string, string[]> m_fieldsData; 
         private UltraTree m_fmtTree;
-        private UltraTreeNode nodeBuffer;
+        private UltraTreeNode m_nodeBuffer;
         private readonly string m_settingCode = "";
 
         private const int m_baseLength = 5;
@@ -35,15 +35,14 @@ namespace LanvoNo.SmartBudget.Settings{
 
         protected override void CalcPropertyValue() 
         {
-            m_propValue = PropertyDescription[5];
+            m_propValue = PropertyDescription[m_baseLength];
         }
 
         public override void ShowEditForm() 
         {
             m_dataHasChanged = false;
             m_fieldsData = new Dictionary<string, string[]>();            
-            FormDocumentSettingsFmtPrim subForm = new FormDocumentSettingsFmtPrim(this);
-            subForm.ShowDialog();
+            new FormDocumentSettingsFmtPrim(this).ShowDialog();
             m_fieldsData = null;
         }
 
@@ -146,7 +145,7 @@ namespace LanvoNo.SmartBudget.Settings{
                     nodes.Add(node);
                     ++i;
                 }
-                string field1 = "";
+                string tagCode = "";
                 while (i < fmtData.Length)
                 {
                     int parentNode;                    
@@ -160,31 +159,31 @@ namespace LanvoNo.SmartBudget.Settings{
                                 #region Условие
 
                                 string[] condStrings = DocumentSettingsCommon.StripCondition(fmtData[i][1]);
-                                field1 = condStrings[0];
-                                if (m_fieldsData.ContainsKey(field1))
+                                tagCode = condStrings[0];
+                                if (m_fieldsData.ContainsKey(tagCode))
                                 {
-                                    string[] field = m_fieldsData[field1];
+                                    string[] field = m_fieldsData[tagCode];
                                     condStrings[0] = field[0];                                    
                                     condition = node.Nodes.Add(i.ToString(), String.Join(" ", condStrings));                                    
                                 }
                                 else
                                 {
-                                    ClientLogger.Debug("Не найдено поле " + field1 + " для запроса " + m_fmtData[2][0][0]);
+                                    ClientLogger.Debug("Не найдено поле " + tagCode + " для запроса " + m_fmtData[2][0][0]);
                                     MessageBox.Show(
-                                        String.Format("В запросе не найдено поле {0} для условия '{1} {2}'", field1, condStrings[1], condStrings[2]), 
+                                        String.Format("В запросе не найдено поле {0} для условия '{1} {2}'", tagCode, condStrings[1], condStrings[2]), 
                                         "Ошибка", 
                                         MessageBoxButtons.OK, 
                                         MessageBoxIcon.Error);
                                     condition = node.Nodes.Add(i.ToString(), " = ");
-                                    field1 = "";
+                                    tagCode = "";
                                 }
                                 #endregion
                                 break;
                             case "OPERATION":
                                 #region Операция
-                                field1 = fmtData[i][1];
+                                tagCode = fmtData[i][1];
                                 String operation;
-                                switch (field1)
+                                switch (tagCode)
                                 {
                                     case "NO":
 			                            operation = "НЕ";
@@ -205,7 +204,7 @@ namespace LanvoNo.SmartBudget.Settings{
                         }
                         if (condition != null)
                         {
-                            condition.Tag = new[] { fmtData[i][2], field1 };
+                            condition.Tag = new[] { fmtData[i][2], tagCode };
                             nodes.Add(condition);
                         }
                     }
@@ -471,8 +470,7 @@ namespace LanvoNo.SmartBudget.Settings{
             try
             {
                 newNode = new UltraTreeNode(String.Format("{0}new", m_randGen.Next()), "Новый формат поля");
-                string[] field = new[] {"FIELDNAME", "#1######2##2###"};
-                newNode.Tag = field;
+                newNode.Tag = new[] {"FIELDNAME", "#1######2##2###"};
                 newNode.Override.NodeAppearance.Image = AssemblyHandler.GetImage("operation_separate");
                 m_fmtTree.Nodes.Add(newNode);
                 m_dataHasChanged = true;
@@ -610,8 +608,8 @@ namespace LanvoNo.SmartBudget.Settings{
         {
             try
             {
-                nodeBuffer = DocumentSettingsCommon.FullCopyNode(node);
-                return nodeBuffer != null;
+                m_nodeBuffer = DocumentSettingsCommon.FullCopyNode(node);
+                return m_nodeBuffer != null;
             }
             catch (Exception ex)
             {
@@ -622,14 +620,14 @@ namespace LanvoNo.SmartBudget.Settings{
 
         public bool PasteItem()
         {
-            if (nodeBuffer == null)
+            if (m_nodeBuffer == null)
             {
                 return false;
             }
             try
             {
-                int res = m_fmtTree.Nodes.Add(nodeBuffer);
-                nodeBuffer = null;
+                int res = m_fmtTree.Nodes.Add(m_nodeBuffer);
+                m_nodeBuffer = null;
                 return res >= 0;
             }
             catch (Exception ex)
@@ -660,14 +658,12 @@ namespace LanvoNo.SmartBudget.Settings{
             {
                 return false;
             }
-            DialogResult diagRes = MessageBox.Show(" Это приведет к изменению запроса на сервере. Продолжить?", "Внимание", 
-                                                   MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
-            if (diagRes != DialogResult.Yes)
+            if (MessageBox.Show(" Это приведет к изменению запроса на сервере. Продолжить?", "Внимание", 
+                                MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes)
             {
                 return false;
             }
-            ServerResult queryRes = SaveQuery(queryDict.Values[0]);
-            return !CommonUtils.ShowErrMsg(queryRes, "Ошибка сохранения запроса. ");
+            return !CommonUtils.ShowErrMsg(SaveQuery(queryDict.Values[0]), "Ошибка сохранения запроса. ");
         }
 
         private ServerResult SaveQuery(string queryId)
@@ -710,9 +706,9 @@ namespace LanvoNo.SmartBudget.Settings{
             }            
             string[] condInfo = (string[])node.Tag;
             var fNames = m_fieldsData[condInfo[1]];
-            var condX = DocumentSettingsCommon.StripCondition(node.Text);
+            var condStrings = DocumentSettingsCommon.StripCondition(node.Text);
             var extDict = Dictionary.PrepareDictionary(fNames[2], "");
-            extDict.CallParams.Value = condX[2];
+            extDict.CallParams.Value = condStrings[2];
             if (!extDict.GetDictionaryWithProgress())
             {
                 return false;
@@ -722,8 +718,8 @@ namespace LanvoNo.SmartBudget.Settings{
             {
                 return false;
             }
-            condX[2] = extDict.DisplayString.Trim();
-            node.Text = String.Join(" ", condX);
+            condStrings[2] = extDict.DisplayString.Trim();
+            node.Text = String.Join(" ", condStrings);
             m_fmtTree.ActiveNode = node;
             node.Selected = true;
             return true;
@@ -762,8 +758,7 @@ namespace LanvoNo.SmartBudget.Settings{
 
         public void ShowExportForm()
         {
-            FormDocumentSettingsFmtPrimExport subForm = new FormDocumentSettingsFmtPrimExport(this);
-            subForm.ShowDialog();
+            new FormDocumentSettingsFmtPrimExport(this).ShowDialog();
         }
 
         public string BuildLeafFormat(UltraTreeNode node)
@@ -805,8 +800,7 @@ namespace LanvoNo.SmartBudget.Settings{
                     res[1] += String.Format("{0}{1}", typeTagData[1], formatDelimiter);
                     if (root.Nodes.Count > 0)
                     {
-                        UltraTreeNode operation = root.Nodes[0];
-                        res[2] += BuildLeafFormat(operation);
+                        res[2] += BuildLeafFormat(root.Nodes[0]);
                     }
                     res[2] += lineDelimiter;
                 }
@@ -838,7 +832,7 @@ namespace LanvoNo.SmartBudget.Settings{
                 var res = service.Service.SaveFmtPrim(SmartClientSettings.ConnectionString, m_settingCode, PropertyDescription[1], fmtData, m_users.CurrentUid);         			
                 if (res.S)
                 {
-                    PropertyDescription[5] = fmtData[0];
+                    PropertyDescription[m_baseLength] = fmtData[0];
                     m_dataHasChanged = true;
                 }
                 else

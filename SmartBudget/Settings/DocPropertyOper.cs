@@ -90,7 +90,7 @@ namespace LanvoNo.SmartBudget.Settings
             fds.ShowDialog();
 
             //Если данные изменились
-            m_dataHasChanged = fds.DataChanged || fds.DataHasChanged;
+            m_dataHasChanged = fds.DataSaved || fds.DataHasChanged;
 
             m_removedItems = null;
             m_conditionChecks = null;
@@ -497,8 +497,7 @@ namespace LanvoNo.SmartBudget.Settings
                 if (m_operTree.Nodes.Count > 0)
                 {
                     UltraTreeNode lastNode = m_operTree.Nodes[m_operTree.Nodes.Count - 1];
-                    string lastNodeText = lastNode.Text;
-                    string[] operNoArr = lastNodeText.Split('-');
+                    string[] operNoArr = lastNode.Text.Split('-');
                     operNo = int.Parse(operNoArr[0].Trim());
                 }
 
@@ -861,8 +860,7 @@ namespace LanvoNo.SmartBudget.Settings
             UltraTreeNode anotherOperNode = null;
 
             // Разделяем её номер и текст
-            string operNodeTxt = operNode.Text;
-            string[] operCodeArr = operNodeTxt.Split('-');
+            string[] operCodeArr = operNode.Text.Split('-');
             int curOperCode = int.Parse(operCodeArr[0].Trim());
 
             // Двигаем вверх/вниз
@@ -886,15 +884,14 @@ namespace LanvoNo.SmartBudget.Settings
             if (anotherOperNode == null) return false;
 
             // Разеделяем номер и текст смежной с текущей операцией
-            string anotherOperNodeTxt = anotherOperNode.Text;
-            string[] twoOperCodeArr = anotherOperNodeTxt.Split('-');
-            int anotherOperCode = int.Parse(twoOperCodeArr[0].Trim());
+            string[] anotherOperCodeArr = anotherOperNode.Text.Split('-');
+            int anotherOperCode = int.Parse(anotherOperCodeArr[0].Trim());
 
             // Меняем их местами и обновляем текст узлов
             operCodeArr[0] = anotherOperCode.ToString();
             operNode.Text = String.Join("-", operCodeArr);
-            twoOperCodeArr[0] = curOperCode.ToString();
-            anotherOperNode.Text = String.Join("-", twoOperCodeArr);
+            anotherOperCodeArr[0] = curOperCode.ToString();
+            anotherOperNode.Text = String.Join("-", anotherOperCodeArr);
 
             return true;
         }
@@ -913,16 +910,16 @@ namespace LanvoNo.SmartBudget.Settings
                 return false;
             }
 
-            bool iRet = false;
+            bool bRet = false;
 
             switch (nodeValues[2])
             {
                 //Операции
                 case "OPERATION":
-                    iRet = true;
+                    bRet = true;
                     if (node.HasNodes)
                     {
-                        iRet = CheckBranch(node.Nodes[0], out errNode, out errorMessage);
+                        bRet = CheckBranch(node.Nodes[0], out errNode, out errorMessage);
                     }
                     break;
 
@@ -935,10 +932,10 @@ namespace LanvoNo.SmartBudget.Settings
                     }
                     else
                     {
-                        iRet = node.Nodes.Count == 1;
-                        if (iRet)
+                        bRet = node.Nodes.Count == 1;
+                        if (bRet)
                         {
-                            iRet = CheckBranch(node.Nodes[0], out errNode, out errorMessage);
+                            bRet = CheckBranch(node.Nodes[0], out errNode, out errorMessage);
                         }
                         else
                         {
@@ -953,14 +950,14 @@ namespace LanvoNo.SmartBudget.Settings
                     //Или более
                     if (node.HasNodes)
                     {
-                        iRet = node.Nodes.Count > 1;
-                        if (iRet)
+                        bRet = node.Nodes.Count > 1;
+                        if (bRet)
                         {
                             foreach (UltraTreeNode childNode in node.Nodes)
                             {
                                 if (!CheckBranch(childNode, out errNode, out errorMessage))
                                 {
-                                    iRet = false;
+                                    bRet = false;
                                     break;
                                 }
                             }
@@ -997,13 +994,13 @@ namespace LanvoNo.SmartBudget.Settings
                     //В случае Пусто и Не пусто проверка закончена
                     if (condParams[2] != "")
                     {
-                        iRet = true;
+                        bRet = true;
 
                         //В случае Числового значения - проверяем только числовые
                         if (nodeValues[4] == "Числовое значение")
                         {
-                            iRet = Regex.IsMatch(condParams[2], "^\\d*$");
-                            if (!iRet)
+                            bRet = Regex.IsMatch(condParams[2], "^\\d*$");
+                            if (!bRet)
                             {
                                 errNode = node;
                                 errorMessage = "Строка содержит не только числа!";
@@ -1013,7 +1010,7 @@ namespace LanvoNo.SmartBudget.Settings
                     else
                     {
                         if (condParams[1] == "= Пусто" || condParams[1] == "= Не пусто")
-                            iRet = true;
+                            bRet = true;
                         else
                         {
                             errNode = node;
@@ -1023,11 +1020,11 @@ namespace LanvoNo.SmartBudget.Settings
 
                     break;
                 default:
-                    iRet = false;
+                    bRet = false;
                     break;
             }
 
-            return iRet;
+            return bRet;
         }
 
         public bool CheckAutomat(out string errorMessage)
@@ -1480,9 +1477,8 @@ namespace LanvoNo.SmartBudget.Settings
                     case "AUTO_OPERATOR_AND":
                     case "AUTO_OPERATOR_OR":
                     case "AUTO_OPERATOR_NOT":
-                        Object prntNodeValue = node.Parent.Tag;
                         // Просто так она не модет существовать... потому что обязательно в операции
-                        string[] prntNodeValues = prntNodeValue as string[];
+                        string[] prntNodeValues = node.Parent.Tag as string[];
                         if (prntNodeValues == null) return false;
 
                         string parentLink = prntNodeValues[0];
@@ -1512,17 +1508,17 @@ namespace LanvoNo.SmartBudget.Settings
 
                             childObjects.Add(resOfFind[1]);
                         }
-                        ServerResult res2 = InsertFunctionFinally(funcType, parentLink, childObjects.ToArray());
+                        ServerResult funcRes = InsertFunctionFinally(funcType, parentLink, childObjects.ToArray());
 
-                        string operCode1 = "";
-                        if (!CommonUtils.ShowErrMsg(res2, "Ошибка вставки функции"))
+                        string funcLink = "";
+                        if (!CommonUtils.ShowErrMsg(funcRes, "Ошибка вставки функции"))
                         {
-                            operCode1 = ((ServerQueryResult)res2).D as string;
+                            funcLink = ((ServerQueryResult)funcRes).D as string;
                         }
 
-                        bRet = operCode1 != "" && operCode1 != "$FUNCTION_INSERT_ERROR$";
+                        bRet = funcLink != "" && funcLink != "$FUNCTION_INSERT_ERROR$";
                         if (!bRet) break;
-                        nodeValues[0] = operCode1;
+                        nodeValues[0] = funcLink;
                         break;
 
                     //Условия выбора
@@ -1566,8 +1562,7 @@ namespace LanvoNo.SmartBudget.Settings
                         }
                         else checks = null;
 
-                        Object prNodeValue = node.Parent.Tag;
-                        string[] prNodeValues = prNodeValue as string[];
+                        string[] prNodeValues = node.Parent.Tag as string[];
 
                         if (prNodeValues == null) return false;
 
@@ -1575,17 +1570,17 @@ namespace LanvoNo.SmartBudget.Settings
 
                         if (nodeValues[6] == "insert")
                         {
-                            ServerResult res3 = InsertConditionFinally(condParams, checks, parLink);
+                            ServerResult condRes = InsertConditionFinally(condParams, checks, parLink);
 
-                            string operCode = "";
-                            if (res3.S)
+                            string condLink = "";
+                            if (condRes.S)
                             {
-                                operCode = ((ServerQueryResult)res3).D as string;
+                                condLink = ((ServerQueryResult)condRes).D as string;
                             }
 
-                            bRet = operCode != "" && operCode != "$CONDITION_INSERT_ERROR$";
+                            bRet = condLink != "" && condLink != "$CONDITION_INSERT_ERROR$";
                             if (!bRet) break;
-                            nodeValues[0] = operCode;
+                            nodeValues[0] = condLink;
                         }
                         else
                         {
@@ -1808,15 +1803,15 @@ namespace LanvoNo.SmartBudget.Settings
                 startNode = m_operTree.ActiveNode;
             }
 
-            UltraTreeNode foundedNode = DocumentSettingsCommon.SearchInTree(m_operTree, startNode, searchText, goUp, true, true);
+            UltraTreeNode foundNode = DocumentSettingsCommon.SearchInTree(m_operTree, startNode, searchText, goUp, true, true);
 
-            if (foundedNode == null) 
+            if (foundNode == null) 
                 return false;
 
             m_operTree.Focus();
-            m_operTree.ActiveNode = foundedNode;
-            foundedNode.Selected = true;
-            foundedNode.BringIntoView(true);
+            m_operTree.ActiveNode = foundNode;
+            foundNode.Selected = true;
+            foundNode.BringIntoView(true);
             return true;
         }
 
@@ -1839,7 +1834,7 @@ namespace LanvoNo.SmartBudget.Settings
                     if (!srv.S) return srv;
 
                     qres = srv.Service.SaveParamValue(
-                        SmartClientSettings.ConnectionString, globSettCodes, PropertyDescription[5]);
+                        SmartClientSettings.ConnectionString, globSettCodes, PropertyDescription[m_baseLength]);
 
                     if (!qres.S)
                         ClientLogger.Error(string.Format("Ошибка на сервисе при сохранении OPER. {0}", qres.L));
