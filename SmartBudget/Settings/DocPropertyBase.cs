@@ -16,7 +16,7 @@ namespace LanvoNo.SmartBudget.Settings
         protected string m_propValue = "";
 
         #region Abstract functions
-        //защищенная абстрактная функция
+        //función protegida abstracta
         protected abstract void CalcPropertyValue();
 
         public abstract ServerResult GetFromWebService(KSSmartService service);
@@ -35,13 +35,13 @@ namespace LanvoNo.SmartBudget.Settings
         #endregion
         #region Properties
         /// <summary>
-        /// Значение свойства в виде строки
+        /// La propiedad en formato cadena
         /// </summary>
         public string DisplayValue
         {
             get
             {
-                //вычисляем значение свойства по PropertyDescription
+                //calcular el valor de la propiedad de PropertyDescription
                 CalcPropertyValue();
                 return m_propValue;
             }
@@ -49,7 +49,7 @@ namespace LanvoNo.SmartBudget.Settings
         }
 
         /// <summary>
-        /// Признак пользовательского свойства
+        /// Indica si es o no una propiedad de usuario
         /// </summary>
         public bool IsUserProperty
         {
@@ -67,7 +67,7 @@ namespace LanvoNo.SmartBudget.Settings
         }
 
         /// <summary>
-        /// Код свойства
+        /// El código de la propiedad
         /// </summary>
         public string PropertyCode
         {
@@ -75,7 +75,7 @@ namespace LanvoNo.SmartBudget.Settings
         }
 
         /// <summary>
-        /// Массив со всеми данными свойства
+        /// El objeto que contiene toda la información de la propiedad
         /// </summary>
         public string[] PropertyDescription
         {
@@ -91,7 +91,7 @@ namespace LanvoNo.SmartBudget.Settings
         }
 
         /// <summary>
-        /// Признак, что данные свойства изменились
+        /// Indica si los datos de la propiedad han cambiado
         /// </summary>
         public bool DataChanged
         {
