@@ -1,5 +1,5 @@
 // Заглушка COM-класса KSCrypto.CDigSigClass (stubs/KSCrypto; сборка взаимодействия Interop.KSCrypto.dll), которым
-// клиент подписывает и проверяет автономные файлы (Plugins.cs: SignOfflineDoc, CheckOfflineDocSign, VerifyFile).
+// клиент подписывает и проверяет автономные файлы (PluginFunctions.cs: SignOfflineDoc, CheckOfflineDocSign, VerifyFile).
 // Члены — только вызываемые: конструктор, SelectCertificate, SignFile, VerifyFile, GetLastError. Ошибки, как у
 // COM-объекта, — COMException, текст — GetLastError(). Подпись настоящая: присоединённая CMS/PKCS#7 (SHA-256, RSA)
 // ключом и самоподписанным сертификатом хранилища заглушки (../XCrypt/KeyStore.cs, каталог SB_CRYPTO_DIR).

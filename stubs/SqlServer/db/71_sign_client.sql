@@ -2,7 +2,7 @@
 -- 1. Журнал первичных документов (DOCUMENT_MODE_PRIMARY_IMAGE): «Передать на сервер» (FormTransferDocumets подписывает
 --    образ после сохранения при настройке SignPrimarySave) и «Подписать (ЭЦП)» (FormCrypto для первичных документов).
 -- 2. Журнал автономных (оффлайн) документов DOCUMENTS_AUTONOM_SIGN над sign_autonom: колонки, которые читают плагины
---    (Plugins.cs InitPaths): link (doc_link — его передает SaveAuttonomSign), squery_object (объект для GetSignLevel),
+--    (PluginFunctions.cs InitPaths): link (doc_link — его передает SaveAuttonomSign), squery_object (объект для GetSignLevel),
 --    sig_count, sig_names, status, date, date_exec, doc_name, name_bp, file_name (путь к файлу у клиента).
 --    exec GET_DOC_LIST отдает для этого вида строки sign_autonom, для остальных — как прежде (get_doc_list_nosign).
 set search_path = dbo, public;
