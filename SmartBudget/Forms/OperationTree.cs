@@ -5,7 +5,6 @@ using LanvoNo.SmartBudget.Interfaces;
 using document = LanvoNo.SmartBudget.DocumentClasses;
 using LanvoNo.SmartBudget.WelraLor;
 using LanvoNo.SmartBudget.Service;
-using KSCommon.Interfaces;
 using Support = LanvoNo.SmartBudget.KSCommon.CommonUtils;
 using KSCommon.Services;
 using System.Windows.Forms;

@@ -9,10 +9,6 @@ using LanvoNo.SmartBudget.Interfaces;
 using LanvoNo.SmartBudget.KSBase;
 using LanvoNo.SmartBudget.WelraLor;
 
-namespace KSCommon.Interfaces
-{
-}
-
 namespace LanvoNo.SmartBudget.KSCommon
 {
     /// <summary>
