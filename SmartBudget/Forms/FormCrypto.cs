@@ -197,11 +197,10 @@ namespace LanvoNo.SmartBudget.Forms
             ultraStatusPanel3.SizingMode = PanelSizingMode.Spring;
             ultraStatusPanel3.ToolTipText = "Расчетный период";
             ultraStatusPanel3.WrapText = DefaultableBoolean.False;
-            UltraStatusPanel[] items = new UltraStatusPanel[3]
+            statusBar.Panels.AddRange(new UltraStatusPanel[3]
             {
                 ultraStatusPanel, ultraStatusPanel2, ultraStatusPanel3
-            };
-            statusBar.Panels.AddRange(items);
+            });
             statusBar.Size = new Size(692, 23);
             statusBar.TabIndex = 12;
             statusBar.Text = "ultraStatusBar1";

@@ -304,7 +304,6 @@ namespace LanvoNo.SmartBudget.Forms
                 return;
             }
             
-            string base64Data = signPKCS7;
             // Передаем подпись на Сервер и ее результат записываем в m_signDocumentsResult
             try
             {
@@ -314,7 +313,7 @@ namespace LanvoNo.SmartBudget.Forms
                     m_signDocumentsResult.E = sgr.U;
                     return;
                 }
-                m_signDocumentsResult = sgr.Service.SetSignatures(SmartClientSettings.ConnectionString, CurrentDocument.Schema.ObjectCode, new[] { sdr.Ln }, new[] { base64Data });
+                m_signDocumentsResult = sgr.Service.SetSignatures(SmartClientSettings.ConnectionString, CurrentDocument.Schema.ObjectCode, new[] { sdr.Ln }, new[] { signPKCS7 });
                 if (!m_signDocumentsResult.S)
                     ClientLogger.Error(String.Format("Ошибка на сервисе при подписании документа {0}", m_signDocumentsResult.E));
             }

@@ -36,7 +36,7 @@ namespace LanvoNo.SmartBudget.Forms {
     /// <returns>"Ок" в случае успеха формирования дерева операций</returns>
     public ServerResult GetRelation() {
       try {
-        var manager = ObjectManager.PrepareManager((ILoadResult)this);
+        var manager = ObjectManager.PrepareManager(this);
         if (manager == null) return null;
         manager.Load();
         if (!LoadResult.S) {
@@ -55,7 +55,7 @@ namespace LanvoNo.SmartBudget.Forms {
     /// </summary>
     /// <returns>Возвращает массив, где первый элемент код операции, второй - наименование, третий - дебетовый счет, четвертый - кредитовый.</returns>
     public static String[] ShowSelectForm(IDocument doc, IDataCoordinates coords) {
-      string OperCode = ((IDocBase)doc).GetText(coords);
+      string OperCode = doc.GetText(coords);
       if (OperCode == null) return null;
 
       String[] operVals = new String[4];
@@ -169,8 +169,6 @@ namespace LanvoNo.SmartBudget.Forms {
         if (!sr.S) {
           return sr;
         }
-        ServerQueryResult servRes = sr as ServerQueryResult;
-        servRes.D = servRes.D;
         return sr;
       } catch (Exception ex) {
         ClientLogger.Error(string.Format("Ошибка получения дерева операций для operNum={0} через Web-сервис", m_operationNum), ex);

@@ -63,7 +63,7 @@ namespace LanvoNo.SmartBudget.KSCore
                     return sr;
                 }
 
-                string strSettigns = ((ServerQueryResult)(object)sr).D as String;
+                string strSettigns = ((ServerQueryResult)sr).D as String;
 
                 if (Misc.IsStringEmpty(strSettigns))
                 {
