@@ -129,19 +129,19 @@ namespace LanvoNo.SmartBudget.Forms
             ultraGrid.DisplayLayout.Bands[0].Columns[STATUS].Width /= 4;
 
             Document document;
-            foreach (string historyLink in m_links)
+            foreach (string link in m_links)
             {
-                document = new Document(m_documentSchema, historyLink, m_docList);
+                document = new Document(m_documentSchema, link, m_docList);
                 if (ObjectManager.IsCached(document))
                 {
                     ObjectManager.LoadCached(document);
                     document.FillDocument();
-                    AddDocumentToTransferList(historyLink, document.Number, "", WAIT_STATUS);
-                    m_documents.Add(historyLink, document);
+                    AddDocumentToTransferList(link, document.Number, "", WAIT_STATUS);
+                    m_documents.Add(link, document);
                 }
                 else
                 {
-                    SetStatus(historyLink, ERROR_STATUS);
+                    SetStatus(link, ERROR_STATUS);
                 }
             }
 
@@ -480,12 +480,12 @@ namespace LanvoNo.SmartBudget.Forms
                 {
                     // Вывод контроля
                     string controlPath = GetControlProtocolPath(linkKey);
-                    string wordBytes;
+                    string protocolHtml;
                     
                     if (documentResult.CDR != null)
                     {
-                        wordBytes = documentResult.CDR.Ht == null ? "" : Misc.UnPackData<String>(documentResult.CDR.Ht);
-                        SaveText(controlPath, wordBytes);
+                        protocolHtml = documentResult.CDR.Ht == null ? "" : Misc.UnPackData<String>(documentResult.CDR.Ht);
+                        SaveText(controlPath, protocolHtml);
                         // Отображаем
                         if (controlWebBrowser.Url == null ||
                             controlWebBrowser.Url.AbsoluteUri.Equals("about:blank", StringComparison.InvariantCultureIgnoreCase) ||
@@ -502,8 +502,8 @@ namespace LanvoNo.SmartBudget.Forms
                     // Вывод сохранения
                     string savePath = GetSaveProtocolPath(linkKey);
                     tabControl.Tabs[1].Visible = true;
-                    wordBytes = documentResult.Ht == null ? "" : Misc.UnPackData<String>(documentResult.Ht);
-                    SaveText(savePath, wordBytes);
+                    protocolHtml = documentResult.Ht == null ? "" : Misc.UnPackData<String>(documentResult.Ht);
+                    SaveText(savePath, protocolHtml);
                     // Отображаем
                     if (saveWebBrowser.Url == null ||
                         saveWebBrowser.Url.AbsoluteUri.Equals("about:blank", StringComparison.InvariantCultureIgnoreCase) ||
@@ -524,8 +524,8 @@ namespace LanvoNo.SmartBudget.Forms
                     if (cryResult != null)
                     {
                         string cryptoPath = GetCryptoProtocolPath(linkKey);
-                        string wordBytes = cryResult.H == null ? "" : Misc.UnPackData<String>(cryResult.H);
-                        SaveText(cryptoPath, wordBytes);
+                        string protocolHtml = cryResult.H == null ? "" : Misc.UnPackData<String>(cryResult.H);
+                        SaveText(cryptoPath, protocolHtml);
                         // Отображаем
                         if (cryptoWebBrowser.Url == null ||
                             cryptoWebBrowser.Url.AbsoluteUri.Equals("about:blank", StringComparison.InvariantCultureIgnoreCase) ||
@@ -666,14 +666,14 @@ namespace LanvoNo.SmartBudget.Forms
             
             SaveDocumentResult documentResult = tag[0] as SaveDocumentResult;
             SignDocumentResult cryptoResult = tag.Length > 1 ? tag[1] as SignDocumentResult : null;
-            string wordBytes = "";
+            string protocolHtml = "";
             if (tabControl.ActiveTab.Index == 0 && documentResult != null && documentResult.CDR != null)
-                wordBytes = documentResult.CDR.Ht == null ? "" : Misc.UnPackData<String>(documentResult.CDR.Ht);
+                protocolHtml = documentResult.CDR.Ht == null ? "" : Misc.UnPackData<String>(documentResult.CDR.Ht);
             if (tabControl.ActiveTab.Index == 1 && documentResult != null)
-                wordBytes = documentResult.Ht == null ? "" : Misc.UnPackData<String>(documentResult.Ht);
+                protocolHtml = documentResult.Ht == null ? "" : Misc.UnPackData<String>(documentResult.Ht);
             if (tabControl.ActiveTab.Index == 2 && cryptoResult != null)
-                wordBytes = cryptoResult.H == null ? "" : Misc.UnPackData<String>(cryptoResult.H);
-            SaveText(sfd.FileName, wordBytes);
+                protocolHtml = cryptoResult.H == null ? "" : Misc.UnPackData<String>(cryptoResult.H);
+            SaveText(sfd.FileName, protocolHtml);
         }
     }
 }
