@@ -272,27 +272,27 @@ namespace LanvoNo.SmartBudget.Forms
 
             try
             {
-                var r = ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
-                if (!r.S)
+                var srv = ServiceWrapper.GetService(SmartClientSettings.ConnectionString);
+                if (!srv.S)
                 {
-                    e.Result = r;
+                    e.Result = srv;
                     return;
                 }
 
-                var rr = r.Service.IsUseSigning(SmartClientSettings.ConnectionString);
-                if (rr.S)
-                    m_isUseSigning = (bool) rr.D;
+                var result = srv.Service.IsUseSigning(SmartClientSettings.ConnectionString);
+                if (result.S)
+                    m_isUseSigning = (bool) result.D;
 
-                rr = r.Service.GetSignatures(SmartClientSettings.ConnectionString, m_documentCode, m_links);
-                e.Result = rr;
+                result = srv.Service.GetSignatures(SmartClientSettings.ConnectionString, m_documentCode, m_links);
+                e.Result = result;
 
-                if (!rr.S)
+                if (!result.S)
                 {
-                    ClientLogger.Error("Ошибка на сервисе при получении информации об ЭЦП. " + rr.L);
+                    ClientLogger.Error("Ошибка на сервисе при получении информации об ЭЦП. " + result.L);
                     return;
                 }
 
-                m_signInfoDataSet = Misc.UnPackData<DataSet>(rr.D as byte[]);
+                m_signInfoDataSet = Misc.UnPackData<DataSet>(result.D as byte[]);
             }
             catch (Exception ex)
             {
@@ -355,15 +355,15 @@ namespace LanvoNo.SmartBudget.Forms
                     for (i = 0; i < count; i++)
                     {
                         links[i] = m_signInfoDataSet.Tables[1].Rows[i]["link"].ToString();
-                        var r1 = DocumentList.LoadPrimaryDocument(m_primaryPaths[i]);
-                        if (!r1.S)
+                        var primaryResult = DocumentList.LoadPrimaryDocument(m_primaryPaths[i]);
+                        if (!primaryResult.S)
                         {
-                            r.E = r1.U;
+                            r.E = primaryResult.U;
                             return;
                         }
 
-                        var temp = ((ServerQueryResult) r1).D as string;
-                        var signing = CalcURL("file:///" + temp, cs.CertID);
+                        var primaryFile = ((ServerQueryResult) primaryResult).D as string;
+                        var signing = CalcURL("file:///" + primaryFile, cs.CertID);
                         if (Misc.IsStringEmpty(signing))
                         {
                             r.E = "Ошибка подписания первичного документа";
@@ -434,10 +434,10 @@ namespace LanvoNo.SmartBudget.Forms
                 return;
             }
 
-            var d = r.H == null ? "" : Misc.UnPackData<string>(r.H);
-            var fp = new FormPrint(d);
-            fp.Text = "Установка ЭЦП";
-            fp.ShowDialog();
+            var html = r.H == null ? "" : Misc.UnPackData<string>(r.H);
+            var formPrint = new FormPrint(html);
+            formPrint.Text = "Установка ЭЦП";
+            formPrint.ShowDialog();
             ClientLogger.Debug("Документ успешно подписан");
             m_hasSigned = true;
             LoadSignInfo();
