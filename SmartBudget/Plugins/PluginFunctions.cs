@@ -139,11 +139,11 @@ namespace LanvoNo.SmartBudget.Plugins
             }
 
 
-            FormDocList fAsp;
+            FormDocList primaryForm;
             //Первичный документ
-            fAsp = new FormDocList(new PrimaryDocumentSchema(), links);
+            primaryForm = new FormDocList(new PrimaryDocumentSchema(), links);
 
-            fAsp.Show();
+            primaryForm.Show();
             return null;
         }
 
@@ -1028,15 +1028,15 @@ namespace LanvoNo.SmartBudget.Plugins
             int mode;
             try
             {
-                ServerQueryResult ex = serv.CheckRevocationList(SmartClientSettings.ConnectionString);
+                ServerQueryResult revocationResult = serv.CheckRevocationList(SmartClientSettings.ConnectionString);
 
-                if (!ex.S)
+                if (!revocationResult.S)
                 {
-                    ClientLogger.Error("Ошибка на сервисе при получении настройки. " + ex.L);
+                    ClientLogger.Error("Ошибка на сервисе при получении настройки. " + revocationResult.L);
                     return errMess;
                 }
                 
-                string s = (string)ex.D;
+                string s = (string)revocationResult.D;
                 s = s.Split(new[] { '#' })[0];
                 if (!int.TryParse(s, out mode))
                 {
