@@ -34,14 +34,14 @@ namespace LanvoNo.SmartBudget.Forms
             this.ultraToolTipManager = new Infragistics.Win.UltraWinToolTip.UltraToolTipManager(this.components);
             this.statusBar = new Infragistics.Win.UltraWinStatusBar.UltraStatusBar();
             this.toolbarsManager = new Infragistics.Win.UltraWinToolbars.UltraToolbarsManager(this.components);
-            this.formTestContainer = new System.Windows.Forms.Panel();
+            this.gridContainer = new System.Windows.Forms.Panel();
             this.documentListGrid = new Infragistics.Win.UltraWinGrid.UltraGrid();
-            this._FormTest_Toolbars_Dock_Area_Left = new Infragistics.Win.UltraWinToolbars.UltraToolbarsDockArea();
-            this._FormTest_Toolbars_Dock_Area_Right = new Infragistics.Win.UltraWinToolbars.UltraToolbarsDockArea();
-            this._FormTest_Toolbars_Dock_Area_Top = new Infragistics.Win.UltraWinToolbars.UltraToolbarsDockArea();
-            this._FormTest_Toolbars_Dock_Area_Bottom = new Infragistics.Win.UltraWinToolbars.UltraToolbarsDockArea();
+            this._FormDocList_Toolbars_Dock_Area_Left = new Infragistics.Win.UltraWinToolbars.UltraToolbarsDockArea();
+            this._FormDocList_Toolbars_Dock_Area_Right = new Infragistics.Win.UltraWinToolbars.UltraToolbarsDockArea();
+            this._FormDocList_Toolbars_Dock_Area_Top = new Infragistics.Win.UltraWinToolbars.UltraToolbarsDockArea();
+            this._FormDocList_Toolbars_Dock_Area_Bottom = new Infragistics.Win.UltraWinToolbars.UltraToolbarsDockArea();
             ((System.ComponentModel.ISupportInitialize)(this.toolbarsManager)).BeginInit();
-            this.formTestContainer.SuspendLayout();
+            this.gridContainer.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.documentListGrid)).BeginInit();
             this.SuspendLayout();
             // 
@@ -95,15 +95,15 @@ namespace LanvoNo.SmartBudget.Forms
             this.toolbarsManager.ToolbarSettings.AllowHiding = Infragistics.Win.DefaultableBoolean.False;
             this.toolbarsManager.ToolClick += new Infragistics.Win.UltraWinToolbars.ToolClickEventHandler(this.toolbarsManager_ToolClick);
             // 
-            // formTestContainer
+            // gridContainer
             // 
-            this.formTestContainer.Controls.Add(this.documentListGrid);
-            this.formTestContainer.Cursor = System.Windows.Forms.Cursors.Default;
-            this.formTestContainer.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.formTestContainer.Location = new System.Drawing.Point(0, 20);
-            this.formTestContainer.Name = "formTestContainer";
-            this.formTestContainer.Size = new System.Drawing.Size(900, 308);
-            this.formTestContainer.TabIndex = 2;
+            this.gridContainer.Controls.Add(this.documentListGrid);
+            this.gridContainer.Cursor = System.Windows.Forms.Cursors.Default;
+            this.gridContainer.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.gridContainer.Location = new System.Drawing.Point(0, 20);
+            this.gridContainer.Name = "gridContainer";
+            this.gridContainer.Size = new System.Drawing.Size(900, 308);
+            this.gridContainer.TabIndex = 2;
             // 
             // documentListGrid
             // 
@@ -152,60 +152,60 @@ namespace LanvoNo.SmartBudget.Forms
             this.documentListGrid.TabIndex = 1;
             this.documentListGrid.UpdateMode = Infragistics.Win.UltraWinGrid.UpdateMode.OnCellChangeOrLostFocus;
             // 
-            // _FormTest_Toolbars_Dock_Area_Left
+            // _FormDocList_Toolbars_Dock_Area_Left
             // 
-            this._FormTest_Toolbars_Dock_Area_Left.AccessibleRole = System.Windows.Forms.AccessibleRole.Grouping;
-            this._FormTest_Toolbars_Dock_Area_Left.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(229)))), ((int)(((byte)(229)))), ((int)(((byte)(215)))));
-            this._FormTest_Toolbars_Dock_Area_Left.DockedPosition = Infragistics.Win.UltraWinToolbars.DockedPosition.Left;
-            this._FormTest_Toolbars_Dock_Area_Left.ForeColor = System.Drawing.SystemColors.ControlText;
-            this._FormTest_Toolbars_Dock_Area_Left.Location = new System.Drawing.Point(0, 20);
-            this._FormTest_Toolbars_Dock_Area_Left.Name = "_FormTest_Toolbars_Dock_Area_Left";
-            this._FormTest_Toolbars_Dock_Area_Left.Size = new System.Drawing.Size(0, 308);
-            this._FormTest_Toolbars_Dock_Area_Left.ToolbarsManager = this.toolbarsManager;
+            this._FormDocList_Toolbars_Dock_Area_Left.AccessibleRole = System.Windows.Forms.AccessibleRole.Grouping;
+            this._FormDocList_Toolbars_Dock_Area_Left.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(229)))), ((int)(((byte)(229)))), ((int)(((byte)(215)))));
+            this._FormDocList_Toolbars_Dock_Area_Left.DockedPosition = Infragistics.Win.UltraWinToolbars.DockedPosition.Left;
+            this._FormDocList_Toolbars_Dock_Area_Left.ForeColor = System.Drawing.SystemColors.ControlText;
+            this._FormDocList_Toolbars_Dock_Area_Left.Location = new System.Drawing.Point(0, 20);
+            this._FormDocList_Toolbars_Dock_Area_Left.Name = "_FormDocList_Toolbars_Dock_Area_Left";
+            this._FormDocList_Toolbars_Dock_Area_Left.Size = new System.Drawing.Size(0, 308);
+            this._FormDocList_Toolbars_Dock_Area_Left.ToolbarsManager = this.toolbarsManager;
             // 
-            // _FormTest_Toolbars_Dock_Area_Right
+            // _FormDocList_Toolbars_Dock_Area_Right
             // 
-            this._FormTest_Toolbars_Dock_Area_Right.AccessibleRole = System.Windows.Forms.AccessibleRole.Grouping;
-            this._FormTest_Toolbars_Dock_Area_Right.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(229)))), ((int)(((byte)(229)))), ((int)(((byte)(215)))));
-            this._FormTest_Toolbars_Dock_Area_Right.DockedPosition = Infragistics.Win.UltraWinToolbars.DockedPosition.Right;
-            this._FormTest_Toolbars_Dock_Area_Right.ForeColor = System.Drawing.SystemColors.ControlText;
-            this._FormTest_Toolbars_Dock_Area_Right.Location = new System.Drawing.Point(900, 20);
-            this._FormTest_Toolbars_Dock_Area_Right.Name = "_FormTest_Toolbars_Dock_Area_Right";
-            this._FormTest_Toolbars_Dock_Area_Right.Size = new System.Drawing.Size(0, 308);
-            this._FormTest_Toolbars_Dock_Area_Right.ToolbarsManager = this.toolbarsManager;
+            this._FormDocList_Toolbars_Dock_Area_Right.AccessibleRole = System.Windows.Forms.AccessibleRole.Grouping;
+            this._FormDocList_Toolbars_Dock_Area_Right.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(229)))), ((int)(((byte)(229)))), ((int)(((byte)(215)))));
+            this._FormDocList_Toolbars_Dock_Area_Right.DockedPosition = Infragistics.Win.UltraWinToolbars.DockedPosition.Right;
+            this._FormDocList_Toolbars_Dock_Area_Right.ForeColor = System.Drawing.SystemColors.ControlText;
+            this._FormDocList_Toolbars_Dock_Area_Right.Location = new System.Drawing.Point(900, 20);
+            this._FormDocList_Toolbars_Dock_Area_Right.Name = "_FormDocList_Toolbars_Dock_Area_Right";
+            this._FormDocList_Toolbars_Dock_Area_Right.Size = new System.Drawing.Size(0, 308);
+            this._FormDocList_Toolbars_Dock_Area_Right.ToolbarsManager = this.toolbarsManager;
             // 
-            // _FormTest_Toolbars_Dock_Area_Top
+            // _FormDocList_Toolbars_Dock_Area_Top
             // 
-            this._FormTest_Toolbars_Dock_Area_Top.AccessibleRole = System.Windows.Forms.AccessibleRole.Grouping;
-            this._FormTest_Toolbars_Dock_Area_Top.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(229)))), ((int)(((byte)(229)))), ((int)(((byte)(215)))));
-            this._FormTest_Toolbars_Dock_Area_Top.DockedPosition = Infragistics.Win.UltraWinToolbars.DockedPosition.Top;
-            this._FormTest_Toolbars_Dock_Area_Top.ForeColor = System.Drawing.SystemColors.ControlText;
-            this._FormTest_Toolbars_Dock_Area_Top.Location = new System.Drawing.Point(0, 0);
-            this._FormTest_Toolbars_Dock_Area_Top.Name = "_FormTest_Toolbars_Dock_Area_Top";
-            this._FormTest_Toolbars_Dock_Area_Top.Size = new System.Drawing.Size(900, 20);
-            this._FormTest_Toolbars_Dock_Area_Top.ToolbarsManager = this.toolbarsManager;
+            this._FormDocList_Toolbars_Dock_Area_Top.AccessibleRole = System.Windows.Forms.AccessibleRole.Grouping;
+            this._FormDocList_Toolbars_Dock_Area_Top.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(229)))), ((int)(((byte)(229)))), ((int)(((byte)(215)))));
+            this._FormDocList_Toolbars_Dock_Area_Top.DockedPosition = Infragistics.Win.UltraWinToolbars.DockedPosition.Top;
+            this._FormDocList_Toolbars_Dock_Area_Top.ForeColor = System.Drawing.SystemColors.ControlText;
+            this._FormDocList_Toolbars_Dock_Area_Top.Location = new System.Drawing.Point(0, 0);
+            this._FormDocList_Toolbars_Dock_Area_Top.Name = "_FormDocList_Toolbars_Dock_Area_Top";
+            this._FormDocList_Toolbars_Dock_Area_Top.Size = new System.Drawing.Size(900, 20);
+            this._FormDocList_Toolbars_Dock_Area_Top.ToolbarsManager = this.toolbarsManager;
             // 
-            // _FormTest_Toolbars_Dock_Area_Bottom
+            // _FormDocList_Toolbars_Dock_Area_Bottom
             // 
-            this._FormTest_Toolbars_Dock_Area_Bottom.AccessibleRole = System.Windows.Forms.AccessibleRole.Grouping;
-            this._FormTest_Toolbars_Dock_Area_Bottom.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(229)))), ((int)(((byte)(229)))), ((int)(((byte)(215)))));
-            this._FormTest_Toolbars_Dock_Area_Bottom.DockedPosition = Infragistics.Win.UltraWinToolbars.DockedPosition.Bottom;
-            this._FormTest_Toolbars_Dock_Area_Bottom.ForeColor = System.Drawing.SystemColors.ControlText;
-            this._FormTest_Toolbars_Dock_Area_Bottom.Location = new System.Drawing.Point(0, 328);
-            this._FormTest_Toolbars_Dock_Area_Bottom.Name = "_FormTest_Toolbars_Dock_Area_Bottom";
-            this._FormTest_Toolbars_Dock_Area_Bottom.Size = new System.Drawing.Size(900, 0);
-            this._FormTest_Toolbars_Dock_Area_Bottom.ToolbarsManager = this.toolbarsManager;
+            this._FormDocList_Toolbars_Dock_Area_Bottom.AccessibleRole = System.Windows.Forms.AccessibleRole.Grouping;
+            this._FormDocList_Toolbars_Dock_Area_Bottom.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(229)))), ((int)(((byte)(229)))), ((int)(((byte)(215)))));
+            this._FormDocList_Toolbars_Dock_Area_Bottom.DockedPosition = Infragistics.Win.UltraWinToolbars.DockedPosition.Bottom;
+            this._FormDocList_Toolbars_Dock_Area_Bottom.ForeColor = System.Drawing.SystemColors.ControlText;
+            this._FormDocList_Toolbars_Dock_Area_Bottom.Location = new System.Drawing.Point(0, 328);
+            this._FormDocList_Toolbars_Dock_Area_Bottom.Name = "_FormDocList_Toolbars_Dock_Area_Bottom";
+            this._FormDocList_Toolbars_Dock_Area_Bottom.Size = new System.Drawing.Size(900, 0);
+            this._FormDocList_Toolbars_Dock_Area_Bottom.ToolbarsManager = this.toolbarsManager;
             // 
             // FormDocList
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(900, 351);
-            this.Controls.Add(this.formTestContainer);
-            this.Controls.Add(this._FormTest_Toolbars_Dock_Area_Left);
-            this.Controls.Add(this._FormTest_Toolbars_Dock_Area_Right);
-            this.Controls.Add(this._FormTest_Toolbars_Dock_Area_Top);
-            this.Controls.Add(this._FormTest_Toolbars_Dock_Area_Bottom);
+            this.Controls.Add(this.gridContainer);
+            this.Controls.Add(this._FormDocList_Toolbars_Dock_Area_Left);
+            this.Controls.Add(this._FormDocList_Toolbars_Dock_Area_Right);
+            this.Controls.Add(this._FormDocList_Toolbars_Dock_Area_Top);
+            this.Controls.Add(this._FormDocList_Toolbars_Dock_Area_Bottom);
             this.Controls.Add(this.statusBar);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "FormDocList";
@@ -214,7 +214,7 @@ namespace LanvoNo.SmartBudget.Forms
             this.Load += new System.EventHandler(this.FormDocList_Load);
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormDocList_FormClosing);
             ((System.ComponentModel.ISupportInitialize)(this.toolbarsManager)).EndInit();
-            this.formTestContainer.ResumeLayout(false);
+            this.gridContainer.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.documentListGrid)).EndInit();
             this.ResumeLayout(false);
 
@@ -224,12 +224,12 @@ namespace LanvoNo.SmartBudget.Forms
 
         private Infragistics.Win.UltraWinToolTip.UltraToolTipManager ultraToolTipManager;
         internal Infragistics.Win.UltraWinStatusBar.UltraStatusBar statusBar;
-        private System.Windows.Forms.Panel formTestContainer;
-        private Infragistics.Win.UltraWinToolbars.UltraToolbarsDockArea _FormTest_Toolbars_Dock_Area_Left;
+        private System.Windows.Forms.Panel gridContainer;
+        private Infragistics.Win.UltraWinToolbars.UltraToolbarsDockArea _FormDocList_Toolbars_Dock_Area_Left;
         private Infragistics.Win.UltraWinToolbars.UltraToolbarsManager toolbarsManager;
-        private Infragistics.Win.UltraWinToolbars.UltraToolbarsDockArea _FormTest_Toolbars_Dock_Area_Right;
-        private Infragistics.Win.UltraWinToolbars.UltraToolbarsDockArea _FormTest_Toolbars_Dock_Area_Top;
-        private Infragistics.Win.UltraWinToolbars.UltraToolbarsDockArea _FormTest_Toolbars_Dock_Area_Bottom;
+        private Infragistics.Win.UltraWinToolbars.UltraToolbarsDockArea _FormDocList_Toolbars_Dock_Area_Right;
+        private Infragistics.Win.UltraWinToolbars.UltraToolbarsDockArea _FormDocList_Toolbars_Dock_Area_Top;
+        private Infragistics.Win.UltraWinToolbars.UltraToolbarsDockArea _FormDocList_Toolbars_Dock_Area_Bottom;
         private Infragistics.Win.UltraWinGrid.UltraGrid documentListGrid;
     }
 }
