@@ -128,19 +128,19 @@ namespace LanvoNo.SmartBudget.Forms
             ultraGrid.DisplayLayout.Bands[0].Columns[STATUS].Width /= 4;
 
             Document document;
-            foreach (string historyLink in m_links)
+            foreach (string link in m_links)
             {
-                document = new Document(m_documentSchema, historyLink, m_docList);
+                document = new Document(m_documentSchema, link, m_docList);
                 if (ObjectManager.IsCached(document))
                 {
                     ObjectManager.LoadCached(document);
                     document.FillDocument();
-                    AddDocumentToTransferList(historyLink, document.Number, "", WAIT_STATUS);
-                    m_documents.Add(historyLink, document);
+                    AddDocumentToTransferList(link, document.Number, "", WAIT_STATUS);
+                    m_documents.Add(link, document);
                 }
                 else
                 {
-                    SetStatus(historyLink, ERROR_STATUS);
+                    SetStatus(link, ERROR_STATUS);
                 }
             }
 
@@ -303,7 +303,6 @@ namespace LanvoNo.SmartBudget.Forms
                 return;
             }
             
-            string base64Data = signPKCS7;
             // Передаем подпись на Сервер и ее результат записываем в m_signDocumentsResult
             try
             {
@@ -313,7 +312,7 @@ namespace LanvoNo.SmartBudget.Forms
                     m_signDocumentsResult.E = sgr.U;
                     return;
                 }
-                m_signDocumentsResult = sgr.Service.SetSignatures(SmartClientSettings.ConnectionString, CurrentDocument.Schema.ObjectCode, new[] { sdr.Ln }, new[] { base64Data });
+                m_signDocumentsResult = sgr.Service.SetSignatures(SmartClientSettings.ConnectionString, CurrentDocument.Schema.ObjectCode, new[] { sdr.Ln }, new[] { signPKCS7 });
                 if (!m_signDocumentsResult.S)
                     ClientLogger.Error(String.Format("Ошибка на сервисе при подписании документа {0}", m_signDocumentsResult.E));
             }
@@ -480,12 +479,12 @@ namespace LanvoNo.SmartBudget.Forms
                 {
                     // Вывод контроля
                     string controlPath = GetControlProtocolPath(linkKey);
-                    string wordBytes;
+                    string protocolHtml;
                     
                     if (documentResult.CDR != null)
                     {
-                        wordBytes = documentResult.CDR.Ht == null ? "" : Misc.UnPackData<String>(documentResult.CDR.Ht);
-                        SaveText(controlPath, wordBytes);
+                        protocolHtml = documentResult.CDR.Ht == null ? "" : Misc.UnPackData<String>(documentResult.CDR.Ht);
+                        SaveText(controlPath, protocolHtml);
                         // Отображаем
                         if (controlWebBrowser.Url == null ||
                             controlWebBrowser.Url.AbsoluteUri.Equals("about:blank", StringComparison.InvariantCultureIgnoreCase) ||
@@ -502,8 +501,8 @@ namespace LanvoNo.SmartBudget.Forms
                     // Вывод сохранения
                     string savePath = GetSaveProtocolPath(linkKey);
                     tabControl.Tabs[1].Visible = true;
-                    wordBytes = documentResult.Ht == null ? "" : Misc.UnPackData<String>(documentResult.Ht);
-                    SaveText(savePath, wordBytes);
+                    protocolHtml = documentResult.Ht == null ? "" : Misc.UnPackData<String>(documentResult.Ht);
+                    SaveText(savePath, protocolHtml);
                     // Отображаем
                     if (saveWebBrowser.Url == null ||
                         saveWebBrowser.Url.AbsoluteUri.Equals("about:blank", StringComparison.InvariantCultureIgnoreCase) ||
@@ -524,8 +523,8 @@ namespace LanvoNo.SmartBudget.Forms
                     if (cryResult != null)
                     {
                         string cryptoPath = GetCryptoProtocolPath(linkKey);
-                        string wordBytes = cryResult.H == null ? "" : Misc.UnPackData<String>(cryResult.H);
-                        SaveText(cryptoPath, wordBytes);
+                        string protocolHtml = cryResult.H == null ? "" : Misc.UnPackData<String>(cryResult.H);
+                        SaveText(cryptoPath, protocolHtml);
                         // Отображаем
                         if (cryptoWebBrowser.Url == null ||
                             cryptoWebBrowser.Url.AbsoluteUri.Equals("about:blank", StringComparison.InvariantCultureIgnoreCase) ||
@@ -666,14 +665,14 @@ namespace LanvoNo.SmartBudget.Forms
             
             SaveDocumentResult documentResult = tag[0] as SaveDocumentResult;
             SignDocumentResult cryptoResult = tag.Length > 1 ? tag[1] as SignDocumentResult : null;
-            string wordBytes = "";
+            string protocolHtml = "";
             if (tabControl.ActiveTab.Index == 0 && documentResult != null && documentResult.CDR != null)
-                wordBytes = documentResult.CDR.Ht == null ? "" : Misc.UnPackData<String>(documentResult.CDR.Ht);
+                protocolHtml = documentResult.CDR.Ht == null ? "" : Misc.UnPackData<String>(documentResult.CDR.Ht);
             if (tabControl.ActiveTab.Index == 1 && documentResult != null)
-                wordBytes = documentResult.Ht == null ? "" : Misc.UnPackData<String>(documentResult.Ht);
+                protocolHtml = documentResult.Ht == null ? "" : Misc.UnPackData<String>(documentResult.Ht);
             if (tabControl.ActiveTab.Index == 2 && cryptoResult != null)
-                wordBytes = cryptoResult.H == null ? "" : Misc.UnPackData<String>(cryptoResult.H);
-            SaveText(sfd.FileName, wordBytes);
+                protocolHtml = cryptoResult.H == null ? "" : Misc.UnPackData<String>(cryptoResult.H);
+            SaveText(sfd.FileName, protocolHtml);
         }
     }
 }
