@@ -18,7 +18,7 @@ namespace LanvoNo.SmartBudget.Services
     {
         #region Общее
 
-        private static string Q(string value)
+        private static string QuoteSql(string value)
         {
             return value == null ? "NULL" : "'" + value.Replace("'", "''") + "'";
         }
@@ -73,7 +73,7 @@ namespace LanvoNo.SmartBudget.Services
         {
             try
             {
-                DataSet ds = Exec(connectionString, "exec SETTINGS_GET @cDocCode = " + Q(documentCode));
+                DataSet ds = Exec(connectionString, "exec SETTINGS_GET @cDocCode = " + QuoteSql(documentCode));
                 var list = new List<string> { ds.Tables[0].Rows[0][0] + "@" + ds.Tables[0].Rows[0][1] };
                 foreach (DataRow row in ds.Tables[1].Rows)
                     for (int i = 0; i < 4; i++) list.Add(row[i].ToString());
@@ -107,7 +107,7 @@ namespace LanvoNo.SmartBudget.Services
             try
             {
                 Exec(connectionString, string.Format("exec SETTINGS_SET @cSettCode = {0}, @cPropCode = {1}, @nUser = {2}, @cValue = {3}, @cLinks = {4}",
-                    Q(codes[0]), Q(codes[1]), Uid(codes[2]), Q(value), Q(codes.Length > 3 ? codes[3] : null)));
+                    QuoteSql(codes[0]), QuoteSql(codes[1]), Uid(codes[2]), QuoteSql(value), QuoteSql(codes.Length > 3 ? codes[3] : null)));
                 return new ServerQueryResult(null, true);
             }
             catch (Exception e)
@@ -128,7 +128,7 @@ namespace LanvoNo.SmartBudget.Services
         {
             try
             {
-                DataSet ds = Exec(connectionString, string.Format("exec AUTOMAT_GET @cSettCode = {0}, @cPropCode = {1}", Q(settingCode), Q(propertyCode)));
+                DataSet ds = Exec(connectionString, string.Format("exec AUTOMAT_GET @cSettCode = {0}, @cPropCode = {1}", QuoteSql(settingCode), QuoteSql(propertyCode)));
                 var data = new[] { Rows(ds.Tables[0]), Rows(ds.Tables[1]), Rows(ds.Tables[2]) };
                 return new ServerQueryResult(Misc.SerializeAndCompress(data), true);
             }
@@ -189,7 +189,7 @@ namespace LanvoNo.SmartBudget.Services
             try
             {
                 string link = Scalar(connectionString, string.Format("exec AUTOMAT_OPER_INSERT @nAutomat = {0}, @nOpNum = {1}, @cOpCode = {2}",
-                    int.Parse(automatLink), int.Parse(ops[0]), Q(ops[1])));
+                    int.Parse(automatLink), int.Parse(ops[0]), QuoteSql(ops[1])));
                 return new ServerQueryResult(link, true);
             }
             catch (Exception e)
@@ -213,7 +213,7 @@ namespace LanvoNo.SmartBudget.Services
                     i += childObjects[i] == "AUTO_EXPR" ? 2 : 1;
                 }
                 string link = Scalar(connectionString, string.Format("exec AUTOMAT_FUNC_INSERT @cType = {0}, @nParent = {1}, @cChildren = {2}",
-                    Q(funcType), int.Parse(parentLink), Q(string.Join(",", children.ToArray()))));
+                    QuoteSql(funcType), int.Parse(parentLink), QuoteSql(string.Join(",", children.ToArray()))));
                 return new ServerQueryResult(link, true);
             }
             catch (Exception e)
@@ -227,7 +227,7 @@ namespace LanvoNo.SmartBudget.Services
             try
             {
                 Exec(connectionString, string.Format("exec AUTOMAT_FUNC_UPDATE @nLink = {0}, @cType = {1}, @nParent = {2}",
-                    int.Parse(oid), Q(funcType), int.Parse(parentLink)));
+                    int.Parse(oid), QuoteSql(funcType), int.Parse(parentLink)));
                 return new ServerQueryResult(null, true);
             }
             catch (Exception e)
@@ -253,8 +253,8 @@ namespace LanvoNo.SmartBudget.Services
             {
                 string link = Scalar(connectionString, string.Format(
                     "exec AUTOMAT_COND_SAVE @nLink = {0}, @nParent = {1}, @nField = {2}, @cFunc = {3}, @cValue = {4}, @cChecks = {5}",
-                    oid == null ? "NULL" : int.Parse(oid).ToString(), int.Parse(parentLink), int.Parse(condParams[4]), Q(condParams[1]),
-                    Q(condParams[3]), Q(checks == null ? null : string.Join(",", checks))));
+                    oid == null ? "NULL" : int.Parse(oid).ToString(), int.Parse(parentLink), int.Parse(condParams[4]), QuoteSql(condParams[1]),
+                    QuoteSql(condParams[3]), QuoteSql(checks == null ? null : string.Join(",", checks))));
                 return new ServerQueryResult(link, true);
             }
             catch (Exception e)
@@ -323,12 +323,12 @@ namespace LanvoNo.SmartBudget.Services
                     int level = int.Parse(v[0]);
                     string link;
                     if (v[1] == "OPERATION")
-                        link = Scalar(connectionString, string.Format("exec AUTOMAT_OPER_INSERT @nAutomat = {0}, @nOpNum = {1}, @cOpCode = {2}", automat, ++opNum, Q(v[3])));
+                        link = Scalar(connectionString, string.Format("exec AUTOMAT_OPER_INSERT @nAutomat = {0}, @nOpNum = {1}, @cOpCode = {2}", automat, ++opNum, QuoteSql(v[3])));
                     else if (v[1] == "AUTO_EXPR")
                         link = Scalar(connectionString, string.Format("exec AUTOMAT_COND_SAVE @nLink = NULL, @nParent = {0}, @nField = {1}, @cFunc = {2}, @cValue = {3}, @cChecks = {4}",
-                            parents[level - 1], fields[v[4]], Q(v[5]), Q(v[6]), Q(v[7] == "" ? null : v[7])));
+                            parents[level - 1], fields[v[4]], QuoteSql(v[5]), QuoteSql(v[6]), QuoteSql(v[7] == "" ? null : v[7])));
                     else
-                        link = Scalar(connectionString, string.Format("exec AUTOMAT_FUNC_INSERT @cType = {0}, @nParent = {1}", Q(v[1].Substring("AUTO_OPERATOR_".Length)), parents[level - 1]));
+                        link = Scalar(connectionString, string.Format("exec AUTOMAT_FUNC_INSERT @cType = {0}, @nParent = {1}", QuoteSql(v[1].Substring("AUTO_OPERATOR_".Length)), parents[level - 1]));
                     if (parents.Count > level) parents.RemoveRange(level, parents.Count - level);
                     parents.Add(link);
                 }
@@ -351,10 +351,10 @@ namespace LanvoNo.SmartBudget.Services
                 foreach (DataRow op in rows.FindAll(x => x["PARENT"] == DBNull.Value))
                 {
                     string cond = ItemSql(rows, op["LINK"].ToString(), "and");
-                    sql.AppendFormat("\n  when {0} then {1}", cond == "" ? "1 = 1" : cond, Q(op["OPCODE"].ToString()));
+                    sql.AppendFormat("\n  when {0} then {1}", cond == "" ? "1 = 1" : cond, QuoteSql(op["OPCODE"].ToString()));
                 }
                 sql.Append("\nend");
-                Exec(connectionString, string.Format("exec AUTOMAT_SET_SQL @nAutomat = {0}, @cSql = {1}", int.Parse(automatLink), Q(sql.ToString())));
+                Exec(connectionString, string.Format("exec AUTOMAT_SET_SQL @nAutomat = {0}, @cSql = {1}", int.Parse(automatLink), QuoteSql(sql.ToString())));
                 return new ServerQueryResult(sql.ToString(), true);
             }
             catch (Exception e)
@@ -374,11 +374,11 @@ namespace LanvoNo.SmartBudget.Services
                     if (func == "= Пусто") parts.Add(field + " is null");
                     else if (func == "= Не пусто") parts.Add(field + " is not null");
                     else if (r["FTYPE"].ToString() == "Справочник")
-                        parts.Add(string.Format("{0} {1} ({2})", field, func == "=" ? "in" : "not in", string.Join(",", Array.ConvertAll(r["CHECKS"].ToString().Split(','), Q))));
+                        parts.Add(string.Format("{0} {1} ({2})", field, func == "=" ? "in" : "not in", string.Join(",", Array.ConvertAll(r["CHECKS"].ToString().Split(','), QuoteSql))));
                     else if (Array.IndexOf(new[] { "=", "<>", "<", "<=", ">", ">=" }, func) < 0)
                         throw new ArgumentException(string.Format("Недопустимая функция условия '{0}'", func));
                     else parts.Add(string.Format("{0} {1} {2}", field, func,
-                        r["FTYPE"].ToString() == "Строка" ? Q(r["VALUE"].ToString()) : decimal.Parse(r["VALUE"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture)));
+                        r["FTYPE"].ToString() == "Строка" ? QuoteSql(r["VALUE"].ToString()) : decimal.Parse(r["VALUE"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture)));
                 }
                 else
                 {
@@ -401,7 +401,7 @@ namespace LanvoNo.SmartBudget.Services
         {
             try
             {
-                DataSet ds = Exec(connectionString, string.Format("exec FMT_GET @cSettCode = {0}, @cPropCode = {1}, @nUser = {2}", Q(settingCode), Q(propertyCode), Uid(uid)));
+                DataSet ds = Exec(connectionString, string.Format("exec FMT_GET @cSettCode = {0}, @cPropCode = {1}, @nUser = {2}", QuoteSql(settingCode), QuoteSql(propertyCode), Uid(uid)));
                 var data = new[] { Rows(ds.Tables[0]), Rows(ds.Tables[1]), Rows(ds.Tables[2]) };
                 return new ServerQueryResult(Misc.SerializeAndCompress(data), true);
             }
@@ -419,7 +419,7 @@ namespace LanvoNo.SmartBudget.Services
         {
             try
             {
-                string fmt = Scalar(connectionString, string.Format("exec FMT_CLEAR @cSettCode = {0}, @cPropCode = {1}, @nUser = {2}", Q(settingCode), Q(propertyCode), Uid(uid)));
+                string fmt = Scalar(connectionString, string.Format("exec FMT_CLEAR @cSettCode = {0}, @cPropCode = {1}, @nUser = {2}", QuoteSql(settingCode), QuoteSql(propertyCode), Uid(uid)));
                 string[] headers = fmtData[0].Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries); // XML передает \r\n как \n
                 string[] infos = fmtData[1].Split('$');
                 string[] formats = fmtData[2].Substring(1).Split(new[] { "#$" }, StringSplitOptions.None);
@@ -433,7 +433,7 @@ namespace LanvoNo.SmartBudget.Services
                 }
                 for (int i = 0; i < rows.Count; i++)
                     Exec(connectionString, string.Format("exec FMT_ITEM_ADD @nFmt = {0}, @nIdx = {1}, @nParent = {2}, @cType = {3}, @cText = {4}, @cInfo = {5}",
-                        fmt, i, rows[i][0] ?? "NULL", Q(rows[i][1]), Q(rows[i][2]), Q(rows[i][3])));
+                        fmt, i, rows[i][0] ?? "NULL", QuoteSql(rows[i][1]), QuoteSql(rows[i][2]), QuoteSql(rows[i][3])));
                 SaveParamValue(connectionString, new[] { settingCode, propertyCode, uid }, fmtData[0]);
                 return new ServerQueryResult(null, true);
             }
@@ -467,7 +467,7 @@ namespace LanvoNo.SmartBudget.Services
         {
             try
             {
-                Exec(connectionString, string.Format("exec FMT_SET_QUERY @cSettCode = {0}, @nUser = {1}, @cQueryId = {2}", Q(settingCode), Uid(uid), Q(queryId)));
+                Exec(connectionString, string.Format("exec FMT_SET_QUERY @cSettCode = {0}, @nUser = {1}, @cQueryId = {2}", QuoteSql(settingCode), Uid(uid), QuoteSql(queryId)));
                 return new ServerQueryResult(null, true);
             }
             catch (Exception e)
@@ -482,7 +482,7 @@ namespace LanvoNo.SmartBudget.Services
             try
             {
                 DataSet ds = Exec(connectionString, string.Format("exec FMT_GET @cSettCode = {0}, @cPropCode = {1}, @nUser = {2}",
-                    Q(exportParams[0]), Q(exportParams[1]), Uid(exportParams.Length > 2 ? exportParams[2] : null)));
+                    QuoteSql(exportParams[0]), QuoteSql(exportParams[1]), Uid(exportParams.Length > 2 ? exportParams[2] : null)));
                 var text = new StringBuilder();
                 text.AppendLine("QUERY|" + ds.Tables[2].Rows[0][0]);
                 foreach (DataRow r in ds.Tables[0].Rows)
